@@ -1,0 +1,29 @@
+using Kingdee.BOS.Contracts.Report;
+using Kingdee.BOS.Core;
+using Kingdee.BOS.Core.List;
+using Kingdee.BOS.Core.Report;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Resource;
+using Kingdee.BOS.Util;
+
+namespace Kingdee.BOS.App.ServicePlugIn
+{
+    /// <summary>
+    /// 数据中心SQL语句CPU总耗时靠前排名
+    /// </summary>
+    [System.ComponentModel.Description("数据中心SQL语句CPU总耗时靠前排名")]
+    public class SqlTotalCPUTimeReport : SqlAvgCPUTimeReport
+    {
+        protected const string DataTableName2 = "T_BAS_SQLTOTALCPUTIME";
+
+        public override void BuilderReportSql(int taskId, string tableName)
+        {
+            GetReportData(this.Context, taskId, tableName, DataTableName2, ref KSQL_SEQ);
+        }
+
+        public new static void GetReportData(Context ctx, int taskId, string tableName, ref string KSQL_SEQ)
+        {
+            GetReportData(ctx, taskId, tableName,DataTableName2, ref KSQL_SEQ);
+        }
+    }
+}
