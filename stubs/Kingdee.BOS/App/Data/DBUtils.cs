@@ -1,0 +1,99 @@
+// Stand-in for the Kingdee BOS platform: runs every statement for real on the Context's SQLite connection.
+using System.Collections.Generic;
+using System.Data;
+using Microsoft.Data.Sqlite;
+
+namespace Kingdee.BOS.App.Data
+{
+    public class SqlObject
+    {
+        public SqlObject(string sql, SqlParam param)
+        {
+            Sql = sql;
+            Param = new List<SqlParam> { param };
+        }
+
+        public string Sql { get; }
+
+        public List<SqlParam> Param { get; }
+    }
+
+    public static class DBUtils
+    {
+        public static int Execute(Context ctx, string strSQL)
+        {
+            return Execute(ctx, strSQL, null);
+        }
+
+        public static int Execute(Context ctx, string strSQL, List<SqlParam> paramList)
+        {
+            using (SqliteCommand command = CreateCommand(ctx, strSQL, paramList))
+            {
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        public static void ExecuteBatch(Context ctx, List<SqlObject> sqlObjects)
+        {
+            foreach (SqlObject sqlObject in sqlObjects)
+            {
+                using (SqliteCommand command = CreateCommand(ctx, sqlObject.Sql, sqlObject.Param))
+                {
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        public static IDataReader ExecuteReader(Context ctx, string strSQL)
+        {
+            return ExecuteReader(ctx, strSQL, null);
+        }
+
+        public static IDataReader ExecuteReader(Context ctx, string strSQL, List<SqlParam> paramList)
+        {
+            return CreateCommand(ctx, strSQL, paramList).ExecuteReader();
+        }
+
+        /// <summary>the rows of each statement, as one table a statement</summary>
+        public static DataSet ExecuteDataSet(Context ctx, string strSQL, List<SqlParam> paramList = null)
+        {
+            DataSet dataSet = new DataSet();
+            using (IDataReader reader = ExecuteReader(ctx, strSQL, paramList))
+            {
+                do
+                {
+                    DataTable table = dataSet.Tables.Add();
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        table.Columns.Add(reader.GetName(i), typeof(object));
+                    }
+                    while (reader.Read())
+                    {
+                        object[] values = new object[reader.FieldCount];
+                        reader.GetValues(values);
+                        table.Rows.Add(values);
+                    }
+                }
+                while (reader.NextResult());
+            }
+            return dataSet;
+        }
+
+        private static SqliteCommand CreateCommand(Context ctx, string sql, IEnumerable<SqlParam> parameters)
+        {
+            SqliteCommand command = ctx.Connection.CreateCommand();
+            command.Transaction = ctx.Transaction;
+            command.CommandText = SqlTranslator.Translate(sql);
+            if (parameters != null)
+            {
+                foreach (SqlParam param in parameters)
+                {
+                    // SQLite would keep a decimal as text
+                    object value = param.Value is decimal ? (object)System.Convert.ToDouble(param.Value) : param.Value;
+                    command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);
+                }
+            }
+            return command;
+        }
+    }
+}

@@ -1,0 +1,85 @@
+// Stand-in for the Kingdee BOS platform: the session context, with the open SQLite connection that DBUtils runs on.
+using System.Globalization;
+using Microsoft.Data.Sqlite;
+
+namespace Kingdee.BOS
+{
+    public enum DatabaseType
+    {
+        MS_SQL_Server,
+        Oracle
+    }
+
+    public class OrganizationInfo
+    {
+        public long ID { get; set; }
+
+        public string Name { get; set; }
+    }
+
+    public class Context
+    {
+        public Context(SqliteConnection connection)
+        {
+            Connection = connection;
+            DatabaseType = DatabaseType.MS_SQL_Server;
+            UserLocale = CultureInfo.GetCultureInfo(2052);
+            CurrentOrganizationInfo = new OrganizationInfo();
+        }
+
+        /// <summary>the database that every statement of DBUtils runs on</summary>
+        public SqliteConnection Connection { get; }
+
+        /// <summary>the open transaction of the running operation, if any</summary>
+        public SqliteTransaction Transaction { get; set; }
+
+        public long UserId { get; set; }
+
+        public string UserName { get; set; }
+
+        public CultureInfo UserLocale { get; set; }
+
+        public OrganizationInfo CurrentOrganizationInfo { get; set; }
+
+        public bool IsMultiOrg { get; set; }
+
+        public DatabaseType DatabaseType { get; set; }
+    }
+
+    public class SqlParam
+    {
+        public SqlParam(string name, System.Data.DbType dbType, object value)
+        {
+            Name = name;
+            DbType = dbType;
+            Value = value;
+        }
+
+        public string Name { get; }
+
+        public System.Data.DbType DbType { get; }
+
+        public object Value { get; }
+    }
+
+    /// <summary>a text in one or more languages, by LCID</summary>
+    public class LocaleValue : System.Collections.Generic.Dictionary<int, string>
+    {
+        public const int DefaultLCID = 2052;
+
+        public LocaleValue(string value) : this(value, DefaultLCID)
+        {
+        }
+
+        public LocaleValue(string value, int lcid)
+        {
+            this[lcid] = value;
+        }
+
+        public override string ToString()
+        {
+            string value;
+            return TryGetValue(DefaultLCID, out value) ? value : string.Join(",", Values);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the Kingdee BOS platform: permission types.
+namespace Kingdee.BOS.Core.Permission
+{
+    public enum UserType
+    {
+        Normal,
+        Admin
+    }
+
+    public class Organization
+    {
+        public long Id { get; set; }
+
+        public string Number { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,85 @@
+// Stand-in for the Kingdee BOS platform: report filter parameters and report headers.
+using System.Collections.Generic;
+using Kingdee.BOS.Core.List;
+using Kingdee.BOS.Orm.DataEntity;
+
+namespace Kingdee.BOS.Core
+{
+    public enum SqlStorageType
+    {
+        SqlVarchar,
+        SqlDecimal,
+        SqlBigInt
+    }
+}
+
+namespace Kingdee.BOS.Core.List
+{
+    public class ListHeader
+    {
+        public ListHeader(string key, LocaleValue caption)
+        {
+            Key = key;
+            Caption = caption;
+            ColType = SqlStorageType.SqlVarchar;
+        }
+
+        public string Key { get; }
+
+        public LocaleValue Caption { get; }
+
+        public int Width { get; set; }
+
+        public SqlStorageType ColType { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.Report
+{
+    public class ReportHeader
+    {
+        private readonly List<ListHeader> _childs = new List<ListHeader>();
+
+        public ListHeader AddChild(string key, LocaleValue caption)
+        {
+            ListHeader header = new ListHeader(key, caption);
+            _childs.Add(header);
+            return header;
+        }
+
+        public List<ListHeader> GetChilds()
+        {
+            return _childs;
+        }
+    }
+
+    public class FilterParameter
+    {
+        public string FilterString { get; set; }
+
+        public string SortString { get; set; }
+
+        /// <summary>the values of the report's filter form</summary>
+        public DynamicObject CustomFilter { get; set; }
+    }
+
+    public interface IRptParams
+    {
+        Dictionary<string, object> CustomParams { get; }
+
+        FilterParameter FilterParameter { get; }
+    }
+
+    public class RptParams : IRptParams
+    {
+        public RptParams(Dictionary<string, object> customParams, FilterParameter filterParameter)
+        {
+            CustomParams = customParams;
+            FilterParameter = filterParameter;
+        }
+
+        public Dictionary<string, object> CustomParams { get; }
+
+        public FilterParameter FilterParameter { get; }
+    }
+}

@@ -1,0 +1,88 @@
+// Stand-in for the Kingdee BOS platform: validators and the errors they report.
+using System.Collections.Generic;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Orm.DataEntity;
+
+namespace Kingdee.BOS.Core
+{
+    /// <summary>a data entity as a validator sees it: the entity, its place in the operation and its bill number</summary>
+    public class ExtendedDataEntity
+    {
+        public ExtendedDataEntity(DynamicObject dataEntity, int dataEntityIndex, int rowIndex)
+        {
+            DataEntity = dataEntity;
+            DataEntityIndex = dataEntityIndex;
+            RowIndex = rowIndex;
+        }
+
+        public DynamicObject DataEntity { get; }
+
+        public int DataEntityIndex { get; }
+
+        public int RowIndex { get; }
+
+        public string BillNo { get; set; }
+
+        public object this[string propertyName]
+        {
+            get { return DataEntity[propertyName]; }
+        }
+    }
+}
+
+namespace Kingdee.BOS.Core.Validation
+{
+    public enum ErrorLevel
+    {
+        Error,
+        Warning
+    }
+
+    public class ValidationErrorInfo
+    {
+        public ValidationErrorInfo(string displayToFieldKey, string billPKID, int dataEntityIndex, int rowIndex, string id, string message, string title, ErrorLevel level)
+        {
+            DisplayToFieldKey = displayToFieldKey;
+            BillPKID = billPKID;
+            Message = message;
+            Title = title;
+            Level = level;
+        }
+
+        public string DisplayToFieldKey { get; }
+
+        public string BillPKID { get; }
+
+        public string Message { get; }
+
+        public string Title { get; }
+
+        public ErrorLevel Level { get; }
+    }
+
+    public class ValidateContext
+    {
+        public ValidateContext(BusinessInfo businessInfo)
+        {
+            BusinessInfo = businessInfo;
+            Errors = new List<KeyValuePair<DynamicObject, ValidationErrorInfo>>();
+        }
+
+        public BusinessInfo BusinessInfo { get; }
+
+        public List<KeyValuePair<DynamicObject, ValidationErrorInfo>> Errors { get; }
+
+        public void AddError(object dataEntity, ValidationErrorInfo errorInfo)
+        {
+            Errors.Add(new KeyValuePair<DynamicObject, ValidationErrorInfo>(dataEntity as DynamicObject, errorInfo));
+        }
+    }
+
+    public abstract class AbstractValidator
+    {
+        /// <summary>the entity whose rows are validated: FBillHead for the head</summary>
+        public string EntityKey { get; set; }
+
+        public abstract void Validate(ExtendedDataEntity[] dataEntities, ValidateContext validateContext, Context ctx);
+    }
+}
