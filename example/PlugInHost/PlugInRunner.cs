@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Contracts.Report;
+using Kingdee.BOS.Core;
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Report;
+using Kingdee.BOS.Core.SystemParameter.PlugIn;
+using Kingdee.BOS.Core.SystemParameter.PlugIn.Args;
+using Kingdee.BOS.Core.Validation;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Microsoft.Data.Sqlite;
+
+namespace PlugInHost
+{
+    /// <summary>
+    /// Does the platform's part for one job: a fresh database with db/schema.sql and the input's sql, the plug-in that
+    /// the input names, called as the platform calls its kind, then the input's show queries.
+    /// </summary>
+    public static class PlugInRunner
+    {
+        public static RunResult Run(string inputJson)
+        {
+            RunResult result = new RunResult();
+            TextWriter stderr = Console.Error;
+            StringWriter platformCalls = new StringWriter();
+            Console.SetError(platformCalls);
+            try
+            {
+                using (JsonDocument input = JsonDocument.Parse(inputJson))
+                using (SqliteConnection connection = new SqliteConnection("Data Source=:memory:"))
+                {
+                    connection.Open();
+                    JsonElement root = input.RootElement;
+                    Context ctx = CreateContext(connection, root);
+                    DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", "schema.sql")));
+                    foreach (JsonElement sql in Items(root, "sql"))
+                    {
+                        DBUtils.Execute(ctx, sql.GetString());
+                    }
+                    RunPlugIn(ctx, root, result);
+                    foreach (JsonElement sql in Items(root, "show"))
+                    {
+                        result.Shows.Add(new KeyValuePair<string, System.Data.DataTable>(sql.GetString(), DBUtils.ExecuteDataSet(ctx, sql.GetString()).Tables[0]));
+                    }
+                }
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            result.PlatformCalls.AddRange(platformCalls.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+            stderr.Write(platformCalls.ToString());
+            return result;
+        }
+
+        private static void RunPlugIn(Context ctx, JsonElement root, RunResult result)
+        {
+            string typeName = root.GetProperty("plugin").GetString();
+            Type type = typeof(Kingdee.BOS.App.ServicePlugIn.UserManage.Delete).Assembly.GetType(typeName, true);
+            object plugIn = Activator.CreateInstance(type);
+            try
+            {
+                if (plugIn is AbstractOperationServicePlugIn)
+                {
+                    RunOperation(ctx, (AbstractOperationServicePlugIn)plugIn, root, result);
+                }
+                else if (plugIn is SysReportBaseService)
+                {
+                    RunReport(ctx, (SysReportBaseService)plugIn, root, result);
+                }
+                else if (plugIn is AbstractSystemParameterServicePlugIn)
+                {
+                    RunSystemParameter(ctx, (AbstractSystemParameterServicePlugIn)plugIn, root, result);
+                }
+                else
+                {
+                    throw new ArgumentException("the host does not run this kind of plug-in: " + typeName);
+                }
+            }
+            catch (Exception ex)
+            {
+                result.Result.IsSuccess = false;
+                result.Result.Messages.Add(ex.GetType().Name + ": " + ex.Message);
+            }
+        }
+
+        private static Context CreateContext(SqliteConnection connection, JsonElement root)
+        {
+            JsonElement settings;
+            if (!root.TryGetProperty("context", out settings))
+            {
+                settings = JsonDocument.Parse("{}").RootElement;
+            }
+            Context ctx = new Context(connection);
+            ctx.UserId = Number(settings, "userId", PermissionService.AdministratorId);
+            ctx.UserName = settings.TryGetProperty("userName", out JsonElement name) ? name.GetString() : "administrator";
+            ctx.CurrentOrganizationInfo.ID = Number(settings, "orgId", 1);
+            ctx.IsMultiOrg = !settings.TryGetProperty("isMultiOrg", out JsonElement multiOrg) || multiOrg.GetBoolean();
+            ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
+            return ctx;
+        }
+
+        /// <summary>
+        /// OnAddValidators, each validator on the entities (an entity with an error is dropped), then in one transaction
+        /// BeginOperationTransaction, the operation itself (Save and Delete write the form's tables), EndOperationTransaction.
+        /// </summary>
+        private static void RunOperation(Context ctx, AbstractOperationServicePlugIn plugIn, JsonElement root, RunResult result)
+        {
+            BusinessInfo info = LoadForm(ctx, root);
+            string operation = root.GetProperty("operation").GetString();
+            List<DynamicObject> entities = LoadEntities(ctx, root, info);
+            int total = entities.Count;
+            plugIn.Context = ctx;
+            plugIn.BusinessInfo = info;
+
+            AddValidatorsEventArgs addValidators = new AddValidatorsEventArgs();
+            plugIn.OnAddValidators(addValidators);
+            result.Events.Add("OnAddValidators");
+            foreach (AbstractValidator validator in addValidators.Validators)
+            {
+                ValidateContext validateContext = new ValidateContext(info);
+                validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
+                result.Events.Add(validator.GetType().Name + ".Validate");
+                foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
+                {
+                    result.Result.ValidationErrors.Add(error.Value);
+                    entities.Remove(error.Key);
+                }
+            }
+            if (entities.Count == 0 && total > 0)
+            {
+                result.Result.IsSuccess = false;
+                result.Result.Messages.Add(operation + ": no entity passed the validation");
+                return;
+            }
+
+            DynamicObject[] dataEntities = entities.ToArray();
+            ctx.Transaction = ctx.Connection.BeginTransaction();
+            try
+            {
+                plugIn.BeginOperationTransaction(new BeginOperationTransactionArgs(dataEntities));
+                result.Events.Add("BeginOperationTransaction");
+                if (operation == "Save")
+                {
+                    ServiceHelper.GetService<ISaveService>().Save(ctx, info, dataEntities);
+                }
+                else if (operation == "Delete")
+                {
+                    ServiceHelper.GetService<IDeleteService>().Delete(ctx, info, dataEntities.Select(e => e["Id"]).ToArray());
+                }
+                result.Events.Add(operation);
+                plugIn.EndOperationTransaction(new EndOperationTransactionArgs(dataEntities));
+                result.Events.Add("EndOperationTransaction");
+                ctx.Transaction.Commit();
+            }
+            catch
+            {
+                ctx.Transaction.Rollback();
+                throw;
+            }
+            finally
+            {
+                ctx.Transaction = null;
+            }
+            result.Result.Messages.Add(string.Format("{0}: {1} of {2} entities done", operation, dataEntities.Length, total));
+        }
+
+        /// <summary>the head rows as a validator of the head sees them, with their bill numbers</summary>
+        private static ExtendedDataEntity[] Extend(BusinessInfo info, string entityKey, List<DynamicObject> entities)
+        {
+            if (!string.Equals(entityKey, info.Entrys[0].Key, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new NotSupportedException("the host validates the head entity only, not " + entityKey);
+            }
+            return entities.Select((entity, i) => new ExtendedDataEntity(entity, i, 0)
+            {
+                BillNo = info.GetBillNoField() == null ? null : Convert.ToString(info.GetBillNoField().DynamicProperty.GetValue(entity))
+            }).ToArray();
+        }
+
+        /// <summary>Initialize, GetReportHeaders, BuilderReportSqlAndTempTable with a fresh table, then that table's rows</summary>
+        private static void RunReport(Context ctx, SysReportBaseService report, JsonElement root, RunResult result)
+        {
+            JsonElement filterElement = root.GetProperty("filter");
+            FilterParameter filterParameter = new FilterParameter
+            {
+                FilterString = filterElement.TryGetProperty("filterString", out JsonElement filterString) ? filterString.GetString() : "",
+                SortString = filterElement.TryGetProperty("sortString", out JsonElement sortString) ? sortString.GetString() : "",
+                CustomFilter = filterElement.TryGetProperty("customFilter", out JsonElement customFilter)
+                    ? ToDynamicObject(customFilter, null) : new DynamicObject(new DynamicObjectType("CustomFilter"))
+            };
+            Dictionary<string, object> customParams = filterElement.TryGetProperty("customParams", out JsonElement customParamsElement)
+                ? (Dictionary<string, object>)ToValue(customParamsElement) : new Dictionary<string, object>();
+            IRptParams filter = new RptParams(customParams, filterParameter);
+
+            report.Context = ctx;
+            report.Initialize();
+            result.Events.Add("Initialize");
+            result.ReportHeader = report.GetReportHeaders(filter);
+            result.Events.Add("GetReportHeaders");
+            string tableName = "TMP" + Guid.NewGuid().ToString("N").Substring(0, 20).ToUpperInvariant();
+            report.BuilderReportSqlAndTempTable(filter, tableName);
+            result.Events.Add("BuilderReportSqlAndTempTable");
+            result.ReportRows = report.ReadReportData(tableName, filter);
+            DBUtils.Execute(ctx, "DROP TABLE " + tableName);
+        }
+
+        /// <summary>BeforeVerify, Verify, BeforeSave, the save of the parameters, then AfterSave or SaveBillFailed</summary>
+        private static void RunSystemParameter(Context ctx, AbstractSystemParameterServicePlugIn plugIn, JsonElement root, RunResult result)
+        {
+            BusinessInfo info = LoadForm(ctx, root);
+            DynamicObject[] entities = LoadEntities(ctx, root, info).ToArray();
+            plugIn.BeforeVerify(new BeforeVerifyEventArgs());
+            result.Events.Add("BeforeVerify");
+            plugIn.Verify(new VerifyEventArgs());
+            result.Events.Add("Verify");
+            plugIn.BeforeSave(new BeforeSaveEventArgs());
+            result.Events.Add("BeforeSave");
+            ctx.Transaction = ctx.Connection.BeginTransaction();
+            try
+            {
+                ServiceHelper.GetService<ISaveService>().Save(ctx, info, entities);
+                ctx.Transaction.Commit();
+            }
+            catch (Exception ex)
+            {
+                ctx.Transaction.Rollback();
+                result.Result.IsSuccess = false;
+                result.Result.Messages.Add("save failed: " + ex.Message);
+                plugIn.SaveBillFailed(new SaveBillFailedEventArgs());
+                result.Events.Add("SaveBillFailed");
+                return;
+            }
+            finally
+            {
+                ctx.Transaction = null;
+            }
+            plugIn.AfterSave(new AfterSaveEventArgs());
+            result.Events.Add("AfterSave");
+        }
+
+        private static BusinessInfo LoadForm(Context ctx, JsonElement root)
+        {
+            return ServiceHelper.GetService<IMetaDataService>().Load(ctx, root.GetProperty("form").GetString()).BusinessInfo;
+        }
+
+        /// <summary>the input's entities, or the rows that its ids name in the form's tables</summary>
+        private static List<DynamicObject> LoadEntities(Context ctx, JsonElement root, BusinessInfo info)
+        {
+            DynamicObjectType type = info.GetDynamicObjectType();
+            if (root.TryGetProperty("ids", out JsonElement ids))
+            {
+                object[] pkArray = ids.EnumerateArray().Select(ToValue).ToArray();
+                return ServiceHelper.GetService<IViewService>().Load(ctx, pkArray, type).ToList();
+            }
+            return Items(root, "entities").Select(e => ToDynamicObject(e, type)).ToList();
+        }
+
+        /// <summary>a JSON object as a data entity: an array is an entry collection, an object a referenced base data object</summary>
+        private static DynamicObject ToDynamicObject(JsonElement element, DynamicObjectType type)
+        {
+            DynamicObject dataEntity = new DynamicObject(type ?? new DynamicObjectType("BaseData"));
+            foreach (JsonProperty property in element.EnumerateObject())
+            {
+                if (property.Value.ValueKind == JsonValueKind.Array)
+                {
+                    DynamicProperty declared = type == null ? null : type.Properties.FirstOrDefault(p => string.Equals(p.Name, property.Name, StringComparison.OrdinalIgnoreCase));
+                    DynamicObjectType itemType = declared != null && declared.CollectionItemType != null ? declared.CollectionItemType : new DynamicObjectType(property.Name);
+                    DynamicObjectCollection rows = new DynamicObjectCollection(itemType, dataEntity);
+                    foreach (JsonElement row in property.Value.EnumerateArray())
+                    {
+                        rows.Add(ToDynamicObject(row, itemType));
+                    }
+                    dataEntity[property.Name] = rows;
+                }
+                else
+                {
+                    dataEntity[property.Name] = property.Value.ValueKind == JsonValueKind.Object ? ToDynamicObject(property.Value, null) : ToValue(property.Value);
+                }
+            }
+            return dataEntity;
+        }
+
+        /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries</summary>
+        private static object ToValue(JsonElement element)
+        {
+            switch (element.ValueKind)
+            {
+                case JsonValueKind.Object:
+                    return element.EnumerateObject().ToDictionary(p => p.Name, p => ToValue(p.Value));
+                case JsonValueKind.Array:
+                    return element.EnumerateArray().Select(ToValue).ToList();
+                case JsonValueKind.Number:
+                    return element.TryGetInt64(out long whole) ? (object)whole : element.GetDecimal();
+                case JsonValueKind.String:
+                    return element.GetString();
+                case JsonValueKind.True:
+                case JsonValueKind.False:
+                    return element.GetBoolean();
+                default:
+                    return null;
+            }
+        }
+
+        private static IEnumerable<JsonElement> Items(JsonElement root, string name)
+        {
+            return root.TryGetProperty(name, out JsonElement items) ? items.EnumerateArray() : Enumerable.Empty<JsonElement>();
+        }
+
+        private static long Number(JsonElement settings, string name, long defaultValue)
+        {
+            return settings.TryGetProperty(name, out JsonElement value) ? value.GetInt64() : defaultValue;
+        }
+    }
+}
