@@ -103,7 +103,6 @@ namespace PlugInHost
             }
             Context ctx = new Context(connection);
             ctx.UserId = Number(settings, "userId", PermissionService.AdministratorId);
-            ctx.UserName = settings.TryGetProperty("userName", out JsonElement name) ? name.GetString() : "administrator";
             ctx.CurrentOrganizationInfo.ID = Number(settings, "orgId", 1);
             ctx.IsMultiOrg = !settings.TryGetProperty("isMultiOrg", out JsonElement multiOrg) || multiOrg.GetBoolean();
             ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
@@ -276,7 +275,7 @@ namespace PlugInHost
                 {
                     DynamicProperty declared = type == null ? null : type.Properties.FirstOrDefault(p => string.Equals(p.Name, property.Name, StringComparison.OrdinalIgnoreCase));
                     DynamicObjectType itemType = declared != null && declared.CollectionItemType != null ? declared.CollectionItemType : new DynamicObjectType(property.Name);
-                    DynamicObjectCollection rows = new DynamicObjectCollection(itemType, dataEntity);
+                    DynamicObjectCollection rows = new DynamicObjectCollection();
                     foreach (JsonElement row in property.Value.EnumerateArray())
                     {
                         rows.Add(ToDynamicObject(row, itemType));

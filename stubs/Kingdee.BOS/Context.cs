@@ -35,8 +35,6 @@ namespace Kingdee.BOS
 
         public long UserId { get; set; }
 
-        public string UserName { get; set; }
-
         public CultureInfo UserLocale { get; set; }
 
         public OrganizationInfo CurrentOrganizationInfo { get; set; }

@@ -9,13 +9,10 @@ namespace Kingdee.BOS.Core.Metadata
 {
     public class FormMetadata
     {
-        public FormMetadata(string id, BusinessInfo businessInfo)
+        public FormMetadata(BusinessInfo businessInfo)
         {
-            Id = id;
             BusinessInfo = businessInfo;
         }
-
-        public string Id { get; }
 
         public BusinessInfo BusinessInfo { get; }
     }
@@ -82,10 +79,5 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
-
-        public string PropertyName
-        {
-            get { return DynamicProperty.Name; }
-        }
     }
 }

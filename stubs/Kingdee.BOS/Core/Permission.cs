@@ -10,9 +10,5 @@ namespace Kingdee.BOS.Core.Permission
     public class Organization
     {
         public long Id { get; set; }
-
-        public string Number { get; set; }
-
-        public string Name { get; set; }
     }
 }

@@ -16,7 +16,7 @@ namespace Kingdee.BOS.Orm.DataEntity
             {
                 if (property.CollectionItemType != null)
                 {
-                    _values[property.Name] = new DynamicObjectCollection(property.CollectionItemType, this);
+                    _values[property.Name] = new DynamicObjectCollection();
                 }
             }
         }
@@ -37,15 +37,6 @@ namespace Kingdee.BOS.Orm.DataEntity
 
     public class DynamicObjectCollection : Collection<DynamicObject>
     {
-        public DynamicObjectCollection(DynamicObjectType dt, object parent = null)
-        {
-            DynamicCollectionItemPropertyType = dt;
-            Parent = parent;
-        }
-
-        public DynamicObjectType DynamicCollectionItemPropertyType { get; }
-
-        public object Parent { get; }
     }
 }
 

@@ -20,7 +20,7 @@ namespace Kingdee.BOS.App.Core
     public class MetaDataService : IMetaDataService
     {
         /// <summary>the file of form descriptions: db/forms.json beside the program</summary>
-        public static string FormsFile = Path.Combine(AppContext.BaseDirectory, "db", "forms.json");
+        private static readonly string FormsFile = Path.Combine(AppContext.BaseDirectory, "db", "forms.json");
 
         public FormMetadata Load(Context ctx, string formId, bool isLoadTemplate = true)
         {
@@ -38,7 +38,7 @@ namespace Kingdee.BOS.App.Core
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                return new FormMetadata(formId, new BusinessInfo(entities, billNoKey));
+                return new FormMetadata(new BusinessInfo(entities, billNoKey));
             }
         }
 

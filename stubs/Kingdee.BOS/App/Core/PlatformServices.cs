@@ -19,22 +19,14 @@ namespace Kingdee.BOS.App.Core
             return new List<UserType> { ctx.UserId == AdministratorId ? UserType.Admin : UserType.Normal };
         }
 
-        /// <summary>the organizations that the user belongs to (T_SEC_USERORG), with their number and name</summary>
+        /// <summary>the organizations that the user belongs to (T_SEC_USERORG)</summary>
         public List<Organization> GetUserAdminOrg(Context ctx)
         {
-            string sql = @"SELECT o.FORGID, o.FNUMBER, l.FNAME FROM T_SEC_USERORG u
-                INNER JOIN T_ORG_ORGANIZATIONS o ON o.FORGID = u.FORGID
-                LEFT JOIN T_ORG_ORGANIZATIONS_L l ON l.FORGID = o.FORGID AND l.FLOCALEID = @lcid
-                WHERE u.FUSERID = @userId ORDER BY o.FORGID";
-            List<SqlParam> parameters = new List<SqlParam>
-            {
-                new SqlParam("@lcid", DbType.Int32, ctx.UserLocale.LCID),
-                new SqlParam("@userId", DbType.Int64, ctx.UserId)
-            };
+            List<SqlParam> parameters = new List<SqlParam> { new SqlParam("@userId", DbType.Int64, ctx.UserId) };
             List<Organization> orgs = new List<Organization>();
-            foreach (DataRow row in DBUtils.ExecuteDataSet(ctx, sql, parameters).Tables[0].Rows)
+            foreach (DataRow row in DBUtils.ExecuteDataSet(ctx, "SELECT FORGID FROM T_SEC_USERORG WHERE FUSERID = @userId ORDER BY FORGID", parameters).Tables[0].Rows)
             {
-                orgs.Add(new Organization { Id = Convert.ToInt64(row[0]), Number = Convert.ToString(row[1]), Name = Convert.ToString(row[2]) });
+                orgs.Add(new Organization { Id = Convert.ToInt64(row[0]) });
             }
             return orgs;
         }
