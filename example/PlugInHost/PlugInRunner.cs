@@ -181,9 +181,10 @@ namespace PlugInHost
             {
                 throw new NotSupportedException("the host validates the head entity only, not " + entityKey);
             }
+            Kingdee.BOS.Core.Metadata.FieldElement.Field billNoField = info.GetBillNoField();
             return entities.Select((entity, i) => new ExtendedDataEntity(entity, i, 0)
             {
-                BillNo = info.GetBillNoField() == null ? null : Convert.ToString(info.GetBillNoField().DynamicProperty.GetValue(entity))
+                BillNo = billNoField == null ? null : Convert.ToString(billNoField.DynamicProperty.GetValue(entity))
             }).ToArray();
         }
 
