@@ -12,10 +12,12 @@ using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Report;
 using Kingdee.BOS.Core.SystemParameter.PlugIn;
 using Kingdee.BOS.Core.SystemParameter.PlugIn.Args;
 using Kingdee.BOS.Core.Validation;
+using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Microsoft.Data.Sqlite;
@@ -110,8 +112,9 @@ namespace PlugInHost
         }
 
         /// <summary>
-        /// OnAddValidators, each validator on the entities (an entity with an error is dropped), then in one transaction
-        /// BeginOperationTransaction, the operation itself (Save and Delete write the form's tables), EndOperationTransaction.
+        /// OnPreparePropertys, OnAddValidators, each validator on the entities (an entity with an error is dropped),
+        /// BeforeExecuteOperationTransaction (which may cancel), then in one transaction BeginOperationTransaction, the
+        /// operation itself (Save and Delete write the form's tables), EndOperationTransaction; then AfterExecuteOperationTransaction.
         /// </summary>
         private static void RunOperation(Context ctx, AbstractOperationServicePlugIn plugIn, JsonElement root, RunResult result)
         {
@@ -121,7 +124,12 @@ namespace PlugInHost
             int total = entities.Count;
             plugIn.Context = ctx;
             plugIn.BusinessInfo = info;
+            plugIn.FormOperation = new FormOperation { Operation = operation, OperationId = Number(root, "operationId", 0) };
+            plugIn.Option = OperateOption.Create();
+            plugIn.OperationResult = result.Result;
 
+            plugIn.OnPreparePropertys(new PreparePropertysEventArgs());
+            result.Events.Add("OnPreparePropertys");
             AddValidatorsEventArgs addValidators = new AddValidatorsEventArgs();
             plugIn.OnAddValidators(addValidators);
             result.Events.Add("OnAddValidators");
@@ -133,7 +141,7 @@ namespace PlugInHost
                 foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
                 {
                     result.Result.ValidationErrors.Add(error.Value);
-                    entities.Remove(error.Key);
+                    entities.RemoveAll(e => e == error.Key || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(error.Key)));
                 }
             }
             if (entities.Count == 0 && total > 0)
@@ -144,6 +152,15 @@ namespace PlugInHost
             }
 
             DynamicObject[] dataEntities = entities.ToArray();
+            BeforeExecuteOperationTransaction beforeExecute = new BeforeExecuteOperationTransaction(Extend(info, info.Entrys[0].Key, entities));
+            plugIn.BeforeExecuteOperationTransaction(beforeExecute);
+            result.Events.Add("BeforeExecuteOperationTransaction");
+            if (beforeExecute.Cancel)
+            {
+                result.Result.IsSuccess = false;
+                result.Result.Messages.Add(operation + " cancelled: " + beforeExecute.CancelMessage);
+                return;
+            }
             ctx.Transaction = ctx.Connection.BeginTransaction();
             try
             {
@@ -171,21 +188,32 @@ namespace PlugInHost
             {
                 ctx.Transaction = null;
             }
+            plugIn.AfterExecuteOperationTransaction(new AfterExecuteOperationTransaction(dataEntities));
+            result.Events.Add("AfterExecuteOperationTransaction");
             result.Result.Messages.Add(string.Format("{0}: {1} of {2} entities done", operation, dataEntities.Length, total));
         }
 
-        /// <summary>the head rows as a validator of the head sees them, with their bill numbers</summary>
+        /// <summary>the rows as a validator of the entity sees them: the heads with their bill numbers, or each head's entry rows</summary>
         private static ExtendedDataEntity[] Extend(BusinessInfo info, string entityKey, List<DynamicObject> entities)
         {
-            if (!string.Equals(entityKey, info.Entrys[0].Key, StringComparison.OrdinalIgnoreCase))
+            Kingdee.BOS.Core.Metadata.EntityElement.Entity entity = info.Entrys.FirstOrDefault(e => string.Equals(e.Key, entityKey, StringComparison.OrdinalIgnoreCase));
+            if (entity == null)
             {
-                throw new NotSupportedException("the host validates the head entity only, not " + entityKey);
+                throw new NotSupportedException("the form has no entity " + entityKey);
             }
             Kingdee.BOS.Core.Metadata.FieldElement.Field billNoField = info.GetBillNoField();
-            return entities.Select((entity, i) => new ExtendedDataEntity(entity, i, 0)
+            return entities.SelectMany((head, i) => (entity == info.Entrys[0] ? new[] { head } : Rows(head, entity)).Select((row, j) => new ExtendedDataEntity(row, i, j)
             {
-                BillNo = billNoField == null ? null : Convert.ToString(billNoField.DynamicProperty.GetValue(entity))
-            }).ToArray();
+                BillNo = billNoField == null ? null : Convert.ToString(billNoField.DynamicProperty.GetValue(head))
+            })).ToArray();
+        }
+
+        /// <summary>a head's rows of an entry entity</summary>
+        private static DynamicObject[] Rows(DynamicObject head, Kingdee.BOS.Core.Metadata.EntityElement.Entity entry)
+        {
+            DynamicProperty property = head.DynamicObjectType.Properties.FirstOrDefault(p => p.CollectionItemType == entry.DynamicObjectType);
+            DynamicObjectCollection rows = property == null ? null : head[property.Name] as DynamicObjectCollection;
+            return rows == null ? new DynamicObject[0] : rows.ToArray();
         }
 
         /// <summary>Initialize, GetReportHeaders, BuilderReportSqlAndTempTable with a fresh table, then that table's rows</summary>

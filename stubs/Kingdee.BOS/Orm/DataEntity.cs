@@ -80,7 +80,8 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 
         public string Name { get; }
 
-        /// <summary>the column that the property is stored in; null where it has none</summary>
+        /// <summary>the column that the property is stored in; null where it has none. For an entry collection,
+        /// the column of the entry's table that holds the key of its head.</summary>
         public string ColumnName { get; }
 
         /// <summary>for an entry collection, the type of its rows</summary>

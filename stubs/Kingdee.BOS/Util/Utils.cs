@@ -16,4 +16,10 @@ namespace Kingdee.BOS.Util
             return string.IsNullOrEmpty(value);
         }
     }
+
+    /// <summary>marks a class that the platform may replace while running: no effect here</summary>
+    [System.AttributeUsage(System.AttributeTargets.Class)]
+    public class HotUpdateAttribute : System.Attribute
+    {
+    }
 }

@@ -1,7 +1,10 @@
 // Stand-in for the Kingdee BOS platform: the operation plug-in base, its event arguments and the operation result.
 using System.Collections.Generic;
+using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Validation;
+using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 
 namespace Kingdee.BOS.Core.DynamicForm
@@ -38,8 +41,9 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
     using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 
     /// <summary>
-    /// The platform calls, in order: OnAddValidators (then each validator), BeginOperationTransaction,
-    /// the operation itself, EndOperationTransaction, all in one transaction.
+    /// The platform calls, in order: OnPreparePropertys, OnAddValidators (then each validator),
+    /// BeforeExecuteOperationTransaction, then in one transaction BeginOperationTransaction, the operation itself,
+    /// EndOperationTransaction, and after it AfterExecuteOperationTransaction.
     /// </summary>
     public abstract class AbstractOperationServicePlugIn
     {
@@ -47,7 +51,21 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
 
         public BusinessInfo BusinessInfo { get; set; }
 
+        public FormOperation FormOperation { get; set; }
+
+        public OperateOption Option { get; set; }
+
+        public IOperationResult OperationResult { get; set; }
+
+        public virtual void OnPreparePropertys(PreparePropertysEventArgs e)
+        {
+        }
+
         public virtual void OnAddValidators(AddValidatorsEventArgs e)
+        {
+        }
+
+        public virtual void BeforeExecuteOperationTransaction(BeforeExecuteOperationTransaction e)
         {
         }
 
@@ -58,11 +76,56 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         public virtual void EndOperationTransaction(EndOperationTransactionArgs e)
         {
         }
+
+        public virtual void AfterExecuteOperationTransaction(AfterExecuteOperationTransaction e)
+        {
+        }
     }
 }
 
 namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
 {
+    /// <summary>the fields that the operation's entities must carry</summary>
+    public class PreparePropertysEventArgs
+    {
+        public PreparePropertysEventArgs()
+        {
+            FieldKeys = new List<string>();
+        }
+
+        public List<string> FieldKeys { get; }
+    }
+
+    /// <summary>before the transaction: a plug-in may cancel the operation, with a message</summary>
+    public class BeforeExecuteOperationTransaction
+    {
+        public BeforeExecuteOperationTransaction(ExtendedDataEntity[] selectedRows)
+        {
+            SelectedRows = selectedRows;
+        }
+
+        public ExtendedDataEntity[] SelectedRows { get; }
+
+        public DynamicObject[] DataEntitys
+        {
+            get { return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(SelectedRows, r => r.DataEntity)); }
+        }
+
+        public bool Cancel { get; set; }
+
+        public string CancelMessage { get; set; }
+    }
+
+    public class AfterExecuteOperationTransaction
+    {
+        public AfterExecuteOperationTransaction(DynamicObject[] dataEntitys)
+        {
+            DataEntitys = dataEntitys;
+        }
+
+        public DynamicObject[] DataEntitys { get; }
+    }
+
     public class AddValidatorsEventArgs
     {
         public AddValidatorsEventArgs()
@@ -91,5 +154,43 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         }
 
         public DynamicObject[] DataEntitys { get; }
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.FormElement
+{
+    /// <summary>the operation being run: its key (Save, Delete, Audit, ...) and its id</summary>
+    public class FormOperation
+    {
+        public string Operation { get; set; }
+
+        public long OperationId { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Orm
+{
+    /// <summary>the options of one operation: named values that its plug-ins pass on to each other</summary>
+    public class OperateOption
+    {
+        private readonly Dictionary<string, object> _variables = new Dictionary<string, object>();
+
+        public static OperateOption Create()
+        {
+            return new OperateOption();
+        }
+
+        public void SetVariableValue(string name, object value)
+        {
+            _variables[name] = value;
+        }
+
+        public bool TryGetVariableValue<T>(string name, out T value)
+        {
+            object stored;
+            bool found = _variables.TryGetValue(name, out stored) && stored is T;
+            value = found ? (T)stored : default(T);
+            return found;
+        }
     }
 }
