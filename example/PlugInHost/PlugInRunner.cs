@@ -136,6 +136,7 @@ namespace PlugInHost
             foreach (AbstractValidator validator in addValidators.Validators)
             {
                 ValidateContext validateContext = new ValidateContext(info);
+                validator.Context = ctx;
                 validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
                 result.Events.Add(validator.GetType().Name + ".Validate");
                 foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)

@@ -25,7 +25,11 @@ namespace Kingdee.BOS
             DatabaseType = DatabaseType.MS_SQL_Server;
             UserLocale = CultureInfo.GetCultureInfo(2052);
             CurrentOrganizationInfo = new OrganizationInfo();
+            DBId = new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
         }
+
+        /// <summary>the id of the data center: here the SQLite data source</summary>
+        public string DBId { get; set; }
 
         /// <summary>the database that every statement of DBUtils runs on</summary>
         public SqliteConnection Connection { get; }

@@ -40,7 +40,7 @@ namespace Kingdee.BOS.Core.Validation
 
     public class ValidationErrorInfo
     {
-        public ValidationErrorInfo(string displayToFieldKey, string billPKID, int dataEntityIndex, int rowIndex, string id, string message, string title, ErrorLevel level)
+        public ValidationErrorInfo(string displayToFieldKey, string billPKID, int dataEntityIndex, int rowIndex, string id, string message, string title, ErrorLevel level = ErrorLevel.Error)
         {
             DisplayToFieldKey = displayToFieldKey;
             BillPKID = billPKID;
@@ -74,7 +74,8 @@ namespace Kingdee.BOS.Core.Validation
 
         public void AddError(object dataEntity, ValidationErrorInfo errorInfo)
         {
-            Errors.Add(new KeyValuePair<DynamicObject, ValidationErrorInfo>(dataEntity as DynamicObject, errorInfo));
+            ExtendedDataEntity extended = dataEntity as ExtendedDataEntity;
+            Errors.Add(new KeyValuePair<DynamicObject, ValidationErrorInfo>(extended != null ? extended.DataEntity : dataEntity as DynamicObject, errorInfo));
         }
     }
 
@@ -82,6 +83,9 @@ namespace Kingdee.BOS.Core.Validation
     {
         /// <summary>the entity whose rows are validated: FBillHead for the head</summary>
         public string EntityKey { get; set; }
+
+        /// <summary>the context of the operation, set by the platform before Validate</summary>
+        public Context Context { get; set; }
 
         public abstract void Validate(ExtendedDataEntity[] dataEntities, ValidateContext validateContext, Context ctx);
     }

@@ -12,6 +12,11 @@ namespace Kingdee.BOS.Orm.DataEntity
         public DynamicObject(DynamicObjectType dt)
         {
             DynamicObjectType = dt;
+            if (dt.PrimaryKey != null)
+            {
+                // the key of an entity that is not saved yet
+                _values[dt.PrimaryKey.Name] = 0L;
+            }
             foreach (DynamicProperty property in dt.Properties)
             {
                 if (property.CollectionItemType != null)

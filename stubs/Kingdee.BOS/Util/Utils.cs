@@ -7,6 +7,26 @@ namespace Kingdee.BOS.Util
         {
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());
         }
+
+        public static int Object2Int(object value)
+        {
+            return IsNullOrEmptyOrWhiteSpace(value) ? 0 : System.Convert.ToInt32(value);
+        }
+
+        /// <summary>the object's public values of simple types, serialized as JSON bytes</summary>
+        public static byte[] GetObjectSream(object value)
+        {
+            System.Collections.Generic.Dictionary<string, object> values = new System.Collections.Generic.Dictionary<string, object>();
+            foreach (System.Reflection.PropertyInfo property in value.GetType().GetProperties())
+            {
+                System.Type type = property.PropertyType;
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal))
+                {
+                    values[property.Name] = property.GetValue(value);
+                }
+            }
+            return System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(values);
+        }
     }
 
     public static class StringUtils
@@ -14,6 +34,15 @@ namespace Kingdee.BOS.Util
         public static bool IsEmpty(string value)
         {
             return string.IsNullOrEmpty(value);
+        }
+    }
+
+    public static class CacheUtil
+    {
+        /// <summary>the platform's cache of a region is cleared: the call is written to standard error</summary>
+        public static void ClearCache(string dbId, string region)
+        {
+            System.Console.Error.WriteLine("CacheUtil.ClearCache dbId=" + dbId + " region=" + region);
         }
     }
 

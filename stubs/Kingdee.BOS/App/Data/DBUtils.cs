@@ -1,6 +1,8 @@
 // Stand-in for the Kingdee BOS platform: runs every statement for real on the Context's SQLite connection.
 using System.Collections.Generic;
 using System.Data;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Microsoft.Data.Sqlite;
 
 namespace Kingdee.BOS.App.Data
@@ -13,6 +15,12 @@ namespace Kingdee.BOS.App.Data
             Param = new List<SqlParam> { param };
         }
 
+        public SqlObject(string sql, List<SqlParam> paramList)
+        {
+            Sql = sql;
+            Param = paramList;
+        }
+
         public string Sql { get; }
 
         public List<SqlParam> Param { get; }
@@ -22,7 +30,7 @@ namespace Kingdee.BOS.App.Data
     {
         public static int Execute(Context ctx, string strSQL)
         {
-            return Execute(ctx, strSQL, null);
+            return Execute(ctx, strSQL, (List<SqlParam>)null);
         }
 
         public static int Execute(Context ctx, string strSQL, List<SqlParam> paramList)
@@ -30,6 +38,20 @@ namespace Kingdee.BOS.App.Data
             using (SqliteCommand command = CreateCommand(ctx, strSQL, paramList))
             {
                 return command.ExecuteNonQuery();
+            }
+        }
+
+        public static int Execute(Context ctx, string strSQL, params SqlParam[] paramList)
+        {
+            return Execute(ctx, strSQL, new List<SqlParam>(paramList ?? new SqlParam[0]));
+        }
+
+        /// <summary>runs the statements one by one (the batch size only splits the work on the real platform)</summary>
+        public static void ExecuteBatch(Context ctx, List<string> sqlList, int batchSize)
+        {
+            foreach (string sql in sqlList)
+            {
+                Execute(ctx, sql);
             }
         }
 
@@ -77,6 +99,25 @@ namespace Kingdee.BOS.App.Data
                 while (reader.NextResult());
             }
             return dataSet;
+        }
+
+        /// <summary>the rows of the query as data entities whose properties are the result's column names</summary>
+        public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string strSQL, DynamicObjectType type = null, Dictionary<string, System.Type> columnTypes = null,
+            CommandType commandType = CommandType.Text, params SqlParam[] paramList)
+        {
+            DataTable table = ExecuteDataSet(ctx, strSQL, paramList == null ? null : new List<SqlParam>(paramList)).Tables[0];
+            DynamicObjectType rowType = type ?? new DynamicObjectType("QueryRow");
+            DynamicObjectCollection rows = new DynamicObjectCollection();
+            foreach (DataRow row in table.Rows)
+            {
+                DynamicObject dataEntity = new DynamicObject(rowType);
+                foreach (DataColumn column in table.Columns)
+                {
+                    dataEntity[column.ColumnName] = row[column] == System.DBNull.Value ? null : row[column];
+                }
+                rows.Add(dataEntity);
+            }
+            return rows;
         }
 
         private static SqliteCommand CreateCommand(Context ctx, string sql, IEnumerable<SqlParam> parameters)

@@ -136,9 +136,10 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public List<AbstractValidator> Validators { get; }
     }
 
-    public class BeginOperationTransactionArgs
+    /// <summary>the data entities of the operation, inside its transaction</summary>
+    public class OperationTransactionArgs
     {
-        public BeginOperationTransactionArgs(DynamicObject[] dataEntitys)
+        public OperationTransactionArgs(DynamicObject[] dataEntitys)
         {
             DataEntitys = dataEntitys;
         }
@@ -146,14 +147,18 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         public DynamicObject[] DataEntitys { get; }
     }
 
-    public class EndOperationTransactionArgs
+    public class BeginOperationTransactionArgs : OperationTransactionArgs
     {
-        public EndOperationTransactionArgs(DynamicObject[] dataEntitys)
+        public BeginOperationTransactionArgs(DynamicObject[] dataEntitys) : base(dataEntitys)
         {
-            DataEntitys = dataEntitys;
         }
+    }
 
-        public DynamicObject[] DataEntitys { get; }
+    public class EndOperationTransactionArgs : OperationTransactionArgs
+    {
+        public EndOperationTransactionArgs(DynamicObject[] dataEntitys) : base(dataEntitys)
+        {
+        }
     }
 }
 

@@ -12,6 +12,7 @@ using Kingdee.BOS.Resource;
 
 namespace Kingdee.BOS.App.ServicePlugIn.KDS
 {
+    using Core = Kingdee.BOS.Core; // Kingdee.BOS.App.Core would hide it here
     public class KDSRptItemRelationDeletePlugIn : AbstractOperationServicePlugIn
     {
         public override void OnAddValidators(AddValidatorsEventArgs e)
