@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Kingdee.BOS;
+using Kingdee.BOS.App;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
@@ -17,6 +18,8 @@ using Kingdee.BOS.Core.Report;
 using Kingdee.BOS.Core.SystemParameter.PlugIn;
 using Kingdee.BOS.Core.SystemParameter.PlugIn.Args;
 using Kingdee.BOS.Core.Validation;
+using Kingdee.BOS.Core.Warn.PlugIn;
+using Kingdee.BOS.Core.Warn.PlugIn.Args;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
@@ -84,6 +87,14 @@ namespace PlugInHost
                 {
                     RunSystemParameter(ctx, (AbstractSystemParameterServicePlugIn)plugIn, root, result);
                 }
+                else if (plugIn is AbstractWarnServicePlugIn)
+                {
+                    RunWarn(ctx, (AbstractWarnServicePlugIn)plugIn, root, result);
+                }
+                else if (plugIn is Kingdee.BOS.App.ServicePlugIn.Warn.WarnComputer)
+                {
+                    RunWarnCycle(ctx, (Kingdee.BOS.App.ServicePlugIn.Warn.WarnComputer)plugIn, root, result);
+                }
                 else
                 {
                     throw new ArgumentException("the host does not run this kind of plug-in: " + typeName);
@@ -108,6 +119,7 @@ namespace PlugInHost
             ctx.CurrentOrganizationInfo.ID = Number(settings, "orgId", 1);
             ctx.IsMultiOrg = !settings.TryGetProperty("isMultiOrg", out JsonElement multiOrg) || multiOrg.GetBoolean();
             ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
+            DCNewService.CurrentIsvName = settings.TryGetProperty("isv", out JsonElement isv) ? isv.GetString() : "";
             return ctx;
         }
 
@@ -276,6 +288,26 @@ namespace PlugInHost
             }
             plugIn.AfterSave(new AfterSaveEventArgs());
             result.Events.Add("AfterSave");
+        }
+
+        /// <summary>as the warn service does: the rows that the warn condition (the input's warnSql) finds, parsed by the plug-in</summary>
+        private static void RunWarn(Context ctx, AbstractWarnServicePlugIn plugIn, JsonElement root, RunResult result)
+        {
+            plugIn.Context = ctx;
+            ExcuteWarnParseEventArgs e = new ExcuteWarnParseEventArgs(DBUtils.ExecuteDataSet(ctx, root.GetProperty("warnSql").GetString()).Tables[0]);
+            plugIn.ExcuteWarnParse(e);
+            result.Events.Add("ExcuteWarnParse");
+            result.ReportRows = e.WarnData;
+        }
+
+        /// <summary>the next execution time of the input's warn cycle</summary>
+        private static void RunWarnCycle(Context ctx, Kingdee.BOS.App.ServicePlugIn.Warn.WarnComputer computer, JsonElement root, RunResult result)
+        {
+            computer.Context = ctx;
+            computer.CycleObj = ToDynamicObject(root.GetProperty("cycle"), null);
+            DateTime executeTime = computer.ExcuteCycleExecuteTime();
+            result.Events.Add("ExcuteCycleExecuteTime");
+            result.Result.Messages.Add("next execution: " + executeTime.ToString("yyyy-MM-dd HH:mm:ss"));
         }
 
         private static BusinessInfo LoadForm(Context ctx, JsonElement root)

@@ -48,6 +48,12 @@ namespace Kingdee.BOS
         public DatabaseType DatabaseType { get; set; }
     }
 
+    /// <summary>the platform's parameter types: a value is passed to SQLite as it is</summary>
+    public enum KDDbType
+    {
+        String
+    }
+
     public class SqlParam
     {
         public SqlParam(string name, System.Data.DbType dbType, object value)
@@ -55,6 +61,10 @@ namespace Kingdee.BOS
             Name = name;
             DbType = dbType;
             Value = value;
+        }
+
+        public SqlParam(string name, KDDbType dbType, object value) : this(name, System.Data.DbType.Object, value)
+        {
         }
 
         public string Name { get; }

@@ -8,8 +8,10 @@ using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
-namespace Kingdee.BOS.Contracts
+namespace Kingdee.BOS.App
 {
+    using Kingdee.BOS.Contracts;
+
     public static class ServiceHelper
     {
         private static readonly Dictionary<Type, object> Services = new Dictionary<Type, object>
@@ -18,7 +20,9 @@ namespace Kingdee.BOS.Contracts
             { typeof(IMetaDataService), new MetaDataService() },
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
-            { typeof(IDeleteService), new DeleteService() }
+            { typeof(IDeleteService), new DeleteService() },
+            { typeof(Kingdee.BOS.Contracts.MessageSet.IMessageSetService), new MessageSetService() },
+            { typeof(ITimeService), new TimeService() }
         };
 
         public static T GetService<T>()
@@ -26,7 +30,10 @@ namespace Kingdee.BOS.Contracts
             return (T)Services[typeof(T)];
         }
     }
+}
 
+namespace Kingdee.BOS.Contracts
+{
     public interface IPermissionService
     {
         List<UserType> AbtainUserType(Context ctx);
@@ -37,11 +44,25 @@ namespace Kingdee.BOS.Contracts
     public interface IMetaDataService
     {
         FormMetadata Load(Context ctx, string formId, bool isLoadTemplate = true);
+
+        bool IsExistMetaObjectType(Context ctx, string formId, int modelTypeSubId);
+
+        FormMetadata CreateFormTemplate(Context ctx, int modelTypeSubId, ISV isv);
+
+        void Save(Context ctx, FormMetadata metadata);
+
+        void DeleteWarnObject(Context ctx, string formId, ISV isv);
     }
 
     public interface IViewService
     {
         DynamicObject[] Load(Context ctx, object[] pkArray, DynamicObjectType type);
+
+        DynamicObject[] Load(Context ctx, string formId, List<Kingdee.BOS.Core.SqlBuilder.SelectorItemInfo> selector, OQLFilter filter);
+
+        DynamicObject LoadSingle(Context ctx, object pk, DynamicObjectType type, Kingdee.BOS.Orm.OperateOption option);
+
+        DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo businessInfo, OQLFilter filter);
     }
 
     public interface ISaveService
@@ -52,5 +73,13 @@ namespace Kingdee.BOS.Contracts
     public interface IDeleteService
     {
         IOperationResult Delete(Context ctx, BusinessInfo businessInfo, object[] pkIds);
+    }
+}
+
+namespace Kingdee.BOS.Core.SqlBuilder
+{
+    /// <summary>a field to select; the stand-in's view service loads every field of the form</summary>
+    public class SelectorItemInfo
+    {
     }
 }

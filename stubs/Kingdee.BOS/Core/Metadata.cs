@@ -15,6 +15,47 @@ namespace Kingdee.BOS.Core.Metadata
         }
 
         public BusinessInfo BusinessInfo { get; }
+
+        /// <summary>the extension package that holds the form, and its developer</summary>
+        public string PackageId { get; set; }
+
+        public ISV ISV { get; set; }
+    }
+
+    /// <summary>a developer (independent software vendor)</summary>
+    public class ISV
+    {
+        public string Name { get; set; }
+    }
+
+    /// <summary>a plug-in registered on a form</summary>
+    public class PlugIn
+    {
+        public string Id { get; set; }
+
+        public string ClassName { get; set; }
+
+        public int PlugInType { get; set; }
+
+        public int OrderId { get; set; }
+
+        public bool IsEnabled { get; set; }
+    }
+
+    /// <summary>a filter on a form's head: SQL on its table's columns</summary>
+    public class OQLFilter : List<OQLFilterHeadEntityItem>
+    {
+        public static OQLFilter CreateHeadEntityFilter(string filterString)
+        {
+            return new OQLFilter { new OQLFilterHeadEntityItem { EntityKey = "FBillHead", FilterString = filterString } };
+        }
+    }
+
+    public class OQLFilterHeadEntityItem
+    {
+        public string EntityKey { get; set; }
+
+        public string FilterString { get; set; }
     }
 
     public class BusinessInfo
@@ -23,7 +64,11 @@ namespace Kingdee.BOS.Core.Metadata
         {
             Entrys = entrys;
             BillNoFieldKey = billNoFieldKey;
+            Elements = new List<object>();
         }
+
+        /// <summary>the form elements beside the entities (a warn object's WarnForm)</summary>
+        public List<object> Elements { get; }
 
         /// <summary>the head entity first, then the entries</summary>
         public List<Entity> Entrys { get; }
@@ -79,5 +124,30 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.FormElement
+{
+    /// <summary>the form of a warn object (model type 1300)</summary>
+    public class WarnForm
+    {
+        public string Id { get; set; }
+
+        public LocaleValue Name { get; set; }
+
+        public string DataSourceId { get; set; }
+
+        public string SubsysId { get; set; }
+
+        public string ConditionForm { get; set; }
+
+        public int ModeTypeSubId { get; set; }
+
+        public List<Kingdee.BOS.Core.Metadata.PlugIn> WarnMsgPlugins { get; set; }
+
+        public List<Kingdee.BOS.Core.Metadata.PlugIn> WarnAppPlugins { get; set; }
+
+        public List<Kingdee.BOS.Core.Metadata.PlugIn> WarnSolutionEditPlugins { get; set; }
     }
 }

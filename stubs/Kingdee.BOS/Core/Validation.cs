@@ -35,7 +35,8 @@ namespace Kingdee.BOS.Core.Validation
     public enum ErrorLevel
     {
         Error,
-        Warning
+        Warning,
+        FatalError
     }
 
     public class ValidationErrorInfo

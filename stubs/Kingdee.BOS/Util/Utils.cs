@@ -8,6 +8,11 @@ namespace Kingdee.BOS.Util
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());
         }
 
+        public static string GetString(object value)
+        {
+            return value == null ? string.Empty : value.ToString();
+        }
+
         public static int Object2Int(object value)
         {
             return IsNullOrEmptyOrWhiteSpace(value) ? 0 : System.Convert.ToInt32(value);
@@ -34,6 +39,11 @@ namespace Kingdee.BOS.Util
         public static bool IsEmpty(string value)
         {
             return string.IsNullOrEmpty(value);
+        }
+
+        public static bool EqualsIgnoreCase(string a, string b)
+        {
+            return string.Equals(a, b, System.StringComparison.OrdinalIgnoreCase);
         }
     }
 

@@ -12,6 +12,9 @@ using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Metadata.FormElement;
+using Kingdee.BOS.Core.SqlBuilder;
+using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
@@ -25,6 +28,15 @@ namespace Kingdee.BOS.App.Core
         public FormMetadata Load(Context ctx, string formId, bool isLoadTemplate = true)
         {
             string file = Path.Combine(FormsFolder, formId + ".json");
+            if (!File.Exists(file) && IsExistMetaObjectType(ctx, formId, WarnObjectModelType))
+            {
+                DataRow row = MetaObject(ctx, formId).Rows[0];
+                return new FormMetadata(new BusinessInfo(new List<Entity>(), null))
+                {
+                    PackageId = Convert.ToString(row["FPACKAGEID"]),
+                    ISV = new ISV { Name = Convert.ToString(row["FSUPPLIERNAME"]) }
+                };
+            }
             if (!File.Exists(file))
             {
                 throw new KeyNotFoundException("no form description for " + formId + " in " + FormsFolder);
@@ -41,6 +53,51 @@ namespace Kingdee.BOS.App.Core
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
                 return new FormMetadata(new BusinessInfo(entities, billNoKey));
             }
+        }
+
+        /// <summary>the model type of a warn object's form</summary>
+        private const int WarnObjectModelType = 1300;
+
+        /// <summary>a form made at run time (a warn object's) stands in T_META_OBJECTTYPE</summary>
+        public bool IsExistMetaObjectType(Context ctx, string formId, int modelTypeSubId)
+        {
+            return MetaObject(ctx, formId).Select("FMODELTYPESUBID=" + modelTypeSubId).Length > 0;
+        }
+
+        /// <summary>an empty form of the model type; a warn object's form holds a WarnForm</summary>
+        public FormMetadata CreateFormTemplate(Context ctx, int modelTypeSubId, ISV isv)
+        {
+            FormMetadata metadata = new FormMetadata(new BusinessInfo(new List<Entity>(), null)) { ISV = isv };
+            if (modelTypeSubId == WarnObjectModelType)
+            {
+                metadata.BusinessInfo.Elements.Add(new WarnForm());
+            }
+            return metadata;
+        }
+
+        /// <summary>stores a warn object's form in T_META_OBJECTTYPE and writes its values to standard error</summary>
+        public void Save(Context ctx, FormMetadata metadata)
+        {
+            WarnForm form = (WarnForm)metadata.BusinessInfo.Elements[0];
+            DBUtils.Execute(ctx, "INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPESUBID, FPACKAGEID, FSUPPLIERNAME) VALUES (@id, @type, @package, @isv)", new List<SqlParam>
+            {
+                new SqlParam("@id", DbType.String, form.Id), new SqlParam("@type", DbType.Int32, form.ModeTypeSubId),
+                new SqlParam("@package", DbType.String, metadata.PackageId), new SqlParam("@isv", DbType.String, metadata.ISV.Name)
+            });
+            Func<List<PlugIn>, string> plugIns = list => string.Join(",", list.Select(p => p.ClassName + "#" + p.OrderId + (p.IsEnabled ? "" : "(off)")));
+            Console.Error.WriteLine("MetaDataService.Save WarnForm id={0} dataSource={1} subsys={2} conditionForm={3} msgPlugins=[{4}] appPlugins=[{5}] editPlugins=[{6}] isv={7}",
+                form.Id, form.DataSourceId, form.SubsysId, form.ConditionForm, plugIns(form.WarnMsgPlugins), plugIns(form.WarnAppPlugins), plugIns(form.WarnSolutionEditPlugins), metadata.ISV.Name);
+        }
+
+        public void DeleteWarnObject(Context ctx, string formId, ISV isv)
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID=@id", new List<SqlParam> { new SqlParam("@id", DbType.String, formId) });
+            Console.Error.WriteLine("MetaDataService.DeleteWarnObject id={0} isv={1}", formId, isv.Name);
+        }
+
+        private static DataTable MetaObject(Context ctx, string formId)
+        {
+            return DBUtils.ExecuteDataSet(ctx, "SELECT FMODELTYPESUBID, FPACKAGEID, FSUPPLIERNAME FROM T_META_OBJECTTYPE WHERE FID=@id", new List<SqlParam> { new SqlParam("@id", DbType.String, formId) }).Tables[0];
         }
 
         /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head,
@@ -78,6 +135,39 @@ namespace Kingdee.BOS.App.Core
             List<SqlParam> parameters = pkArray.Select((pk, i) => new SqlParam("@pk" + i, DbType.Object, pk)).ToList();
             List<DynamicObject> result = FormTables.Read(ctx, type, type.PrimaryKey.ColumnName + " IN (" + string.Join(",", parameters.Select(p => p.Name)) + ")", parameters);
             return result.OrderBy(o => Array.FindIndex(pkArray, pk => Convert.ToString(pk) == Convert.ToString(o["Id"]))).ToArray();
+        }
+
+        /// <summary>the rows of the form's head that its filter keeps (the selector does not narrow what is loaded here)</summary>
+        public DynamicObject[] Load(Context ctx, string formId, List<SelectorItemInfo> selector, OQLFilter filter)
+        {
+            BusinessInfo info = ServiceHelper.GetService<IMetaDataService>().Load(ctx, formId).BusinessInfo;
+            return FormTables.Read(ctx, info.GetDynamicObjectType(), Where(filter), new List<SqlParam>()).ToArray();
+        }
+
+        /// <summary>the row with the key, or null where the option says not to throw</summary>
+        public DynamicObject LoadSingle(Context ctx, object pk, DynamicObjectType type, OperateOption option)
+        {
+            DynamicObject dataEntity = Load(ctx, new[] { pk }, type).FirstOrDefault();
+            bool throwWhenNotFind;
+            if (dataEntity == null && !(option != null && option.TryGetVariableValue(OperateOptionUtils.ThrowExceptionWhenNotFind, out throwWhenNotFind) && !throwWhenNotFind))
+            {
+                throw new KeyNotFoundException("no " + type.Name + " with key " + pk);
+            }
+            return dataEntity;
+        }
+
+        /// <summary>the row with the key that the filter keeps, or null</summary>
+        public DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo businessInfo, OQLFilter filter)
+        {
+            DynamicObjectType type = businessInfo.GetDynamicObjectType();
+            return FormTables.Read(ctx, type, type.PrimaryKey.ColumnName + "=@pk AND " + Where(filter), new List<SqlParam> { new SqlParam("@pk", DbType.Object, pk) }).FirstOrDefault();
+        }
+
+        /// <summary>the filter's head items, each in parentheses</summary>
+        private static string Where(OQLFilter filter)
+        {
+            List<string> items = (filter ?? new OQLFilter()).Where(f => !string.IsNullOrWhiteSpace(f.FilterString)).Select(f => "(" + f.FilterString + ")").ToList();
+            return items.Count == 0 ? "1=1" : string.Join(" AND ", items);
         }
     }
 

@@ -1,0 +1,19 @@
+// Stand-in for the Kingdee BOS platform: the worker that runs tasks (here at once, on the calling thread).
+using System;
+
+namespace Kingdee.BOS.KDThread
+{
+    public class AsynResult
+    {
+    }
+
+    public static class MainWorker
+    {
+        /// <summary>runs the task, then its callback</summary>
+        public static void QuequeTask(Action task, Action<AsynResult> callback)
+        {
+            task();
+            callback(new AsynResult());
+        }
+    }
+}
