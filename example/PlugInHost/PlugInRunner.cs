@@ -136,12 +136,16 @@ namespace PlugInHost
             foreach (AbstractValidator validator in addValidators.Validators)
             {
                 ValidateContext validateContext = new ValidateContext(info);
+                DynamicObject[] validated = entities.ToArray();
+                validator.Context = ctx;
                 validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
                 result.Events.Add(validator.GetType().Name + ".Validate");
                 foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
                 {
                     result.Result.ValidationErrors.Add(error.Value);
-                    entities.RemoveAll(e => e == error.Key || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(error.Key)));
+                    // an error given with no single entity refuses the entity at its DataEntityIndex
+                    DynamicObject refused = error.Key ?? validated[error.Value.DataEntityIndex];
+                    entities.RemoveAll(e => e == refused || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(refused)));
                 }
             }
             if (entities.Count == 0 && total > 0)
@@ -313,10 +317,23 @@ namespace PlugInHost
                 }
                 else
                 {
-                    dataEntity[property.Name] = property.Value.ValueKind == JsonValueKind.Object ? ToDynamicObject(property.Value, null) : ToValue(property.Value);
+                    dataEntity[property.Name] = property.Value.ValueKind == JsonValueKind.Object ? ToLocaleValue(property.Value) ?? (object)ToDynamicObject(property.Value, null) : ToValue(property.Value);
                 }
             }
             return dataEntity;
+        }
+
+        /// <summary>{"2052": "..."}: a multilingual text, by LCID; null where the object is not one</summary>
+        private static LocaleValue ToLocaleValue(JsonElement element)
+        {
+            List<JsonProperty> locales = element.EnumerateObject().ToList();
+            if (locales.Count == 0 || !locales.All(l => int.TryParse(l.Name, out int _)))
+            {
+                return null;
+            }
+            LocaleValue text = new LocaleValue(locales[0].Value.GetString(), int.Parse(locales[0].Name));
+            locales.Skip(1).ToList().ForEach(l => text[int.Parse(l.Name)] = l.Value.GetString());
+            return text;
         }
 
         /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries</summary>

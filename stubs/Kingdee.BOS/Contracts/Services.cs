@@ -15,6 +15,7 @@ namespace Kingdee.BOS.Contracts
         private static readonly Dictionary<Type, object> Services = new Dictionary<Type, object>
         {
             { typeof(IPermissionService), new PermissionService() },
+            { typeof(IPermissionInnerService), new PermissionInnerService() },
             { typeof(IMetaDataService), new MetaDataService() },
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
@@ -32,6 +33,8 @@ namespace Kingdee.BOS.Contracts
         List<UserType> AbtainUserType(Context ctx);
 
         List<Organization> GetUserAdminOrg(Context ctx);
+
+        List<Role> GetRoleInfo(Context ctx, Role[] roles);
     }
 
     public interface IMetaDataService

@@ -40,10 +40,11 @@ namespace Kingdee.BOS.Core.Validation
 
     public class ValidationErrorInfo
     {
-        public ValidationErrorInfo(string displayToFieldKey, string billPKID, int dataEntityIndex, int rowIndex, string id, string message, string title, ErrorLevel level)
+        public ValidationErrorInfo(string displayToFieldKey, string billPKID, int dataEntityIndex, int rowIndex, string id, string message, string title, ErrorLevel level = ErrorLevel.Error)
         {
             DisplayToFieldKey = displayToFieldKey;
             BillPKID = billPKID;
+            DataEntityIndex = dataEntityIndex;
             Message = message;
             Title = title;
             Level = level;
@@ -52,6 +53,9 @@ namespace Kingdee.BOS.Core.Validation
         public string DisplayToFieldKey { get; }
 
         public string BillPKID { get; }
+
+        /// <summary>the place of the refused entity among those validated</summary>
+        public int DataEntityIndex { get; }
 
         public string Message { get; }
 
@@ -82,6 +86,8 @@ namespace Kingdee.BOS.Core.Validation
     {
         /// <summary>the entity whose rows are validated: FBillHead for the head</summary>
         public string EntityKey { get; set; }
+
+        public Context Context { get; set; }
 
         public abstract void Validate(ExtendedDataEntity[] dataEntities, ValidateContext validateContext, Context ctx);
     }

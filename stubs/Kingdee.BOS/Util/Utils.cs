@@ -3,6 +3,12 @@ namespace Kingdee.BOS.Util
 {
     public static class ObjectUtils
     {
+        public static bool IsNullOrEmpty(object value)
+        {
+            System.Collections.ICollection collection = value as System.Collections.ICollection;
+            return value == null || value == System.DBNull.Value || (collection != null ? collection.Count == 0 : value.ToString().Length == 0);
+        }
+
         public static bool IsNullOrEmptyOrWhiteSpace(object value)
         {
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());

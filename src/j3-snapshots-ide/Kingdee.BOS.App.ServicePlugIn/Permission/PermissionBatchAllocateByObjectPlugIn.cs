@@ -24,14 +24,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
 
 		private IEnumerable<string> GetObjectTypeIds(DynamicObject data)
 		{
-			DynamicObjectCollection source = data[PermissionBatchAllocateByObjectPlugIn.GroupMainEntityKey] as DynamicObjectCollection;
+			DynamicObjectCollection source = data[this.GroupMainEntityKey] as DynamicObjectCollection;
 			return from o in source.Where(o => (bool)o["GroupMainCheck"])
 			select o["GroupMainObjectID"].ToString();
 		}
 
 		protected override string GetItemObjectFilterString(DynamicObject data)
 		{
-			string[] ids = (from o in (data[PermissionBatchAllocateByObjectPlugIn.ItemMainEntryKey] as DynamicObjectCollection).Where(o => (bool)o["ItemMainCheck"])
+			string[] ids = (from o in (data[this.ItemMainEntryKey] as DynamicObjectCollection).Where(o => (bool)o["ItemMainCheck"])
 			select "'" + o["ItemMainObjectID"].ToString().Replace("'", "''") + "'").ToArray<string>();
 			return string.Format(" WHERE FOBJECTTYPEID in({0})", string.Join(",", ids));
 		}

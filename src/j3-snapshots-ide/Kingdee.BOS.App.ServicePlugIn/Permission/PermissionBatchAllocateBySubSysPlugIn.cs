@@ -38,14 +38,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
 
 		private IEnumerable<string> GetSubsystemIds(DynamicObject data)
 		{
-			DynamicObjectCollection source = data[PermissionBatchAllocateBySubSysPlugIn.GroupMainEntityKey] as DynamicObjectCollection;
+			DynamicObjectCollection source = data[this.GroupMainEntityKey] as DynamicObjectCollection;
 			return from o in source.Where(o => (bool)o["GroupMainCheck"])
 			select o["GroupMainSubSystemID"].ToString();
 		}
 
 		protected override string GetItemObjectFilterString(DynamicObject data)
 		{
-			string[] ids = (from o in (data[PermissionBatchAllocateBySubSysPlugIn.ItemMainEntryKey] as DynamicObjectCollection).Where(o => (bool)o["ItemMainCheck"])
+			string[] ids = (from o in (data[this.ItemMainEntryKey] as DynamicObjectCollection).Where(o => (bool)o["ItemMainCheck"])
 			select "'" + o["ItemMainSubSystemID"].ToString().Replace("'", "''") + "'").ToArray<string>();
 			return string.Format(" WHERE FSubsysId in({0})", string.Join(",", ids));
 		}

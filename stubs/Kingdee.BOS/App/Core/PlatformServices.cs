@@ -30,6 +30,19 @@ namespace Kingdee.BOS.App.Core
             }
             return orgs;
         }
+
+        /// <summary>the roles as given, each marked deleted where it no longer stands in T_SEC_ROLE</summary>
+        public List<Role> GetRoleInfo(Context ctx, Role[] roles)
+        {
+            List<Role> result = new List<Role>();
+            foreach (Role role in roles)
+            {
+                List<SqlParam> parameters = new List<SqlParam> { new SqlParam("@roleId", DbType.Int64, role.Id) };
+                bool stands = DBUtils.ExecuteDataSet(ctx, "SELECT FROLEID FROM T_SEC_ROLE WHERE FROLEID = @roleId", parameters).Tables[0].Rows.Count > 0;
+                result.Add(new Role { Id = role.Id, Name = role.Name, IsDeleted = !stands });
+            }
+            return result;
+        }
     }
 
     public class PasswordPolicyService

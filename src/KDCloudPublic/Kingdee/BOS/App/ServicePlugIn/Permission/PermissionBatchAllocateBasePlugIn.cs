@@ -121,7 +121,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
             var roles = GetRolesInfo(data);
             var result = service.GetRoleInfo(this.Context, roles);
 
-            string[] msg = result.Where(p => p.IsDeleted = true).Select(p => string.Format(ResManager.LoadKDString("名称为“{0}”的角色不存在或者被删除。", "002006030013630", SubSystemType.BOS), p.Name)).ToArray();
+            string[] msg = result.Where(p => p.IsDeleted == true).Select(p => string.Format(ResManager.LoadKDString("名称为“{0}”的角色不存在或者被删除。", "002006030013630", SubSystemType.BOS), p.Name)).ToArray();
             if (msg.Length > 0)
             {
                 throw new KDException("角色不存在", string.Join(Environment.NewLine, msg));
