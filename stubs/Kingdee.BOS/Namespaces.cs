@@ -1,74 +1,4 @@
 // Stand-in for the Kingdee BOS platform: namespaces that the plug-ins import before any of their types is used here.
-namespace Kingdee.BOS.DataEntity
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.Core.Enums
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.VerificationHelper
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.SqlBuilder
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.Orm.Metadata.EntityElement
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.Job
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.Core.Warn.PlugIn.Option
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.ServiceHelper
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.Core.Objects.Permission.Parameter
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.Core.Metadata.DataEntity.Elements
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Kingdee.BOS.App.Core.RegInterface.ModelService
 {
     internal static class NamespaceMarker
@@ -90,6 +20,20 @@ namespace Kingdee.BOS.BusinessEntity.MessageSet
     }
 }
 
+namespace Kingdee.BOS.Core.Bill
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.BusinessRule
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.Core.Cache
 {
     internal static class NamespaceMarker
@@ -97,14 +41,7 @@ namespace Kingdee.BOS.Core.Cache
     }
 }
 
-namespace Kingdee.BOS.Core.MessageSet
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.Orm.Operation
+namespace Kingdee.BOS.Core.Common
 {
     internal static class NamespaceMarker
     {
@@ -118,14 +55,49 @@ namespace Kingdee.BOS.Core.DB
     }
 }
 
-namespace Kingdee.BOS.Orm.Permission
+namespace Kingdee.BOS.Core.DynamicForm.Operation
 {
     internal static class NamespaceMarker
     {
     }
 }
 
-namespace Kingdee.BOS.Orm.Contracts
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn.MobileModel
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.List.PlugIn
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.List.PlugIn.Args
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.MessageSet
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.DataEntity.Elements
 {
     internal static class NamespaceMarker
     {
@@ -139,7 +111,91 @@ namespace Kingdee.BOS.Core.Metadata.OrgStructrue
     }
 }
 
-namespace Kingdee.BOS.Core.Common
+namespace Kingdee.BOS.Core.Objects.Permission.Parameter
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Report.PlugIn
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Report.PlugIn.Args
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Warn.PlugIn.Option
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.DataEntity
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Job
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Orm.Contracts
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Orm.Metadata.EntityElement
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Orm.Operation
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Orm.Permission
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.ServiceHelper
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.SqlBuilder
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.VerificationHelper
 {
     internal static class NamespaceMarker
     {

@@ -45,6 +45,7 @@ namespace Kingdee.BOS.Core.Validation
         {
             DisplayToFieldKey = displayToFieldKey;
             BillPKID = billPKID;
+            DataEntityIndex = dataEntityIndex;
             Message = message;
             Title = title;
             Level = level;
@@ -53,6 +54,9 @@ namespace Kingdee.BOS.Core.Validation
         public string DisplayToFieldKey { get; }
 
         public string BillPKID { get; }
+
+        /// <summary>the place of the refused entity among those validated</summary>
+        public int DataEntityIndex { get; }
 
         public string Message { get; }
 
