@@ -131,11 +131,17 @@ namespace PlugInHost
             plugIn.OnPreparePropertys(new PreparePropertysEventArgs());
             result.Events.Add("OnPreparePropertys");
             AddValidatorsEventArgs addValidators = new AddValidatorsEventArgs();
+            foreach (JsonElement validatorName in Items(root, "validators"))
+            {
+                // the platform's own validators of the operation come first
+                addValidators.Validators.Add((AbstractValidator)Activator.CreateInstance(typeof(AbstractValidator).Assembly.GetType(validatorName.GetString(), true)));
+            }
             plugIn.OnAddValidators(addValidators);
             result.Events.Add("OnAddValidators");
             foreach (AbstractValidator validator in addValidators.Validators)
             {
                 ValidateContext validateContext = new ValidateContext(info);
+                validator.Context = ctx;
                 validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
                 result.Events.Add(validator.GetType().Name + ".Validate");
                 foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
@@ -294,10 +300,19 @@ namespace PlugInHost
             return Items(root, "entities").Select(e => ToDynamicObject(e, type)).ToList();
         }
 
-        /// <summary>a JSON object as a data entity: an array is an entry collection, an object a referenced base data object</summary>
+        /// <summary>a JSON object as a data entity: an array is an entry collection, an object a referenced base data object
+        /// (whose properties are those it names, in their order), an object keyed by LCIDs a multilingual text, a date a DateTime</summary>
         private static DynamicObject ToDynamicObject(JsonElement element, DynamicObjectType type)
         {
-            DynamicObject dataEntity = new DynamicObject(type ?? new DynamicObjectType("BaseData"));
+            if (type == null)
+            {
+                type = new DynamicObjectType("BaseData");
+                foreach (JsonProperty property in element.EnumerateObject())
+                {
+                    type.RegisterProperty(property.Name);
+                }
+            }
+            DynamicObject dataEntity = new DynamicObject(type);
             foreach (JsonProperty property in element.EnumerateObject())
             {
                 if (property.Value.ValueKind == JsonValueKind.Array)
@@ -313,10 +328,38 @@ namespace PlugInHost
                 }
                 else
                 {
-                    dataEntity[property.Name] = property.Value.ValueKind == JsonValueKind.Object ? ToDynamicObject(property.Value, null) : ToValue(property.Value);
+                    dataEntity[property.Name] = property.Value.ValueKind != JsonValueKind.Object ? ToFieldValue(property.Value)
+                        : property.Value.EnumerateObject().Any() && property.Value.EnumerateObject().All(p => int.TryParse(p.Name, out int _)) ? ToLocaleValue(property.Value)
+                        : ToDynamicObject(property.Value, null);
                 }
             }
             return dataEntity;
+        }
+
+        /// <summary>a field's value: a string written as a date (yyyy-MM-dd, with a time after a T) is a DateTime</summary>
+        private static object ToFieldValue(JsonElement element)
+        {
+            DateTime date;
+            return element.ValueKind == JsonValueKind.String && DateTime.TryParseExact(element.GetString(), new[] { "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss" },
+                System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date) ? date : ToValue(element);
+        }
+
+        private static LocaleValue ToLocaleValue(JsonElement element)
+        {
+            LocaleValue text = null;
+            foreach (JsonProperty property in element.EnumerateObject())
+            {
+                int lcid = int.Parse(property.Name);
+                if (text == null)
+                {
+                    text = new LocaleValue(property.Value.GetString(), lcid);
+                }
+                else
+                {
+                    text[lcid] = property.Value.GetString();
+                }
+            }
+            return text;
         }
 
         /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries</summary>

@@ -42,6 +42,12 @@ namespace Kingdee.BOS
         public bool IsMultiOrg { get; set; }
 
         public DatabaseType DatabaseType { get; set; }
+
+        /// <summary>the name of the database that the connection works on</summary>
+        public string DBId
+        {
+            get { return Connection.Database; }
+        }
     }
 
     public class SqlParam
@@ -51,6 +57,11 @@ namespace Kingdee.BOS
             Name = name;
             DbType = dbType;
             Value = value;
+        }
+
+        public SqlParam(string name, KDDbType dbType, object value)
+            : this(name, (System.Data.DbType)System.Enum.Parse(typeof(System.Data.DbType), dbType.ToString()), value)
+        {
         }
 
         public string Name { get; }

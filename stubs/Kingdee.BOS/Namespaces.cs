@@ -12,3 +12,24 @@ namespace Kingdee.BOS.Core.Enums
     {
     }
 }
+
+namespace Kingdee.BOS.KDThread
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.SqlBuilder
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Bill
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

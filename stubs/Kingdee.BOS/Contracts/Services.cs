@@ -18,7 +18,11 @@ namespace Kingdee.BOS.Contracts
             { typeof(IMetaDataService), new MetaDataService() },
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
-            { typeof(IDeleteService), new DeleteService() }
+            { typeof(IDeleteService), new DeleteService() },
+            { typeof(Kingdee.BOS.Contracts.BillCodeRule.IBillNoRepairService), new BillNoRepairService() },
+            { typeof(Kingdee.BOS.Contracts.BillCodeRule.IBillNoRuleService), new BillNoRuleService() },
+            { typeof(ISystemParameterService), new SystemParameterService() },
+            { typeof(IBusinessFlowService), new BusinessFlowService() }
         };
 
         public static T GetService<T>()
@@ -37,11 +41,15 @@ namespace Kingdee.BOS.Contracts
     public interface IMetaDataService
     {
         FormMetadata Load(Context ctx, string formId, bool isLoadTemplate = true);
+
+        object LoadByModelTypeId(Context ctx, string id, int modelTypeId, bool isLoadTemplate = true);
     }
 
     public interface IViewService
     {
         DynamicObject[] Load(Context ctx, object[] pkArray, DynamicObjectType type);
+
+        DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<SelectorItemInfo> selectors, OQLFilter filter);
     }
 
     public interface ISaveService

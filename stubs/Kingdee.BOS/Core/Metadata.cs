@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.Core.Metadata
@@ -19,11 +20,14 @@ namespace Kingdee.BOS.Core.Metadata
 
     public class BusinessInfo
     {
-        public BusinessInfo(List<Entity> entrys, string billNoFieldKey)
+        public BusinessInfo(List<Entity> entrys, string billNoFieldKey, Form form = null)
         {
             Entrys = entrys;
             BillNoFieldKey = billNoFieldKey;
+            _form = form ?? new Form();
         }
+
+        private readonly Form _form;
 
         /// <summary>the head entity first, then the entries</summary>
         public List<Entity> Entrys { get; }
@@ -33,6 +37,16 @@ namespace Kingdee.BOS.Core.Metadata
         public Field GetField(string key)
         {
             return Entrys.SelectMany(e => e.Fields).FirstOrDefault(f => string.Equals(f.Key, key, System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        public List<Field> GetFieldList()
+        {
+            return Entrys.SelectMany(e => e.Fields).ToList();
+        }
+
+        public Form GetForm()
+        {
+            return _form;
         }
 
         public Field GetBillNoField()
@@ -79,5 +93,13 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
+
+        /// <summary>the entity that the field belongs to</summary>
+        public Kingdee.BOS.Core.Metadata.EntityElement.Entity Entity { get; set; }
+
+        public string EntityKey
+        {
+            get { return Entity.Key; }
+        }
     }
 }

@@ -81,7 +81,10 @@ namespace Kingdee.BOS.Core.Validation
     public abstract class AbstractValidator
     {
         /// <summary>the entity whose rows are validated: FBillHead for the head</summary>
-        public string EntityKey { get; set; }
+        public virtual string EntityKey { get; set; }
+
+        /// <summary>the context of the operation, set by the platform before Validate</summary>
+        public Context Context { get; set; }
 
         public abstract void Validate(ExtendedDataEntity[] dataEntities, ValidateContext validateContext, Context ctx);
     }

@@ -33,6 +33,24 @@ namespace Kingdee.BOS.Orm.DataEntity
             }
             set { _values[propertyName] = value; }
         }
+
+        /// <summary>the value of the type's property at this place</summary>
+        public object this[int index]
+        {
+            get { return this[DynamicObjectType.Properties[index].Name]; }
+        }
+
+        /// <summary>whether the type has the property</summary>
+        public bool Contains(string propertyName)
+        {
+            return DynamicObjectType.Properties.Exists(p => string.Equals(p.Name, propertyName, System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        public bool TryGetValue(string propertyName, out object value)
+        {
+            value = this[propertyName];
+            return Contains(propertyName);
+        }
     }
 
     public class DynamicObjectCollection : Collection<DynamicObject>

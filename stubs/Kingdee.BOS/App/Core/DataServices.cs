@@ -8,10 +8,12 @@ using System.Linq;
 using System.Text.Json;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core.BusinessFlow;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
@@ -39,8 +41,30 @@ namespace Kingdee.BOS.App.Core
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                return new FormMetadata(new BusinessInfo(entities, billNoKey));
+                Form formElement = new Form { Name = new LocaleValue(Text(form, "name") ?? formId) };
+                JsonElement links;
+                if (form.TryGetProperty("links", out links))
+                {
+                    formElement.LinkSet = new LinkTableSet();
+                    foreach (JsonElement link in links.EnumerateArray())
+                    {
+                        formElement.LinkSet.LinkEntitys.Add(new LinkEntity { ParentEntityKey = Text(link, "parentEntityKey"), TableName = Text(link, "table") });
+                    }
+                }
+                return new FormMetadata(new BusinessInfo(entities, billNoKey, formElement));
             }
+        }
+
+        /// <summary>a model by its type: 780 is a write-back rule, read through the form description BF_WriteBackRule</summary>
+        public object LoadByModelTypeId(Context ctx, string id, int modelTypeId, bool isLoadTemplate = true)
+        {
+            if (modelTypeId != 780)
+            {
+                throw new NotSupportedException("the stand-in loads no model of type " + modelTypeId);
+            }
+            DynamicObjectType type = Load(ctx, "BF_WriteBackRule").BusinessInfo.GetDynamicObjectType();
+            DynamicObject rule = new ViewService().Load(ctx, new object[] { id }, type).FirstOrDefault();
+            return rule == null ? null : new WriteBackRuleMetadata(new WriteBackRuleElement { Formula = Convert.ToString(rule["Formula"]) });
         }
 
         /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head,
@@ -50,11 +74,13 @@ namespace Kingdee.BOS.App.Core
             string key = element.GetProperty("key").GetString();
             DynamicObjectType type = new DynamicObjectType(key, Text(element, "table"));
             type.PrimaryKey = type.RegisterProperty("Id", Text(element, "pk"));
-            Entity entity = new Entity(key, type);
+            Entity entity = head == null ? new HeadEntity(key, type) : new Entity(key, type);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
                 DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
-                entity.Fields.Add(new Field(Text(fieldElement, "key"), property));
+                Field field = Text(fieldElement, "type") == "BillType" ? new BillTypeField(Text(fieldElement, "key"), property) : new Field(Text(fieldElement, "key"), property);
+                field.Entity = entity;
+                entity.Fields.Add(field);
             }
             if (head != null)
             {
@@ -78,6 +104,13 @@ namespace Kingdee.BOS.App.Core
             List<SqlParam> parameters = pkArray.Select((pk, i) => new SqlParam("@pk" + i, DbType.Object, pk)).ToList();
             List<DynamicObject> result = FormTables.Read(ctx, type, type.PrimaryKey.ColumnName + " IN (" + string.Join(",", parameters.Select(p => p.Name)) + ")", parameters);
             return result.OrderBy(o => Array.FindIndex(pkArray, pk => Convert.ToString(pk) == Convert.ToString(o["Id"]))).ToArray();
+        }
+
+        /// <summary>the head rows that pass every filter text, with their entries</summary>
+        public DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<SelectorItemInfo> selectors, OQLFilter filter)
+        {
+            string where = filter.Count == 0 ? "1=1" : string.Join(" AND ", filter.Select(f => "(" + f.FilterString + ")"));
+            return FormTables.Read(ctx, businessInfo.GetDynamicObjectType(), where, null).ToArray();
         }
     }
 

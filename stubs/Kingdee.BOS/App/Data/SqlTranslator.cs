@@ -228,12 +228,27 @@ namespace Kingdee.BOS.App.Data
             {
                 if (i == tokens.Count || tokens[i].Text == ";")
                 {
-                    result.AddRange(RewriteStatement(tokens.GetRange(statementStart, i - statementStart)));
+                    result.AddRange(RewriteStatement(RewriteTop(tokens.GetRange(statementStart, i - statementStart))));
                     if (i < tokens.Count) result.Add(tokens[i]);
                     statementStart = i + 1;
                 }
             }
             return result;
+        }
+
+        /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n</summary>
+        private static List<Token> RewriteTop(List<Token> tokens)
+        {
+            int first = tokens.FindIndex(t => t.IsSignificant);
+            if (first < 0 || !tokens[first].Is("SELECT")) return tokens;
+            int top = NextSignificant(tokens, first) ?? -1;
+            int count = top < 0 ? -1 : NextSignificant(tokens, top) ?? -1;
+            if (count < 0 || !tokens[top].Is("TOP") || tokens[count].Kind != TokenKind.Number) return tokens;
+            int last = tokens.FindLastIndex(t => t.IsSignificant);
+            List<Token> rewritten = new List<Token>(tokens);
+            rewritten.Insert(last + 1, new Token(TokenKind.Word, " LIMIT " + tokens[count].Text));
+            rewritten.RemoveRange(top, count - top + 1);
+            return rewritten;
         }
 
         private static List<Token> RewriteStatement(List<Token> tokens)

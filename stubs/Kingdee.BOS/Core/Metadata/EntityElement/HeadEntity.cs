@@ -1,0 +1,19 @@
+// Stand-in for the Kingdee BOS platform: the head entity of a form, and a sub-head (a head's one-to-one extension).
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+
+namespace Kingdee.BOS.Core.Metadata.EntityElement
+{
+    public class HeadEntity : Entity
+    {
+        public HeadEntity(string key, DynamicObjectType dynamicObjectType) : base(key, dynamicObjectType)
+        {
+        }
+    }
+
+    public class SubHeadEntity : Entity
+    {
+        public SubHeadEntity(string key, DynamicObjectType dynamicObjectType) : base(key, dynamicObjectType)
+        {
+        }
+    }
+}

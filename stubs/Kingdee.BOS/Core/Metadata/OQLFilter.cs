@@ -1,0 +1,27 @@
+// Stand-in for the Kingdee BOS platform: the fields and the filter of a load through a form's description.
+using System.Collections.Generic;
+
+namespace Kingdee.BOS.Core.Metadata
+{
+    public class SelectorItemInfo
+    {
+        public SelectorItemInfo(string key)
+        {
+            Key = key;
+        }
+
+        public string Key { get; }
+    }
+
+    /// <summary>filters by entity: their SQL texts go into the WHERE clause, joined by AND</summary>
+    public class OQLFilter : List<OQLFilterHeadEntityItem>
+    {
+    }
+
+    public class OQLFilterHeadEntityItem
+    {
+        public string EntityKey { get; set; }
+
+        public string FilterString { get; set; }
+    }
+}

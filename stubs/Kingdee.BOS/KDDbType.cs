@@ -1,0 +1,12 @@
+// Stand-in for the Kingdee BOS platform: the parameter types of the platform's SQL.
+namespace Kingdee.BOS
+{
+    /// <summary>the type of a SQL parameter, by the names of System.Data.DbType</summary>
+    public enum KDDbType
+    {
+        AnsiString,
+        String,
+        Int32,
+        DateTime
+    }
+}

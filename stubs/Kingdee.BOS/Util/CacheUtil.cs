@@ -1,0 +1,13 @@
+// Stand-in for the Kingdee BOS platform: the cache of the application server; a clearing is reported.
+using System;
+
+namespace Kingdee.BOS.Util
+{
+    public static class CacheUtil
+    {
+        public static void ClearCache(string dbId, string region, string key)
+        {
+            Console.Error.WriteLine("CacheUtil.ClearCache dbId={0} region={1} key={2}", dbId, region, key);
+        }
+    }
+}
