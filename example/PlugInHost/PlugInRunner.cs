@@ -143,6 +143,11 @@ namespace PlugInHost
             plugIn.OnPreparePropertys(new PreparePropertysEventArgs());
             result.Events.Add("OnPreparePropertys");
             AddValidatorsEventArgs addValidators = new AddValidatorsEventArgs();
+            foreach (JsonElement validatorName in Items(root, "validators"))
+            {
+                // the platform's own validators of the operation come first
+                addValidators.Validators.Add((AbstractValidator)Activator.CreateInstance(typeof(AbstractValidator).Assembly.GetType(validatorName.GetString(), true)));
+            }
             plugIn.OnAddValidators(addValidators);
             result.Events.Add("OnAddValidators");
             foreach (AbstractValidator validator in addValidators.Validators)
@@ -330,10 +335,19 @@ namespace PlugInHost
             return Items(root, "entities").Select(e => ToDynamicObject(e, type)).ToList();
         }
 
-        /// <summary>a JSON object as a data entity: an array is an entry collection, an object a referenced base data object</summary>
+        /// <summary>a JSON object as a data entity: an array is an entry collection, an object a referenced base data object
+        /// (whose properties are those it names, in their order), an object keyed by LCIDs a multilingual text, a date a DateTime</summary>
         private static DynamicObject ToDynamicObject(JsonElement element, DynamicObjectType type)
         {
-            DynamicObject dataEntity = new DynamicObject(type ?? new DynamicObjectType("BaseData"));
+            if (type == null)
+            {
+                type = new DynamicObjectType("BaseData");
+                foreach (JsonProperty property in element.EnumerateObject())
+                {
+                    type.RegisterProperty(property.Name);
+                }
+            }
+            DynamicObject dataEntity = new DynamicObject(type);
             foreach (JsonProperty property in element.EnumerateObject())
             {
                 if (property.Value.ValueKind == JsonValueKind.Array)
@@ -349,22 +363,37 @@ namespace PlugInHost
                 }
                 else
                 {
-                    dataEntity[property.Name] = property.Value.ValueKind == JsonValueKind.Object ? ToLocaleValue(property.Value) ?? (object)ToDynamicObject(property.Value, null) : ToValue(property.Value);
+                    dataEntity[property.Name] = property.Value.ValueKind != JsonValueKind.Object ? ToFieldValue(property.Value)
+                        : property.Value.EnumerateObject().Any() && property.Value.EnumerateObject().All(p => int.TryParse(p.Name, out int _)) ? ToLocaleValue(property.Value)
+                        : ToDynamicObject(property.Value, null);
                 }
             }
             return dataEntity;
         }
 
-        /// <summary>{"2052": "..."}: a multilingual text, by LCID; null where the object is not one</summary>
+        /// <summary>a field's value: a string written as a date (yyyy-MM-dd, with a time after a T) is a DateTime</summary>
+        private static object ToFieldValue(JsonElement element)
+        {
+            DateTime date;
+            return element.ValueKind == JsonValueKind.String && DateTime.TryParseExact(element.GetString(), new[] { "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss" },
+                System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date) ? date : ToValue(element);
+        }
+
         private static LocaleValue ToLocaleValue(JsonElement element)
         {
-            List<JsonProperty> locales = element.EnumerateObject().ToList();
-            if (locales.Count == 0 || !locales.All(l => int.TryParse(l.Name, out int _)))
+            LocaleValue text = null;
+            foreach (JsonProperty property in element.EnumerateObject())
             {
-                return null;
+                int lcid = int.Parse(property.Name);
+                if (text == null)
+                {
+                    text = new LocaleValue(property.Value.GetString(), lcid);
+                }
+                else
+                {
+                    text[lcid] = property.Value.GetString();
+                }
             }
-            LocaleValue text = new LocaleValue(locales[0].Value.GetString(), int.Parse(locales[0].Name));
-            locales.Skip(1).ToList().ForEach(l => text[int.Parse(l.Name)] = l.Value.GetString());
             return text;
         }
 

@@ -46,12 +46,7 @@ namespace Kingdee.BOS
         public bool IsMultiOrg { get; set; }
 
         public DatabaseType DatabaseType { get; set; }
-    }
 
-    /// <summary>the platform's parameter types: a value is passed to SQLite as it is</summary>
-    public enum KDDbType
-    {
-        String
     }
 
     public class SqlParam
@@ -63,7 +58,8 @@ namespace Kingdee.BOS
             Value = value;
         }
 
-        public SqlParam(string name, KDDbType dbType, object value) : this(name, System.Data.DbType.Object, value)
+        public SqlParam(string name, KDDbType dbType, object value)
+            : this(name, (System.Data.DbType)System.Enum.Parse(typeof(System.Data.DbType), dbType.ToString()), value)
         {
         }
 

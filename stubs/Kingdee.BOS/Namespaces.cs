@@ -201,3 +201,10 @@ namespace Kingdee.BOS.VerificationHelper
     {
     }
 }
+
+namespace Kingdee.BOS.Core.SqlBuilder
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -23,7 +23,11 @@ namespace Kingdee.BOS.App
             { typeof(ISaveService), new SaveService() },
             { typeof(IDeleteService), new DeleteService() },
             { typeof(Kingdee.BOS.Contracts.MessageSet.IMessageSetService), new MessageSetService() },
-            { typeof(ITimeService), new TimeService() }
+            { typeof(ITimeService), new TimeService() },
+            { typeof(Kingdee.BOS.Contracts.BillCodeRule.IBillNoRepairService), new BillNoRepairService() },
+            { typeof(Kingdee.BOS.Contracts.BillCodeRule.IBillNoRuleService), new BillNoRuleService() },
+            { typeof(ISystemParameterService), new SystemParameterService() },
+            { typeof(IBusinessFlowService), new BusinessFlowService() }
         };
 
         public static T GetService<T>()
@@ -55,17 +59,19 @@ namespace Kingdee.BOS.Contracts
         void Save(Context ctx, FormMetadata metadata);
 
         void DeleteWarnObject(Context ctx, string formId, ISV isv);
+        object LoadByModelTypeId(Context ctx, string id, int modelTypeId, bool isLoadTemplate = true);
     }
 
     public interface IViewService
     {
         DynamicObject[] Load(Context ctx, object[] pkArray, DynamicObjectType type);
 
-        DynamicObject[] Load(Context ctx, string formId, List<Kingdee.BOS.Core.SqlBuilder.SelectorItemInfo> selector, OQLFilter filter);
+        DynamicObject[] Load(Context ctx, string formId, List<SelectorItemInfo> selector, OQLFilter filter);
 
         DynamicObject LoadSingle(Context ctx, object pk, DynamicObjectType type, Kingdee.BOS.Orm.OperateOption option);
 
         DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo businessInfo, OQLFilter filter);
+        DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<SelectorItemInfo> selectors, OQLFilter filter);
     }
 
     public interface ISaveService
@@ -79,10 +85,3 @@ namespace Kingdee.BOS.Contracts
     }
 }
 
-namespace Kingdee.BOS.Core.SqlBuilder
-{
-    /// <summary>a field to select; the stand-in's view service loads every field of the form</summary>
-    public class SelectorItemInfo
-    {
-    }
-}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.Core.Metadata
@@ -42,33 +43,21 @@ namespace Kingdee.BOS.Core.Metadata
         public bool IsEnabled { get; set; }
     }
 
-    /// <summary>a filter on a form's head: SQL on its table's columns</summary>
-    public class OQLFilter : List<OQLFilterHeadEntityItem>
-    {
-        public static OQLFilter CreateHeadEntityFilter(string filterString)
-        {
-            return new OQLFilter { new OQLFilterHeadEntityItem { EntityKey = "FBillHead", FilterString = filterString } };
-        }
-    }
-
-    public class OQLFilterHeadEntityItem
-    {
-        public string EntityKey { get; set; }
-
-        public string FilterString { get; set; }
-    }
 
     public class BusinessInfo
     {
-        public BusinessInfo(List<Entity> entrys, string billNoFieldKey)
+        public BusinessInfo(List<Entity> entrys, string billNoFieldKey, Form form = null)
         {
             Entrys = entrys;
             BillNoFieldKey = billNoFieldKey;
             Elements = new List<object>();
+            _form = form ?? new Form();
         }
 
         /// <summary>the form elements beside the entities (a warn object's WarnForm)</summary>
         public List<object> Elements { get; }
+
+        private readonly Form _form;
 
         /// <summary>the head entity first, then the entries</summary>
         public List<Entity> Entrys { get; }
@@ -78,6 +67,16 @@ namespace Kingdee.BOS.Core.Metadata
         public Field GetField(string key)
         {
             return Entrys.SelectMany(e => e.Fields).FirstOrDefault(f => string.Equals(f.Key, key, System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        public List<Field> GetFieldList()
+        {
+            return Entrys.SelectMany(e => e.Fields).ToList();
+        }
+
+        public Form GetForm()
+        {
+            return _form;
         }
 
         public Field GetBillNoField()
@@ -124,6 +123,14 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
+
+        /// <summary>the entity that the field belongs to</summary>
+        public Kingdee.BOS.Core.Metadata.EntityElement.Entity Entity { get; set; }
+
+        public string EntityKey
+        {
+            get { return Entity.Key; }
+        }
     }
 }
 

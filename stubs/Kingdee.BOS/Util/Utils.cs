@@ -14,15 +14,6 @@ namespace Kingdee.BOS.Util
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());
         }
 
-        public static string GetString(object value)
-        {
-            return value == null ? string.Empty : value.ToString();
-        }
-
-        public static int Object2Int(object value)
-        {
-            return IsNullOrEmptyOrWhiteSpace(value) ? 0 : System.Convert.ToInt32(value);
-        }
 
         /// <summary>the object's public values of simple types, serialized as JSON bytes</summary>
         public static byte[] GetObjectSream(object value)
@@ -37,6 +28,18 @@ namespace Kingdee.BOS.Util
                 }
             }
             return System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(values);
+        }
+
+        /// <summary>the value as text; null is empty</summary>
+        public static string GetString(object value)
+        {
+            return value == null || value == System.DBNull.Value ? "" : value.ToString();
+        }
+
+        public static int Object2Int(object value, int defaultValue = 0)
+        {
+            int result;
+            return value != null && int.TryParse(value.ToString(), out result) ? result : defaultValue;
         }
     }
 
@@ -53,14 +56,6 @@ namespace Kingdee.BOS.Util
         }
     }
 
-    public static class CacheUtil
-    {
-        /// <summary>the platform's cache of a region is cleared: the call is written to standard error</summary>
-        public static void ClearCache(string dbId, string region)
-        {
-            System.Console.Error.WriteLine("CacheUtil.ClearCache dbId=" + dbId + " region=" + region);
-        }
-    }
 
     /// <summary>marks a class that the platform may replace while running: no effect here</summary>
     [System.AttributeUsage(System.AttributeTargets.Class)]

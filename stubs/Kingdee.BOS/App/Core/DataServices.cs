@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text.Json;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core.BusinessFlow;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
@@ -51,7 +52,17 @@ namespace Kingdee.BOS.App.Core
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                return new FormMetadata(new BusinessInfo(entities, billNoKey));
+                Form formElement = new Form { Name = new LocaleValue(Text(form, "name") ?? formId) };
+                JsonElement links;
+                if (form.TryGetProperty("links", out links))
+                {
+                    formElement.LinkSet = new LinkTableSet();
+                    foreach (JsonElement link in links.EnumerateArray())
+                    {
+                        formElement.LinkSet.LinkEntitys.Add(new LinkEntity { ParentEntityKey = Text(link, "parentEntityKey"), TableName = Text(link, "table") });
+                    }
+                }
+                return new FormMetadata(new BusinessInfo(entities, billNoKey, formElement));
             }
         }
 
@@ -100,6 +111,18 @@ namespace Kingdee.BOS.App.Core
             return DBUtils.ExecuteDataSet(ctx, "SELECT FMODELTYPESUBID, FPACKAGEID, FSUPPLIERNAME FROM T_META_OBJECTTYPE WHERE FID=@id", new List<SqlParam> { new SqlParam("@id", DbType.String, formId) }).Tables[0];
         }
 
+        /// <summary>a model by its type: 780 is a write-back rule, read through the form description BF_WriteBackRule</summary>
+        public object LoadByModelTypeId(Context ctx, string id, int modelTypeId, bool isLoadTemplate = true)
+        {
+            if (modelTypeId != 780)
+            {
+                throw new NotSupportedException("the stand-in loads no model of type " + modelTypeId);
+            }
+            DynamicObjectType type = Load(ctx, "BF_WriteBackRule").BusinessInfo.GetDynamicObjectType();
+            DynamicObject rule = new ViewService().Load(ctx, new object[] { id }, type).FirstOrDefault();
+            return rule == null ? null : new WriteBackRuleMetadata(new WriteBackRuleElement { Formula = Convert.ToString(rule["Formula"]) });
+        }
+
         /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head,
         /// whose column is the entry table's column that holds the head's key (fk)</summary>
         private static Entity LoadEntity(JsonElement element, Entity head)
@@ -107,11 +130,13 @@ namespace Kingdee.BOS.App.Core
             string key = element.GetProperty("key").GetString();
             DynamicObjectType type = new DynamicObjectType(key, Text(element, "table"));
             type.PrimaryKey = type.RegisterProperty("Id", Text(element, "pk"));
-            Entity entity = new Entity(key, type);
+            Entity entity = head == null ? new HeadEntity(key, type) : new Entity(key, type);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
                 DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
-                entity.Fields.Add(new Field(Text(fieldElement, "key"), property));
+                Field field = Text(fieldElement, "type") == "BillType" ? new BillTypeField(Text(fieldElement, "key"), property) : new Field(Text(fieldElement, "key"), property);
+                field.Entity = entity;
+                entity.Fields.Add(field);
             }
             if (head != null)
             {
@@ -168,6 +193,12 @@ namespace Kingdee.BOS.App.Core
         {
             List<string> items = (filter ?? new OQLFilter()).Where(f => !string.IsNullOrWhiteSpace(f.FilterString)).Select(f => "(" + f.FilterString + ")").ToList();
             return items.Count == 0 ? "1=1" : string.Join(" AND ", items);
+        }
+
+        /// <summary>the head rows that pass every filter text, with their entries</summary>
+        public DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<SelectorItemInfo> selectors, OQLFilter filter)
+        {
+            return FormTables.Read(ctx, businessInfo.GetDynamicObjectType(), Where(filter), new List<SqlParam>()).ToArray();
         }
     }
 

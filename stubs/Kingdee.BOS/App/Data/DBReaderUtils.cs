@@ -12,5 +12,12 @@ namespace Kingdee.BOS.App.Data
             object value = reader.GetValue(index);
             return value == null || value == DBNull.Value ? default(T) : (T)Convert.ChangeType(value, typeof(T));
         }
+
+        /// <summary>the column's value as T; a null is T's default</summary>
+        public static T GetValue<T>(IDataReader reader, string fieldName)
+        {
+            object value = reader[fieldName];
+            return value == null || value == DBNull.Value ? default(T) : (T)Convert.ChangeType(value, typeof(T));
+        }
     }
 }
