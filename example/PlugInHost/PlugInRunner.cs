@@ -229,7 +229,10 @@ namespace PlugInHost
             };
             Dictionary<string, object> customParams = filterElement.TryGetProperty("customParams", out JsonElement customParamsElement)
                 ? (Dictionary<string, object>)ToValue(customParamsElement) : new Dictionary<string, object>();
-            IRptParams filter = new RptParams(customParams, filterParameter);
+            IRptParams filter = new RptParams(customParams, filterParameter)
+            {
+                IsRefresh = filterElement.TryGetProperty("isRefresh", out JsonElement isRefresh) && isRefresh.GetBoolean()
+            };
 
             report.Context = ctx;
             report.Initialize();
@@ -240,7 +243,9 @@ namespace PlugInHost
             report.BuilderReportSqlAndTempTable(filter, tableName);
             result.Events.Add("BuilderReportSqlAndTempTable");
             result.ReportRows = report.ReadReportData(tableName, filter);
-            DBUtils.Execute(ctx, "DROP TABLE " + tableName);
+            // a report may have made a view of its rows
+            string kind = Convert.ToString(DBUtils.ExecuteDataSet(ctx, "SELECT type FROM sqlite_master WHERE name = '" + tableName + "'").Tables[0].Rows[0][0]);
+            DBUtils.Execute(ctx, "DROP " + kind.ToUpperInvariant() + " " + tableName);
         }
 
         /// <summary>BeforeVerify, Verify, BeforeSave, the save of the parameters, then AfterSave or SaveBillFailed</summary>
@@ -297,13 +302,13 @@ namespace PlugInHost
         /// <summary>a JSON object as a data entity: an array is an entry collection, an object a referenced base data object</summary>
         private static DynamicObject ToDynamicObject(JsonElement element, DynamicObjectType type)
         {
-            DynamicObject dataEntity = new DynamicObject(type ?? new DynamicObjectType("BaseData"));
+            DynamicObject dataEntity = new DynamicObject(type ?? JsonType(element));
             foreach (JsonProperty property in element.EnumerateObject())
             {
                 if (property.Value.ValueKind == JsonValueKind.Array)
                 {
                     DynamicProperty declared = type == null ? null : type.Properties.FirstOrDefault(p => string.Equals(p.Name, property.Name, StringComparison.OrdinalIgnoreCase));
-                    DynamicObjectType itemType = declared != null && declared.CollectionItemType != null ? declared.CollectionItemType : new DynamicObjectType(property.Name);
+                    DynamicObjectType itemType = declared != null && declared.CollectionItemType != null ? declared.CollectionItemType : null;
                     DynamicObjectCollection rows = new DynamicObjectCollection();
                     foreach (JsonElement row in property.Value.EnumerateArray())
                     {
@@ -317,6 +322,17 @@ namespace PlugInHost
                 }
             }
             return dataEntity;
+        }
+
+        /// <summary>the type of a JSON object that no form describes (base data, a report's filter): a property for each of its names</summary>
+        private static DynamicObjectType JsonType(JsonElement element)
+        {
+            DynamicObjectType type = new DynamicObjectType("BaseData");
+            foreach (JsonProperty property in element.EnumerateObject())
+            {
+                type.RegisterProperty(property.Name);
+            }
+            return type;
         }
 
         /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries</summary>

@@ -7,7 +7,6 @@ using Kingdee.BOS.Core.Report.PlugIn;
 using Kingdee.BOS.Core.Report.PlugIn.Args;
 using Kingdee.BOS.KDSReport.Rpt;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.App.ServicePlugIn.Permission

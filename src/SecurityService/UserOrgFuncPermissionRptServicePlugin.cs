@@ -10,7 +10,6 @@ using Kingdee.BOS.Util;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.BusinessEntity.ServiceHelper;
-using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.KDSReport.Rpt;
 
 namespace Kingdee.BOS.App.ServicePlugIn.Permission

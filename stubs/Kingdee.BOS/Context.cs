@@ -7,7 +7,9 @@ namespace Kingdee.BOS
     public enum DatabaseType
     {
         MS_SQL_Server,
-        Oracle
+        Oracle,
+        MySql,
+        KingbaseES
     }
 
     public class OrganizationInfo
@@ -35,6 +37,8 @@ namespace Kingdee.BOS
 
         public long UserId { get; set; }
 
+        public string UserName { get; set; }
+
         public CultureInfo UserLocale { get; set; }
 
         public OrganizationInfo CurrentOrganizationInfo { get; set; }
@@ -51,6 +55,10 @@ namespace Kingdee.BOS
             Name = name;
             DbType = dbType;
             Value = value;
+        }
+
+        public SqlParam(string name, KDDbType dbType, object value) : this(name, System.Data.DbType.Object, value)
+        {
         }
 
         public string Name { get; }

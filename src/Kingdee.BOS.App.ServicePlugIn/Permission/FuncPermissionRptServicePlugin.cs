@@ -2,7 +2,7 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts.Report;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
-using Kingdee.BOS.Core.Enums.BOSEnums;
+using static Kingdee.BOS.Core.Enums.BOSEnums;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Report;

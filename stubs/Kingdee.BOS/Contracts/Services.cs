@@ -5,6 +5,7 @@ using Kingdee.BOS.App.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Permission;
+using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
@@ -18,7 +19,10 @@ namespace Kingdee.BOS.Contracts
             { typeof(IMetaDataService), new MetaDataService() },
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
-            { typeof(IDeleteService), new DeleteService() }
+            { typeof(IDeleteService), new DeleteService() },
+            { typeof(IPermissionInnerService), new PermissionInnerService() },
+            { typeof(IUserParameterService), new UserParameterService() },
+            { typeof(IStaffPostAboutService), new StaffPostAboutService() }
         };
 
         public static T GetService<T>()
@@ -32,6 +36,10 @@ namespace Kingdee.BOS.Contracts
         List<UserType> AbtainUserType(Context ctx);
 
         List<Organization> GetUserAdminOrg(Context ctx);
+
+        DataRuleFilterObject LoadDataRuleFilter(Context ctx, DataRuleFilterParamenter paramenter);
+
+        PermissionAuthResult FuncPermissionAuth(Context ctx, BusinessObject businessObject, string permissionItemId);
     }
 
     public interface IMetaDataService

@@ -16,6 +16,8 @@ namespace Kingdee.BOS.Contracts.Report
 
         public Context Context { get; set; }
 
+        public ReportProperty ReportProperty { get; } = new ReportProperty();
+
         public virtual void Initialize()
         {
         }
@@ -27,6 +29,12 @@ namespace Kingdee.BOS.Contracts.Report
 
         public virtual void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
+        }
+
+        /// <summary>the index that the platform puts on FIDENTITYID; the stand-in's temporary tables need none</summary>
+        protected virtual string GetIdentityFieldIndexSQL(string tableName)
+        {
+            return "";
         }
 
         protected virtual DataTable GetReportData(string tablename, IRptParams filter)

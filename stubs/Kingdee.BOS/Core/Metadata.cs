@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.Core.Metadata
@@ -19,10 +20,13 @@ namespace Kingdee.BOS.Core.Metadata
 
     public class BusinessInfo
     {
-        public BusinessInfo(List<Entity> entrys, string billNoFieldKey)
+        private readonly string _formId;
+
+        public BusinessInfo(List<Entity> entrys, string billNoFieldKey, string formId = null)
         {
             Entrys = entrys;
             BillNoFieldKey = billNoFieldKey;
+            _formId = formId;
         }
 
         /// <summary>the head entity first, then the entries</summary>
@@ -44,6 +48,18 @@ namespace Kingdee.BOS.Core.Metadata
         {
             return Entrys[0].DynamicObjectType;
         }
+
+        /// <summary>the form: its id and the primary key column of its head</summary>
+        public Form GetForm()
+        {
+            return new Form { Id = _formId, PkFieldName = Entrys[0].DynamicObjectType.PrimaryKey.ColumnName };
+        }
+
+        /// <summary>the fields of all entities, head first</summary>
+        public List<Field> GetFieldList()
+        {
+            return Entrys.SelectMany(e => e.Fields).ToList();
+        }
     }
 }
 
@@ -63,6 +79,21 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public DynamicObjectType DynamicObjectType { get; }
 
         public List<Field> Fields { get; }
+
+        public LocaleValue Name { get; set; }
+
+        /// <summary>the entity's place in the form, the head being 0</summary>
+        public int Seq { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.FormElement
+{
+    public class Form
+    {
+        public string Id { get; set; }
+
+        public string PkFieldName { get; set; }
     }
 }
 
@@ -79,5 +110,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
+
+        public Entity Entity { get; set; }
+
+        public LocaleValue Name { get; set; }
+
+        /// <summary>the field's place in its entity's list</summary>
+        public int ListTabIndex { get; set; }
     }
 }

@@ -61,6 +61,16 @@ namespace Kingdee.BOS.Core.Report
 
         /// <summary>the values of the report's filter form</summary>
         public DynamicObject CustomFilter { get; set; }
+
+        /// <summary>the filter scheme that the report was opened with, if any</summary>
+        public SchemeEntity SchemeEntity { get; set; }
+    }
+
+    public class SchemeEntity
+    {
+        public string FormID { get; set; }
+
+        public string SchemeID { get; set; }
     }
 
     public interface IRptParams
@@ -68,6 +78,14 @@ namespace Kingdee.BOS.Core.Report
         Dictionary<string, object> CustomParams { get; }
 
         FilterParameter FilterParameter { get; }
+
+        /// <summary>whether the user refreshes a report already shown</summary>
+        bool IsRefresh { get; }
+
+        /// <summary>the report's parameters (FIsShowFilter), if any</summary>
+        DynamicObject ParameterData { get; }
+
+        bool UseMaxdop { get; set; }
     }
 
     public class RptParams : IRptParams
@@ -81,5 +99,11 @@ namespace Kingdee.BOS.Core.Report
         public Dictionary<string, object> CustomParams { get; }
 
         public FilterParameter FilterParameter { get; }
+
+        public bool IsRefresh { get; set; }
+
+        public DynamicObject ParameterData { get; set; }
+
+        public bool UseMaxdop { get; set; }
     }
 }

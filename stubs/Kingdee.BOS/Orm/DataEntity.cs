@@ -23,6 +23,17 @@ namespace Kingdee.BOS.Orm.DataEntity
 
         public DynamicObjectType DynamicObjectType { get; }
 
+        public DynamicObjectType GetDataEntityType()
+        {
+            return DynamicObjectType;
+        }
+
+        /// <summary>whether the entity's type has the property</summary>
+        public bool Contains(string propertyName)
+        {
+            return DynamicObjectType.Properties.ContainsKey(propertyName);
+        }
+
         /// <summary>a property that was never set reads as null</summary>
         public object this[string propertyName]
         {
@@ -49,7 +60,7 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         {
             Name = name;
             TableName = tableName;
-            Properties = new List<DynamicProperty>();
+            Properties = new DynamicPropertyCollection();
         }
 
         public string Name { get; }
@@ -57,7 +68,7 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         /// <summary>the table that the entity is stored in; null where it has none</summary>
         public string TableName { get; }
 
-        public List<DynamicProperty> Properties { get; }
+        public DynamicPropertyCollection Properties { get; }
 
         public DynamicProperty PrimaryKey { get; set; }
 
@@ -66,6 +77,19 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
             DynamicProperty property = new DynamicProperty(name, columnName, collectionItemType);
             Properties.Add(property);
             return property;
+        }
+    }
+
+    public interface IDataEntityPropertyCollection
+    {
+        bool ContainsKey(string name);
+    }
+
+    public class DynamicPropertyCollection : List<DynamicProperty>, IDataEntityPropertyCollection
+    {
+        public bool ContainsKey(string name)
+        {
+            return Exists(p => string.Equals(p.Name, name, System.StringComparison.OrdinalIgnoreCase));
         }
     }
 

@@ -4,7 +4,9 @@ namespace Kingdee.BOS.Resource
     public enum SubSystemType
     {
         BOS,
-        KDS
+        KDS,
+        SYS,
+        SEC
     }
 
     public static class ResManager

@@ -7,13 +7,35 @@ namespace Kingdee.BOS.Util
         {
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());
         }
+
+        /// <summary>a copy of the object's fields (a copied Context shares the connection)</summary>
+        public static object CreateCopy(object value)
+        {
+            return typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(value, null);
+        }
     }
 
     public static class StringUtils
     {
-        public static bool IsEmpty(string value)
+        public static bool IsEmpty(this string value)
         {
             return string.IsNullOrEmpty(value);
+        }
+
+        public static bool EqualsIgnoreCase(string a, string b)
+        {
+            return string.Equals(a, b, System.StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static string GetRandomString()
+        {
+            return System.Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        /// <summary>the rows of a table-valued parameter of ids, as the alias B with the column FID</summary>
+        public static string GetSqlWithCardinality(int count, string paramName, int type, bool distinct)
+        {
+            return string.Format("SELECT {0}B.FID FROM {1} B", distinct ? "DISTINCT " : "", paramName);
         }
     }
 

@@ -1,7 +1,7 @@
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts.Report;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.Enums.BOSEnums;
+using static Kingdee.BOS.Core.Enums.BOSEnums;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FormElement;

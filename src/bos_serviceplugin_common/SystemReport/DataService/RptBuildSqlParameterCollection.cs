@@ -24,7 +24,7 @@ namespace Kingdee.BOS.App.ServicePlugIn
         /// <typeparam name="T">值类型</typeparam>
         /// <param name="parameterName">关联参数名</param>
         /// <returns></returns>
-        public T GetParameterValue<T>(string parameterName)
+        public T GetValue<T>(string parameterName)
         {
             return (T)this[parameterName];
         }

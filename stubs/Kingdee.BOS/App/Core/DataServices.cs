@@ -36,10 +36,11 @@ namespace Kingdee.BOS.App.Core
                 foreach (JsonElement entityElement in form.GetProperty("entities").EnumerateArray())
                 {
                     entities.Add(LoadEntity(entityElement, entities.Count == 0 ? null : entities[0]));
+                    entities[entities.Count - 1].Seq = entities.Count - 1;
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                return new FormMetadata(new BusinessInfo(entities, billNoKey));
+                return new FormMetadata(new BusinessInfo(entities, billNoKey, formId));
             }
         }
 
@@ -50,11 +51,12 @@ namespace Kingdee.BOS.App.Core
             string key = element.GetProperty("key").GetString();
             DynamicObjectType type = new DynamicObjectType(key, Text(element, "table"));
             type.PrimaryKey = type.RegisterProperty("Id", Text(element, "pk"));
-            Entity entity = new Entity(key, type);
+            Entity entity = new Entity(key, type) { Name = new LocaleValue(Text(element, "name") ?? key) };
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
                 DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
-                entity.Fields.Add(new Field(Text(fieldElement, "key"), property));
+                string fieldKey = Text(fieldElement, "key");
+                entity.Fields.Add(new Field(fieldKey, property) { Entity = entity, Name = new LocaleValue(Text(fieldElement, "name") ?? fieldKey), ListTabIndex = entity.Fields.Count });
             }
             if (head != null)
             {

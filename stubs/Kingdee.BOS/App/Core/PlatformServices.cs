@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Data;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
+using System.Linq;
 using Kingdee.BOS.Core.Permission;
+using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Log;
 
 namespace Kingdee.BOS.App.Core
@@ -29,6 +31,41 @@ namespace Kingdee.BOS.App.Core
                 orgs.Add(new Organization { Id = Convert.ToInt64(row[0]) });
             }
             return orgs;
+        }
+
+        /// <summary>the filters (T_SEC_DATARULE) of the data rules that the user's roles, in the isolation organizations
+        /// where given, set on the form's permission items; joined with OR, empty where none applies</summary>
+        public DataRuleFilterObject LoadDataRuleFilter(Context ctx, DataRuleFilterParamenter paramenter)
+        {
+            List<SqlParam> parameters = new List<SqlParam> { new SqlParam("@userId", DbType.Int64, paramenter.UserId), new SqlParam("@formId", DbType.String, paramenter.FormId) };
+            string orgs = paramenter.IsEnabledIsolateOrgIds && paramenter.bzIsolateOrgIds != null && paramenter.bzIsolateOrgIds.Count > 0
+                ? " AND uo.FORGID IN (" + string.Join(",", paramenter.bzIsolateOrgIds) + ")" : "";
+            string sql = @"SELECT DISTINCT d.FFILTERSTRING FROM T_SEC_USERORG uo
+INNER JOIN T_SEC_USERROLEMAP m ON m.FENTITYID = uo.FENTITYID
+INNER JOIN T_SEC_FUNCPERMISSION p ON p.FROLEID = m.FROLEID AND p.FOBJECTTYPEID = @formId
+INNER JOIN T_SEC_FUNCPERMISSIONENTRY e ON e.FITEMID = p.FITEMID
+INNER JOIN T_SEC_DATARULE d ON d.FITEMID = e.FDATARULE
+WHERE uo.FUSERID = @userId AND d.FFILTERSTRING <> ''" + orgs + " ORDER BY d.FFILTERSTRING";
+            List<string> filters = DBUtils.ExecuteDataSet(ctx, sql, parameters).Tables[0].Rows.Cast<DataRow>().Select(r => "(" + r[0] + ")").ToList();
+            return new DataRuleFilterObject { FilterString = string.Join(" OR ", filters) };
+        }
+
+        /// <summary>passed where a role of the user grants the permission item on the form ('0') and none forbids it ('2')</summary>
+        public PermissionAuthResult FuncPermissionAuth(Context ctx, BusinessObject businessObject, string permissionItemId)
+        {
+            List<SqlParam> parameters = new List<SqlParam>
+            {
+                new SqlParam("@userId", DbType.Int64, businessObject.UserId),
+                new SqlParam("@formId", DbType.String, businessObject.Id),
+                new SqlParam("@itemId", DbType.String, permissionItemId)
+            };
+            string sql = @"SELECT DISTINCT e.FPERMISSIONSTATUS FROM T_SEC_USERORG uo
+INNER JOIN T_SEC_USERROLEMAP m ON m.FENTITYID = uo.FENTITYID
+INNER JOIN T_SEC_FUNCPERMISSION p ON p.FROLEID = m.FROLEID AND p.FOBJECTTYPEID = @formId
+INNER JOIN T_SEC_FUNCPERMISSIONENTRY e ON e.FITEMID = p.FITEMID AND e.FPERMISSIONITEMID = @itemId
+WHERE uo.FUSERID = @userId";
+            List<string> states = DBUtils.ExecuteDataSet(ctx, sql, parameters).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToString(r[0])).ToList();
+            return new PermissionAuthResult { Passed = states.Contains("0") && !states.Contains("2") };
         }
     }
 

@@ -13,6 +13,12 @@ namespace Kingdee.BOS.App.Data
             Param = new List<SqlParam> { param };
         }
 
+        public SqlObject(string sql, List<SqlParam> param)
+        {
+            Sql = sql;
+            Param = param;
+        }
+
         public string Sql { get; }
 
         public List<SqlParam> Param { get; }
@@ -33,6 +39,41 @@ namespace Kingdee.BOS.App.Data
             }
         }
 
+        /// <summary>a statement with a time limit in seconds, which SQLite does not need</summary>
+        public static int ExecuteWithTime(Context ctx, string strSQL, List<SqlParam> paramList, int timeout)
+        {
+            return Execute(ctx, strSQL, paramList);
+        }
+
+        /// <summary>creates a session table of these columns under a name of its own, dropped at the end of the SessionScope</summary>
+        public static string CreateSessionTemplateTable(Context ctx, string tableName, string columnsSql)
+        {
+            string name = tableName + "_" + System.Guid.NewGuid().ToString("N").Substring(0, 12).ToUpperInvariant();
+            Execute(ctx, "CREATE TABLE " + name + columnsSql);
+            SessionScope.Register(ctx, name);
+            return name;
+        }
+
+        public static void CreateSessionTemplateTableIndex(Context ctx, string indexSql)
+        {
+            Execute(ctx, indexSql);
+        }
+
+        /// <summary>inserts the rows of the table into the database table of its TableName</summary>
+        public static void BulkCopy(Context ctx, DataTable dt, bool isCheckKey = false)
+        {
+            List<string> columns = new List<string>();
+            foreach (DataColumn column in dt.Columns)
+            {
+                columns.Add(column.ColumnName);
+            }
+            string sql = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", dt.TableName, string.Join(",", columns), string.Join(",", columns.ConvertAll(c => "@" + c)));
+            foreach (DataRow row in dt.Rows)
+            {
+                Execute(ctx, sql, columns.ConvertAll(c => new SqlParam("@" + c, DbType.Object, row[c] == System.DBNull.Value ? null : row[c])));
+            }
+        }
+
         public static void ExecuteBatch(Context ctx, List<SqlObject> sqlObjects)
         {
             foreach (SqlObject sqlObject in sqlObjects)
@@ -46,7 +87,12 @@ namespace Kingdee.BOS.App.Data
 
         public static IDataReader ExecuteReader(Context ctx, string strSQL)
         {
-            return ExecuteReader(ctx, strSQL, null);
+            return ExecuteReader(ctx, strSQL, (List<SqlParam>)null);
+        }
+
+        public static IDataReader ExecuteReader(Context ctx, string strSQL, SqlParam param)
+        {
+            return ExecuteReader(ctx, strSQL, new List<SqlParam> { param });
         }
 
         public static IDataReader ExecuteReader(Context ctx, string strSQL, List<SqlParam> paramList)

@@ -47,6 +47,7 @@ namespace Kingdee.BOS.App.Data
             string text = RewriteCalls(sql);
             List<Token> tokens = Tokenize(text);
             DropUnicodePrefixes(tokens);
+            RenameIsNull(tokens);
             return string.Concat(RewriteSelectInto(tokens).Select(t => t.Text));
         }
 
@@ -127,6 +128,19 @@ namespace Kingdee.BOS.App.Data
                 if (tokens[i].Kind == TokenKind.Word && tokens[i].Is("N") && tokens[i + 1].Kind == TokenKind.String)
                 {
                     tokens.RemoveAt(i);
+                }
+            }
+        }
+
+        /// <summary>ISNULL(a, b) is IFNULL(a, b): ISNULL is a keyword in SQLite</summary>
+        private static void RenameIsNull(List<Token> tokens)
+        {
+            for (int i = 0; i < tokens.Count; i++)
+            {
+                int? next = NextSignificant(tokens, i);
+                if (tokens[i].Kind == TokenKind.Word && tokens[i].Is("ISNULL") && next != null && tokens[next.Value].Text == "(")
+                {
+                    tokens[i] = new Token(TokenKind.Word, "IFNULL");
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
         /// <param name="tableName">表示创建的临时表的表名</param>
         public override void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
-            this.ReportProperty.TempTableType = Enu_TempTableType.CreateGlobalTempTable;
+            this.ReportProperty.TempTableType = BOSEnums.Enu_TempTableType.CreateGlobalTempTable;
             List<string> filterFieldNameList = new List<string>() { "FPerState" };
             List<string> targetFieldNameList = new List<string>() { "FPERMISSIONSTATUS" };
             List<CommonPermissionRptService.FieldType> fieldTypeList = new List<CommonPermissionRptService.FieldType>() { CommonPermissionRptService.FieldType.strField };

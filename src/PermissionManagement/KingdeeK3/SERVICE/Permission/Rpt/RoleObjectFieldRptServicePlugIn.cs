@@ -18,7 +18,6 @@ using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.ServiceHelper.Metadata;
 using Kingdee.BOS.Util;
 
 

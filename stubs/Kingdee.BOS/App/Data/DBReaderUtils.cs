@@ -1,0 +1,26 @@
+// Stand-in for the Kingdee BOS platform: typed reads of a data reader's columns.
+using System;
+using System.Data;
+
+namespace Kingdee.BOS.App.Data
+{
+    public static class DBReaderUtils
+    {
+        public static string GetString(IDataReader reader, string fieldName)
+        {
+            return GetValue<string>(reader, fieldName);
+        }
+
+        public static T GetValue<T>(IDataReader reader, string fieldName)
+        {
+            return GetValue<T>(reader, reader.GetOrdinal(fieldName));
+        }
+
+        /// <summary>a null column reads as the type's default</summary>
+        public static T GetValue<T>(IDataReader reader, int index)
+        {
+            object value = reader.GetValue(index);
+            return value == null || value == DBNull.Value ? default(T) : (T)Convert.ChangeType(value, typeof(T));
+        }
+    }
+}

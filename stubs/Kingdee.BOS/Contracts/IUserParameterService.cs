@@ -1,0 +1,9 @@
+// Stand-in for the Kingdee BOS platform: the user's parameters of a form.
+namespace Kingdee.BOS.Contracts
+{
+    public interface IUserParameterService
+    {
+        /// <summary>the filter scheme that the user chose to open the form with next time</summary>
+        string GetNextEntrySchemeId(Context ctx, string formId);
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the Kingdee BOS platform: the platform's enumerations that the plug-ins name.
+namespace Kingdee.BOS.Core.Enums
+{
+    public static class BOSEnums
+    {
+        /// <summary>how a report keeps its temporary table; the plug-ins here create their own table or view</summary>
+        public enum Enu_TempTableType
+        {
+            Physical,
+            PhysicsTable,
+            View,
+            UserDbTable,
+            CreateGlobalTempTable,
+            Local
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for the Kingdee BOS platform: list helpers.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Kingdee.BOS.Util
+{
+    public static class ListUtils
+    {
+        public static bool IsEmpty<T>(this IEnumerable<T> list)
+        {
+            return list == null || !list.Any();
+        }
+
+        public static void AddSqlParams(List<SqlParam> target, List<SqlParam> source)
+        {
+            if (source != null)
+            {
+                target.AddRange(source);
+            }
+        }
+    }
+}
