@@ -245,6 +245,23 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
+        public void UserDatabasePermissionReadsAHundredDirectGrantsAsATableOfIds()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Ns + "UserDatabasePermissionRptServicePlugIn",
+                sql = Data.Concat(new[]
+                {
+                    "INSERT INTO T_SEC_DBDIRECTAUTH SELECT i + 1, 'BD_Customer', i + 1000 FROM (WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 120) SELECT i FROM n)",
+                    "INSERT INTO T_SEC_DBDIRECTAUTHUSER SELECT FITEMID, FITEMID, 100001 FROM T_SEC_DBDIRECTAUTH WHERE FITEMID > 1"
+                }),
+                filter = new { customFilter = new { FUSERID_Id = 100001, FOBJECTID_Id = "BD_Customer", FUSEORG_Id = 1 } }
+            });
+
+            Assert.Equal(new[] { "C100 1", "C101 1", "C200 0" }, Rows(result, "FNUMBER", "FPERMMISSIONSOURCE"));
+        }
+
+        [Fact]
         public void IsNullBecomesIfNull()
         {
             Assert.Equal("SELECT IFNULL(FVIEW,'0') FROM T", Kingdee.BOS.App.Data.SqlTranslator.Translate("SELECT ISNULL(FVIEW,'0') FROM T"));

@@ -86,7 +86,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
                 {
                     String tempSQLName = string.Format("@{2}.{0}_{1}", pkValue, StringUtils.GetRandomString(), objName);
                     String userIds = StringUtils.GetSqlWithCardinality(directAuthParm.Count, tempSQLName, 1, false);
-                    string where = string.Format(" EXISTS (" + userIds + " WHERE B.FID={0}) ", pkValue);
+                    string where = string.Format(" EXISTS (" + userIds + " WHERE B.FID={1}.{0}) ", pkValue, objName);
 
                     SqlParam tempParam = new SqlParam(tempSQLName, KDDbType.Structured, directAuthParm);
                     paramList.Add(tempParam);

@@ -125,15 +125,25 @@ namespace Kingdee.BOS.App.Data
             return dataSet;
         }
 
+        /// <summary>a table-valued parameter (a list of ids, KDDbType.Structured) becomes the rows of its values, as the column FID</summary>
         private static SqliteCommand CreateCommand(Context ctx, string sql, IEnumerable<SqlParam> parameters)
         {
             SqliteCommand command = ctx.Connection.CreateCommand();
             command.Transaction = ctx.Transaction;
+            List<SqlParam> tables = parameters == null ? new List<SqlParam>() : new List<SqlParam>(parameters).FindAll(p => p.Value is System.Collections.IEnumerable && !(p.Value is string));
+            foreach (SqlParam table in tables)
+            {
+                sql = sql.Replace(table.Name, "(SELECT value AS FID FROM json_each('" + System.Text.Json.JsonSerializer.Serialize(table.Value).Replace("'", "''") + "'))");
+            }
             command.CommandText = SqlTranslator.Translate(sql);
             if (parameters != null)
             {
                 foreach (SqlParam param in parameters)
                 {
+                    if (tables.Contains(param))
+                    {
+                        continue;
+                    }
                     // SQLite would keep a decimal as text
                     object value = param.Value is decimal ? (object)System.Convert.ToDouble(param.Value) : param.Value;
                     command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);

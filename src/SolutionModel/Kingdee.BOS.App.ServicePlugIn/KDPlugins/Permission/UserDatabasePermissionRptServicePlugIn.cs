@@ -77,7 +77,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
                 else
                 {
                     SqlObject Sql = CreateTemplabeTableSql(filter, tableName, strFilters);
-                    DBUtils.Execute(Context, Sql.Sql);
+                    DBUtils.Execute(Context, Sql.Sql, Sql.Param);
                 }
                 base.BuilderReportSqlAndTempTable(filter, tableName);
             }
@@ -124,7 +124,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
             string innerSql = builder.ToString();
             string sql = string.Format("CREATE VIEW  {0} AS SELECT T.*,{1} FROM \r\n                                            (\r\n                                            {2}\r\n                                            ) T WHERE 1=1 {3} ", tableName, KSQL_SEQ, innerSql, strFilter);
             sql = string.Format(sql, tableName, KSQL_SEQ, innerSql, strFilter);
-            return new SqlObject(sql, new List<SqlParam>());
+            return new SqlObject(sql, param);
         }
 
         /// <summary>
