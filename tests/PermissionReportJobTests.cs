@@ -55,13 +55,13 @@ namespace ServicePlugIn.Tests
         private static readonly object FromUserMenu = new { OpenParameter = new { Parent = "User" } };
 
         private static RunResult Report(string plugin, object customFilter, object customParams = null, bool isRefresh = false,
-            string filterString = "", string sortString = "", long userId = 16394)
+            string filterString = "", string sortString = "", long userId = 16394, params string[] moreData)
         {
             return Job.Run(new
             {
                 plugin = Ns + plugin,
                 context = new { userId },
-                sql = Data,
+                sql = Data.Concat(moreData),
                 filter = new { customFilter, customParams = customParams ?? new { }, isRefresh, filterString, sortString }
             });
         }
@@ -100,6 +100,8 @@ namespace ServicePlugIn.Tests
         {
             // the administrator with no organization of its own: the roles of organizations that are not forbidden
             Assert.Equal(new[] { "R01", "R02" }, Rows(Report("RolePermissionRptServicePlugin", new { }), "FRoleNumber").Distinct());
+            // the administrator of organization 3: the public roles and those of organization 3
+            Assert.Equal(new[] { "R01", "R03" }, Rows(Report("RolePermissionRptServicePlugin", new { }, moreData: "INSERT INTO T_SEC_USERORG VALUES (9, 16394, 3)"), "FRoleNumber").Distinct());
             // a user who is no administrator sees every role
             Assert.Equal(new[] { "R01", "R02", "R03" }, Rows(Report("RolePermissionRptServicePlugin", new { }, userId: 100001), "FRoleNumber").Distinct().OrderBy(r => r));
         }
@@ -247,15 +249,10 @@ namespace ServicePlugIn.Tests
         [Fact]
         public void UserDatabasePermissionReadsAHundredDirectGrantsAsATableOfIds()
         {
-            var result = Job.Run(new
+            var result = Report("UserDatabasePermissionRptServicePlugIn", new { FUSERID_Id = 100001, FOBJECTID_Id = "BD_Customer", FUSEORG_Id = 1 }, moreData: new[]
             {
-                plugin = Ns + "UserDatabasePermissionRptServicePlugIn",
-                sql = Data.Concat(new[]
-                {
-                    "INSERT INTO T_SEC_DBDIRECTAUTH SELECT i + 1, 'BD_Customer', i + 1000 FROM (WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 120) SELECT i FROM n)",
-                    "INSERT INTO T_SEC_DBDIRECTAUTHUSER SELECT FITEMID, FITEMID, 100001 FROM T_SEC_DBDIRECTAUTH WHERE FITEMID > 1"
-                }),
-                filter = new { customFilter = new { FUSERID_Id = 100001, FOBJECTID_Id = "BD_Customer", FUSEORG_Id = 1 } }
+                "INSERT INTO T_SEC_DBDIRECTAUTH SELECT i + 1, 'BD_Customer', i + 1000 FROM (WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 120) SELECT i FROM n)",
+                "INSERT INTO T_SEC_DBDIRECTAUTHUSER SELECT FITEMID, FITEMID, 100001 FROM T_SEC_DBDIRECTAUTH WHERE FITEMID > 1"
             });
 
             Assert.Equal(new[] { "C100 1", "C101 1", "C200 0" }, Rows(result, "FNUMBER", "FPERMMISSIONSOURCE"));

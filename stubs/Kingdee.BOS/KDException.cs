@@ -7,9 +7,6 @@ namespace Kingdee.BOS
     {
         public KDException(string code, string message) : base(message)
         {
-            Code = code;
         }
-
-        public string Code { get; }
     }
 }

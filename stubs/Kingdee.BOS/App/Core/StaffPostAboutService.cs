@@ -1,5 +1,4 @@
 // Stand-in for the Kingdee BOS platform: the service of users, staff and posts.
-using System;
 using System.Collections.Generic;
 using System.Data;
 using Kingdee.BOS.App.Data;
@@ -15,9 +14,9 @@ namespace Kingdee.BOS.App.Core
         {
             List<UserRoleLink> users = new List<UserRoleLink>();
             List<SqlParam> parameters = new List<SqlParam> { new SqlParam("@userId", DbType.Int64, userId) };
-            foreach (DataRow row in DBUtils.ExecuteDataSet(ctx, "SELECT FUSERID, FNAME FROM T_SEC_USER WHERE FUSERID = @userId", parameters).Tables[0].Rows)
+            foreach (DataRow row in DBUtils.ExecuteDataSet(ctx, "SELECT FNAME FROM T_SEC_USER WHERE FUSERID = @userId", parameters).Tables[0].Rows)
             {
-                users.Add(new UserRoleLink { UserId = Convert.ToInt64(row[0]), Username = Convert.ToString(row[1]) });
+                users.Add(new UserRoleLink { Username = System.Convert.ToString(row[0]) });
             }
             return new ResultInfo<List<UserRoleLink>> { Successful = true, Result = users };
         }

@@ -3,8 +3,6 @@ namespace Kingdee.BOS.Core.Objects.Post
 {
     public class UserRoleLink
     {
-        public long UserId { get; set; }
-
         public string Username { get; set; }
     }
 }
