@@ -250,7 +250,10 @@ namespace PlugInHost
             };
             Dictionary<string, object> customParams = filterElement.TryGetProperty("customParams", out JsonElement customParamsElement)
                 ? (Dictionary<string, object>)ToValue(customParamsElement) : new Dictionary<string, object>();
-            IRptParams filter = new RptParams(customParams, filterParameter);
+            IRptParams filter = new RptParams(customParams, filterParameter)
+            {
+                IsRefresh = filterElement.TryGetProperty("isRefresh", out JsonElement isRefresh) && isRefresh.GetBoolean()
+            };
 
             report.Context = ctx;
             report.Initialize();
@@ -261,7 +264,9 @@ namespace PlugInHost
             report.BuilderReportSqlAndTempTable(filter, tableName);
             result.Events.Add("BuilderReportSqlAndTempTable");
             result.ReportRows = report.ReadReportData(tableName, filter);
-            DBUtils.Execute(ctx, "DROP TABLE " + tableName);
+            // a report may have made a view of its rows
+            string kind = Convert.ToString(DBUtils.ExecuteDataSet(ctx, "SELECT type FROM sqlite_master WHERE name = '" + tableName + "'").Tables[0].Rows[0][0]);
+            DBUtils.Execute(ctx, "DROP " + kind.ToUpperInvariant() + " " + tableName);
         }
 
         /// <summary>BeforeVerify, Verify, BeforeSave, the save of the parameters, then AfterSave or SaveBillFailed</summary>
@@ -339,21 +344,13 @@ namespace PlugInHost
         /// (whose properties are those it names, in their order), an object keyed by LCIDs a multilingual text, a date a DateTime</summary>
         private static DynamicObject ToDynamicObject(JsonElement element, DynamicObjectType type)
         {
-            if (type == null)
-            {
-                type = new DynamicObjectType("BaseData");
-                foreach (JsonProperty property in element.EnumerateObject())
-                {
-                    type.RegisterProperty(property.Name);
-                }
-            }
-            DynamicObject dataEntity = new DynamicObject(type);
+            DynamicObject dataEntity = new DynamicObject(type ?? JsonType(element));
             foreach (JsonProperty property in element.EnumerateObject())
             {
                 if (property.Value.ValueKind == JsonValueKind.Array)
                 {
                     DynamicProperty declared = type == null ? null : type.Properties.FirstOrDefault(p => string.Equals(p.Name, property.Name, StringComparison.OrdinalIgnoreCase));
-                    DynamicObjectType itemType = declared != null && declared.CollectionItemType != null ? declared.CollectionItemType : new DynamicObjectType(property.Name);
+                    DynamicObjectType itemType = declared != null && declared.CollectionItemType != null ? declared.CollectionItemType : null;
                     DynamicObjectCollection rows = new DynamicObjectCollection();
                     foreach (JsonElement row in property.Value.EnumerateArray())
                     {
@@ -395,6 +392,17 @@ namespace PlugInHost
                 }
             }
             return text;
+        }
+
+        /// <summary>the type of a JSON object that no form describes (base data, a report's filter): a property for each of its names</summary>
+        private static DynamicObjectType JsonType(JsonElement element)
+        {
+            DynamicObjectType type = new DynamicObjectType("BaseData");
+            foreach (JsonProperty property in element.EnumerateObject())
+            {
+                type.RegisterProperty(property.Name);
+            }
+            return type;
         }
 
         /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries</summary>

@@ -7,7 +7,9 @@ namespace Kingdee.BOS
     public enum DatabaseType
     {
         MS_SQL_Server,
-        Oracle
+        Oracle,
+        MySql,
+        KingbaseES
     }
 
     public class OrganizationInfo
@@ -39,6 +41,8 @@ namespace Kingdee.BOS
 
         public long UserId { get; set; }
 
+        public string UserName { get; set; }
+
         public CultureInfo UserLocale { get; set; }
 
         public OrganizationInfo CurrentOrganizationInfo { get; set; }
@@ -59,7 +63,7 @@ namespace Kingdee.BOS
         }
 
         public SqlParam(string name, KDDbType dbType, object value)
-            : this(name, (System.Data.DbType)System.Enum.Parse(typeof(System.Data.DbType), dbType.ToString()), value)
+            : this(name, System.Enum.TryParse(dbType.ToString(), out System.Data.DbType type) ? type : System.Data.DbType.Object, value)
         {
         }
 

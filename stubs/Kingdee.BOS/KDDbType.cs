@@ -7,6 +7,8 @@ namespace Kingdee.BOS
         AnsiString,
         String,
         Int32,
-        DateTime
+        Int64,
+        DateTime,
+        Structured
     }
 }

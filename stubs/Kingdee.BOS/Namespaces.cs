@@ -1,4 +1,11 @@
 // Stand-in for the Kingdee BOS platform: namespaces that the plug-ins import before any of their types is used here.
+namespace Kingdee.BOS.App.Core.Permissions
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.App.Core.RegInterface.ModelService
 {
     internal static class NamespaceMarker
@@ -14,6 +21,34 @@ namespace Kingdee.BOS.App.Core.Warn
 }
 
 namespace Kingdee.BOS.BusinessEntity.MessageSet
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.BusinessEntity.ServiceHelper
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Collections.Generic
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Contracts.Permission
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Basic
 {
     internal static class NamespaceMarker
     {
@@ -42,6 +77,13 @@ namespace Kingdee.BOS.Core.Cache
 }
 
 namespace Kingdee.BOS.Core.Common
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.CommonFilter
 {
     internal static class NamespaceMarker
     {
@@ -118,6 +160,20 @@ namespace Kingdee.BOS.Core.Objects.Permission.Parameter
     }
 }
 
+namespace Kingdee.BOS.Core.ParameterModel
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Reflection
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.Core.Report.PlugIn
 {
     internal static class NamespaceMarker
@@ -126,6 +182,13 @@ namespace Kingdee.BOS.Core.Report.PlugIn
 }
 
 namespace Kingdee.BOS.Core.Report.PlugIn.Args
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Utils
 {
     internal static class NamespaceMarker
     {
@@ -146,7 +209,21 @@ namespace Kingdee.BOS.DataEntity
     }
 }
 
+namespace Kingdee.BOS.Enums
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.Job
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.KDSReport.Rpt
 {
     internal static class NamespaceMarker
     {
@@ -181,7 +258,21 @@ namespace Kingdee.BOS.Orm.Permission
     }
 }
 
+namespace Kingdee.BOS.Orm.Utils
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.ServiceHelper
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.ServiceHelper.Metadata
 {
     internal static class NamespaceMarker
     {
@@ -196,13 +287,6 @@ namespace Kingdee.BOS.SqlBuilder
 }
 
 namespace Kingdee.BOS.VerificationHelper
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.Core.SqlBuilder
 {
     internal static class NamespaceMarker
     {

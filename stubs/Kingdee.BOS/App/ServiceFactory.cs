@@ -16,6 +16,16 @@ namespace Kingdee.BOS.App
             return ServiceHelper.GetService<IMetaDataService>();
         }
 
+        public static IPermissionService GetPermissionService(Context ctx)
+        {
+            return ServiceHelper.GetService<IPermissionService>();
+        }
+
+        public static IPermissionInnerService GetPermissionInnerService(Context ctx)
+        {
+            return ServiceHelper.GetService<IPermissionInnerService>();
+        }
+
         public static IViewService GetViewService(Context ctx)
         {
             return ServiceHelper.GetService<IViewService>();

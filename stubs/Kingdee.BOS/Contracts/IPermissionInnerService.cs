@@ -15,5 +15,8 @@ namespace Kingdee.BOS.Contracts
         void AllocatePermissionByRole(Context ctx, long[] roleIds, PermissionActionType action);
 
         void AllocatePermissionByRole(Context ctx, long[] roleIds, Dictionary<string, PermissionActionType> groupActions, Dictionary<string, PermissionActionType> itemActions);
+
+        /// <summary>a condition on the organization column that keeps the organizations not forbidden</summary>
+        string GetForbiddenOrgFilter(Context ctx, string orgFieldName);
     }
 }

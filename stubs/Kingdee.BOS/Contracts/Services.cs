@@ -5,6 +5,7 @@ using Kingdee.BOS.App.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Permission;
+using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
@@ -27,7 +28,9 @@ namespace Kingdee.BOS.App
             { typeof(Kingdee.BOS.Contracts.BillCodeRule.IBillNoRepairService), new BillNoRepairService() },
             { typeof(Kingdee.BOS.Contracts.BillCodeRule.IBillNoRuleService), new BillNoRuleService() },
             { typeof(ISystemParameterService), new SystemParameterService() },
-            { typeof(IBusinessFlowService), new BusinessFlowService() }
+            { typeof(IBusinessFlowService), new BusinessFlowService() },
+            { typeof(IUserParameterService), new UserParameterService() },
+            { typeof(IStaffPostAboutService), new StaffPostAboutService() }
         };
 
         public static T GetService<T>()
@@ -46,6 +49,9 @@ namespace Kingdee.BOS.Contracts
         List<Organization> GetUserAdminOrg(Context ctx);
 
         List<Role> GetRoleInfo(Context ctx, Role[] roles);
+        DataRuleFilterObject LoadDataRuleFilter(Context ctx, DataRuleFilterParamenter paramenter);
+
+        PermissionAuthResult FuncPermissionAuth(Context ctx, BusinessObject businessObject, string permissionItemId);
     }
 
     public interface IMetaDataService

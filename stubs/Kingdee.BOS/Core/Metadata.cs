@@ -88,6 +88,7 @@ namespace Kingdee.BOS.Core.Metadata
         {
             return Entrys[0].DynamicObjectType;
         }
+
     }
 }
 
@@ -107,6 +108,11 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public DynamicObjectType DynamicObjectType { get; }
 
         public List<Field> Fields { get; }
+
+        public LocaleValue Name { get; set; }
+
+        /// <summary>the entity's place in the form, the head being 0</summary>
+        public int Seq { get; set; }
     }
 }
 
@@ -131,6 +137,11 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         {
             get { return Entity.Key; }
         }
+
+        public LocaleValue Name { get; set; }
+
+        /// <summary>the field's place in its entity's list</summary>
+        public int ListTabIndex { get; set; }
     }
 }
 

@@ -28,6 +28,17 @@ namespace Kingdee.BOS.Orm.DataEntity
 
         public DynamicObjectType DynamicObjectType { get; }
 
+        public DynamicObjectType GetDataEntityType()
+        {
+            return DynamicObjectType;
+        }
+
+        /// <summary>whether the entity's type has the property</summary>
+        public bool Contains(string propertyName)
+        {
+            return DynamicObjectType.Properties.ContainsKey(propertyName);
+        }
+
         /// <summary>a property that was never set reads as null</summary>
         public object this[string propertyName]
         {
@@ -43,12 +54,6 @@ namespace Kingdee.BOS.Orm.DataEntity
         public object this[int index]
         {
             get { return this[DynamicObjectType.Properties[index].Name]; }
-        }
-
-        /// <summary>whether the type has the property</summary>
-        public bool Contains(string propertyName)
-        {
-            return DynamicObjectType.Properties.Exists(p => string.Equals(p.Name, propertyName, System.StringComparison.OrdinalIgnoreCase));
         }
 
         public bool TryGetValue(string propertyName, out object value)
@@ -72,7 +77,7 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         {
             Name = name;
             TableName = tableName;
-            Properties = new List<DynamicProperty>();
+            Properties = new DynamicPropertyCollection();
         }
 
         public string Name { get; }
@@ -80,7 +85,7 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         /// <summary>the table that the entity is stored in; null where it has none</summary>
         public string TableName { get; }
 
-        public List<DynamicProperty> Properties { get; }
+        public DynamicPropertyCollection Properties { get; }
 
         public DynamicProperty PrimaryKey { get; set; }
 
@@ -89,6 +94,19 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
             DynamicProperty property = new DynamicProperty(name, columnName, collectionItemType);
             Properties.Add(property);
             return property;
+        }
+    }
+
+    public interface IDataEntityPropertyCollection
+    {
+        bool ContainsKey(string name);
+    }
+
+    public class DynamicPropertyCollection : List<DynamicProperty>, IDataEntityPropertyCollection
+    {
+        public bool ContainsKey(string name)
+        {
+            return Exists(p => string.Equals(p.Name, name, System.StringComparison.OrdinalIgnoreCase));
         }
     }
 

@@ -5,6 +5,7 @@ namespace Kingdee.BOS.Resource
     {
         BOS,
         KDS,
+        SYS,
         SEC
     }
 

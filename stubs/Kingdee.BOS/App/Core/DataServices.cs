@@ -49,10 +49,11 @@ namespace Kingdee.BOS.App.Core
                 foreach (JsonElement entityElement in form.GetProperty("entities").EnumerateArray())
                 {
                     entities.Add(LoadEntity(entityElement, entities.Count == 0 ? null : entities[0]));
+                    entities[entities.Count - 1].Seq = entities.Count - 1;
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                Form formElement = new Form { Name = new LocaleValue(Text(form, "name") ?? formId) };
+                Form formElement = new Form { Id = formId, Name = new LocaleValue(Text(form, "name") ?? formId), PkFieldName = entities[0].DynamicObjectType.PrimaryKey.ColumnName };
                 JsonElement links;
                 if (form.TryGetProperty("links", out links))
                 {
@@ -131,11 +132,15 @@ namespace Kingdee.BOS.App.Core
             DynamicObjectType type = new DynamicObjectType(key, Text(element, "table"));
             type.PrimaryKey = type.RegisterProperty("Id", Text(element, "pk"));
             Entity entity = head == null ? new HeadEntity(key, type) : new Entity(key, type);
+            entity.Name = new LocaleValue(Text(element, "name") ?? key);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
                 DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
-                Field field = Text(fieldElement, "type") == "BillType" ? new BillTypeField(Text(fieldElement, "key"), property) : new Field(Text(fieldElement, "key"), property);
+                string fieldKey = Text(fieldElement, "key");
+                Field field = Text(fieldElement, "type") == "BillType" ? new BillTypeField(fieldKey, property) : new Field(fieldKey, property);
                 field.Entity = entity;
+                field.Name = new LocaleValue(Text(fieldElement, "name") ?? fieldKey);
+                field.ListTabIndex = entity.Fields.Count;
                 entity.Fields.Add(field);
             }
             if (head != null)

@@ -116,5 +116,11 @@ namespace Kingdee.BOS.App.Core
             DBUtils.Execute(ctx, "INSERT INTO T_SEC_FUNCPERMISSION (FITEMID, FROLEID, FOBJECTTYPEID) SELECT IFNULL(MAX(FITEMID), 0) + 1, @role, @object FROM T_SEC_FUNCPERMISSION", parameters);
             return DBUtils.ExecuteDataSet(ctx, "SELECT FITEMID FROM T_SEC_FUNCPERMISSION WHERE FROLEID = @role AND FOBJECTTYPEID = @object", parameters).Tables[0].Rows[0][0];
         }
+
+        /// <summary>a condition on the organization column that keeps the organizations not forbidden</summary>
+        public string GetForbiddenOrgFilter(Context ctx, string orgFieldName)
+        {
+            return string.Format("{0} NOT IN (SELECT FORGID FROM T_ORG_ORGANIZATIONS WHERE FFORBIDSTATUS = 'B')", orgFieldName);
+        }
     }
 }

@@ -6,17 +6,20 @@ namespace Kingdee.BOS.App.Data
 {
     public static class DBReaderUtils
     {
-        /// <summary>the value of the column, converted to T; a NULL gives T's default</summary>
+        public static string GetString(IDataReader reader, string fieldName)
+        {
+            return GetValue<string>(reader, fieldName);
+        }
+
+        public static T GetValue<T>(IDataReader reader, string fieldName)
+        {
+            return GetValue<T>(reader, reader.GetOrdinal(fieldName));
+        }
+
+        /// <summary>a null column reads as the type's default</summary>
         public static T GetValue<T>(IDataReader reader, int index)
         {
             object value = reader.GetValue(index);
-            return value == null || value == DBNull.Value ? default(T) : (T)Convert.ChangeType(value, typeof(T));
-        }
-
-        /// <summary>the column's value as T; a null is T's default</summary>
-        public static T GetValue<T>(IDataReader reader, string fieldName)
-        {
-            object value = reader[fieldName];
             return value == null || value == DBNull.Value ? default(T) : (T)Convert.ChangeType(value, typeof(T));
         }
     }

@@ -3,7 +3,16 @@ namespace Kingdee.BOS.Core.Permission
 {
     public class BusinessObject
     {
-        /// <summary>the object type's id (T_META_OBJECTTYPE.FID)</summary>
+        public long UserId { get; set; }
+
+        /// <summary>the form id of the object (T_META_OBJECTTYPE.FID)</summary>
         public string Id { get; set; }
+
+        public int PermissionControl { get; set; }
+    }
+
+    public class PermissionAuthResult
+    {
+        public bool Passed { get; set; }
     }
 }

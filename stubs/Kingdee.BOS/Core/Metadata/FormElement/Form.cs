@@ -3,6 +3,11 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
 {
     public class Form
     {
+        public string Id { get; set; }
+
+        /// <summary>the primary key column of the form's head</summary>
+        public string PkFieldName { get; set; }
+
         public LocaleValue Name { get; set; }
 
         /// <summary>the link tables that tie a bill's rows to their source rows; null where the form has none</summary>

@@ -7,7 +7,7 @@ using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Core.Enums.BOSEnums;
+using static Kingdee.BOS.Core.Enums.BOSEnums;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
