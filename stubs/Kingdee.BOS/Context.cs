@@ -7,7 +7,11 @@ namespace Kingdee.BOS
     public enum DatabaseType
     {
         MS_SQL_Server,
-        Oracle
+        Oracle,
+        Oracle9,
+        Oracle10,
+        HIGHTGO,
+        KINGBASE
     }
 
     public class OrganizationInfo

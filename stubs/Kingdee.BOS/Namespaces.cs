@@ -12,3 +12,24 @@ namespace Kingdee.BOS.Core.Enums
     {
     }
 }
+
+namespace Kingdee.BOS.Authentication
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.SqlExpress
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.CommonFilter
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

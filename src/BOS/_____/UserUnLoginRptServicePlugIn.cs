@@ -34,7 +34,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
                                             CONCAT('{0}',
                                             CONCAT(CONVERT(varchar(10), DATEDIFF(MINUTE,T.FDATETIME,GETDATE())%(60*24)/60) ,
                                             CONCAT('{1}',
-                                            CONCAT(CONVERT(varchar(10), DATEDIFF(MINUTE,T.FDATETIME,GETDATE())%24%60),'{2}')
+                                            CONCAT(CONVERT(varchar(10), DATEDIFF(MINUTE,T.FDATETIME,GETDATE())%60),'{2}')
                                             ))))
                                             AS FUNLOGINTIME
                                             ,T.FCLIENTTYPE,case when grop.FNUMBER  is null then N'' else CONCAT(grop.FNUMBER,CONCAT('(',CONCAT( gropl.FNAME,')'))) end  as  FPRIMARYGROUP ,USR.FAPPGROUP AS FAPPGROUPS,USR.FFORBIDSTATUS AS FISFORBIDDEN       FROM (

@@ -4,7 +4,8 @@ namespace Kingdee.BOS.Core.Permission
     public enum UserType
     {
         Normal,
-        Admin
+        Admin,
+        Organization
     }
 
     public class Organization

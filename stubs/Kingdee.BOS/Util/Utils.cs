@@ -7,6 +7,12 @@ namespace Kingdee.BOS.Util
         {
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());
         }
+
+        /// <summary>the value as text; null and DBNull as an empty text</summary>
+        public static string GetString(object value)
+        {
+            return value == null || value == System.DBNull.Value ? string.Empty : value.ToString();
+        }
     }
 
     public static class StringUtils

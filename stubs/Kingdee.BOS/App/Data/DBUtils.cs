@@ -81,6 +81,7 @@ namespace Kingdee.BOS.App.Data
 
         private static SqliteCommand CreateCommand(Context ctx, string sql, IEnumerable<SqlParam> parameters)
         {
+            SqlFunctions.Register(ctx.Connection);
             SqliteCommand command = ctx.Connection.CreateCommand();
             command.Transaction = ctx.Transaction;
             command.CommandText = SqlTranslator.Translate(sql);

@@ -47,6 +47,7 @@ namespace Kingdee.BOS.App.Data
             string text = RewriteCalls(sql);
             List<Token> tokens = Tokenize(text);
             DropUnicodePrefixes(tokens);
+            RewriteFunctionNames(tokens);
             return string.Concat(RewriteSelectInto(tokens).Select(t => t.Text));
         }
 
@@ -131,7 +132,27 @@ namespace Kingdee.BOS.App.Data
             }
         }
 
-        /// <summary>CONVERT(type, x) becomes the SQLite expression of the same value, one call at a time until none is left</summary>
+        /// <summary>ISNULL(a,b) is IFNULL(a,b) (ISNULL is a keyword in SQLite); DATEDIFF's date part becomes a text for the
+        /// registered DATEDIFF (SqlFunctions)</summary>
+        private static void RewriteFunctionNames(List<Token> tokens)
+        {
+            for (int i = 0; i < tokens.Count; i++)
+            {
+                int? open = NextSignificant(tokens, i);
+                if (tokens[i].Kind != TokenKind.Word || open == null || tokens[open.Value].Text != "(") continue;
+                if (tokens[i].Is("ISNULL"))
+                {
+                    tokens[i] = new Token(TokenKind.Word, "IFNULL");
+                }
+                else if (tokens[i].Is("DATEDIFF"))
+                {
+                    int part = NextSignificant(tokens, open.Value).Value;
+                    tokens[part] = new Token(TokenKind.String, "'" + tokens[part].Text + "'");
+                }
+            }
+        }
+
+        /// <summary>CONVERT(type, x) and STUFF(...) become the SQLite expression of the same value, one call at a time until none is left</summary>
         private static string RewriteCalls(string sql)
         {
             while (true)
@@ -142,12 +163,12 @@ namespace Kingdee.BOS.App.Data
                 for (int i = 0; i < tokens.Count && at < 0; i++)
                 {
                     openIndex = NextSignificant(tokens, i);
-                    if (tokens[i].Kind == TokenKind.Word && tokens[i].Is("CONVERT") && openIndex != null && tokens[openIndex.Value].Text == "(") at = i;
+                    if (tokens[i].Kind == TokenKind.Word && (tokens[i].Is("CONVERT") || tokens[i].Is("STUFF")) && openIndex != null && tokens[openIndex.Value].Text == "(") at = i;
                 }
                 if (at < 0) return sql;
                 int closeIndex = MatchingParen(tokens, openIndex.Value);
                 List<string> args = SplitArguments(tokens, openIndex.Value, closeIndex);
-                string replacement = Convert(args);
+                string replacement = tokens[at].Is("STUFF") ? Stuff(args) : Convert(args);
                 StringBuilder builder = new StringBuilder();
                 builder.Append(string.Concat(tokens.Take(at).Select(t => t.Text)));
                 builder.Append(replacement);
@@ -174,7 +195,29 @@ namespace Kingdee.BOS.App.Data
                 }
                 return string.Format(CultureInfo.InvariantCulture, "ROUND(CAST(({0}) AS REAL), {1})", args[1].Trim(), scale);
             }
+            if (type.Count > 0 && (type[0].Is("VARCHAR") || type[0].Is("NVARCHAR")))
+            {
+                return string.Format("CAST(({0}) AS TEXT)", args[1].Trim());
+            }
             throw new NotSupportedException("CONVERT to this type is not translated: " + args[0]);
+        }
+
+        /// <summary>
+        /// STUFF((SELECT 'sep' + x FROM ... FOR XML PATH('')),1,n,''), SQL Server's way to join the texts x of the rows,
+        /// becomes SUBSTR((SELECT group_concat('sep' || (x), '') FROM ...), 1 + n)
+        /// </summary>
+        private static string Stuff(List<string> args)
+        {
+            List<Token> select = Tokenize(args[0]).Where(t => t.IsSignificant).ToList();
+            int from = select.FindIndex(t => t.Is("FROM"));
+            int forXml = select.FindLastIndex(t => t.Is("FOR"));
+            if (args.Count != 4 || args[1].Trim() != "1" || args[3].Trim() != "''" || select.Count < 6 || select[0].Text != "(" || !select[1].Is("SELECT")
+                || select[2].Kind != TokenKind.String || select[3].Text != "+" || from < 0 || forXml < from || !select[forXml + 1].Is("XML"))
+            {
+                throw new NotSupportedException("STUFF is translated only as STUFF((SELECT 'sep' + x FROM ... FOR XML PATH('')),1,n,''): " + string.Join(",", args));
+            }
+            return string.Format("SUBSTR((SELECT group_concat({0} || ({1}), '') {2}), 1 + {3})", select[2].Text,
+                string.Join(" ", select.Skip(4).Take(from - 4).Select(t => t.Text)), string.Join(" ", select.Skip(from).Take(forXml - from).Select(t => t.Text)), args[2].Trim());
         }
 
         private static int? NextSignificant(List<Token> tokens, int index)
