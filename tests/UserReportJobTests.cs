@@ -1,0 +1,188 @@
+using System.Linq;
+using Xunit;
+
+namespace ServicePlugIn.Tests
+{
+    /// <summary>the reports on users, the queries of allocated and unallocated base data, and the easy report</summary>
+    public class UserReportJobTests
+    {
+        private const string NameSpace = "Kingdee.BOS.App.ServicePlugIn.UserManage.";
+
+        private static readonly string[] Users =
+        {
+            "INSERT INTO T_SEC_USERGROUP (FID, FNUMBER) VALUES (1, 'G01')",
+            "INSERT INTO T_SEC_USERGROUP_L (FID, FLOCALEID, FNAME) VALUES (1, 2052, 'Finance')",
+            "INSERT INTO T_SEC_USER (FUSERID, FNAME, FUSERACCOUNT, FFORBIDSTATUS, FAPPGROUP, FPRIMARYGROUP, FUSERTYPE, FKDPASSPORTID, FLINKOBJECT) VALUES "
+                + "(100001, 'Ann', 'ann', 'A', 'FIN', 1, '1', 'P1', 501), (100002, NULL, 'bob', 'B', 'SCM', NULL, '1', 'P2', NULL), (100003, 'Sys', 'sys', 'A', NULL, NULL, '2', NULL, NULL)"
+        };
+
+        private static readonly string[] OrgsAndRoles =
+        {
+            "INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (1, '100'), (2, '200')",
+            "INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (1, 2052, 'Head office'), (2, 2052, 'Branch')",
+            "INSERT INTO T_SEC_ROLE (FROLEID, FNUMBER) VALUES (10, 'R01'), (11, 'R02')",
+            "INSERT INTO T_SEC_ROLE_L (FROLEID, FLOCALEID, FNAME) VALUES (10, 2052, 'Accountant'), (11, 2052, 'Cashier')",
+            "INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (1, 100001, 2), (2, 100001, 1), (3, 100002, 1), (4, 100003, 1)",
+            "INSERT INTO T_SEC_USERROLEMAP (FENTITYID, FROLEID) VALUES (1, 11), (2, 11), (2, 10), (3, 10), (4, 10)"
+        };
+
+        private static readonly string[] Online =
+        {
+            "INSERT INTO T_BAS_USERONLINEDETAIL (FUSERID, FDATE, FLOGINTIME, FCONTINUEDURATION, FAPPGROUPS) VALUES (100001, '2026-11-02', '2026-11-02 08:00:00', 2.5, 'FIN'), "
+                + "(100001, '2026-11-02', '2026-11-02 14:00:00', 1, 'FIN'), (100001, '2026-11-03', '2026-11-03 09:00:00', 3, 'FIN'), (100002, '2026-11-20', '2026-11-20 10:00:00', 1.25, 'SCM')"
+        };
+
+        private static PlugInHost.RunResult Report(string plugin, string[] sql, object filter, object context = null)
+        {
+            return Job.Run(new { plugin = NameSpace + plugin, context = context ?? new { }, sql, filter });
+        }
+
+        private static string[] Data(params string[][] parts)
+        {
+            return parts.SelectMany(p => p).ToArray();
+        }
+
+        [Fact]
+        public void UnLoginShowsTheTimeSinceEachUsersLastLogin()
+        {
+            string login = "strftime('%Y-%m-%d %H:%M:00', 'now', 'localtime', {0})";
+            var result = Report("UserUnLoginRptServicePlugIn", Data(Users, new[]
+            {
+                "INSERT INTO T_BAS_USERLOGINRECORD (FID, FUSERID, FDATETIME, FCLIENTTYPE) VALUES "
+                    + string.Format("(1, 100001, " + login + ", 'WEB'), ", "'-10 days'")
+                    + string.Format("(2, 100001, " + login + ", 'WPF'), ", "'-3 days', '-5 hours', '-20 minutes'")
+                    + string.Format("(3, 100002, " + login + ", 'WEB')", "'-90 minutes'")
+            }), new { filterString = "FIsForbidden = 'A' OR FAppGroups = 'SCM'" });
+
+            Assert.True(result.IsSuccess, result.Text);
+            // the last login of each user, the oldest first; a user without a name shows the account
+            Assert.Equal(new[] { "Ann", "bob" }, Job.Column(result.ReportRows, "FUserName"));
+            Assert.Equal(new[] { "3天 5小时 20分", "0天 1小时 30分" }, Job.Column(result.ReportRows, "FUNLOGINTIME"));
+            Assert.Equal(new[] { "WPF", "WEB" }, Job.Column(result.ReportRows, "FCLIENTTYPE"));
+            Assert.Equal(new[] { "G01(Finance)", "" }, Job.Column(result.ReportRows, "FPRIMARYGROUP"));
+
+            var unknownField = Report("UserUnLoginRptServicePlugIn", Users, new { filterString = "FNoSuchField = 1" });
+            Assert.False(unknownField.IsSuccess);
+            Assert.Contains("FNoSuchField", unknownField.Text);
+        }
+
+        [Fact]
+        public void OnlineCollectSumsEachUsersOnlineDaysTimeAndLoginsInThePeriod()
+        {
+            var result = Report("UserOnlineCollectRptServicePlugIn", Data(Users, Online),
+                new { customFilter = new { FStartTime = "2026-11-01", FEndTime = "2026-11-10 23:59:59" } });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "Ann" }, Job.Column(result.ReportRows, "FUserName"));
+            Assert.Equal(new[] { "2" }, Job.Column(result.ReportRows, "FONLINEDAY"));
+            Assert.Equal(new[] { "6.5" }, Job.Column(result.ReportRows, "FTOTLEDURATION"));
+            Assert.Equal(new[] { "3.25" }, Job.Column(result.ReportRows, "FAVERAGEDURATION"));
+            Assert.Equal(new[] { "1.5" }, Job.Column(result.ReportRows, "FAVERAGELOGINCOUNT"));
+        }
+
+        [Fact]
+        public void OnlineCollectTakesAnUnreadableOrMissingTimeAsNoBound()
+        {
+            var unreadable = Report("UserOnlineCollectRptServicePlugIn", Data(Users, Online), new { customFilter = new { FStartTime = "not a date" } });
+            Assert.True(unreadable.IsSuccess, unreadable.Text);
+            Assert.Equal(new[] { "Ann", "bob" }, Job.Column(unreadable.ReportRows, "FUserName"));
+
+            var none = Report("UserOnlineCollectRptServicePlugIn", Data(Users, Online), new { sortString = "FTOTLEDURATION" });
+            Assert.Equal(new[] { "bob", "Ann" }, Job.Column(none.ReportRows, "FUserName"));
+        }
+
+        [Fact]
+        public void ComprehensiveQueryListsTheRolesOfTheUsersInUseInEachOrganization()
+        {
+            var result = Report("UserComprehensiveQueryRptServicePlugIn", Data(Users, OrgsAndRoles),
+                new { customFilter = new { FOrgId = "", FRoleIdFrom = new { FNumber = "R02" }, FUserStatus = true } });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(6, result.ReportHeader.GetChilds().Count);
+            // the role range from R02; the administrator sees every organization; no user of type 2
+            Assert.Equal(new[] { "Ann", "Ann" }, Job.Column(result.ReportRows, "FUserId"));
+            Assert.Equal(new[] { "Head office", "Branch" }, Job.Column(result.ReportRows, "FOrgName").OrderByDescending(n => n));
+            Assert.Equal(new[] { "R02", "R02" }, Job.Column(result.ReportRows, "FRoleNumber"));
+        }
+
+        [Fact]
+        public void ComprehensiveQueryFiltersByOrganizationRightsStatusAndExpression()
+        {
+            string plugin = "UserComprehensiveQueryRptServicePlugIn";
+            string[] data = Data(Users, OrgsAndRoles);
+            // an organization list keeps only the numbers; a forbidden user is left out unless asked for
+            var byOrg = Report(plugin, data, new { customFilter = new { FOrgId = "2, 1;DROP", FUserStatus = false }, sortString = "FRoleNumber; DROP" });
+            Assert.Equal(new[] { "Ann" }, Job.Column(byOrg.ReportRows, "FUserId"));
+            Assert.Equal(new[] { "200" }, Job.Column(byOrg.ReportRows, "FOrgNumber"));
+
+            // a user who is not the administrator sees the organizations he belongs to; one in none sees nothing
+            var member = Report(plugin, data, new { customFilter = new { FOrgId = "", FUserStatus = true } }, new { userId = 100002 });
+            Assert.Equal(new[] { "100" }, Job.Column(member.ReportRows, "FOrgNumber").Distinct());
+            var outsider = Report(plugin, data, new { customFilter = new { FOrgId = "", FUserStatus = true } }, new { userId = 100009 });
+            Assert.True(outsider.IsSuccess, outsider.Text);
+            Assert.Empty(outsider.ReportRows.Rows);
+
+            var notAnExpression = Report(plugin, data, new { customFilter = new { FUserStatus = true }, filterString = "1=1; DELETE FROM T_SEC_USER" });
+            Assert.False(notAnExpression.IsSuccess);
+            Assert.Contains("not an expression", notAnExpression.Text);
+        }
+
+        [Fact]
+        public void LoginSituationJoinsOnlineTimeAndUsedModulesByUserAndDay()
+        {
+            var result = Report("UserLoginSituationRptServicePlugIn", Data(Users, Online, new[]
+            {
+                "INSERT INTO T_BAS_USERUSEDMODULES (FUSERID, FDATE, FSUBSYS) VALUES (100001, '2026-11-02', 'GL,AR'), (100002, '2026-11-21', 'SAL')"
+            }), new { filterString = "FOnlineDuration < 4" });
+
+            Assert.True(result.IsSuccess, result.Text);
+            // newest day first; a day with modules and no online time, and one with online time and no modules
+            Assert.Equal(new[] { "2026-11-21", "2026-11-20", "2026-11-03", "2026-11-02" }, Job.Column(result.ReportRows, "FDate"));
+            Assert.Equal(new[] { "0", "1.25", "3", "3.5" }, Job.Column(result.ReportRows, "FOnlineDuration"));
+            Assert.Equal(new[] { "SAL", "", "", "GL,AR" }, Job.Column(result.ReportRows, "FUsedModules"));
+
+            var unsafeSort = Report("UserLoginSituationRptServicePlugIn", Data(Users, Online), new { sortString = "FDate; DROP TABLE T_SEC_USER", filterString = "(FUserId = 100002" });
+            Assert.False(unsafeSort.IsSuccess);
+            Assert.Contains("unbalanced", unsafeSort.Text);
+        }
+
+        [Fact]
+        public void RegisterShowsWhetherEachBusinessUsersPassportIsActivated()
+        {
+            string[] data = Data(Users, new[]
+            {
+                "INSERT INTO T_SEC_USER (FUSERID, FNAME) VALUES (16394, 'administrator')",
+                "INSERT INTO T_SEC_USERPASSPORTACTIVATE (FPASSPORTID, FACTIVATEDATE) VALUES ('P1', '2026-03-15'), ('P2', NULL)"
+            });
+            var result = Report("UserRegisterRptServicePlugIn", data, new { sortString = "FISREGISTER DESC" });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "100001", "100003", "100002" }, Job.Column(result.ReportRows, "FUSERID"));
+            Assert.Equal(new[] { "1", "0", "0" }, Job.Column(result.ReportRows, "FISREGISTER"));
+
+            // a sort on the user id goes first, the other sort keys after it
+            var byUser = Report("UserRegisterRptServicePlugIn", data, new { sortString = "FISREGISTER,FUSERID DESC", filterString = "FFORBIDSTATUS = 'A'" });
+            Assert.Equal(new[] { "100003", "100001" }, Job.Column(byUser.ReportRows, "FUSERID"));
+        }
+
+        [Fact]
+        public void RoleGroupJoinsTheRolesAndPostsOfEachUserInEachOrganization()
+        {
+            var result = Report("UserRoleGroupRptServicePlugIn", Data(Users, OrgsAndRoles, new[]
+            {
+                "INSERT INTO T_BD_PERSON_L (FPERSONID, FLOCALEID, FNAME) VALUES (501, 2052, 'Ann Lee')",
+                "INSERT INTO T_ORG_POST_L (FPOSTID, FLOCALEID, FNAME) VALUES (31, 2052, 'Clerk'), (32, 2052, 'Manager')",
+                "INSERT INTO T_BD_STAFF (FSTAFFID, FPERSONID, FUSEORGID, FPOSTID) VALUES (1, 501, 1, 31), (2, 501, 1, 32)"
+            }), new { sortString = "FORGNAME" });
+
+            Assert.True(result.IsSuccess, result.Text);
+            // only users in use (not forbidden, type 1)
+            Assert.Equal(new[] { "Branch", "Head office" }, Job.Column(result.ReportRows, "FORGNAME"));
+            Assert.Equal(new[] { "Cashier", "Accountant,Cashier" }, Job.Column(result.ReportRows, "FROLENAME").Select(r => string.Join(",", r.Split(',').OrderBy(n => n))));
+            Assert.Equal(new[] { "", "Clerk,Manager" }, Job.Column(result.ReportRows, "FPOSTNAME").Select(r => string.Join(",", r.Split(',').OrderBy(n => n))));
+
+            var unknownField = Report("UserRoleGroupRptServicePlugIn", Users, new { filterString = "FNoSuchField = 1" });
+            Assert.False(unknownField.IsSuccess);
+        }
+    }
+}
