@@ -229,7 +229,7 @@ namespace PlugInHost
             };
             Dictionary<string, object> customParams = filterElement.TryGetProperty("customParams", out JsonElement customParamsElement)
                 ? (Dictionary<string, object>)ToValue(customParamsElement) : new Dictionary<string, object>();
-            IRptParams filter = new RptParams(customParams, filterParameter);
+            IRptParams filter = new RptParams(customParams, filterParameter) { FormId = root.TryGetProperty("form", out JsonElement form) ? form.GetString() : null };
 
             report.Context = ctx;
             report.Initialize();
@@ -240,7 +240,9 @@ namespace PlugInHost
             report.BuilderReportSqlAndTempTable(filter, tableName);
             result.Events.Add("BuilderReportSqlAndTempTable");
             result.ReportRows = report.ReadReportData(tableName, filter);
-            DBUtils.Execute(ctx, "DROP TABLE " + tableName);
+            // a report may keep its rows in a view
+            string kind = Convert.ToString(DBUtils.ExecuteDataSet(ctx, "SELECT type FROM sqlite_master WHERE name = '" + tableName + "'").Tables[0].Rows[0][0]);
+            DBUtils.Execute(ctx, "DROP " + kind + " " + tableName);
         }
 
         /// <summary>BeforeVerify, Verify, BeforeSave, the save of the parameters, then AfterSave or SaveBillFailed</summary>

@@ -57,6 +57,12 @@ namespace Kingdee.BOS
             Value = value;
         }
 
+        /// <summary>a table type (udt_inttable, udt_varchartable) passes its values as one comma separated text</summary>
+        public SqlParam(string name, KDDbType dbType, object value)
+            : this(name, System.Data.DbType.Object, value is object[] ? string.Join(",", (object[])value) : value)
+        {
+        }
+
         public string Name { get; }
 
         public System.Data.DbType DbType { get; }

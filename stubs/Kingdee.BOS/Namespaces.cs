@@ -33,3 +33,10 @@ namespace Kingdee.BOS.Core.CommonFilter
     {
     }
 }
+
+namespace Kingdee.BOS.Core.Metadata.ControlElement
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

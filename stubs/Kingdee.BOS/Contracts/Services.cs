@@ -18,7 +18,8 @@ namespace Kingdee.BOS.Contracts
             { typeof(IMetaDataService), new MetaDataService() },
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
-            { typeof(IDeleteService), new DeleteService() }
+            { typeof(IDeleteService), new DeleteService() },
+            { typeof(IQueryService), new QueryService() }
         };
 
         public static T GetService<T>()

@@ -16,6 +16,8 @@ namespace Kingdee.BOS.Contracts.Report
 
         public Context Context { get; set; }
 
+        public ReportProperty ReportProperty { get; } = new ReportProperty();
+
         public virtual void Initialize()
         {
         }
@@ -25,8 +27,19 @@ namespace Kingdee.BOS.Contracts.Report
             return new ReportHeader();
         }
 
+        /// <summary>the base indexes the temporary table on FIDENTITYID</summary>
         public virtual void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
+            string indexSql = GetIdentityFieldIndexSQL(tableName);
+            if (!string.IsNullOrEmpty(indexSql))
+            {
+                DBUtils.Execute(Context, indexSql);
+            }
+        }
+
+        protected virtual string GetIdentityFieldIndexSQL(string tableName)
+        {
+            return string.Format("CREATE INDEX IDX_{0} ON {0} (FIDENTITYID)", tableName);
         }
 
         protected virtual DataTable GetReportData(string tablename, IRptParams filter)

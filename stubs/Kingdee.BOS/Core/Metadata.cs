@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Metadata.FormElement;
+using Kingdee.BOS.Core.Metadata.QueryElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.Core.Metadata
@@ -44,6 +46,32 @@ namespace Kingdee.BOS.Core.Metadata
         {
             return Entrys[0].DynamicObjectType;
         }
+
+        /// <summary>the form's keys and key fields, from its description</summary>
+        public Form Form { get; set; }
+
+        public string BillStatusFieldKey { get; set; }
+
+        public Form GetForm()
+        {
+            return Form;
+        }
+
+        public BillStatusField GetBillStatusField()
+        {
+            return BillStatusFieldKey == null ? null : GetField(BillStatusFieldKey) as BillStatusField;
+        }
+
+        /// <summary>the head's table</summary>
+        public EntityTable RootTable
+        {
+            get { return new EntityTable(Entrys[0]); }
+        }
+
+        public QueryInfo GetQueryInfo()
+        {
+            return new QueryInfo(this);
+        }
     }
 }
 
@@ -63,6 +91,16 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public DynamicObjectType DynamicObjectType { get; }
 
         public List<Field> Fields { get; }
+
+        public string TableName
+        {
+            get { return DynamicObjectType.TableName; }
+        }
+
+        public string EntryPkFieldName
+        {
+            get { return DynamicObjectType.PrimaryKey.ColumnName; }
+        }
     }
 }
 
@@ -79,5 +117,15 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
+
+        /// <summary>the column; a multilingual field's column is in the entity's table_L</summary>
+        public string FieldName { get; set; }
+
+        /// <summary>the caption</summary>
+        public LocaleValue Name { get; set; }
+
+        public SqlStorageType FieldType { get; set; }
+
+        public Entity Entity { get; set; }
     }
 }

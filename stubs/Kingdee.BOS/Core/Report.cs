@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Orm.DataEntity;
 
-namespace Kingdee.BOS.Core
+namespace Kingdee.BOS
 {
     public enum SqlStorageType
     {
-        SqlVarchar,
+        Sqlvarchar,
+        Sqlnvarchar,
+        SqlDatetime,
+        SqlInt,
         SqlDecimal,
         SqlBigInt
     }
@@ -21,7 +24,7 @@ namespace Kingdee.BOS.Core.List
         {
             Key = key;
             Caption = caption;
-            ColType = SqlStorageType.SqlVarchar;
+            ColType = SqlStorageType.Sqlvarchar;
         }
 
         public string Key { get; }
@@ -47,6 +50,13 @@ namespace Kingdee.BOS.Core.Report
             return header;
         }
 
+        public ListHeader AddChild(string key, LocaleValue caption, SqlStorageType colType, bool visible)
+        {
+            ListHeader header = AddChild(key, caption);
+            header.ColType = colType;
+            return header;
+        }
+
         public List<ListHeader> GetChilds()
         {
             return _childs;
@@ -65,6 +75,9 @@ namespace Kingdee.BOS.Core.Report
 
     public interface IRptParams
     {
+        /// <summary>the report's form</summary>
+        string FormId { get; }
+
         Dictionary<string, object> CustomParams { get; }
 
         FilterParameter FilterParameter { get; }
@@ -81,5 +94,7 @@ namespace Kingdee.BOS.Core.Report
         public Dictionary<string, object> CustomParams { get; }
 
         public FilterParameter FilterParameter { get; }
+
+        public string FormId { get; set; }
     }
 }

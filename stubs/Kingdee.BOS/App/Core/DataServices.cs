@@ -39,7 +39,7 @@ namespace Kingdee.BOS.App.Core
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                return new FormMetadata(new BusinessInfo(entities, billNoKey));
+                return FormDescription.CreateMetadata(form, formId, new BusinessInfo(entities, billNoKey));
             }
         }
 
@@ -50,11 +50,12 @@ namespace Kingdee.BOS.App.Core
             string key = element.GetProperty("key").GetString();
             DynamicObjectType type = new DynamicObjectType(key, Text(element, "table"));
             type.PrimaryKey = type.RegisterProperty("Id", Text(element, "pk"));
-            Entity entity = new Entity(key, type);
+            Entity entity = head == null ? new HeadEntity(key, type) : new Entity(key, type);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
-                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
-                entity.Fields.Add(new Field(Text(fieldElement, "key"), property));
+                string column = Text(fieldElement, "column");
+                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), FormDescription.IsMultiLang(fieldElement) ? null : column);
+                entity.Fields.Add(FormDescription.CreateField(fieldElement, Text(fieldElement, "key"), property, column, entity));
             }
             if (head != null)
             {

@@ -22,7 +22,7 @@ namespace Kingdee.BOS.App.Data
     {
         public static int Execute(Context ctx, string strSQL)
         {
-            return Execute(ctx, strSQL, null);
+            return Execute(ctx, strSQL, (List<SqlParam>)null);
         }
 
         public static int Execute(Context ctx, string strSQL, List<SqlParam> paramList)
@@ -31,6 +31,17 @@ namespace Kingdee.BOS.App.Data
             {
                 return command.ExecuteNonQuery();
             }
+        }
+
+        public static int Execute(Context ctx, string strSQL, SqlParam[] paramList)
+        {
+            return Execute(ctx, strSQL, new List<SqlParam>(paramList));
+        }
+
+        /// <summary>a statement that may run long: no time limit on SQLite</summary>
+        public static int ExecuteWithTime(Context ctx, string strSQL, List<SqlParam> paramList, int timeout)
+        {
+            return Execute(ctx, strSQL, paramList);
         }
 
         public static void ExecuteBatch(Context ctx, List<SqlObject> sqlObjects)

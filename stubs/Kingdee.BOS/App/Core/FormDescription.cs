@@ -1,0 +1,85 @@
+// Stand-in for the Kingdee BOS platform: the parts of a form description (db/forms/<form id>.json) beyond entities and
+// fields: the kind of a field ("type": BillStatus with "statusItems", MultiLangText), its caption ("name"), the form's
+// key fields ("masterPk", "pkType", "numberField", "nameField", "createOrgField", "useOrgField", "billStatus") and an
+// easy report's setting ("easyReport").
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Metadata.FormElement;
+using Kingdee.BOS.Core.Metadata.StatusElement;
+using Kingdee.BOS.Core.Report.EasyReport;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+
+namespace Kingdee.BOS.App.Core
+{
+    internal static class FormDescription
+    {
+        /// <summary>a multilingual field's column is in the entity's table_L, not in the entity's own table</summary>
+        internal static bool IsMultiLang(JsonElement field)
+        {
+            return Text(field, "type") == "MultiLangText";
+        }
+
+        internal static Field CreateField(JsonElement element, string key, DynamicProperty property, string column, Entity entity)
+        {
+            Field field;
+            switch (Text(element, "type"))
+            {
+                case "BillStatus":
+                    BillStatusField status = new BillStatusField(key, property);
+                    JsonElement items;
+                    if (element.TryGetProperty("statusItems", out items))
+                    {
+                        status.StatusItems.AddRange(items.EnumerateArray().Select(i => new StatusItem { StatusValue = Text(i, "value"), StatusName = Text(i, "name") }));
+                    }
+                    field = status;
+                    break;
+                case "MultiLangText":
+                    field = new MultiLangTextField(key, property);
+                    break;
+                default:
+                    field = new Field(key, property);
+                    break;
+            }
+            field.FieldName = column;
+            field.Name = new LocaleValue(Text(element, "name") ?? key);
+            field.Entity = entity;
+            return field;
+        }
+
+        /// <summary>the form of the description with its key fields; an easy report's metadata carries its setting</summary>
+        internal static FormMetadata CreateMetadata(JsonElement element, string formId, BusinessInfo info)
+        {
+            JsonElement setting;
+            bool easyReport = element.TryGetProperty("easyReport", out setting);
+            Form form = easyReport ? new EasyReportFormBase
+            {
+                SettingInfo = setting.Deserialize<EasyReportSettingInfo>(new JsonSerializerOptions
+                {
+                    PropertyNameCaseInsensitive = true,
+                    Converters = { new JsonStringEnumConverter() }
+                })
+            } : new Form();
+            form.Id = formId;
+            form.PkFieldName = info.Entrys.Count > 0 ? info.Entrys[0].EntryPkFieldName : null;
+            form.PkFieldType = Text(element, "pkType") == "Uniqueidentifier" ? EnumPkFieldType.Uniqueidentifier : EnumPkFieldType.Int;
+            form.MasterPKFieldName = Text(element, "masterPk");
+            form.NumberFieldKey = Text(element, "numberField");
+            form.NameFieldKey = Text(element, "nameField");
+            form.CreateOrgFieldKey = Text(element, "createOrgField");
+            form.UseOrgFieldKey = Text(element, "useOrgField");
+            info.Form = form;
+            info.BillStatusFieldKey = Text(element, "billStatus");
+            return easyReport ? new EasyReportFormMetaData(info) : new FormMetadata(info);
+        }
+
+        private static string Text(JsonElement element, string name)
+        {
+            JsonElement value;
+            return element.TryGetProperty(name, out value) ? value.GetString() : null;
+        }
+    }
+}
