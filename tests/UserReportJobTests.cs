@@ -184,5 +184,106 @@ namespace ServicePlugIn.Tests
             var unknownField = Report("UserRoleGroupRptServicePlugIn", Users, new { filterString = "FNoSuchField = 1" });
             Assert.False(unknownField.IsSuccess);
         }
+
+        private static readonly string[] Customers =
+        {
+            "INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (1, '100'), (2, '200'), (3, '300')",
+            "INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (1, 2052, 'Head office'), (2, 2052, 'North'), (3, 2052, 'South')",
+            // masters 1, 2, 4, 5, 6 of organization 1 (5 not audited, 6 forbidden), 3 of organization 2; copies 11 to 14 in the organizations they are allocated to
+            "INSERT INTO T_BD_CUSTOMER (FCUSTID, FMASTERID, FNUMBER, FCREATEORGID, FUSEORGID, FDOCUMENTSTATUS, FFORBIDSTATUS) VALUES (1, 1, 'C001', 1, 1, 'C', 'A'), (2, 2, 'C002', 1, 1, 'C', 'A'), "
+                + "(3, 3, 'C003', 2, 2, 'C', 'A'), (4, 4, 'C004', 1, 1, 'C', 'A'), (5, 5, 'C005', 1, 1, 'A', 'A'), (6, 6, 'C006', 1, 1, 'C', 'B'), "
+                + "(11, 1, 'C001', 1, 2, 'A', 'A'), (12, 1, 'C001', 1, 3, 'C', 'A'), (13, 2, 'C002', 1, 3, 'B', 'A'), (14, 3, 'C003', 2, 1, 'C', 'A')",
+            "INSERT INTO T_BD_CUSTOMER_L (FCUSTID, FLOCALEID, FNAME) VALUES (1, 2052, 'Acme'), (2, 2052, 'Globex'), (3, 2052, 'Initech'), (4, 2052, 'Umbrella'), (5, 2052, 'Hooli'), (6, 2052, 'Stark')"
+        };
+
+        private static PlugInHost.RunResult Allocation(string plugin, string parameter, string formId, string filterString)
+        {
+            var openParameter = new System.Collections.Generic.Dictionary<string, object> { { parameter, formId } };
+            return Job.Run(new
+            {
+                plugin = "Kingdee.BOS.App.ServicePlugIn.Organization." + plugin,
+                sql = Customers,
+                filter = new { customParams = new { OpenParameter = openParameter }, filterString }
+            });
+        }
+
+        [Fact]
+        public void AllocatedListsTheCopiesOfAnOrganizationsBaseDataInOtherOrganizations()
+        {
+            var result = Allocation("QueryAllocatedBDRptServicePlugin", "formId", "BD_Customer", " AND FCREATEORGID = 1 & WHERE T0.FUSEORGID IN (2, 3)");
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "C001", "C001", "C002" }, Job.Column(result.ReportRows, "FNumber"));
+            Assert.Equal(new[] { "North", "South", "South" }, Job.Column(result.ReportRows, "FUseOrgId"));
+            // the copy's status, by the name of its status item
+            Assert.Equal(new[] { "创建", "已审核", "审核中" }, Job.Column(result.ReportRows, "FDOCUMENTSTATUS"));
+
+            var noForm = Allocation("QueryAllocatedBDRptServicePlugin", "formId", "BD_NoSuchForm", " & ");
+            Assert.False(noForm.IsSuccess);
+            Assert.Contains("no form description for BD_NoSuchForm", noForm.Text);
+        }
+
+        [Fact]
+        public void UnAllocatedListsTheAuditedMastersNotYetInEachChosenOrganization()
+        {
+            var result = Allocation("QueryUnAllocatedBDRptServicePlugin", "needAllocatingBD", "BD_Customer", "2, 3");
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "FUseOrgId", "FNumber", "FName", "FCreateOrgId" }, result.ReportHeader.GetChilds().Select(h => h.Key));
+            Assert.Equal(new[] { "C002", "C004", "C004" }, Job.Column(result.ReportRows, "FNumber"));
+            Assert.Equal(new[] { "North", "North", "South" }, Job.Column(result.ReportRows, "FUseOrgId"));
+            Assert.Equal(new[] { "Globex", "Umbrella", "Umbrella" }, Job.Column(result.ReportRows, "FName"));
+        }
+
+        [Fact]
+        public void UnAllocatedWithoutOrganizationsGivesAnEmptyTable()
+        {
+            var result = Allocation("QueryUnAllocatedBDRptServicePlugin", "needAllocatingBD", "BD_Customer", " ");
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Empty(result.ReportRows.Rows);
+            Assert.Contains("FUseOrg", result.ReportRows.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+        }
+
+        private static readonly string[] SaleOrders =
+        {
+            "INSERT INTO T_SAL_ORDER (FID, FBILLNO, FDATE, FCUSTOMER, FDOCUMENTSTATUS) VALUES (1, 'SO001', '2026-11-02', 'Acme', 'C'), (2, 'SO002', '2026-11-05', 'Globex', 'C'), "
+                + "(3, 'SO003', '2026-11-07', 'Acme', 'A'), (4, 'SO004', '2026-11-08', 'Acme', 'Z'), (5, 'SO005', '2026-10-30', 'Globex', 'C')",
+            "INSERT INTO T_SAL_ORDERENTRY (FENTRYID, FID, FMATERIAL, FQTY, FAMOUNT) VALUES (1, 1, 'Bolt', 10, 25.5), (2, 1, 'Nut', 5, 4), (3, 2, 'Bolt', 2, 5.1), "
+                + "(4, 3, 'Screw', 7.5, 30), (5, 4, 'Bolt', 100, 255), (6, 5, 'Nut', 1, 0.8)"
+        };
+
+        private static PlugInHost.RunResult EasyReport(string form, string filterString)
+        {
+            return Job.Run(new { plugin = "Kingdee.BOS.App.ServicePlugIn.EasyReport.EasyReportDataServicePlugIn", form, sql = SaleOrders, filter = new { filterString } });
+        }
+
+        [Fact]
+        public void EasyReportSummarySumsTheSourceFormsRowsByItsGroupColumns()
+        {
+            var result = EasyReport("ER_SaleOrderSummary", "FDate >= '2026-11-01'");
+
+            Assert.True(result.IsSuccess, result.Text);
+            // sorted by the summed amount; a cancelled (Z) order is left out
+            Assert.Equal(new[] { "Globex", "Acme" }, Job.Column(result.ReportRows, "FCustomer"));
+            Assert.Equal(new[] { "2", "22.5" }, Job.Column(result.ReportRows, "FQty"));
+            Assert.Equal(new[] { "5.1", "59.5" }, Job.Column(result.ReportRows, "FAmount"));
+            Assert.Equal(new[] { "1", "3" }, Job.Column(result.ReportRows, "FBillNo"));
+        }
+
+        [Fact]
+        public void EasyReportDetailListsEachEntryOnceSortedBySortFields()
+        {
+            var result = EasyReport("ER_SaleOrderDetail", "FQty < 50");
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "FID", "FBillNo", "FCustomer", "FMaterial", "FQty", "FIDENTITYID" }, result.ReportRows.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "SO001", "SO001", "SO002", "SO003", "SO005" }, Job.Column(result.ReportRows, "FBillNo"));
+            Assert.Equal(new[] { "Bolt", "Nut", "Bolt", "Screw", "Nut" }, Job.Column(result.ReportRows, "FMaterial"));
+
+            var unknownField = EasyReport("ER_SaleOrderDetail", "FNoSuchField = 1");
+            Assert.False(unknownField.IsSuccess);
+            Assert.Contains("FNoSuchField", unknownField.Text);
+        }
     }
 }
