@@ -236,6 +236,33 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
+        public void UnAllocatedOfChosenRecordsFollowsTheControlPoliciesOfTheirType()
+        {
+            var openParameter = new System.Collections.Generic.Dictionary<string, object> { { "needAllocatingBD", "BD_Customer" } };
+            string[] policies =
+            {
+                "INSERT INTO T_ORG_BDCTRLPOLICY (FPOLICYID, FBASEDATATYPEID, FCREATEORGID) VALUES (1, 'BD_Customer', 1), (2, 'BD_Supplier', 1)",
+                "INSERT INTO T_ORG_BDCTRLTORGENTRY (FENTRYID, FPOLICYID, FTARGETORGID) VALUES (1, 1, 2), (2, 1, 3), (3, 2, 2)"
+            };
+            System.Func<object[], PlugInHost.RunResult> run = datas => Job.Run(new
+            {
+                plugin = "Kingdee.BOS.App.ServicePlugIn.Organization.QueryUnAllocatedBDRptServicePlugin",
+                sql = Data(Customers, policies),
+                filter = new { customParams = new { OpenParameter = openParameter, datas }, filterString = "2, 3" }
+            });
+
+            // the chosen records 4 and 5 (not audited) where the customer policy of organization 1 sends them
+            var chosen = run(new object[] { 4, 5 });
+            Assert.True(chosen.IsSuccess, chosen.Text);
+            Assert.Equal(new[] { "C004", "C004" }, Job.Column(chosen.ReportRows, "FNumber"));
+            Assert.Equal(new[] { "North", "South" }, Job.Column(chosen.ReportRows, "FUseOrgId"));
+
+            // none chosen: every audited master of the current organization
+            var none = run(new object[0]);
+            Assert.Equal(new[] { "C002", "C004", "C004" }, Job.Column(none.ReportRows, "FNumber"));
+        }
+
+        [Fact]
         public void UnAllocatedWithoutOrganizationsGivesAnEmptyTable()
         {
             var result = Allocation("QueryUnAllocatedBDRptServicePlugin", "needAllocatingBD", "BD_Customer", " ");

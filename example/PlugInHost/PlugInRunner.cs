@@ -325,7 +325,7 @@ namespace PlugInHost
             return dataEntity;
         }
 
-        /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries</summary>
+        /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries, arrays as object[]</summary>
         private static object ToValue(JsonElement element)
         {
             switch (element.ValueKind)
@@ -333,7 +333,7 @@ namespace PlugInHost
                 case JsonValueKind.Object:
                     return element.EnumerateObject().ToDictionary(p => p.Name, p => ToValue(p.Value));
                 case JsonValueKind.Array:
-                    return element.EnumerateArray().Select(ToValue).ToList();
+                    return element.EnumerateArray().Select(ToValue).ToArray();
                 case JsonValueKind.Number:
                     return element.TryGetInt64(out long whole) ? (object)whole : element.GetDecimal();
                 case JsonValueKind.String:

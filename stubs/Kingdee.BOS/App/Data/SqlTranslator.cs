@@ -163,12 +163,12 @@ namespace Kingdee.BOS.App.Data
                 for (int i = 0; i < tokens.Count && at < 0; i++)
                 {
                     openIndex = NextSignificant(tokens, i);
-                    if (tokens[i].Kind == TokenKind.Word && (tokens[i].Is("CONVERT") || tokens[i].Is("STUFF")) && openIndex != null && tokens[openIndex.Value].Text == "(") at = i;
+                    if (tokens[i].Kind == TokenKind.Word && (tokens[i].Is("CONVERT") || tokens[i].Is("STUFF") || tokens[i].Is("TABLE")) && openIndex != null && tokens[openIndex.Value].Text == "(") at = i;
                 }
                 if (at < 0) return sql;
                 int closeIndex = MatchingParen(tokens, openIndex.Value);
                 List<string> args = SplitArguments(tokens, openIndex.Value, closeIndex);
-                string replacement = tokens[at].Is("STUFF") ? Stuff(args) : Convert(args);
+                string replacement = tokens[at].Is("STUFF") ? Stuff(args) : tokens[at].Is("TABLE") ? SplitTable(args) : Convert(args);
                 StringBuilder builder = new StringBuilder();
                 builder.Append(string.Concat(tokens.Take(at).Select(t => t.Text)));
                 builder.Append(replacement);
@@ -200,6 +200,20 @@ namespace Kingdee.BOS.App.Data
                 return string.Format("CAST(({0}) AS TEXT)", args[1].Trim());
             }
             throw new NotSupportedException("CONVERT to this type is not translated: " + args[0]);
+        }
+
+        /// <summary>
+        /// TABLE(fn_StrSplit(list, sep, type)), the rows FID of a separated list, becomes the rows of a JSON array of the list's texts
+        /// </summary>
+        private static string SplitTable(List<string> args)
+        {
+            List<Token> call = Tokenize(args[0]).Where(t => t.IsSignificant).ToList();
+            if (args.Count != 1 || call.Count < 3 || !call[0].Is("fn_StrSplit") || call[1].Text != "(" || call[call.Count - 1].Text != ")")
+            {
+                throw new NotSupportedException("TABLE is translated only as TABLE(fn_StrSplit(list, sep, type)): " + args[0]);
+            }
+            List<string> split = SplitArguments(call, 1, call.Count - 1);
+            return string.Format("(SELECT value AS FID FROM json_each('[\"' || REPLACE({0}, {1}, '\",\"') || '\"]'))", split[0].Trim(), split[1].Trim());
         }
 
         /// <summary>
