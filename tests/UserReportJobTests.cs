@@ -312,5 +312,24 @@ namespace ServicePlugIn.Tests
             Assert.False(unknownField.IsSuccess);
             Assert.Contains("FNoSuchField", unknownField.Text);
         }
+
+        [Fact]
+        public void TranslationKeepsSqlServerMeaningsAndRefusesFormsItDoesNotKnow()
+        {
+            using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=:memory:"))
+            {
+                connection.Open();
+                var ctx = new Kingdee.BOS.Context(connection);
+                System.Func<string, object> scalar = sql => Kingdee.BOS.App.Data.DBUtils.ExecuteDataSet(ctx, sql).Tables[0].Rows[0][0];
+
+                Assert.Equal("b", scalar("SELECT ISNULL(NULL, 'b')"));
+                Assert.Equal(61L, scalar("SELECT DATEDIFF(MINUTE, '2026-01-01 10:59:59', '2026-01-01 12:00:00')"));
+                Assert.Equal("1900-01-01 00:00:00", scalar("SELECT to_date('', 'yyyy-mm-dd hh24:mi:ss')"));
+                Assert.Throws<System.NotSupportedException>(() => scalar("SELECT STUFF('abc', 2, 1, 'x')"));
+                Assert.Throws<System.NotSupportedException>(() => scalar("SELECT FID FROM TABLE(fn_Other('1,2'))"));
+                var byDay = Assert.ThrowsAny<System.Exception>(() => scalar("SELECT DATEDIFF(DAY, GETDATE(), GETDATE())"));
+                Assert.Contains("DATEDIFF by DAY", byDay.Message);
+            }
+        }
     }
 }
