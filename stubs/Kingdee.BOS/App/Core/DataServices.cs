@@ -64,7 +64,7 @@ namespace Kingdee.BOS.App.Core
             return entity;
         }
 
-        private static string Text(JsonElement element, string name)
+        internal static string Text(JsonElement element, string name)
         {
             JsonElement value;
             return element.TryGetProperty(name, out value) ? value.GetString() : null;

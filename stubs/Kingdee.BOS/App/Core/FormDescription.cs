@@ -20,20 +20,20 @@ namespace Kingdee.BOS.App.Core
         /// <summary>a multilingual field's column is in the entity's table_L, not in the entity's own table</summary>
         internal static bool IsMultiLang(JsonElement field)
         {
-            return Text(field, "type") == "MultiLangText";
+            return MetaDataService.Text(field, "type") == "MultiLangText";
         }
 
         internal static Field CreateField(JsonElement element, string key, DynamicProperty property, string column, Entity entity)
         {
             Field field;
-            switch (Text(element, "type"))
+            switch (MetaDataService.Text(element, "type"))
             {
                 case "BillStatus":
                     BillStatusField status = new BillStatusField(key, property);
                     JsonElement items;
                     if (element.TryGetProperty("statusItems", out items))
                     {
-                        status.StatusItems.AddRange(items.EnumerateArray().Select(i => new StatusItem { StatusValue = Text(i, "value"), StatusName = Text(i, "name") }));
+                        status.StatusItems.AddRange(items.EnumerateArray().Select(i => new StatusItem { StatusValue = MetaDataService.Text(i, "value"), StatusName = MetaDataService.Text(i, "name") }));
                     }
                     field = status;
                     break;
@@ -45,7 +45,7 @@ namespace Kingdee.BOS.App.Core
                     break;
             }
             field.FieldName = column;
-            field.Name = new LocaleValue(Text(element, "name") ?? key);
+            field.Name = new LocaleValue(MetaDataService.Text(element, "name") ?? key);
             field.Entity = entity;
             return field;
         }
@@ -65,21 +65,15 @@ namespace Kingdee.BOS.App.Core
             } : new Form();
             form.Id = formId;
             form.PkFieldName = info.Entrys.Count > 0 ? info.Entrys[0].EntryPkFieldName : null;
-            form.PkFieldType = Text(element, "pkType") == "Uniqueidentifier" ? EnumPkFieldType.Uniqueidentifier : EnumPkFieldType.Int;
-            form.MasterPKFieldName = Text(element, "masterPk");
-            form.NumberFieldKey = Text(element, "numberField");
-            form.NameFieldKey = Text(element, "nameField");
-            form.CreateOrgFieldKey = Text(element, "createOrgField");
-            form.UseOrgFieldKey = Text(element, "useOrgField");
+            form.PkFieldType = MetaDataService.Text(element, "pkType") == "Uniqueidentifier" ? EnumPkFieldType.Uniqueidentifier : EnumPkFieldType.Int;
+            form.MasterPKFieldName = MetaDataService.Text(element, "masterPk");
+            form.NumberFieldKey = MetaDataService.Text(element, "numberField");
+            form.NameFieldKey = MetaDataService.Text(element, "nameField");
+            form.CreateOrgFieldKey = MetaDataService.Text(element, "createOrgField");
+            form.UseOrgFieldKey = MetaDataService.Text(element, "useOrgField");
             info.Form = form;
-            info.BillStatusFieldKey = Text(element, "billStatus");
+            info.BillStatusFieldKey = MetaDataService.Text(element, "billStatus");
             return easyReport ? new EasyReportFormMetaData(info) : new FormMetadata(info);
-        }
-
-        private static string Text(JsonElement element, string name)
-        {
-            JsonElement value;
-            return element.TryGetProperty(name, out value) ? value.GetString() : null;
         }
     }
 }
