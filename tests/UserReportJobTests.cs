@@ -172,7 +172,7 @@ namespace ServicePlugIn.Tests
             {
                 "INSERT INTO T_BD_PERSON_L (FPERSONID, FLOCALEID, FNAME) VALUES (501, 2052, 'Ann Lee')",
                 "INSERT INTO T_ORG_POST_L (FPOSTID, FLOCALEID, FNAME) VALUES (31, 2052, 'Clerk'), (32, 2052, 'Manager')",
-                "INSERT INTO T_BD_STAFF (FSTAFFID, FPERSONID, FUSEORGID, FPOSTID) VALUES (1, 501, 1, 31), (2, 501, 1, 32)"
+                "INSERT INTO T_BD_STAFF (FPERSONID, FUSEORGID, FPOSTID) VALUES (501, 1, 31), (501, 1, 32)"
             }), new { sortString = "FORGNAME" });
 
             Assert.True(result.IsSuccess, result.Text);
@@ -242,7 +242,7 @@ namespace ServicePlugIn.Tests
             string[] policies =
             {
                 "INSERT INTO T_ORG_BDCTRLPOLICY (FPOLICYID, FBASEDATATYPEID, FCREATEORGID) VALUES (1, 'BD_Customer', 1), (2, 'BD_Supplier', 1)",
-                "INSERT INTO T_ORG_BDCTRLTORGENTRY (FENTRYID, FPOLICYID, FTARGETORGID) VALUES (1, 1, 2), (2, 1, 3), (3, 2, 2)"
+                "INSERT INTO T_ORG_BDCTRLTORGENTRY (FPOLICYID, FTARGETORGID) VALUES (1, 2), (1, 3), (2, 2)"
             };
             System.Func<object[], PlugInHost.RunResult> run = datas => Job.Run(new
             {
