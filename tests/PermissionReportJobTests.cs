@@ -46,7 +46,7 @@ namespace ServicePlugIn.Tests
             "INSERT INTO T_SEC_POSTPERMISSION VALUES (1, 10)",
             "INSERT INTO T_SEC_POSTPERMISSIONENTRY VALUES (1, 1, 'SEC_User')",
             "INSERT INTO T_SEC_BDPEMISSRPTCONFIG VALUES ('BD_Customer', 'T_BD_CUSTOMER', 'T_BD_CUSTOMER.FNUMBER, T_BD_CUSTOMER_L.FNAME, FDOCUMENTSTATUS, FFORBIDSTATUS, FCREATEORGID, FUSEORGID, FAPPROVERID, FAPPROVEDATE')",
-            "INSERT INTO T_BD_CUSTOMER VALUES (1, 'C100', 'C', 'A', 1, 1, 100002, NULL), (2, 'C101', 'C', 'B', 1, 1, NULL, NULL), (3, 'C200', 'A', 'B', 1, 1, NULL, NULL), (4, 'C300', 'C', 'A', 2, 2, NULL, NULL)",
+            "INSERT INTO T_BD_CUSTOMER (FCUSTID, FNUMBER, FDOCUMENTSTATUS, FFORBIDSTATUS, FCREATEORGID, FUSEORGID, FAPPROVERID, FAPPROVEDATE) VALUES (1, 'C100', 'C', 'A', 1, 1, 100002, NULL), (2, 'C101', 'C', 'B', 1, 1, NULL, NULL), (3, 'C200', 'A', 'B', 1, 1, NULL, NULL), (4, 'C300', 'C', 'A', 2, 2, NULL, NULL)",
             "INSERT INTO T_BD_CUSTOMER_L VALUES (1, 2052, 'Alpha'), (2, 2052, 'Beta'), (3, 2052, 'Gamma'), (4, 2052, 'Delta')",
             "INSERT INTO T_SEC_DBDIRECTAUTH VALUES (1, 'BD_Customer', 3)",
             "INSERT INTO T_SEC_DBDIRECTAUTHUSER VALUES (1, 1, 100001)"
@@ -212,8 +212,9 @@ namespace ServicePlugIn.Tests
         {
             var result = Report("Rpt.RoleObjectFieldRptServicePlugIn", new { FOBJECTTYPE_Id = "SEC_User,BD_Customer", FROLE = new[] { new { FROLE_Id = 10 } } });
 
-            Assert.Equal(new[] { "BD_Customer [Customer].Number(FNumber) 0", "BD_Customer [Customer].Status(FDocumentStatus) 0", "BD_Customer [Customer].Forbidden(FForbidStatus) 0",
-                "BD_Customer [Customer].Use organization(FUseOrgId) 0", "SEC_User [FBillHead].FName(FName) 0", "SEC_User [FBillHead].FForbidStatus(FForbidStatus) 1" },
+            Assert.Equal(new[] { "BD_Customer [Customer].编码(FNumber) 0", "BD_Customer [Customer].名称(FName) 0", "BD_Customer [Customer].FMasterId(FMasterId) 0",
+                "BD_Customer [Customer].创建组织(FCreateOrgId) 0", "BD_Customer [Customer].使用组织(FUseOrgId) 0", "BD_Customer [Customer].Status(FDocumentStatus) 0",
+                "BD_Customer [Customer].Forbidden(FForbidStatus) 0", "SEC_User [FBillHead].FName(FName) 0", "SEC_User [FBillHead].FForbidStatus(FForbidStatus) 1" },
                 Rows(result, "FOBJECTID", "FFIELDNAME", "FVIEWPERMISSIONSTATUSNAME"));
 
             // a role with no permission on the object has no rows; without roles the report makes no table

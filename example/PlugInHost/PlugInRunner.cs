@@ -252,7 +252,8 @@ namespace PlugInHost
                 ? (Dictionary<string, object>)ToValue(customParamsElement) : new Dictionary<string, object>();
             IRptParams filter = new RptParams(customParams, filterParameter)
             {
-                IsRefresh = filterElement.TryGetProperty("isRefresh", out JsonElement isRefresh) && isRefresh.GetBoolean()
+                IsRefresh = filterElement.TryGetProperty("isRefresh", out JsonElement isRefresh) && isRefresh.GetBoolean(),
+                FormId = root.TryGetProperty("form", out JsonElement form) ? form.GetString() : null
             };
 
             report.Context = ctx;
@@ -347,6 +348,10 @@ namespace PlugInHost
             DynamicObject dataEntity = new DynamicObject(type ?? JsonType(element));
             foreach (JsonProperty property in element.EnumerateObject())
             {
+                if (type == null)
+                {
+                    dataEntity.DynamicObjectType.RegisterProperty(property.Name);
+                }
                 if (property.Value.ValueKind == JsonValueKind.Array)
                 {
                     DynamicProperty declared = type == null ? null : type.Properties.FirstOrDefault(p => string.Equals(p.Name, property.Name, StringComparison.OrdinalIgnoreCase));
@@ -405,7 +410,7 @@ namespace PlugInHost
             return type;
         }
 
-        /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries</summary>
+        /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries, arrays as object[]</summary>
         private static object ToValue(JsonElement element)
         {
             switch (element.ValueKind)
@@ -413,7 +418,7 @@ namespace PlugInHost
                 case JsonValueKind.Object:
                     return element.EnumerateObject().ToDictionary(p => p.Name, p => ToValue(p.Value));
                 case JsonValueKind.Array:
-                    return element.EnumerateArray().Select(ToValue).ToList();
+                    return element.EnumerateArray().Select(ToValue).ToArray();
                 case JsonValueKind.Number:
                     return element.TryGetInt64(out long whole) ? (object)whole : element.GetDecimal();
                 case JsonValueKind.String:

@@ -8,8 +8,12 @@ namespace Kingdee.BOS
     {
         MS_SQL_Server,
         Oracle,
+        Oracle9,
+        Oracle10,
         MySql,
-        KingbaseES
+        KingbaseES,
+        HIGHTGO,
+        KINGBASE
     }
 
     public class OrganizationInfo
@@ -62,11 +66,11 @@ namespace Kingdee.BOS
             Value = value;
         }
 
+        /// <summary>a table type (udt_inttable, udt_varchartable) given as object[] passes its values as one comma separated text</summary>
         public SqlParam(string name, KDDbType dbType, object value)
-            : this(name, System.Enum.TryParse(dbType.ToString(), out System.Data.DbType type) ? type : System.Data.DbType.Object, value)
+            : this(name, System.Enum.TryParse(dbType.ToString(), out System.Data.DbType type) ? type : System.Data.DbType.Object, value is object[] ? string.Join(",", (object[])value) : value)
         {
         }
-
         public string Name { get; }
 
         public System.Data.DbType DbType { get; }

@@ -1,7 +1,7 @@
 // Stand-in for the Kingdee BOS platform: the parameter types of the platform's SQL.
 namespace Kingdee.BOS
 {
-    /// <summary>the type of a SQL parameter, by the names of System.Data.DbType</summary>
+    /// <summary>the type of a SQL parameter, by the names of System.Data.DbType; the table types carry a list of ids</summary>
     public enum KDDbType
     {
         AnsiString,
@@ -9,6 +9,8 @@ namespace Kingdee.BOS
         Int32,
         Int64,
         DateTime,
-        Structured
+        Structured,
+        udt_inttable,
+        udt_varchartable
     }
 }

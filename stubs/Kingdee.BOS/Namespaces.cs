@@ -20,6 +20,13 @@ namespace Kingdee.BOS.App.Core.Warn
     }
 }
 
+namespace Kingdee.BOS.Authentication
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.BusinessEntity.MessageSet
 {
     internal static class NamespaceMarker
@@ -83,13 +90,6 @@ namespace Kingdee.BOS.Core.Common
     }
 }
 
-namespace Kingdee.BOS.Core.CommonFilter
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Kingdee.BOS.Core.DB
 {
     internal static class NamespaceMarker
@@ -133,6 +133,13 @@ namespace Kingdee.BOS.Core.List.PlugIn.Args
 }
 
 namespace Kingdee.BOS.Core.MessageSet
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.ControlElement
 {
     internal static class NamespaceMarker
     {
@@ -280,6 +287,13 @@ namespace Kingdee.BOS.ServiceHelper.Metadata
 }
 
 namespace Kingdee.BOS.SqlBuilder
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.SqlExpress
 {
     internal static class NamespaceMarker
     {

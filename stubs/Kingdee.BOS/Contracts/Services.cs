@@ -23,6 +23,7 @@ namespace Kingdee.BOS.App
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
             { typeof(IDeleteService), new DeleteService() },
+            { typeof(IQueryService), new QueryService() },
             { typeof(Kingdee.BOS.Contracts.MessageSet.IMessageSetService), new MessageSetService() },
             { typeof(ITimeService), new TimeService() },
             { typeof(Kingdee.BOS.Contracts.BillCodeRule.IBillNoRepairService), new BillNoRepairService() },

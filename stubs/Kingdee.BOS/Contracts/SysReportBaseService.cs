@@ -27,8 +27,14 @@ namespace Kingdee.BOS.Contracts.Report
             return new ReportHeader();
         }
 
+        /// <summary>the base puts the platform's index on the temporary table, where a report names one</summary>
         public virtual void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
+            string indexSql = GetIdentityFieldIndexSQL(tableName);
+            if (!string.IsNullOrEmpty(indexSql))
+            {
+                DBUtils.Execute(Context, indexSql);
+            }
         }
 
         /// <summary>the index that the platform puts on FIDENTITYID; the stand-in's temporary tables need none</summary>

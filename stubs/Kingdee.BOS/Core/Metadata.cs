@@ -4,6 +4,7 @@ using System.Linq;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
+using Kingdee.BOS.Core.Metadata.QueryElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.Core.Metadata
@@ -51,13 +52,11 @@ namespace Kingdee.BOS.Core.Metadata
             Entrys = entrys;
             BillNoFieldKey = billNoFieldKey;
             Elements = new List<object>();
-            _form = form ?? new Form();
+            Form = form ?? new Form();
         }
 
         /// <summary>the form elements beside the entities (a warn object's WarnForm)</summary>
         public List<object> Elements { get; }
-
-        private readonly Form _form;
 
         /// <summary>the head entity first, then the entries</summary>
         public List<Entity> Entrys { get; }
@@ -74,11 +73,6 @@ namespace Kingdee.BOS.Core.Metadata
             return Entrys.SelectMany(e => e.Fields).ToList();
         }
 
-        public Form GetForm()
-        {
-            return _form;
-        }
-
         public Field GetBillNoField()
         {
             return BillNoFieldKey == null ? null : GetField(BillNoFieldKey);
@@ -89,6 +83,31 @@ namespace Kingdee.BOS.Core.Metadata
             return Entrys[0].DynamicObjectType;
         }
 
+        /// <summary>the form's keys and key fields, from its description</summary>
+        public Form Form { get; set; }
+
+        public string BillStatusFieldKey { get; set; }
+
+        public Form GetForm()
+        {
+            return Form;
+        }
+
+        public BillStatusField GetBillStatusField()
+        {
+            return BillStatusFieldKey == null ? null : GetField(BillStatusFieldKey) as BillStatusField;
+        }
+
+        /// <summary>the head's table</summary>
+        public EntityTable RootTable
+        {
+            get { return new EntityTable(Entrys[0]); }
+        }
+
+        public QueryInfo GetQueryInfo()
+        {
+            return new QueryInfo(this);
+        }
     }
 }
 
@@ -113,6 +132,16 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
 
         /// <summary>the entity's place in the form, the head being 0</summary>
         public int Seq { get; set; }
+
+        public string TableName
+        {
+            get { return DynamicObjectType.TableName; }
+        }
+
+        public string EntryPkFieldName
+        {
+            get { return DynamicObjectType.PrimaryKey.ColumnName; }
+        }
     }
 }
 
@@ -138,7 +167,13 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             get { return Entity.Key; }
         }
 
+        /// <summary>the column; a multilingual field's column is in the entity's table_L</summary>
+        public string FieldName { get; set; }
+
+        /// <summary>the caption</summary>
         public LocaleValue Name { get; set; }
+
+        public SqlStorageType FieldType { get; set; }
 
         /// <summary>the field's place in its entity's list</summary>
         public int ListTabIndex { get; set; }

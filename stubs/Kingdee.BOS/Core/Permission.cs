@@ -5,7 +5,8 @@ namespace Kingdee.BOS.Core.Permission
     {
         Normal,
         Admin,
-        管理员 = Admin
+        管理员 = Admin,
+        Organization
     }
 
     public class Organization

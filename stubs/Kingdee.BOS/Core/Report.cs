@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Orm.DataEntity;
 
-namespace Kingdee.BOS.Core
+namespace Kingdee.BOS
 {
     public enum SqlStorageType
     {
-        SqlVarchar,
+        Sqlvarchar,
+        Sqlnvarchar,
+        SqlDatetime,
+        SqlInt,
         SqlDecimal,
         SqlBigInt
     }
@@ -21,7 +24,7 @@ namespace Kingdee.BOS.Core.List
         {
             Key = key;
             Caption = caption;
-            ColType = SqlStorageType.SqlVarchar;
+            ColType = SqlStorageType.Sqlvarchar;
         }
 
         public string Key { get; }
@@ -44,6 +47,13 @@ namespace Kingdee.BOS.Core.Report
         {
             ListHeader header = new ListHeader(key, caption);
             _childs.Add(header);
+            return header;
+        }
+
+        public ListHeader AddChild(string key, LocaleValue caption, SqlStorageType colType, bool visible)
+        {
+            ListHeader header = AddChild(key, caption);
+            header.ColType = colType;
             return header;
         }
 
@@ -75,6 +85,9 @@ namespace Kingdee.BOS.Core.Report
 
     public interface IRptParams
     {
+        /// <summary>the report's form</summary>
+        string FormId { get; }
+
         Dictionary<string, object> CustomParams { get; }
 
         FilterParameter FilterParameter { get; }
@@ -105,5 +118,7 @@ namespace Kingdee.BOS.Core.Report
         public DynamicObject ParameterData { get; set; }
 
         public bool UseMaxdop { get; set; }
+
+        public string FormId { get; set; }
     }
 }

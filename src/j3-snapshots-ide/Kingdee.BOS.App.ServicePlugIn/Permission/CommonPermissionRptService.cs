@@ -48,7 +48,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
 			{
 				return result;
 			}
-			List<Organization> userAdminOrg = permissionService.GetUserAdminOrg(ctx);
+			List<Kingdee.BOS.Core.Permission.Organization> userAdminOrg = permissionService.GetUserAdminOrg(ctx);
 			if (userAdminOrg.Count > 0)
 			{
 				result = string.Format(" (({3}.FAttribute='{0}' AND {3}.FBelongOrg in ({1})) OR {3}.FAttribute='{2}') ", new object[]

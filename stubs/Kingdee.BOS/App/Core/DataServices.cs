@@ -53,7 +53,7 @@ namespace Kingdee.BOS.App.Core
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                Form formElement = new Form { Id = formId, Name = new LocaleValue(Text(form, "name") ?? formId), PkFieldName = entities[0].DynamicObjectType.PrimaryKey.ColumnName };
+                Form formElement = new Form { Name = new LocaleValue(Text(form, "name") ?? formId) };
                 JsonElement links;
                 if (form.TryGetProperty("links", out links))
                 {
@@ -63,7 +63,7 @@ namespace Kingdee.BOS.App.Core
                         formElement.LinkSet.LinkEntitys.Add(new LinkEntity { ParentEntityKey = Text(link, "parentEntityKey"), TableName = Text(link, "table") });
                     }
                 }
-                return new FormMetadata(new BusinessInfo(entities, billNoKey, formElement));
+                return FormDescription.CreateMetadata(form, formId, new BusinessInfo(entities, billNoKey, formElement));
             }
         }
 
@@ -135,11 +135,9 @@ namespace Kingdee.BOS.App.Core
             entity.Name = new LocaleValue(Text(element, "name") ?? key);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
-                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
-                string fieldKey = Text(fieldElement, "key");
-                Field field = Text(fieldElement, "type") == "BillType" ? new BillTypeField(fieldKey, property) : new Field(fieldKey, property);
-                field.Entity = entity;
-                field.Name = new LocaleValue(Text(fieldElement, "name") ?? fieldKey);
+                string column = Text(fieldElement, "column");
+                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), FormDescription.IsMultiLang(fieldElement) ? null : column);
+                Field field = FormDescription.CreateField(fieldElement, Text(fieldElement, "key"), property, column, entity);
                 field.ListTabIndex = entity.Fields.Count;
                 entity.Fields.Add(field);
             }
@@ -150,7 +148,7 @@ namespace Kingdee.BOS.App.Core
             return entity;
         }
 
-        private static string Text(JsonElement element, string name)
+        internal static string Text(JsonElement element, string name)
         {
             JsonElement value;
             return element.TryGetProperty(name, out value) ? value.GetString() : null;

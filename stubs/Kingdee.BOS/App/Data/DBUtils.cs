@@ -163,6 +163,7 @@ namespace Kingdee.BOS.App.Data
         /// <summary>a table-valued parameter (a list of ids, KDDbType.Structured) becomes the rows of its values, as the column FID</summary>
         private static SqliteCommand CreateCommand(Context ctx, string sql, IEnumerable<SqlParam> parameters)
         {
+            SqlFunctions.Register(ctx.Connection);
             SqliteCommand command = ctx.Connection.CreateCommand();
             command.Transaction = ctx.Transaction;
             List<SqlParam> tables = parameters == null ? new List<SqlParam>() : new List<SqlParam>(parameters).FindAll(p => p.Value is System.Collections.IEnumerable && !(p.Value is string) && !(p.Value is byte[]));

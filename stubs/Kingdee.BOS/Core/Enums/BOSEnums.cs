@@ -11,7 +11,9 @@ namespace Kingdee.BOS.Core.Enums
             View,
             UserDbTable,
             CreateGlobalTempTable,
-            Local
+            Local,
+            Normal,
+            Count
         }
 
         /// <summary>how a batch allocation names the permissions: all items of each object, by item group, or item by item</summary>

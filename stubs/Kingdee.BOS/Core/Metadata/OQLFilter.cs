@@ -3,16 +3,6 @@ using System.Collections.Generic;
 
 namespace Kingdee.BOS.Core.Metadata
 {
-    public class SelectorItemInfo
-    {
-        public SelectorItemInfo(string key)
-        {
-            Key = key;
-        }
-
-        public string Key { get; }
-    }
-
     /// <summary>filters by entity: their SQL texts go into the WHERE clause, joined by AND</summary>
     public class OQLFilter : List<OQLFilterHeadEntityItem>
     {

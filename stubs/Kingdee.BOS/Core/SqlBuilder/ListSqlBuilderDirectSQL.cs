@@ -14,14 +14,18 @@ namespace Kingdee.BOS.Core.SqlBuilder
         public string DataRuleFilterString { get; set; }
     }
 
+    /// <summary>the SQL of a list: the selected keys of the form's rows</summary>
     public class ListSqlBuilderDirectSQL
     {
+        private readonly Context _ctx;
+
         private readonly QueryInfo _queryInfo;
 
         private readonly SqlBuilderParameter _parameter;
 
         public ListSqlBuilderDirectSQL(Context ctx, QueryInfo queryInfo, SqlBuilderParameter parameter)
         {
+            _ctx = ctx;
             _queryInfo = queryInfo;
             _parameter = parameter;
         }
@@ -29,6 +33,11 @@ namespace Kingdee.BOS.Core.SqlBuilder
         public bool UserTopSearch { get; set; }
 
         public bool IsSingleForQuery { get; set; }
+
+        public string BuildSqlForQuery()
+        {
+            return QueryUtilExtend.ToSqlQueryString(_queryInfo.BuildQuery(_ctx, _parameter.SelectedFieldKeys.Select(k => new Kingdee.BOS.Core.Metadata.SelectorItemInfo(k, null)), null));
+        }
 
         /// <summary>one statement: the selected columns of the head table, under the data rule</summary>
         public List<string> BuildSqlForList(ref string tableName)

@@ -1,39 +1,38 @@
 // Stand-in for the Kingdee BOS platform: the factory of the application services.
 using Kingdee.BOS.App.Core;
-using Kingdee.BOS.Contracts;
 
-namespace Kingdee.BOS.App
+namespace Kingdee.BOS.Contracts
 {
     public static class ServiceFactory
     {
         public static T GetService<T>(Context ctx)
         {
-            return ServiceHelper.GetService<T>();
+            return Kingdee.BOS.App.ServiceHelper.GetService<T>();
         }
 
         public static IMetaDataService GetMetaDataService(Context ctx)
         {
-            return ServiceHelper.GetService<IMetaDataService>();
+            return Kingdee.BOS.App.ServiceHelper.GetService<IMetaDataService>();
         }
 
         public static IPermissionService GetPermissionService(Context ctx)
         {
-            return ServiceHelper.GetService<IPermissionService>();
+            return Kingdee.BOS.App.ServiceHelper.GetService<IPermissionService>();
         }
 
         public static IPermissionInnerService GetPermissionInnerService(Context ctx)
         {
-            return ServiceHelper.GetService<IPermissionInnerService>();
+            return Kingdee.BOS.App.ServiceHelper.GetService<IPermissionInnerService>();
         }
 
         public static IViewService GetViewService(Context ctx)
         {
-            return ServiceHelper.GetService<IViewService>();
+            return Kingdee.BOS.App.ServiceHelper.GetService<IViewService>();
         }
 
         public static ITimeService GetTimeService(Context ctx)
         {
-            return ServiceHelper.GetService<ITimeService>();
+            return Kingdee.BOS.App.ServiceHelper.GetService<ITimeService>();
         }
 
         public static IDCNewService GetDCNewService(string dbId)
