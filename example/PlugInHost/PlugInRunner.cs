@@ -114,7 +114,8 @@ namespace PlugInHost
         /// <summary>
         /// OnPreparePropertys, OnAddValidators, each validator on the entities (an entity with an error is dropped),
         /// BeforeExecuteOperationTransaction (which may cancel), then in one transaction BeginOperationTransaction, the
-        /// operation itself (Save and Delete write the form's tables), EndOperationTransaction; then AfterExecuteOperationTransaction.
+        /// operation itself (Save, after BeforeDoSaveExecute, and Delete write the form's tables), EndOperationTransaction;
+        /// then AfterExecuteOperationTransaction.
         /// </summary>
         private static void RunOperation(Context ctx, AbstractOperationServicePlugIn plugIn, JsonElement root, RunResult result)
         {
@@ -168,6 +169,8 @@ namespace PlugInHost
                 result.Events.Add("BeginOperationTransaction");
                 if (operation == "Save")
                 {
+                    plugIn.BeforeDoSaveExecute(new BeforeDoSaveExecuteEventArgs(dataEntities));
+                    result.Events.Add("BeforeDoSaveExecute");
                     ServiceHelper.GetService<ISaveService>().Save(ctx, info, dataEntities);
                 }
                 else if (operation == "Delete")

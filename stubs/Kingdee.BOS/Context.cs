@@ -53,6 +53,10 @@ namespace Kingdee.BOS
             Value = value;
         }
 
+        public SqlParam(string name, KDDbType dbType, object value) : this(name, (System.Data.DbType)System.Enum.Parse(typeof(System.Data.DbType), dbType.ToString()), value)
+        {
+        }
+
         public string Name { get; }
 
         public System.Data.DbType DbType { get; }

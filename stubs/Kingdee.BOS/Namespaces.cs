@@ -12,3 +12,10 @@ namespace Kingdee.BOS.Core.Enums
     {
     }
 }
+
+namespace Kingdee.BOS.App.Core.Utils
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -18,7 +18,8 @@ namespace Kingdee.BOS.Contracts
             { typeof(IMetaDataService), new MetaDataService() },
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
-            { typeof(IDeleteService), new DeleteService() }
+            { typeof(IDeleteService), new DeleteService() },
+            { typeof(IStaffPostAboutService), new StaffPostAboutService() }
         };
 
         public static T GetService<T>()
@@ -32,6 +33,8 @@ namespace Kingdee.BOS.Contracts
         List<UserType> AbtainUserType(Context ctx);
 
         List<Organization> GetUserAdminOrg(Context ctx);
+
+        void ClearRoleCache(Context ctx, List<string> roleIds);
     }
 
     public interface IMetaDataService
@@ -42,6 +45,9 @@ namespace Kingdee.BOS.Contracts
     public interface IViewService
     {
         DynamicObject[] Load(Context ctx, object[] pkArray, DynamicObjectType type);
+
+        /// <summary>the form's rows that the filter selects; the stand-in loads every field, whatever the selector</summary>
+        DynamicObject[] Load(Context ctx, string formId, object selector, OQLFilter ofilter);
     }
 
     public interface ISaveService

@@ -16,7 +16,7 @@ namespace Kingdee.BOS.Orm.DataEntity
             {
                 if (property.CollectionItemType != null)
                 {
-                    _values[property.Name] = new DynamicObjectCollection();
+                    _values[property.Name] = new DynamicObjectCollection(property.CollectionItemType);
                 }
             }
         }
@@ -33,10 +33,23 @@ namespace Kingdee.BOS.Orm.DataEntity
             }
             set { _values[propertyName] = value; }
         }
+
+        /// <summary>whether the entity has the property: declared by its type, or set</summary>
+        public bool Contains(string propertyName)
+        {
+            return _values.ContainsKey(propertyName) || DynamicObjectType.Properties.Exists(p => string.Equals(p.Name, propertyName, System.StringComparison.OrdinalIgnoreCase));
+        }
     }
 
     public class DynamicObjectCollection : Collection<DynamicObject>
     {
+        public DynamicObjectCollection(DynamicObjectType itemType = null)
+        {
+            DynamicCollectionItemPropertyType = itemType;
+        }
+
+        /// <summary>the type of the rows</summary>
+        public DynamicObjectType DynamicCollectionItemPropertyType { get; }
     }
 }
 
@@ -86,6 +99,9 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 
         /// <summary>for an entry collection, the type of its rows</summary>
         public DynamicObjectType CollectionItemType { get; }
+
+        /// <summary>for a base data field, the form of the referenced object, whose key the property {Name}_Id holds</summary>
+        public string ReferenceFormId { get; set; }
 
         public object GetValue(Kingdee.BOS.Orm.DataEntity.DynamicObject dataEntity)
         {

@@ -7,6 +7,12 @@ namespace Kingdee.BOS.Util
         {
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());
         }
+
+        /// <summary>the value as text; null as the empty text</summary>
+        public static string GetString(this object value)
+        {
+            return value == null || value == System.DBNull.Value ? string.Empty : value.ToString();
+        }
     }
 
     public static class StringUtils
@@ -14,6 +20,12 @@ namespace Kingdee.BOS.Util
         public static bool IsEmpty(string value)
         {
             return string.IsNullOrEmpty(value);
+        }
+
+        public static bool IsInt(string value)
+        {
+            int number;
+            return int.TryParse(value, out number);
         }
     }
 

@@ -65,6 +65,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
                 lstSql.Add(new SqlObject(
                     " DELETE FROM  t_SEC_SysPermissionInfo WHERE FROLEID=@FROLEID", param));
             }
+            DBUtils.ExecuteBatch(this.Context, lstSql);
             ClearRoleCache(lstRoles);
 
             lstSql.Clear();

@@ -35,7 +35,8 @@ namespace Kingdee.BOS.App.Core
                 List<Entity> entities = new List<Entity>();
                 foreach (JsonElement entityElement in form.GetProperty("entities").EnumerateArray())
                 {
-                    entities.Add(LoadEntity(entityElement, entities.Count == 0 ? null : entities[0]));
+                    string parent = Text(entityElement, "parent");
+                    entities.Add(LoadEntity(entityElement, entities.Count == 0 ? null : entities.FirstOrDefault(e => e.Key == parent) ?? entities[0]));
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
@@ -43,8 +44,9 @@ namespace Kingdee.BOS.App.Core
             }
         }
 
-        /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head,
-        /// whose column is the entry table's column that holds the head's key (fk)</summary>
+        /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head
+        /// (or of the entry that its parent names), whose column is the entry table's column that holds the head's key (fk).
+        /// A base data field (ref: its form) keeps the key in the property {property}_Id and the loaded object in the property.</summary>
         private static Entity LoadEntity(JsonElement element, Entity head)
         {
             string key = element.GetProperty("key").GetString();
@@ -53,7 +55,13 @@ namespace Kingdee.BOS.App.Core
             Entity entity = new Entity(key, type);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
-                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
+                string referenceFormId = Text(fieldElement, "ref");
+                if (referenceFormId != null)
+                {
+                    type.RegisterProperty(Text(fieldElement, "property") + "_Id", Text(fieldElement, "column"));
+                }
+                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), referenceFormId == null ? Text(fieldElement, "column") : null);
+                property.ReferenceFormId = referenceFormId;
                 entity.Fields.Add(new Field(Text(fieldElement, "key"), property));
             }
             if (head != null)
@@ -78,6 +86,13 @@ namespace Kingdee.BOS.App.Core
             List<SqlParam> parameters = pkArray.Select((pk, i) => new SqlParam("@pk" + i, DbType.Object, pk)).ToList();
             List<DynamicObject> result = FormTables.Read(ctx, type, type.PrimaryKey.ColumnName + " IN (" + string.Join(",", parameters.Select(p => p.Name)) + ")", parameters);
             return result.OrderBy(o => Array.FindIndex(pkArray, pk => Convert.ToString(pk) == Convert.ToString(o["Id"]))).ToArray();
+        }
+
+        public DynamicObject[] Load(Context ctx, string formId, object selector, OQLFilter ofilter)
+        {
+            DynamicObjectType type = ServiceHelper.GetService<IMetaDataService>().Load(ctx, formId).BusinessInfo.GetDynamicObjectType();
+            string where = ofilter == null || ofilter.Count == 0 ? "1=1" : string.Join(" AND ", ofilter.Select(f => "(" + f.FilterString + ")"));
+            return FormTables.Read(ctx, type, where, null).ToArray();
         }
     }
 
@@ -109,7 +124,7 @@ namespace Kingdee.BOS.App.Core
             string keys = " IN (" + string.Join(",", parameters.Select(p => p.Name)) + ")";
             foreach (DynamicProperty entry in FormTables.Entries(type))
             {
-                DBUtils.Execute(ctx, "DELETE FROM " + entry.CollectionItemType.TableName + " WHERE " + entry.ColumnName + keys, parameters);
+                FormTables.DeleteEntryRows(ctx, entry, keys, parameters);
             }
             DBUtils.Execute(ctx, "DELETE FROM " + type.TableName + " WHERE " + type.PrimaryKey.ColumnName + keys, parameters);
             return new OperationResult();
@@ -138,6 +153,13 @@ namespace Kingdee.BOS.App.Core
                 {
                     dataEntity[columns[i].Name] = row[i] == DBNull.Value ? null : row[i];
                 }
+                foreach (DynamicProperty reference in type.Properties.Where(p => p.ReferenceFormId != null))
+                {
+                    object key = dataEntity[reference.Name + "_Id"];
+                    DynamicObjectType referenceType = ServiceHelper.GetService<IMetaDataService>().Load(ctx, reference.ReferenceFormId).BusinessInfo.GetDynamicObjectType();
+                    dataEntity[reference.Name] = key == null ? null : Read(ctx, referenceType, referenceType.PrimaryKey.ColumnName + "=@key",
+                        new List<SqlParam> { new SqlParam("@key", DbType.Object, key) }).FirstOrDefault();
+                }
                 foreach (DynamicProperty entry in Entries(type))
                 {
                     DynamicObjectCollection rows = (DynamicObjectCollection)dataEntity[entry.Name];
@@ -155,6 +177,10 @@ namespace Kingdee.BOS.App.Core
         internal static void Write(Context ctx, DynamicObjectType type, DynamicObject dataEntity, string headColumn, object headKey)
         {
             string pkColumn = type.PrimaryKey.ColumnName;
+            foreach (DynamicProperty reference in type.Properties.Where(p => p.ReferenceFormId != null && dataEntity[p.Name] is DynamicObject))
+            {
+                dataEntity[reference.Name + "_Id"] = ((DynamicObject)dataEntity[reference.Name])["Id"];
+            }
             List<DynamicProperty> columns = type.Properties.Where(p => p.ColumnName != null && p.CollectionItemType == null && p != type.PrimaryKey).ToList();
             if (IsEmptyKey(dataEntity["Id"]))
             {
@@ -177,13 +203,25 @@ namespace Kingdee.BOS.App.Core
             }
             foreach (DynamicProperty entry in Entries(type))
             {
-                DBUtils.Execute(ctx, "DELETE FROM " + entry.CollectionItemType.TableName + " WHERE " + entry.ColumnName + "=@head",
-                    new List<SqlParam> { new SqlParam("@head", DbType.Object, dataEntity["Id"]) });
+                DeleteEntryRows(ctx, entry, "=@head", new List<SqlParam> { new SqlParam("@head", DbType.Object, dataEntity["Id"]) });
                 foreach (DynamicObject entryRow in (DynamicObjectCollection)dataEntity[entry.Name])
                 {
                     Write(ctx, entry.CollectionItemType, entryRow, entry.ColumnName, dataEntity["Id"]);
                 }
             }
+        }
+
+        /// <summary>deletes the rows of an entry whose head key meets the condition (e.g. " IN (@pk0)"), and first the rows
+        /// of the entries below it</summary>
+        internal static void DeleteEntryRows(Context ctx, DynamicProperty entry, string condition, List<SqlParam> parameters)
+        {
+            DynamicObjectType type = entry.CollectionItemType;
+            string where = entry.ColumnName + condition;
+            foreach (DynamicProperty subEntry in Entries(type))
+            {
+                DeleteEntryRows(ctx, subEntry, " IN (SELECT " + type.PrimaryKey.ColumnName + " FROM " + type.TableName + " WHERE " + where + ")", parameters);
+            }
+            DBUtils.Execute(ctx, "DELETE FROM " + type.TableName + " WHERE " + where, parameters);
         }
 
         private static bool IsEmptyKey(object pk)

@@ -30,6 +30,12 @@ namespace Kingdee.BOS.App.Core
             }
             return orgs;
         }
+
+        /// <summary>the platform's role cache is not kept here; the stand-in reports the call</summary>
+        public void ClearRoleCache(Context ctx, List<string> roleIds)
+        {
+            Console.Error.WriteLine("PermissionService.ClearRoleCache roleIds={0}", string.Join(",", roleIds));
+        }
     }
 
     public class PasswordPolicyService

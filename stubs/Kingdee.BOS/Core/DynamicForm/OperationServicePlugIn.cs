@@ -73,6 +73,11 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         {
         }
 
+        /// <summary>in the save operation, before it writes the data entities</summary>
+        public virtual void BeforeDoSaveExecute(BeforeDoSaveExecuteEventArgs e)
+        {
+        }
+
         public virtual void EndOperationTransaction(EndOperationTransactionArgs e)
         {
         }

@@ -1,0 +1,15 @@
+// Stand-in for the Kingdee BOS platform: list helpers.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Kingdee.BOS.Util
+{
+    public static class ListUtils
+    {
+        /// <summary>the items joined by the separator, empty items left out</summary>
+        public static string JoinEx<T>(IEnumerable<T> items, string separator)
+        {
+            return string.Join(separator, items.Select(i => System.Convert.ToString(i)).Where(s => !string.IsNullOrEmpty(s)));
+        }
+    }
+}
