@@ -67,18 +67,20 @@ namespace ServicePlugIn.Tests
         [Fact]
         public void DeletePostRoleMapTakesItsRolesAwayButKeepsThoseOfOtherPostsAndOrganizations()
         {
-            var result = Run("PostRule.DeletePostRoleMapPlugIn", "BOS_POSTROLEMAP", "Delete", null, new[] { 1, 2 }, Data(1, 1,
-                "INSERT INTO T_BD_STAFF (FSTAFFID, FPERSONID, FPOSTID) VALUES (4, 502, 7)",
+            var result = Run("PostRule.DeletePostRoleMapPlugIn", "BOS_POSTROLEMAP", "Delete", null, new[] { 1, 2, 4 }, Data(1, 1,
+                "INSERT INTO T_ORG_POST (FPOSTID, FUSEORGID, FNAME) VALUES (8, 1, '销售主管岗')",
+                "INSERT INTO T_BD_STAFF (FSTAFFID, FPERSONID, FPOSTID) VALUES (4, 502, 8)",
                 "INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (1, 100001, 1), (2, 100002, 1), (3, 100002, 100)",
                 "INSERT INTO T_SEC_USERROLEMAP (FROLEMAPID, FENTITYID, FROLEID) VALUES (1, 1, 10), (2, 1, 11), (3, 2, 10), (4, 2, 11), (5, 3, 10), (6, 3, 12)",
-                "INSERT INTO T_BOS_POSTROLEMAP (FID, FPOSTID) VALUES (1, 5), (2, 6), (3, 7)",
-                "INSERT INTO T_BOS_POSTROLEMAPENTITY (FENTRYID, FID, FROLEID) VALUES (1, 1, 10), (2, 1, 11), (3, 2, 12), (4, 3, 10)"),
+                "INSERT INTO T_BOS_POSTROLEMAP (FID, FPOSTID) VALUES (1, 5), (2, 6), (3, 8), (4, 7)",
+                "INSERT INTO T_BOS_POSTROLEMAPENTITY (FENTRYID, FID, FROLEID) VALUES (1, 1, 10), (2, 1, 11), (3, 2, 12), (4, 3, 10), (5, 4, 13)"),
                 UserRoles, "SELECT COUNT(*) N FROM T_SEC_USERROLEMAP");
 
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "100002:1:10", "100002:100:10" }, Job.Column(result.Show(0), "R"));
             Assert.Equal(new[] { "2" }, Job.Column(result.Show(1), "N"));
-            Assert.Contains("删除岗位【仓库岗】的岗位角色映射关系:", result.PlatformCalls.Last());
+            Assert.Contains(result.PlatformCalls, c => c.EndsWith("删除岗位【仓库岗】的岗位角色映射关系:"));
+            Assert.Contains("StaffPostAboutService.SaveUpdateLog operateName=添加岗位角色映射 target=岗位ID:7 result=失败 description=未找到需要修改的员工信息", result.PlatformCalls);
         }
 
         [Fact]
