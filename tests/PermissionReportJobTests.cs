@@ -214,7 +214,8 @@ namespace ServicePlugIn.Tests
 
             Assert.Equal(new[] { "BD_Customer [Customer].编码(FNumber) 0", "BD_Customer [Customer].名称(FName) 0", "BD_Customer [Customer].FMasterId(FMasterId) 0",
                 "BD_Customer [Customer].创建组织(FCreateOrgId) 0", "BD_Customer [Customer].使用组织(FUseOrgId) 0", "BD_Customer [Customer].Status(FDocumentStatus) 0",
-                "BD_Customer [Customer].Forbidden(FForbidStatus) 0", "SEC_User [FBillHead].FName(FName) 0", "SEC_User [FBillHead].FForbidStatus(FForbidStatus) 1" },
+                "BD_Customer [Customer].Forbidden(FForbidStatus) 0", "SEC_User [FBillHead].FName(FName) 0", "SEC_User [FBillHead].FForbidStatus(FForbidStatus) 1",
+                "SEC_User [FBillHead].FAppGroup(FAppGroup) 0", "SEC_User [FOrgEntity].FOrgID(FOrgID) 0", "SEC_User [FRoleEntity].FRoleId(FRoleId) 0" },
                 Rows(result, "FOBJECTID", "FFIELDNAME", "FVIEWPERMISSIONSTATUSNAME"));
 
             // a role with no permission on the object has no rows; without roles the report makes no table
@@ -227,7 +228,7 @@ namespace ServicePlugIn.Tests
         {
             var result = Report("Rpt.UserObjectFieldRptServicePlugIn", new { FUSER_Id = 100001, FOBJECTTYPE_Id = "SEC_User", FORG_Id = "x,1" }, filterString: "FORGID = 1");
 
-            Assert.Equal(new[] { "Head FName 0 1", "Head FForbidStatus 1 1" }, Rows(result, "FORGNAME", "FFIELDKEY", "FVIEWPERMISSIONSTATUSNAME", "FEIDTPERMISSIONSTATUSNAME"));
+            Assert.Equal(new[] { "Head FName 0 1", "Head FForbidStatus 1 1", "Head FAppGroup 0 0", "Head FOrgID 0 0", "Head FRoleId 0 0" }, Rows(result, "FORGNAME", "FFIELDKEY", "FVIEWPERMISSIONSTATUSNAME", "FEIDTPERMISSIONSTATUSNAME"));
             Assert.False(Report("Rpt.UserObjectFieldRptServicePlugIn", new { FOBJECTTYPE_Id = "SEC_User" }).IsSuccess);
         }
 

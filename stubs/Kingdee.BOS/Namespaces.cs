@@ -13,6 +13,13 @@ namespace Kingdee.BOS.App.Core.RegInterface.ModelService
     }
 }
 
+namespace Kingdee.BOS.App.Core.Utils
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.App.Core.Warn
 {
     internal static class NamespaceMarker

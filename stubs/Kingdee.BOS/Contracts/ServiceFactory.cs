@@ -15,6 +15,11 @@ namespace Kingdee.BOS.Contracts
             return Kingdee.BOS.App.ServiceHelper.GetService<IMetaDataService>();
         }
 
+        public static ISaveService GetSaveService(Context ctx)
+        {
+            return Kingdee.BOS.App.ServiceHelper.GetService<ISaveService>();
+        }
+
         public static IPermissionService GetPermissionService(Context ctx)
         {
             return Kingdee.BOS.App.ServiceHelper.GetService<IPermissionService>();

@@ -50,9 +50,12 @@ namespace Kingdee.BOS.Contracts
         List<Organization> GetUserAdminOrg(Context ctx);
 
         List<Role> GetRoleInfo(Context ctx, Role[] roles);
+
         DataRuleFilterObject LoadDataRuleFilter(Context ctx, DataRuleFilterParamenter paramenter);
 
         PermissionAuthResult FuncPermissionAuth(Context ctx, BusinessObject businessObject, string permissionItemId);
+
+        void ClearRoleCache(Context ctx, List<string> roleIds);
     }
 
     public interface IMetaDataService
@@ -78,6 +81,7 @@ namespace Kingdee.BOS.Contracts
         DynamicObject LoadSingle(Context ctx, object pk, DynamicObjectType type, Kingdee.BOS.Orm.OperateOption option);
 
         DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo businessInfo, OQLFilter filter);
+
         DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<SelectorItemInfo> selectors, OQLFilter filter);
     }
 

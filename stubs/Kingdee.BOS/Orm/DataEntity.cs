@@ -21,7 +21,7 @@ namespace Kingdee.BOS.Orm.DataEntity
             {
                 if (property.CollectionItemType != null)
                 {
-                    _values[property.Name] = new DynamicObjectCollection();
+                    _values[property.Name] = new DynamicObjectCollection(property.CollectionItemType);
                 }
             }
         }
@@ -65,6 +65,13 @@ namespace Kingdee.BOS.Orm.DataEntity
 
     public class DynamicObjectCollection : Collection<DynamicObject>
     {
+        public DynamicObjectCollection(DynamicObjectType itemType = null)
+        {
+            DynamicCollectionItemPropertyType = itemType;
+        }
+
+        /// <summary>the type of the rows</summary>
+        public DynamicObjectType DynamicCollectionItemPropertyType { get; }
     }
 }
 
@@ -127,6 +134,9 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 
         /// <summary>for an entry collection, the type of its rows</summary>
         public DynamicObjectType CollectionItemType { get; }
+
+        /// <summary>for a base data field, the form of the referenced object, whose key the property {Name}_Id holds</summary>
+        public string ReferenceFormId { get; set; }
 
         public object GetValue(Kingdee.BOS.Orm.DataEntity.DynamicObject dataEntity)
         {

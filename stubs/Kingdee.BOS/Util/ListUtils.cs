@@ -18,5 +18,11 @@ namespace Kingdee.BOS.Util
                 target.AddRange(source);
             }
         }
+
+        /// <summary>the items joined by the separator, empty items left out</summary>
+        public static string JoinEx<T>(IEnumerable<T> items, string separator)
+        {
+            return string.Join(separator, items.Select(i => System.Convert.ToString(i)).Where(s => !string.IsNullOrEmpty(s)));
+        }
     }
 }

@@ -31,7 +31,7 @@ namespace Kingdee.BOS.Util
         }
 
         /// <summary>the value as text; null is empty</summary>
-        public static string GetString(object value)
+        public static string GetString(this object value)
         {
             return value == null || value == System.DBNull.Value ? "" : value.ToString();
         }
@@ -70,6 +70,12 @@ namespace Kingdee.BOS.Util
         public static string GetSqlWithCardinality(int count, string paramName, int type, bool distinct)
         {
             return string.Format("SELECT {0}B.FID FROM {1} B", distinct ? "DISTINCT " : "", paramName);
+        }
+
+        public static bool IsInt(string value)
+        {
+            int number;
+            return int.TryParse(value, out number);
         }
     }
 

@@ -48,7 +48,8 @@ namespace Kingdee.BOS.App.Core
                 List<Entity> entities = new List<Entity>();
                 foreach (JsonElement entityElement in form.GetProperty("entities").EnumerateArray())
                 {
-                    entities.Add(LoadEntity(entityElement, entities.Count == 0 ? null : entities[0]));
+                    string parent = Text(entityElement, "parent");
+                    entities.Add(LoadEntity(entityElement, entities.Count == 0 ? null : entities.FirstOrDefault(e => e.Key == parent) ?? entities[0]));
                     entities[entities.Count - 1].Seq = entities.Count - 1;
                 }
                 JsonElement billNo;
@@ -124,8 +125,9 @@ namespace Kingdee.BOS.App.Core
             return rule == null ? null : new WriteBackRuleMetadata(new WriteBackRuleElement { Formula = Convert.ToString(rule["Formula"]) });
         }
 
-        /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head,
-        /// whose column is the entry table's column that holds the head's key (fk)</summary>
+        /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head
+        /// (or of the entry that its parent names), whose column is the entry table's column that holds the head's key (fk).
+        /// A base data field (ref: its form) keeps the key in the property {property}_Id and the loaded object in the property.</summary>
         private static Entity LoadEntity(JsonElement element, Entity head)
         {
             string key = element.GetProperty("key").GetString();
@@ -136,7 +138,13 @@ namespace Kingdee.BOS.App.Core
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
                 string column = Text(fieldElement, "column");
-                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), FormDescription.IsMultiLang(fieldElement) ? null : column);
+                string referenceFormId = Text(fieldElement, "ref");
+                if (referenceFormId != null)
+                {
+                    type.RegisterProperty(Text(fieldElement, "property") + "_Id", column);
+                }
+                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), FormDescription.IsMultiLang(fieldElement) || referenceFormId != null ? null : column);
+                property.ReferenceFormId = referenceFormId;
                 Field field = FormDescription.CreateField(fieldElement, Text(fieldElement, "key"), property, column, entity);
                 field.ListTabIndex = entity.Fields.Count;
                 entity.Fields.Add(field);
@@ -233,7 +241,7 @@ namespace Kingdee.BOS.App.Core
             string keys = " IN (" + string.Join(",", parameters.Select(p => p.Name)) + ")";
             foreach (DynamicProperty entry in FormTables.Entries(type))
             {
-                DBUtils.Execute(ctx, "DELETE FROM " + entry.CollectionItemType.TableName + " WHERE " + entry.ColumnName + keys, parameters);
+                FormTables.DeleteEntryRows(ctx, entry, keys, parameters);
             }
             DBUtils.Execute(ctx, "DELETE FROM " + type.TableName + " WHERE " + type.PrimaryKey.ColumnName + keys, parameters);
             return new OperationResult();
@@ -262,6 +270,13 @@ namespace Kingdee.BOS.App.Core
                 {
                     dataEntity[columns[i].Name] = row[i] == DBNull.Value ? null : row[i];
                 }
+                foreach (DynamicProperty reference in type.Properties.Where(p => p.ReferenceFormId != null))
+                {
+                    object key = dataEntity[reference.Name + "_Id"];
+                    DynamicObjectType referenceType = ServiceHelper.GetService<IMetaDataService>().Load(ctx, reference.ReferenceFormId).BusinessInfo.GetDynamicObjectType();
+                    dataEntity[reference.Name] = key == null ? null : Read(ctx, referenceType, referenceType.PrimaryKey.ColumnName + "=@key",
+                        new List<SqlParam> { new SqlParam("@key", DbType.Object, key) }).FirstOrDefault();
+                }
                 foreach (DynamicProperty entry in Entries(type))
                 {
                     DynamicObjectCollection rows = (DynamicObjectCollection)dataEntity[entry.Name];
@@ -279,6 +294,10 @@ namespace Kingdee.BOS.App.Core
         internal static void Write(Context ctx, DynamicObjectType type, DynamicObject dataEntity, string headColumn, object headKey)
         {
             string pkColumn = type.PrimaryKey.ColumnName;
+            foreach (DynamicProperty reference in type.Properties.Where(p => p.ReferenceFormId != null && dataEntity[p.Name] is DynamicObject))
+            {
+                dataEntity[reference.Name + "_Id"] = ((DynamicObject)dataEntity[reference.Name])["Id"];
+            }
             List<DynamicProperty> columns = type.Properties.Where(p => p.ColumnName != null && p.CollectionItemType == null && p != type.PrimaryKey).ToList();
             if (IsEmptyKey(dataEntity["Id"]))
             {
@@ -301,13 +320,25 @@ namespace Kingdee.BOS.App.Core
             }
             foreach (DynamicProperty entry in Entries(type))
             {
-                DBUtils.Execute(ctx, "DELETE FROM " + entry.CollectionItemType.TableName + " WHERE " + entry.ColumnName + "=@head",
-                    new List<SqlParam> { new SqlParam("@head", DbType.Object, dataEntity["Id"]) });
+                DeleteEntryRows(ctx, entry, "=@head", new List<SqlParam> { new SqlParam("@head", DbType.Object, dataEntity["Id"]) });
                 foreach (DynamicObject entryRow in (DynamicObjectCollection)dataEntity[entry.Name])
                 {
                     Write(ctx, entry.CollectionItemType, entryRow, entry.ColumnName, dataEntity["Id"]);
                 }
             }
+        }
+
+        /// <summary>deletes the rows of an entry whose head key meets the condition (e.g. " IN (@pk0)"), and first the rows
+        /// of the entries below it</summary>
+        internal static void DeleteEntryRows(Context ctx, DynamicProperty entry, string condition, List<SqlParam> parameters)
+        {
+            DynamicObjectType type = entry.CollectionItemType;
+            string where = entry.ColumnName + condition;
+            foreach (DynamicProperty subEntry in Entries(type))
+            {
+                DeleteEntryRows(ctx, subEntry, " IN (SELECT " + type.PrimaryKey.ColumnName + " FROM " + type.TableName + " WHERE " + where + ")", parameters);
+            }
+            DBUtils.Execute(ctx, "DELETE FROM " + type.TableName + " WHERE " + where, parameters);
         }
 
         private static bool IsEmptyKey(object pk)

@@ -80,6 +80,12 @@ WHERE uo.FUSERID = @userId";
             List<string> states = DBUtils.ExecuteDataSet(ctx, sql, parameters).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToString(r[0])).ToList();
             return new PermissionAuthResult { Passed = states.Contains("0") && !states.Contains("2") };
         }
+
+        /// <summary>the platform's role cache is not kept here; the stand-in reports the call</summary>
+        public void ClearRoleCache(Context ctx, List<string> roleIds)
+        {
+            Console.Error.WriteLine("PermissionService.ClearRoleCache roleIds={0}", string.Join(",", roleIds));
+        }
     }
 
     public class PasswordPolicyService
