@@ -9,6 +9,8 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Contracts.Report;
 using Kingdee.BOS.Core;
+using Kingdee.BOS.App.Core.ScheduleService;
+using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
@@ -49,6 +51,7 @@ namespace PlugInHost
                     {
                         DBUtils.Execute(ctx, sql.GetString());
                     }
+                    SetTimeZones(ctx, root);
                     RunPlugIn(ctx, root, result);
                     foreach (JsonElement sql in Items(root, "show"))
                     {
@@ -70,6 +73,8 @@ namespace PlugInHost
             string typeName = root.GetProperty("plugin").GetString();
             Type type = typeof(Kingdee.BOS.App.ServicePlugIn.UserManage.Delete).Assembly.GetType(typeName, true);
             object plugIn = Activator.CreateInstance(type);
+            JsonElement configuration = root.TryGetProperty("configuration", out JsonElement given) ? given : JsonDocument.Parse("{}").RootElement;
+            KDConfiguration.Current = new KDConfiguration { NetCtrlMonitorDeleteMinTime = (int)Number(configuration, "NetCtrlMonitorDeleteMinTime", 0) };
             try
             {
                 if (plugIn is AbstractOperationServicePlugIn)
@@ -83,6 +88,10 @@ namespace PlugInHost
                 else if (plugIn is AbstractSystemParameterServicePlugIn)
                 {
                     RunSystemParameter(ctx, (AbstractSystemParameterServicePlugIn)plugIn, root, result);
+                }
+                else if (plugIn is IScheduleService)
+                {
+                    RunSchedule(ctx, (IScheduleService)plugIn, root, result);
                 }
                 else
                 {
@@ -108,7 +117,20 @@ namespace PlugInHost
             ctx.CurrentOrganizationInfo.ID = Number(settings, "orgId", 1);
             ctx.IsMultiOrg = !settings.TryGetProperty("isMultiOrg", out JsonElement multiOrg) || multiOrg.GetBoolean();
             ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
+            ctx.DBId = settings.TryGetProperty("dbId", out JsonElement dbId) ? dbId.GetString() : connection.DataSource;
             return ctx;
+        }
+
+        /// <summary>the system's and the user's time zones, rows of T_BAS_TIMEZONE, where the input's context names them</summary>
+        private static void SetTimeZones(Context ctx, JsonElement root)
+        {
+            if (!root.TryGetProperty("context", out JsonElement settings) || !(settings.TryGetProperty("timeZoneId", out _) || settings.TryGetProperty("userTimeZoneId", out _)))
+            {
+                return;
+            }
+            List<KDTimeZone> zones = ServiceHelper.GetService<ITimeService>().GetTimeZones(ctx);
+            ctx.SystemTimeZone = zones.FirstOrDefault(z => z.Id == Number(settings, "timeZoneId", 0)) ?? ctx.SystemTimeZone;
+            ctx.CurrentUserTimeZone = zones.FirstOrDefault(z => z.Id == Number(settings, "userTimeZoneId", 0)) ?? ctx.CurrentUserTimeZone;
         }
 
         /// <summary>
@@ -124,9 +146,16 @@ namespace PlugInHost
             int total = entities.Count;
             plugIn.Context = ctx;
             plugIn.BusinessInfo = info;
-            plugIn.FormOperation = new FormOperation { Operation = operation, OperationId = Number(root, "operationId", 0) };
+            plugIn.FormOperation = new FormOperation
+            {
+                Operation = operation,
+                OperationId = Number(root, "operationId", 0),
+                WriteOperateLog = !root.TryGetProperty("writeOperateLog", out JsonElement writeLog) || writeLog.GetBoolean()
+            };
             plugIn.Option = OperateOption.Create();
             plugIn.OperationResult = result.Result;
+            plugIn.InitializeOperationResult(result.Result);
+            result.Events.Add("InitializeOperationResult");
 
             plugIn.OnPreparePropertys(new PreparePropertysEventArgs());
             result.Events.Add("OnPreparePropertys");
@@ -136,6 +165,7 @@ namespace PlugInHost
             foreach (AbstractValidator validator in addValidators.Validators)
             {
                 ValidateContext validateContext = new ValidateContext(info);
+                validator.Context = ctx;
                 validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
                 result.Events.Add(validator.GetType().Name + ".Validate");
                 foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
@@ -175,6 +205,7 @@ namespace PlugInHost
                     ServiceHelper.GetService<IDeleteService>().Delete(ctx, info, dataEntities.Select(e => e["Id"]).ToArray());
                 }
                 result.Events.Add(operation);
+                result.Result.OperateResult.AddRange(dataEntities.Select(e => new OperateResult { PKValue = e["Id"], SuccessStatus = true }));
                 plugIn.EndOperationTransaction(new EndOperationTransactionArgs(dataEntities));
                 result.Events.Add("EndOperationTransaction");
                 ctx.Transaction.Commit();
@@ -241,6 +272,19 @@ namespace PlugInHost
             result.Events.Add("BuilderReportSqlAndTempTable");
             result.ReportRows = report.ReadReportData(tableName, filter);
             DBUtils.Execute(ctx, "DROP TABLE " + tableName);
+        }
+
+        /// <summary>Run, as the scheduler calls it, with the schedule of the input's scheduleId (T_BAS_SCHEDULEINFO)</summary>
+        private static void RunSchedule(Context ctx, IScheduleService service, JsonElement root, RunResult result)
+        {
+            string scheduleId = root.GetProperty("scheduleId").GetString();
+            Schedule schedule = new ScheduleReader().GetScheduleByTypeId(ctx, scheduleId);
+            if (schedule == null)
+            {
+                throw new ArgumentException("no schedule " + scheduleId + " in T_BAS_SCHEDULEINFO");
+            }
+            service.Run(ctx, schedule);
+            result.Events.Add("Run");
         }
 
         /// <summary>BeforeVerify, Verify, BeforeSave, the save of the parameters, then AfterSave or SaveBillFailed</summary>

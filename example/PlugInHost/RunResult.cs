@@ -56,6 +56,8 @@ namespace PlugInHost
                     text.AppendLine(string.Format("error: [{0}] {1} {2} (field {3}, entity {4})", error.Level, error.Title, error.Message, error.DisplayToFieldKey, error.BillPKID));
                 }
                 Result.Messages.ForEach(m => text.AppendLine("message: " + m));
+                Result.OperateResult.ForEach(r => text.AppendLine(string.Format("result: {0} success={1} name={2} message={3} extra={4}",
+                    r.PKValue, r.SuccessStatus, r.Name, r.Message, r.ExtraMessage == null ? null : r.ExtraMessage.Replace(System.Environment.NewLine, " / "))));
                 PlatformCalls.ForEach(c => text.AppendLine("platform: " + c));
                 if (ReportHeader != null)
                 {

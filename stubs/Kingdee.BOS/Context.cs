@@ -25,6 +25,8 @@ namespace Kingdee.BOS
             DatabaseType = DatabaseType.MS_SQL_Server;
             UserLocale = CultureInfo.GetCultureInfo(2052);
             CurrentOrganizationInfo = new OrganizationInfo();
+            SystemTimeZone = new KDTimeZone();
+            CurrentUserTimeZone = new KDTimeZone();
         }
 
         /// <summary>the database that every statement of DBUtils runs on</summary>
@@ -42,6 +44,13 @@ namespace Kingdee.BOS
         public bool IsMultiOrg { get; set; }
 
         public DatabaseType DatabaseType { get; set; }
+
+        /// <summary>the id of the account's database</summary>
+        public string DBId { get; set; }
+
+        public KDTimeZone SystemTimeZone { get; set; }
+
+        public KDTimeZone CurrentUserTimeZone { get; set; }
     }
 
     public class SqlParam
@@ -51,6 +60,10 @@ namespace Kingdee.BOS
             Name = name;
             DbType = dbType;
             Value = value;
+        }
+
+        public SqlParam(string name, KDDbType dbType, object value) : this(name, System.Data.DbType.Object, value)
+        {
         }
 
         public string Name { get; }

@@ -12,3 +12,59 @@ namespace Kingdee.BOS.Core.Enums
     {
     }
 }
+
+namespace Kingdee.BOS.Core.BusinessFlow.FieldEntity
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Constant
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Contracts.Validation
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Serialization
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.UI
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.DataEntity
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.SqlBuilder
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.ElementMetadata
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

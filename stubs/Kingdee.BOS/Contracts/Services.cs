@@ -18,7 +18,11 @@ namespace Kingdee.BOS.Contracts
             { typeof(IMetaDataService), new MetaDataService() },
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
-            { typeof(IDeleteService), new DeleteService() }
+            { typeof(IDeleteService), new DeleteService() },
+            { typeof(IBusinessDataService), new BusinessDataService() },
+            { typeof(IAssistantDataService), new AssistantDataService() },
+            { typeof(ITimeService), new TimeService() },
+            { typeof(IUserParameterService), new UserParameterService() }
         };
 
         public static T GetService<T>()

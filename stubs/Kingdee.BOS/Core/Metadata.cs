@@ -7,7 +7,12 @@ using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.Core.Metadata
 {
-    public class FormMetadata
+    /// <summary>a metadata object of the platform, as the serializers see it</summary>
+    public abstract class AbstractBusinessMetadata
+    {
+    }
+
+    public class FormMetadata : AbstractBusinessMetadata
     {
         public FormMetadata(BusinessInfo businessInfo)
         {
@@ -29,6 +34,14 @@ namespace Kingdee.BOS.Core.Metadata
         public List<Entity> Entrys { get; }
 
         public string BillNoFieldKey { get; }
+
+        /// <summary>the form itself: its id and name</summary>
+        public Kingdee.BOS.Core.Metadata.FormElement.Form Form { get; set; }
+
+        public Kingdee.BOS.Core.Metadata.FormElement.Form GetForm()
+        {
+            return Form;
+        }
 
         public Field GetField(string key)
         {
@@ -63,6 +76,19 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public DynamicObjectType DynamicObjectType { get; }
 
         public List<Field> Fields { get; }
+
+        /// <summary>for an entry, the name of its collection property on the head</summary>
+        public string EntryName { get; set; }
+
+        public string TableName
+        {
+            get { return DynamicObjectType.TableName; }
+        }
+
+        public string EntryPkFieldName
+        {
+            get { return DynamicObjectType.PrimaryKey.ColumnName; }
+        }
     }
 }
 
@@ -79,5 +105,19 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
+
+        /// <summary>the entity that holds the field</summary>
+        public Entity Entity { get; set; }
+
+        public string PropertyName
+        {
+            get { return DynamicProperty.Name; }
+        }
+
+        /// <summary>the field's column</summary>
+        public string FieldName
+        {
+            get { return DynamicProperty.ColumnName; }
+        }
     }
 }

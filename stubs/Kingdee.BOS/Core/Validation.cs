@@ -35,7 +35,8 @@ namespace Kingdee.BOS.Core.Validation
     public enum ErrorLevel
     {
         Error,
-        Warning
+        Warning,
+        SysFatalError
     }
 
     public class ValidationErrorInfo
@@ -49,6 +50,11 @@ namespace Kingdee.BOS.Core.Validation
             Level = level;
         }
 
+        public ValidationErrorInfo(string displayToFieldKey, string billPKID, int dataEntityIndex, int rowIndex, string id, string message, string title)
+            : this(displayToFieldKey, billPKID, dataEntityIndex, rowIndex, id, message, title, ErrorLevel.Error)
+        {
+        }
+
         public string DisplayToFieldKey { get; }
 
         public string BillPKID { get; }
@@ -57,7 +63,13 @@ namespace Kingdee.BOS.Core.Validation
 
         public string Title { get; }
 
-        public ErrorLevel Level { get; }
+        public ErrorLevel Level { get; set; }
+
+        public ErrorLevel ErrorLevel
+        {
+            get { return Level; }
+            set { Level = value; }
+        }
     }
 
     public class ValidateContext
@@ -74,14 +86,18 @@ namespace Kingdee.BOS.Core.Validation
 
         public void AddError(object dataEntity, ValidationErrorInfo errorInfo)
         {
-            Errors.Add(new KeyValuePair<DynamicObject, ValidationErrorInfo>(dataEntity as DynamicObject, errorInfo));
+            ExtendedDataEntity extended = dataEntity as ExtendedDataEntity;
+            Errors.Add(new KeyValuePair<DynamicObject, ValidationErrorInfo>(extended != null ? extended.DataEntity : dataEntity as DynamicObject, errorInfo));
         }
     }
 
     public abstract class AbstractValidator
     {
         /// <summary>the entity whose rows are validated: FBillHead for the head</summary>
-        public string EntityKey { get; set; }
+        public virtual string EntityKey { get; set; }
+
+        /// <summary>the context of the running operation, set by the platform before Validate</summary>
+        public Context Context { get; set; }
 
         public abstract void Validate(ExtendedDataEntity[] dataEntities, ValidateContext validateContext, Context ctx);
     }

@@ -33,6 +33,12 @@ namespace Kingdee.BOS.Orm.DataEntity
             }
             set { _values[propertyName] = value; }
         }
+
+        /// <summary>the value of the type's property at this place (0: the primary key)</summary>
+        public object this[int index]
+        {
+            get { return this[DynamicObjectType.Properties[index].Name]; }
+        }
     }
 
     public class DynamicObjectCollection : Collection<DynamicObject>

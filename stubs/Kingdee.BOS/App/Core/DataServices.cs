@@ -22,6 +22,12 @@ namespace Kingdee.BOS.App.Core
         /// <summary>the form descriptions: db/forms/ beside the program, a file for each form</summary>
         private static readonly string FormsFolder = Path.Combine(AppContext.BaseDirectory, "db", "forms");
 
+        /// <summary>the ids of the described forms</summary>
+        public IEnumerable<string> FormIds()
+        {
+            return Directory.GetFiles(FormsFolder, "*.json").Select(Path.GetFileNameWithoutExtension).OrderBy(f => f);
+        }
+
         public FormMetadata Load(Context ctx, string formId, bool isLoadTemplate = true)
         {
             string file = Path.Combine(FormsFolder, formId + ".json");
@@ -39,7 +45,9 @@ namespace Kingdee.BOS.App.Core
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                return new FormMetadata(new BusinessInfo(entities, billNoKey));
+                BusinessInfo info = new BusinessInfo(entities, billNoKey);
+                info.Form = new Kingdee.BOS.Core.Metadata.FormElement.Form { Id = formId, Name = new LocaleValue(Text(form, "name") ?? formId) };
+                return new FormMetadata(info);
             }
         }
 
@@ -54,13 +62,42 @@ namespace Kingdee.BOS.App.Core
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
                 DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
-                entity.Fields.Add(new Field(Text(fieldElement, "key"), property));
+                entity.Fields.Add(LoadField(fieldElement, property, entity));
             }
             if (head != null)
             {
-                head.DynamicObjectType.RegisterProperty(Text(element, "property"), Text(element, "fk"), type);
+                entity.EntryName = Text(element, "property");
+                head.DynamicObjectType.RegisterProperty(entity.EntryName, Text(element, "fk"), type);
             }
             return entity;
+        }
+
+        /// <summary>a field; "display" or "ref" (the referenced form) makes it a base data field showing that property of the referenced object,
+        /// "items" a combo field with the names of its values</summary>
+        private static Field LoadField(JsonElement element, DynamicProperty property, Entity entity)
+        {
+            string key = Text(element, "key");
+            JsonElement items;
+            Field field;
+            if (Text(element, "display") != null || Text(element, "ref") != null)
+            {
+                field = new BaseDataField(key, property) { SrcDisplayFieldName = Text(element, "display"), RefFormId = Text(element, "ref") };
+            }
+            else if (element.TryGetProperty("items", out items))
+            {
+                ComboField combo = new ComboField(key, property);
+                foreach (JsonProperty item in items.EnumerateObject())
+                {
+                    combo.Items[int.Parse(item.Name)] = item.Value.GetString();
+                }
+                field = combo;
+            }
+            else
+            {
+                field = new Field(key, property);
+            }
+            field.Entity = entity;
+            return field;
         }
 
         private static string Text(JsonElement element, string name)

@@ -1,6 +1,8 @@
 // Stand-in for the Kingdee BOS platform: runs every statement for real on the Context's SQLite connection.
 using System.Collections.Generic;
 using System.Data;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Microsoft.Data.Sqlite;
 
 namespace Kingdee.BOS.App.Data
@@ -22,7 +24,7 @@ namespace Kingdee.BOS.App.Data
     {
         public static int Execute(Context ctx, string strSQL)
         {
-            return Execute(ctx, strSQL, null);
+            return Execute(ctx, strSQL, (List<SqlParam>)null);
         }
 
         public static int Execute(Context ctx, string strSQL, List<SqlParam> paramList)
@@ -31,6 +33,55 @@ namespace Kingdee.BOS.App.Data
             {
                 return command.ExecuteNonQuery();
             }
+        }
+
+        public static int Execute(Context ctx, string strSQL, SqlParam param)
+        {
+            return Execute(ctx, strSQL, new List<SqlParam> { param });
+        }
+
+        public static int Execute(Context ctx, string strSQL, IList<SqlParam> paramList)
+        {
+            return Execute(ctx, strSQL, new List<SqlParam>(paramList));
+        }
+
+        /// <summary>the first value of the first row, or the default where there is none</summary>
+        public static T ExecuteScalar<T>(Context ctx, string strSQL, T defaultValue, params SqlParam[] paramList)
+        {
+            using (SqliteCommand command = CreateCommand(ctx, strSQL, paramList))
+            {
+                object value = command.ExecuteScalar();
+                return value == null || value == System.DBNull.Value ? defaultValue : (T)System.Convert.ChangeType(value, typeof(T));
+            }
+        }
+
+        /// <summary>the rows as data entities: a property of the type for each column it names, else one for each column</summary>
+        public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string strSQL, DynamicObjectType type = null, IDictionary<string, System.Type> dbTypeMapping = null, CommandType cmdtype = CommandType.Text, params SqlParam[] paramList)
+        {
+            DataTable table = ExecuteDataSet(ctx, strSQL, paramList == null ? null : new List<SqlParam>(paramList)).Tables[0];
+            if (type == null)
+            {
+                type = new DynamicObjectType("QueryResult");
+                foreach (DataColumn column in table.Columns)
+                {
+                    type.RegisterProperty(column.ColumnName, column.ColumnName);
+                }
+            }
+            DynamicObjectCollection rows = new DynamicObjectCollection();
+            foreach (DataRow row in table.Rows)
+            {
+                DynamicObject dataEntity = new DynamicObject(type);
+                foreach (DynamicProperty property in type.Properties)
+                {
+                    if (property.ColumnName != null && table.Columns.Contains(property.ColumnName))
+                    {
+                        object value = row[property.ColumnName];
+                        dataEntity[property.Name] = value == System.DBNull.Value ? null : value;
+                    }
+                }
+                rows.Add(dataEntity);
+            }
+            return rows;
         }
 
         public static void ExecuteBatch(Context ctx, List<SqlObject> sqlObjects)
@@ -88,8 +139,12 @@ namespace Kingdee.BOS.App.Data
             {
                 foreach (SqlParam param in parameters)
                 {
-                    // SQLite would keep a decimal as text
+                    // SQLite would keep a decimal as text; a list of values (fn_StrSplit) goes as a JSON array
                     object value = param.Value is decimal ? (object)System.Convert.ToDouble(param.Value) : param.Value;
+                    if (value is System.Array && !(value is byte[]))
+                    {
+                        value = System.Text.Json.JsonSerializer.Serialize(value);
+                    }
                     command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);
                 }
             }

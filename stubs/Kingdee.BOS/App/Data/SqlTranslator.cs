@@ -44,7 +44,7 @@ namespace Kingdee.BOS.App.Data
 
         public static string Translate(string sql)
         {
-            string text = RewriteCalls(sql);
+            string text = RewriteCalls(RewriteStrSplit(sql));
             List<Token> tokens = Tokenize(text);
             DropUnicodePrefixes(tokens);
             return string.Concat(RewriteSelectInto(tokens).Select(t => t.Text));
@@ -154,6 +154,32 @@ namespace Kingdee.BOS.App.Data
                 builder.Append(string.Concat(tokens.Skip(closeIndex + 1).Select(t => t.Text)));
                 sql = builder.ToString();
             }
+        }
+
+        /// <summary>
+        /// TABLE(fn_StrSplit(@p, ',', type)) becomes the rows of the list parameter, bound as a JSON array, in a column FID
+        /// (whole numbers for type 1)
+        /// </summary>
+        private static string RewriteStrSplit(string sql)
+        {
+            List<Token> tokens = Tokenize(sql);
+            for (int i = tokens.Count - 1; i >= 0; i--)
+            {
+                int? open = NextSignificant(tokens, i);
+                int? name = open == null ? null : NextSignificant(tokens, open.Value);
+                int? innerOpen = name == null ? null : NextSignificant(tokens, name.Value);
+                if (tokens[i].Kind != TokenKind.Word || !tokens[i].Is("TABLE") || open == null || tokens[open.Value].Text != "("
+                    || name == null || !tokens[name.Value].Is("fn_StrSplit") || innerOpen == null || tokens[innerOpen.Value].Text != "(")
+                {
+                    continue;
+                }
+                List<string> args = SplitArguments(tokens, innerOpen.Value, MatchingParen(tokens, innerOpen.Value));
+                string value = args.Count > 2 && args[2].Trim() == "1" ? "CAST(value AS INTEGER)" : "value";
+                int close = MatchingParen(tokens, open.Value);
+                tokens.RemoveRange(i, close - i + 1);
+                tokens.Insert(i, new Token(TokenKind.Word, string.Format("(SELECT {0} AS FID FROM json_each({1}))", value, args[0].Trim())));
+            }
+            return string.Concat(tokens.Select(t => t.Text));
         }
 
         /// <summary>

@@ -16,6 +16,9 @@ namespace Kingdee.BOS.Core.DynamicForm
         List<string> Messages { get; }
 
         bool IsSuccess { get; set; }
+
+        /// <summary>the result of each entity of the operation</summary>
+        List<OperateResult> OperateResult { get; }
     }
 
     /// <summary>what an operation gave back: the errors of the refused entities and the messages</summary>
@@ -26,6 +29,7 @@ namespace Kingdee.BOS.Core.DynamicForm
             ValidationErrors = new List<ValidationErrorInfo>();
             Messages = new List<string>();
             IsSuccess = true;
+            OperateResult = new List<OperateResult>();
         }
 
         public List<ValidationErrorInfo> ValidationErrors { get; }
@@ -33,6 +37,8 @@ namespace Kingdee.BOS.Core.DynamicForm
         public List<string> Messages { get; }
 
         public bool IsSuccess { get; set; }
+
+        public List<OperateResult> OperateResult { get; }
     }
 }
 
@@ -56,6 +62,11 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         public OperateOption Option { get; set; }
 
         public IOperationResult OperationResult { get; set; }
+
+        /// <summary>the platform hands the plug-in the result of the operation before OnPreparePropertys</summary>
+        public virtual void InitializeOperationResult(IOperationResult result)
+        {
+        }
 
         public virtual void OnPreparePropertys(PreparePropertysEventArgs e)
         {
@@ -165,6 +176,13 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string Operation { get; set; }
 
         public long OperationId { get; set; }
+
+        public const long Operation_Audit = 1L;
+
+        public const long Operation_UnAudit = 26L;
+
+        /// <summary>whether the operation writes the operation log</summary>
+        public bool WriteOperateLog { get; set; }
     }
 }
 

@@ -1,5 +1,6 @@
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.BusinessFlow.FieldEntity;
+using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Constant;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;

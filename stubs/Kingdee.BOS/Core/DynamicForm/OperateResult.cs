@@ -1,0 +1,21 @@
+// Stand-in for the Kingdee BOS platform: the result of one entity of an operation.
+namespace Kingdee.BOS.Core.DynamicForm
+{
+    public class OperateResult
+    {
+        public object PKValue { get; set; }
+
+        public bool PKValueIsNullOrEmpty
+        {
+            get { return PKValue == null || string.IsNullOrWhiteSpace(PKValue.ToString()) || PKValue.ToString() == "0"; }
+        }
+
+        public bool SuccessStatus { get; set; }
+
+        public string Name { get; set; }
+
+        public string Message { get; set; }
+
+        public string ExtraMessage { get; set; }
+    }
+}

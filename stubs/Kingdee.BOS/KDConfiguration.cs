@@ -1,0 +1,12 @@
+// Stand-in for the Kingdee BOS platform: the settings of the application server.
+namespace Kingdee.BOS
+{
+    public class KDConfiguration
+    {
+        /// <summary>the settings in force: the host sets them from its input</summary>
+        public static KDConfiguration Current { get; set; } = new KDConfiguration();
+
+        /// <summary>minutes that a network control record must stand before another user may delete it; 0: no wait</summary>
+        public int NetCtrlMonitorDeleteMinTime { get; set; }
+    }
+}

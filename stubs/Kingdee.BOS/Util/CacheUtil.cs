@@ -1,0 +1,18 @@
+// Stand-in for the Kingdee BOS platform: the shared cache; clearing it is reported on standard error.
+using System;
+
+namespace Kingdee.BOS.Util
+{
+    public static class CacheUtil
+    {
+        public static void ClearCache(string dbId, string region)
+        {
+            Console.Error.WriteLine("CacheUtil.ClearCache dbId={0} region={1}", dbId, region);
+        }
+
+        public static void ClearCache(string dbId, string region, string key)
+        {
+            Console.Error.WriteLine("CacheUtil.ClearCache dbId={0} region={1} key={2}", dbId, region, key);
+        }
+    }
+}
