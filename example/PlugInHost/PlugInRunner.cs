@@ -117,7 +117,7 @@ namespace PlugInHost
             ctx.CurrentOrganizationInfo.ID = Number(settings, "orgId", 1);
             ctx.IsMultiOrg = !settings.TryGetProperty("isMultiOrg", out JsonElement multiOrg) || multiOrg.GetBoolean();
             ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
-            ctx.DBId = settings.TryGetProperty("dbId", out JsonElement dbId) ? dbId.GetString() : connection.DataSource;
+            ctx.DBId = settings.TryGetProperty("dbId", out JsonElement dbId) ? dbId.GetString() : new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
             return ctx;
         }
 

@@ -15,7 +15,7 @@ namespace Kingdee.BOS.App.Core
     {
         public void ClearCache(Context ctx, DynamicObjectType dt, IEnumerable<object> pkValues)
         {
-            Console.Error.WriteLine("BusinessDataService.ClearCache type={0} ids={1}", dt.Name, string.Join(",", pkValues));
+            Console.Error.WriteLine("BusinessDataService.ClearCache type={0} table={1} ids={2}", dt.Name, dt.TableName, string.Join(",", pkValues));
         }
 
         /// <summary>the address of the default file server (T_BAS_FILESERVERURL), empty where none is set</summary>
