@@ -87,6 +87,17 @@ namespace Kingdee.BOS
             this[lcid] = value;
         }
 
+        /// <summary>the text in this language, null where there is none</summary>
+        public new string this[int lcid]
+        {
+            get
+            {
+                string value;
+                return TryGetValue(lcid, out value) ? value : null;
+            }
+            set { base[lcid] = value; }
+        }
+
         public override string ToString()
         {
             string value;
