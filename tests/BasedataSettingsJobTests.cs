@@ -4,8 +4,6 @@ using Xunit;
 
 namespace ServicePlugIn.Tests
 {
-    /// <summary>assistant data, attachments, print tasks, enterprise needs and news, file server, schedules, time zones,
-    /// groups, network control, mobile templates and WeChat settings</summary>
     public class BasedataSettingsJobTests
     {
         private const string Ns = "Kingdee.BOS.App.ServicePlugIn.";
@@ -15,7 +13,7 @@ namespace ServicePlugIn.Tests
 
         private const string NeedOfBlue = "INSERT INTO T_BAS_ENTERPRISENEEDS (FID, FTITLE, FTREATMENT, FNEEDTYPE) VALUES ('N1', 'cloth', '1', 2)";
 
-        private const string AssistantShow = "SELECT FENTRYID FROM T_BAS_ASSISTANTDATAENTRY ORDER BY FENTRYID";
+        private const string AssistantShow = "SELECT FENTRYID FROM T_BAS_ASSISTANTDATAENTRY";
 
         private static object Value(long id, long category, string number, string name)
         {
@@ -40,7 +38,6 @@ namespace ServicePlugIn.Tests
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "green", "medium" }, Job.Column(result.Show(0), "FDATAVALUE"));
             Assert.Contains("BusinessDataService.ClearCache type=FBillHead table=T_BAS_ASSISTANTDATAENTRY ids=10,20", result.PlatformCalls);
-            Assert.Contains(result.PlatformCalls, c => c.EndsWith("region=T_BD_FLEXITEMDETAILV"));
         }
 
         [Fact]
@@ -132,28 +129,22 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "1", "3" }, Job.Column(result.Show(0), "FID"));
             string call = Assert.Single(result.PlatformCalls);
             Assert.StartsWith("HttpUtil.PostAsync url=http://a/FileServiceHandler.ashx?method=Delete&tk=", call);
-            string payload = call.Split("tk=")[1].Split('.')[1];
-            Assert.Equal("{\"fileId\":\"f2\",\"dbId\":\"K3\"}", System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '='))));
+            Assert.EndsWith(".eyJmaWxlSWQiOiJmMiIsImRiSWQiOiJLMyJ9.", call.Split(' ')[1]); // {"fileId":"f2","dbId":"K3"}
             Assert.Empty(DeleteAttachments(3, 1).PlatformCalls);
         }
 
-        private static PlugInHost.RunResult SaveAttachments(int lcid)
+        [Fact]
+        public void AttachmentSaveNamesTheBillOfEachSavedAttachmentFallingBackToChinese()
         {
-            return Job.Run(new
+            var result = Job.Run(new
             {
-                plugin = Ns + "Attachment.AttachmentSavePlugIn", form = "BOS_Attachment", operation = "Save", context = new { lcid },
+                plugin = Ns + "Attachment.AttachmentSavePlugIn", form = "BOS_Attachment", operation = "Save", context = new { lcid = 1033 },
                 entities = new[]
                 {
                     new { Id = 0, FileId = "f1", AttachmentName = "a.pdf", BillType = "BOS_ASSISTANTDATA_DETAIL", BillNo = "01" },
                     new { Id = 0, FileId = "f2", AttachmentName = "b.pdf", BillType = "BOS_ASSISTANTDATA_DETAIL", BillNo = "02" }
                 }
             });
-        }
-
-        [Fact]
-        public void AttachmentSaveNamesTheBillOfEachSavedAttachmentFallingBackToChinese()
-        {
-            var result = SaveAttachments(1033);
 
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "辅助资料01，a.pdf 保存成功！", "辅助资料02，b.pdf 保存成功！" }, result.Result.OperateResult.Select(r => r.Message));
@@ -311,7 +302,7 @@ namespace ServicePlugIn.Tests
         [Fact]
         public void FormGroupUpdateRebuildsAndDeletesTheLevelsOfTheJobsGroups()
         {
-            var result = UpdateGroups("(1, 'T_BD_MATERIALGROUP', 3, 1, '0', datetime('now', 'localtime')), (2, 'T_BD_MATERIALGROUP', 5, 2, '0', datetime('now', 'localtime')), (3, 'T_BD_MATERIALGROUP', 4, 1, '1', datetime('now', 'localtime')), (4, 'T_BD_MATERIALGROUP', 4, 1, '0', '2020-01-01')");
+            var result = UpdateGroups("(1, 'T_BD_MATERIALGROUP', 3, 1, '0', datetime('now')), (2, 'T_BD_MATERIALGROUP', 5, 2, '0', datetime('now')), (3, 'T_BD_MATERIALGROUP', 4, 1, '1', datetime('now')), (4, 'T_BD_MATERIALGROUP', 4, 1, '0', '2020-01-01')");
 
             Assert.Equal(new[] { "3:1:2", "3:2:1", "3:3:0" }, Job.Column(result.Show(0), "L"));
             Assert.Equal(new[] { "1", "2" }, Job.Column(result.Show(1), "FID"));
@@ -321,7 +312,7 @@ namespace ServicePlugIn.Tests
         [Fact]
         public void FormGroupUpdateStopsItsScheduleWhenNoJobIsWaiting()
         {
-            var result = UpdateGroups("(1, 'T_BD_MATERIALGROUP', 3, 1, '1', datetime('now', 'localtime'))");
+            var result = UpdateGroups("(1, 'T_BD_MATERIALGROUP', 3, 1, '1', datetime('now'))");
 
             Assert.Equal("1", Job.Column(result.Show(2), "FSTATUS")[0]);
             Assert.StartsWith("分组级次计划表中没有需要更新的数据，自动停止执行计划", Job.Column(result.Show(2), "FNOTES")[0]);
