@@ -1,5 +1,4 @@
-// Stand-in for the Kingdee BOS platform: the assistant data service: other values of the same category
-// (T_BAS_ASSISTANTDATAENTRY) with the same name or number.
+// Stand-in for the Kingdee BOS platform: the assistant data service.
 using System.Collections.Generic;
 using System.Data;
 using Kingdee.BOS.App.Data;
@@ -8,6 +7,7 @@ using Kingdee.BOS.Orm.DataEntity;
 
 namespace Kingdee.BOS.App.Core
 {
+    /// <summary>other values of the same category (T_BAS_ASSISTANTDATAENTRY) with the same name or number</summary>
     public class AssistantDataService : IAssistantDataService
     {
         public int IsExistSameName(Context ctx, DynamicObject dataEntity)

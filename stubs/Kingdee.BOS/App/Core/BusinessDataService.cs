@@ -1,5 +1,4 @@
-// Stand-in for the Kingdee BOS platform: the base data service: caches (reported on standard error), the file server
-// address, and the level rows of form groups (T_BAS_FORMGROUPLEVEL: each group with each of its ancestors).
+// Stand-in for the Kingdee BOS platform: the base data service.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,6 +10,8 @@ using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.App.Core
 {
+    /// <summary>caches (reported on standard error), the file server address, and the level rows of form groups
+    /// (T_BAS_FORMGROUPLEVEL: each group with each of its ancestors)</summary>
     public class BusinessDataService : IBusinessDataService
     {
         public void ClearCache(Context ctx, DynamicObjectType dt, IEnumerable<object> pkValues)

@@ -1,5 +1,4 @@
-// Stand-in for the Kingdee BOS platform: the time zones (T_BAS_TIMEZONE) and the user parameters (T_BAS_USERPARAMETER,
-// a JSON object of the values of one parameter form for one user).
+// Stand-in for the Kingdee BOS platform: the time zone and user parameter services.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -22,6 +21,7 @@ namespace Kingdee.BOS.App.Core
         }
     }
 
+    /// <summary>the user parameters: T_BAS_USERPARAMETER, a JSON object of the values of one parameter form for one user</summary>
     public class UserParameterService : IUserParameterService
     {
         public object GetParamter(Context ctx, long userId, string formId, string key)

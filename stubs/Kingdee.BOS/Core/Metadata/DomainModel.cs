@@ -1,5 +1,4 @@
-// Stand-in for the Kingdee BOS platform: a domain model of the metadata (a row of T_META_DOMAINMODEL), its reader,
-// and the binder that serializes the metadata of its forms.
+// Stand-in for the Kingdee BOS platform: a domain model of the metadata, its reader, and the binder of its forms' metadata.
 using System.Collections.Generic;
 using System.Data;
 using Kingdee.BOS.App.Data;
@@ -8,6 +7,7 @@ using Kingdee.BOS.Serialization;
 
 namespace Kingdee.BOS.Core.Metadata
 {
+    /// <summary>a row of T_META_DOMAINMODEL</summary>
     public class DomainModel
     {
         public int Id { get; set; }

@@ -1,5 +1,4 @@
-// Stand-in for the Kingdee BOS platform: the validator that refuses an assistant data value that other data refers to:
-// a row of any form whose base data field refers to the assistant data form ("ref" in db/forms/) holds its key.
+// Stand-in for the Kingdee BOS platform: the validator that refuses an assistant data value that other data refers to.
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -12,6 +11,8 @@ using Kingdee.BOS.Core.Validation;
 
 namespace Kingdee.BOS.App.Core.Validation
 {
+    /// <summary>a reference: a row of any form whose base data field refers to the assistant data form ("ref" in db/forms/)
+    /// holds the value's key</summary>
     public class AssistantDataRefValidator : AbstractValidator
     {
         public AssistantDataRefValidator()
