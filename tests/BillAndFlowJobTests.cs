@@ -102,7 +102,7 @@ namespace ServicePlugIn.Tests
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "BT2", "BT9" }, Job.Column(result.Show(0), "FBILLTYPEID"));
             Assert.Equal(new[] { "SAL_SaleOrder" }, Job.Column(result.Show(1), "FID"));
-            Assert.Equal("BusinessDataService.ClearCache type=FBillHead ids=BT1,BT2", Assert.Single(result.PlatformCalls));
+            Assert.Equal("BusinessDataService.ClearCache type=FBillHead table=T_BAS_BILLTYPE ids=BT1,BT2", Assert.Single(result.PlatformCalls));
         }
 
         [Fact]

@@ -10,6 +10,8 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Contracts.Report;
 using Kingdee.BOS.Core;
+using Kingdee.BOS.App.Core.ScheduleService;
+using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
@@ -52,6 +54,7 @@ namespace PlugInHost
                     {
                         DBUtils.Execute(ctx, sql.GetString());
                     }
+                    SetTimeZones(ctx, root);
                     RunPlugIn(ctx, root, result);
                     foreach (JsonElement sql in Items(root, "show"))
                     {
@@ -73,6 +76,8 @@ namespace PlugInHost
             string typeName = root.GetProperty("plugin").GetString();
             Type type = typeof(Kingdee.BOS.App.ServicePlugIn.UserManage.Delete).Assembly.GetType(typeName, true);
             object plugIn = Activator.CreateInstance(type);
+            JsonElement configuration = root.TryGetProperty("configuration", out JsonElement given) ? given : JsonDocument.Parse("{}").RootElement;
+            KDConfiguration.Current = new KDConfiguration { NetCtrlMonitorDeleteMinTime = (int)Number(configuration, "NetCtrlMonitorDeleteMinTime", 0) };
             try
             {
                 if (plugIn is AbstractOperationServicePlugIn)
@@ -94,6 +99,10 @@ namespace PlugInHost
                 else if (plugIn is Kingdee.BOS.App.ServicePlugIn.Warn.WarnComputer)
                 {
                     RunWarnCycle(ctx, (Kingdee.BOS.App.ServicePlugIn.Warn.WarnComputer)plugIn, root, result);
+                }
+                else if (plugIn is IScheduleService)
+                {
+                    RunSchedule(ctx, (IScheduleService)plugIn, root, result);
                 }
                 else
                 {
@@ -120,7 +129,20 @@ namespace PlugInHost
             ctx.IsMultiOrg = !settings.TryGetProperty("isMultiOrg", out JsonElement multiOrg) || multiOrg.GetBoolean();
             ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
             DCNewService.CurrentIsvName = settings.TryGetProperty("isv", out JsonElement isv) ? isv.GetString() : "";
+            ctx.DBId = settings.TryGetProperty("dbId", out JsonElement dbId) ? dbId.GetString() : new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
             return ctx;
+        }
+
+        /// <summary>the system's and the user's time zones, rows of T_BAS_TIMEZONE, where the input's context names them</summary>
+        private static void SetTimeZones(Context ctx, JsonElement root)
+        {
+            if (!root.TryGetProperty("context", out JsonElement settings) || !(settings.TryGetProperty("timeZoneId", out _) || settings.TryGetProperty("userTimeZoneId", out _)))
+            {
+                return;
+            }
+            List<KDTimeZone> zones = ServiceHelper.GetService<ITimeService>().GetTimeZones(ctx);
+            ctx.SystemTimeZone = zones.FirstOrDefault(z => z.Id == Number(settings, "timeZoneId", 0)) ?? ctx.SystemTimeZone;
+            ctx.CurrentUserTimeZone = zones.FirstOrDefault(z => z.Id == Number(settings, "userTimeZoneId", 0)) ?? ctx.CurrentUserTimeZone;
         }
 
         /// <summary>
@@ -137,9 +159,16 @@ namespace PlugInHost
             int total = entities.Count;
             plugIn.Context = ctx;
             plugIn.BusinessInfo = info;
-            plugIn.FormOperation = new FormOperation { Operation = operation, OperationId = Number(root, "operationId", 0) };
+            plugIn.FormOperation = new FormOperation
+            {
+                Operation = operation,
+                OperationId = Number(root, "operationId", 0),
+                WriteOperateLog = !root.TryGetProperty("writeOperateLog", out JsonElement writeLog) || writeLog.GetBoolean()
+            };
             plugIn.Option = OperateOption.Create();
             plugIn.OperationResult = result.Result;
+            plugIn.InitializeOperationResult(result.Result);
+            result.Events.Add("InitializeOperationResult");
 
             plugIn.OnPreparePropertys(new PreparePropertysEventArgs());
             result.Events.Add("OnPreparePropertys");
@@ -199,6 +228,7 @@ namespace PlugInHost
                     ServiceHelper.GetService<IDeleteService>().Delete(ctx, info, dataEntities.Select(e => e["Id"]).ToArray());
                 }
                 result.Events.Add(operation);
+                result.Result.OperateResult.AddRange(dataEntities.Select(e => new OperateResult { PKValue = e["Id"], SuccessStatus = true }));
                 plugIn.EndOperationTransaction(new EndOperationTransactionArgs(dataEntities));
                 result.Events.Add("EndOperationTransaction");
                 ctx.Transaction.Commit();
@@ -271,6 +301,19 @@ namespace PlugInHost
             // a report may have made a view of its rows
             string kind = Convert.ToString(DBUtils.ExecuteDataSet(ctx, "SELECT type FROM sqlite_master WHERE name = '" + tableName + "'").Tables[0].Rows[0][0]);
             DBUtils.Execute(ctx, "DROP " + kind.ToUpperInvariant() + " " + tableName);
+        }
+
+        /// <summary>Run, as the scheduler calls it, with the schedule of the input's scheduleId (T_BAS_SCHEDULEINFO)</summary>
+        private static void RunSchedule(Context ctx, IScheduleService service, JsonElement root, RunResult result)
+        {
+            string scheduleId = root.GetProperty("scheduleId").GetString();
+            Schedule schedule = new ScheduleReader().GetScheduleByTypeId(ctx, scheduleId);
+            if (schedule == null)
+            {
+                throw new ArgumentException("no schedule " + scheduleId + " in T_BAS_SCHEDULEINFO");
+            }
+            service.Run(ctx, schedule);
+            result.Events.Add("Run");
         }
 
         /// <summary>BeforeVerify, Verify, BeforeSave, the save of the parameters, then AfterSave or SaveBillFailed</summary>

@@ -32,6 +32,8 @@ namespace Kingdee.BOS
             UserLocale = CultureInfo.GetCultureInfo(2052);
             CurrentOrganizationInfo = new OrganizationInfo();
             DBId = new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
+            SystemTimeZone = new KDTimeZone();
+            CurrentUserTimeZone = new KDTimeZone();
         }
 
         /// <summary>the id of the data center: here the SQLite data source</summary>
@@ -55,6 +57,9 @@ namespace Kingdee.BOS
 
         public DatabaseType DatabaseType { get; set; }
 
+        public KDTimeZone SystemTimeZone { get; set; }
+
+        public KDTimeZone CurrentUserTimeZone { get; set; }
     }
 
     public class SqlParam
@@ -66,9 +71,8 @@ namespace Kingdee.BOS
             Value = value;
         }
 
-        /// <summary>a table type (udt_inttable, udt_varchartable) given as object[] passes its values as one comma separated text</summary>
         public SqlParam(string name, KDDbType dbType, object value)
-            : this(name, System.Enum.TryParse(dbType.ToString(), out System.Data.DbType type) ? type : System.Data.DbType.Object, value is object[] ? string.Join(",", (object[])value) : value)
+            : this(name, System.Enum.TryParse(dbType.ToString(), out System.Data.DbType type) ? type : System.Data.DbType.Object, value)
         {
         }
         public string Name { get; }
@@ -90,6 +94,17 @@ namespace Kingdee.BOS
         public LocaleValue(string value, int lcid)
         {
             this[lcid] = value;
+        }
+
+        /// <summary>the text in this language, null where there is none</summary>
+        public new string this[int lcid]
+        {
+            get
+            {
+                string value;
+                return TryGetValue(lcid, out value) ? value : null;
+            }
+            set { base[lcid] = value; }
         }
 
         public override string ToString()

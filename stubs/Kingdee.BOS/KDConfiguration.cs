@@ -1,10 +1,14 @@
-// Stand-in for the Kingdee BOS platform: the server's configuration; no debug log is configured here.
+// Stand-in for the Kingdee BOS platform: the settings of the application server; no debug log is configured here.
 namespace Kingdee.BOS
 {
     public class KDConfiguration
     {
-        public static KDConfiguration Current { get; } = new KDConfiguration();
+        /// <summary>the settings in force: the host sets them from its input</summary>
+        public static KDConfiguration Current { get; set; } = new KDConfiguration();
 
         public bool IsStartWriteDebugLog { get; set; }
+
+        /// <summary>minutes that a network control record must stand before another user may delete it; 0: no wait</summary>
+        public int NetCtrlMonitorDeleteMinTime { get; set; }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the Kingdee BOS platform: the parameter types of the platform's SQL.
 namespace Kingdee.BOS
 {
-    /// <summary>the type of a SQL parameter, by the names of System.Data.DbType; the table types carry a list of ids</summary>
+    /// <summary>the type of a SQL parameter, by the names of System.Data.DbType; the table types (Structured, udt...) carry
+    /// a list of values</summary>
     public enum KDDbType
     {
         AnsiString,
@@ -9,7 +10,9 @@ namespace Kingdee.BOS
         Int32,
         Int64,
         DateTime,
+        StringArray,
         Structured,
+        Udt,
         udt_inttable,
         udt_varchartable
     }

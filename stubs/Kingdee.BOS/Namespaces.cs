@@ -62,6 +62,13 @@ namespace Kingdee.BOS.Contracts.Permission
     }
 }
 
+namespace Kingdee.BOS.Contracts.Validation
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.Core.Basic
 {
     internal static class NamespaceMarker
@@ -70,6 +77,13 @@ namespace Kingdee.BOS.Core.Basic
 }
 
 namespace Kingdee.BOS.Core.Bill
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.BusinessFlow.FieldEntity
 {
     internal static class NamespaceMarker
     {
@@ -91,6 +105,13 @@ namespace Kingdee.BOS.Core.Cache
 }
 
 namespace Kingdee.BOS.Core.Common
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Constant
 {
     internal static class NamespaceMarker
     {
@@ -153,7 +174,21 @@ namespace Kingdee.BOS.Core.Metadata.ControlElement
     }
 }
 
+namespace Kingdee.BOS.Core.Metadata.DataEntity
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.Core.Metadata.DataEntity.Elements
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.ElementMetadata
 {
     internal static class NamespaceMarker
     {
@@ -196,6 +231,20 @@ namespace Kingdee.BOS.Core.Report.PlugIn
 }
 
 namespace Kingdee.BOS.Core.Report.PlugIn.Args
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Serialization
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.UI
 {
     internal static class NamespaceMarker
     {

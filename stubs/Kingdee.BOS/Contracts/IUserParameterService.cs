@@ -5,5 +5,8 @@ namespace Kingdee.BOS.Contracts
     {
         /// <summary>the filter scheme that the user chose to open the form with next time</summary>
         string GetNextEntrySchemeId(Context ctx, string formId);
+
+        /// <summary>the value of one parameter of a user's parameter form, null where it is not set</summary>
+        object GetParamter(Context ctx, long userId, string formId, string key);
     }
 }

@@ -15,6 +15,11 @@ namespace Kingdee.BOS.Contracts
             return Kingdee.BOS.App.ServiceHelper.GetService<IMetaDataService>();
         }
 
+        public static IAssistantDataService GetAssistantDataService(Context ctx)
+        {
+            return GetService<IAssistantDataService>(ctx);
+        }
+
         public static ISaveService GetSaveService(Context ctx)
         {
             return Kingdee.BOS.App.ServiceHelper.GetService<ISaveService>();

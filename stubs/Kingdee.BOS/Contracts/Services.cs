@@ -31,7 +31,9 @@ namespace Kingdee.BOS.App
             { typeof(ISystemParameterService), new SystemParameterService() },
             { typeof(IBusinessFlowService), new BusinessFlowService() },
             { typeof(IUserParameterService), new UserParameterService() },
-            { typeof(IStaffPostAboutService), new StaffPostAboutService() }
+            { typeof(IStaffPostAboutService), new StaffPostAboutService() },
+            { typeof(IBusinessDataService), new BusinessDataService() },
+            { typeof(IAssistantDataService), new AssistantDataService() }
         };
 
         public static T GetService<T>()

@@ -1,4 +1,4 @@
-// Stand-in for the Kingdee BOS platform: the time service and the data center service contracts.
+// Stand-in for the Kingdee BOS platform: the time service (the database's time, the time zones) and the data center service contracts.
 using System;
 using Kingdee.BOS.Core.Metadata;
 
@@ -8,6 +8,8 @@ namespace Kingdee.BOS.Contracts
     {
         /// <summary>the time of the database server</summary>
         DateTime GetSystemDateTime(Context ctx);
+
+        System.Collections.Generic.List<KDTimeZone> GetTimeZones(Context ctx);
     }
 
     public interface IDCNewService

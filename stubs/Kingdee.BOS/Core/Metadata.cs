@@ -9,7 +9,12 @@ using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.Core.Metadata
 {
-    public class FormMetadata
+    /// <summary>a metadata object of the platform, as the serializers see it</summary>
+    public abstract class AbstractBusinessMetadata
+    {
+    }
+
+    public class FormMetadata : AbstractBusinessMetadata
     {
         public FormMetadata(BusinessInfo businessInfo)
         {
@@ -62,6 +67,7 @@ namespace Kingdee.BOS.Core.Metadata
         public List<Entity> Entrys { get; }
 
         public string BillNoFieldKey { get; }
+
 
         public Field GetField(string key)
         {
@@ -133,6 +139,9 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         /// <summary>the entity's place in the form, the head being 0</summary>
         public int Seq { get; set; }
 
+        /// <summary>for an entry, the name of its collection property on the head</summary>
+        public string EntryName { get; set; }
+
         public string TableName
         {
             get { return DynamicObjectType.TableName; }
@@ -165,6 +174,11 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string EntityKey
         {
             get { return Entity.Key; }
+        }
+
+        public string PropertyName
+        {
+            get { return DynamicProperty.Name; }
         }
 
         /// <summary>the column; a multilingual field's column is in the entity's table_L</summary>

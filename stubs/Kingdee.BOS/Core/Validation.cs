@@ -36,7 +36,8 @@ namespace Kingdee.BOS.Core.Validation
     {
         Error,
         Warning,
-        FatalError
+        FatalError,
+        SysFatalError
     }
 
     public class ValidationErrorInfo
@@ -51,6 +52,11 @@ namespace Kingdee.BOS.Core.Validation
             Level = level;
         }
 
+        public ValidationErrorInfo(string displayToFieldKey, string billPKID, int dataEntityIndex, int rowIndex, string id, string message, string title)
+            : this(displayToFieldKey, billPKID, dataEntityIndex, rowIndex, id, message, title, ErrorLevel.Error)
+        {
+        }
+
         public string DisplayToFieldKey { get; }
 
         public string BillPKID { get; }
@@ -62,7 +68,13 @@ namespace Kingdee.BOS.Core.Validation
 
         public string Title { get; }
 
-        public ErrorLevel Level { get; }
+        public ErrorLevel Level { get; set; }
+
+        public ErrorLevel ErrorLevel
+        {
+            get { return Level; }
+            set { Level = value; }
+        }
     }
 
     public class ValidateContext

@@ -9,7 +9,7 @@ namespace Kingdee.BOS.Util
             return value == null || value == System.DBNull.Value || (collection != null ? collection.Count == 0 : value.ToString().Length == 0);
         }
 
-        public static bool IsNullOrEmptyOrWhiteSpace(object value)
+        public static bool IsNullOrEmptyOrWhiteSpace(this object value)
         {
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());
         }
@@ -34,6 +34,11 @@ namespace Kingdee.BOS.Util
         public static string GetString(this object value)
         {
             return value == null || value == System.DBNull.Value ? "" : value.ToString();
+        }
+
+        public static string Object2String(object value)
+        {
+            return GetString(value);
         }
 
         public static int Object2Int(object value, int defaultValue = 0)
@@ -66,10 +71,14 @@ namespace Kingdee.BOS.Util
             return System.Guid.NewGuid().ToString("N").Substring(0, 8);
         }
 
-        /// <summary>the rows of a table-valued parameter of ids, as the alias B with the column FID</summary>
-        public static string GetSqlWithCardinality(int count, string paramName, int type, bool distinct)
+        /// <summary>
+        /// the platform's select of a list parameter's values as a table b with the column FID (fn_StrSplit; type 1 numbers,
+        /// 2 text), in parentheses where it stands after IN
+        /// </summary>
+        public static string GetSqlWithCardinality(int count, string paramName, int type = 1, bool withBrackets = false)
         {
-            return string.Format("SELECT {0}B.FID FROM {1} B", distinct ? "DISTINCT " : "", paramName);
+            string sql = string.Format("SELECT /*+ cardinality(b {0})*/ FID FROM TABLE(fn_StrSplit({1},',',{2})) b", count, paramName, type);
+            return withBrackets ? "(" + sql + ")" : sql;
         }
 
         public static bool IsInt(string value)

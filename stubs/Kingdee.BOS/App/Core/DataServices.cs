@@ -26,6 +26,12 @@ namespace Kingdee.BOS.App.Core
         /// <summary>the form descriptions: db/forms/ beside the program, a file for each form</summary>
         private static readonly string FormsFolder = Path.Combine(AppContext.BaseDirectory, "db", "forms");
 
+        /// <summary>the ids of the described forms</summary>
+        public IEnumerable<string> FormIds()
+        {
+            return Directory.GetFiles(FormsFolder, "*.json").Select(Path.GetFileNameWithoutExtension).OrderBy(f => f);
+        }
+
         public FormMetadata Load(Context ctx, string formId, bool isLoadTemplate = true)
         {
             string file = Path.Combine(FormsFolder, formId + ".json");
@@ -151,7 +157,8 @@ namespace Kingdee.BOS.App.Core
             }
             if (head != null)
             {
-                head.DynamicObjectType.RegisterProperty(Text(element, "property"), Text(element, "fk"), type);
+                entity.EntryName = Text(element, "property");
+                head.DynamicObjectType.RegisterProperty(entity.EntryName, Text(element, "fk"), type);
             }
             return entity;
         }

@@ -1,5 +1,6 @@
 // Stand-in for the Kingdee BOS platform: the parts of a form description (db/forms/<form id>.json) beyond entities and
-// fields: the kind of a field ("type": BillStatus with "statusItems", MultiLangText), its caption ("name"), the form's
+// fields: the kind of a field ("type": BillStatus with "statusItems", BillType, MultiLangText; "ref" or "display": base
+// data; "items": a combo of named values), its caption ("name"), the form's
 // key fields ("masterPk", "pkType", "numberField", "nameField", "createOrgField", "useOrgField", "billStatus") and an
 // easy report's setting ("easyReport").
 using System.Linq;
@@ -44,7 +45,24 @@ namespace Kingdee.BOS.App.Core
                     field = new MultiLangTextField(key, property);
                     break;
                 default:
-                    field = new Field(key, property);
+                    JsonElement values;
+                    if (MetaDataService.Text(element, "display") != null || MetaDataService.Text(element, "ref") != null)
+                    {
+                        field = new BaseDataField(key, property) { SrcDisplayFieldName = MetaDataService.Text(element, "display"), RefFormId = MetaDataService.Text(element, "ref") };
+                    }
+                    else if (element.TryGetProperty("items", out values))
+                    {
+                        ComboField combo = new ComboField(key, property);
+                        foreach (JsonProperty item in values.EnumerateObject())
+                        {
+                            combo.Items[int.Parse(item.Name)] = item.Value.GetString();
+                        }
+                        field = combo;
+                    }
+                    else
+                    {
+                        field = new Field(key, property);
+                    }
                     break;
             }
             field.FieldName = column;

@@ -76,6 +76,17 @@ namespace Kingdee.BOS.App.Core
         {
             return Convert.ToDateTime(DBUtils.ExecuteDataSet(ctx, "SELECT datetime('now', 'localtime')").Tables[0].Rows[0][0]);
         }
+
+        /// <summary>the time zones of T_BAS_TIMEZONE</summary>
+        public List<KDTimeZone> GetTimeZones(Context ctx)
+        {
+            List<KDTimeZone> zones = new List<KDTimeZone>();
+            foreach (DataRow row in DBUtils.ExecuteDataSet(ctx, "SELECT FID, FNUMBER, FSTANDARDNAME FROM T_BAS_TIMEZONE ORDER BY FID").Tables[0].Rows)
+            {
+                zones.Add(new KDTimeZone { Id = Convert.ToInt64(row[0]), Number = Convert.ToString(row[1]), StandardName = Convert.ToString(row[2]) });
+            }
+            return zones;
+        }
     }
 
     /// <summary>the data center works as the developer that the host names (the input's context.isv)</summary>

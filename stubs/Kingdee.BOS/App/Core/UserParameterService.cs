@@ -1,4 +1,7 @@
 // Stand-in for the Kingdee BOS platform: the user's parameters of a form.
+using System.Data;
+using System.Text.Json;
+using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 
 namespace Kingdee.BOS.App.Core
@@ -9,6 +12,22 @@ namespace Kingdee.BOS.App.Core
         public string GetNextEntrySchemeId(Context ctx, string formId)
         {
             return null;
+        }
+
+        /// <summary>T_BAS_USERPARAMETER: a JSON object of the values of one parameter form for one user</summary>
+        public object GetParamter(Context ctx, long userId, string formId, string key)
+        {
+            string parameters = DBUtils.ExecuteScalar<string>(ctx, "SELECT FPARAMETERS FROM T_BAS_USERPARAMETER WHERE FUSERID = @user AND FPARAMETEROBJID = @form", null,
+                new SqlParam("@user", DbType.Int64, userId), new SqlParam("@form", DbType.String, formId));
+            if (parameters == null)
+            {
+                return null;
+            }
+            using (JsonDocument document = JsonDocument.Parse(parameters))
+            {
+                JsonElement value;
+                return document.RootElement.TryGetProperty(key, out value) && value.ValueKind != JsonValueKind.Null ? value.ToString() : null;
+            }
         }
     }
 }

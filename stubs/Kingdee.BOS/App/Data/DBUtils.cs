@@ -46,6 +46,21 @@ namespace Kingdee.BOS.App.Data
             return Execute(ctx, strSQL, new List<SqlParam>(paramList ?? new SqlParam[0]));
         }
 
+        public static int Execute(Context ctx, string strSQL, IList<SqlParam> paramList)
+        {
+            return Execute(ctx, strSQL, new List<SqlParam>(paramList));
+        }
+
+        /// <summary>the first value of the first row, or the default where there is none</summary>
+        public static T ExecuteScalar<T>(Context ctx, string strSQL, T defaultValue, params SqlParam[] paramList)
+        {
+            using (SqliteCommand command = CreateCommand(ctx, strSQL, paramList))
+            {
+                object value = command.ExecuteScalar();
+                return value == null || value == System.DBNull.Value ? defaultValue : (T)System.Convert.ChangeType(value, typeof(T));
+            }
+        }
+
         /// <summary>runs the statements one by one (the batch size only splits the work on the real platform)</summary>
         public static void ExecuteBatch(Context ctx, List<string> sqlList, int batchSize)
         {
@@ -89,7 +104,6 @@ namespace Kingdee.BOS.App.Data
                 Execute(ctx, sql, columns.ConvertAll(c => new SqlParam("@" + c, DbType.Object, row[c] == System.DBNull.Value ? null : row[c])));
             }
         }
-
         public static void ExecuteBatch(Context ctx, List<SqlObject> sqlObjects)
         {
             foreach (SqlObject sqlObject in sqlObjects)
@@ -141,35 +155,47 @@ namespace Kingdee.BOS.App.Data
             return dataSet;
         }
 
-        /// <summary>the rows of the query as data entities whose properties are the result's column names</summary>
-        public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string strSQL, DynamicObjectType type = null, Dictionary<string, System.Type> columnTypes = null,
-            CommandType commandType = CommandType.Text, params SqlParam[] paramList)
+        /// <summary>the rows as data entities: a property of the type for each column it names, else one for each column</summary>
+        public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string strSQL, DynamicObjectType type = null, IDictionary<string, System.Type> dbTypeMapping = null,
+            CommandType cmdtype = CommandType.Text, params SqlParam[] paramList)
         {
             DataTable table = ExecuteDataSet(ctx, strSQL, paramList == null ? null : new List<SqlParam>(paramList)).Tables[0];
-            DynamicObjectType rowType = type ?? new DynamicObjectType("QueryRow");
+            if (type == null)
+            {
+                type = new DynamicObjectType("QueryResult");
+                foreach (DataColumn column in table.Columns)
+                {
+                    type.RegisterProperty(column.ColumnName, column.ColumnName);
+                }
+            }
             DynamicObjectCollection rows = new DynamicObjectCollection();
             foreach (DataRow row in table.Rows)
             {
-                DynamicObject dataEntity = new DynamicObject(rowType);
-                foreach (DataColumn column in table.Columns)
+                DynamicObject dataEntity = new DynamicObject(type);
+                foreach (DynamicProperty property in type.Properties)
                 {
-                    dataEntity[column.ColumnName] = row[column] == System.DBNull.Value ? null : row[column];
+                    if (property.ColumnName != null && table.Columns.Contains(property.ColumnName))
+                    {
+                        object value = row[property.ColumnName];
+                        dataEntity[property.Name] = value == System.DBNull.Value ? null : value;
+                    }
                 }
                 rows.Add(dataEntity);
             }
             return rows;
         }
 
-        /// <summary>a table-valued parameter (a list of ids, KDDbType.Structured) becomes the rows of its values, as the column FID</summary>
+        /// <summary>a list of values (a table-valued parameter, KDDbType.Structured, Udt...) is bound as a JSON array, which
+        /// TABLE(fn_StrSplit(@p, ...)) reads; one whose name SQLite can't bind (it has a '.') is written into the SQL as a JSON text</summary>
         private static SqliteCommand CreateCommand(Context ctx, string sql, IEnumerable<SqlParam> parameters)
         {
             SqlFunctions.Register(ctx.Connection);
             SqliteCommand command = ctx.Connection.CreateCommand();
             command.Transaction = ctx.Transaction;
-            List<SqlParam> tables = parameters == null ? new List<SqlParam>() : new List<SqlParam>(parameters).FindAll(p => p.Value is System.Collections.IEnumerable && !(p.Value is string) && !(p.Value is byte[]));
+            List<SqlParam> tables = parameters == null ? new List<SqlParam>() : new List<SqlParam>(parameters).FindAll(p => IsList(p.Value) && p.Name.Contains("."));
             foreach (SqlParam table in tables)
             {
-                sql = sql.Replace(table.Name, "(SELECT value AS FID FROM json_each('" + System.Text.Json.JsonSerializer.Serialize(table.Value).Replace("'", "''") + "'))");
+                sql = sql.Replace(table.Name, "'" + System.Text.Json.JsonSerializer.Serialize(table.Value).Replace("'", "''") + "'");
             }
             command.CommandText = SqlTranslator.Translate(sql);
             if (parameters != null)
@@ -180,12 +206,21 @@ namespace Kingdee.BOS.App.Data
                     {
                         continue;
                     }
-                    // SQLite would keep a decimal as text
+                    // SQLite would keep a decimal as text; a list of values (fn_StrSplit) goes as a JSON array
                     object value = param.Value is decimal ? (object)System.Convert.ToDouble(param.Value) : param.Value;
+                    if (IsList(value))
+                    {
+                        value = System.Text.Json.JsonSerializer.Serialize(value);
+                    }
                     command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);
                 }
             }
             return command;
+        }
+
+        private static bool IsList(object value)
+        {
+            return value is System.Collections.IEnumerable && !(value is string) && !(value is byte[]);
         }
     }
 }

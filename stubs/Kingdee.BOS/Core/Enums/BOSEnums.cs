@@ -1,7 +1,7 @@
 // Stand-in for the Kingdee BOS platform: the platform's enumerations that the plug-ins name.
 namespace Kingdee.BOS.Core.Enums
 {
-    public static class BOSEnums
+    public static partial class BOSEnums
     {
         /// <summary>how a report keeps its temporary table; the plug-ins here create their own table or view</summary>
         public enum Enu_TempTableType

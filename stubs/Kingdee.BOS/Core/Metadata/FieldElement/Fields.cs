@@ -34,19 +34,6 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         }
     }
 
-    /// <summary>a reference to a record of another form</summary>
-    public class BaseDataField : Field
-    {
-        public BaseDataField(string key, DynamicProperty dynamicProperty) : base(key, dynamicProperty)
-        {
-        }
-
-        public LookUpObject LookUpObject { get; set; }
-
-        /// <summary>the referenced form's name field</summary>
-        public Field NameProperty { get; set; }
-    }
-
     /// <summary>the form and table that a base data field refers to</summary>
     public class LookUpObject
     {

@@ -45,6 +45,9 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
 
         public LocaleValue Name { get; set; }
 
+        /// <summary>the kind of form (bill, base data, ...); the form descriptions here do not name it</summary>
+        public int ElementType { get; set; }
+
         /// <summary>the link tables that tie a bill's rows to their source rows; null where the form has none</summary>
         public LinkTableSet LinkSet { get; set; }
     }
