@@ -35,6 +35,9 @@ namespace Kingdee.BOS
 
         public long UserId { get; set; }
 
+        /// <summary>the data center's id</summary>
+        public string DBId { get; set; }
+
         public CultureInfo UserLocale { get; set; }
 
         public OrganizationInfo CurrentOrganizationInfo { get; set; }

@@ -32,6 +32,8 @@ namespace Kingdee.BOS.Contracts
         List<UserType> AbtainUserType(Context ctx);
 
         List<Organization> GetUserAdminOrg(Context ctx);
+
+        void ClearOrganizationCache(Context ctx, List<string> orgIds);
     }
 
     public interface IMetaDataService

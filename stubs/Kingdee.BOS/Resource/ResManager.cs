@@ -4,6 +4,7 @@ namespace Kingdee.BOS.Resource
     public enum SubSystemType
     {
         BOS,
+        BASE,
         KDS
     }
 

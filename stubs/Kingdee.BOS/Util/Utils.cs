@@ -15,6 +15,11 @@ namespace Kingdee.BOS.Util
         {
             return string.IsNullOrEmpty(value);
         }
+
+        public static bool EqualsIgnoreCase(this string value, string other)
+        {
+            return string.Equals(value, other, System.StringComparison.OrdinalIgnoreCase);
+        }
     }
 
     /// <summary>marks a class that the platform may replace while running: no effect here</summary>

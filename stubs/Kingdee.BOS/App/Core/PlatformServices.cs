@@ -30,6 +30,12 @@ namespace Kingdee.BOS.App.Core
             }
             return orgs;
         }
+
+        /// <summary>the organizations' part of the permission cache; the stand-in reports the call</summary>
+        public void ClearOrganizationCache(Context ctx, List<string> orgIds)
+        {
+            Console.Error.WriteLine("PermissionService.ClearOrganizationCache orgIds={0}", string.Join(",", orgIds));
+        }
     }
 
     public class PasswordPolicyService

@@ -1,6 +1,8 @@
 // Stand-in for the Kingdee BOS platform: runs every statement for real on the Context's SQLite connection.
 using System.Collections.Generic;
 using System.Data;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Microsoft.Data.Sqlite;
 
 namespace Kingdee.BOS.App.Data
@@ -42,6 +44,36 @@ namespace Kingdee.BOS.App.Data
                     command.ExecuteNonQuery();
                 }
             }
+        }
+
+        public static void ExecuteBatch(Context ctx, List<string> sqlArray, int batchSize)
+        {
+            foreach (string sql in sqlArray)
+            {
+                Execute(ctx, sql);
+            }
+        }
+
+        /// <summary>the rows of a query as data entities, a property for each column</summary>
+        public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string strSQL, List<SqlParam> paramList = null)
+        {
+            DataTable table = ExecuteDataSet(ctx, strSQL, paramList).Tables[0];
+            DynamicObjectType type = new DynamicObjectType("QueryRow");
+            foreach (DataColumn column in table.Columns)
+            {
+                type.RegisterProperty(column.ColumnName);
+            }
+            DynamicObjectCollection rows = new DynamicObjectCollection();
+            foreach (DataRow row in table.Rows)
+            {
+                DynamicObject dataEntity = new DynamicObject(type);
+                foreach (DataColumn column in table.Columns)
+                {
+                    dataEntity[column.ColumnName] = row[column] == System.DBNull.Value ? null : row[column];
+                }
+                rows.Add(dataEntity);
+            }
+            return rows;
         }
 
         public static IDataReader ExecuteReader(Context ctx, string strSQL)

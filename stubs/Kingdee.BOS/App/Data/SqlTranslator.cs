@@ -174,6 +174,10 @@ namespace Kingdee.BOS.App.Data
                 }
                 return string.Format(CultureInfo.InvariantCulture, "ROUND(CAST(({0}) AS REAL), {1})", args[1].Trim(), scale);
             }
+            if (type.Count > 0 && (type[0].Is("VARCHAR") || type[0].Is("NVARCHAR")))
+            {
+                return "CAST((" + args[1].Trim() + ") AS TEXT)";
+            }
             throw new NotSupportedException("CONVERT to this type is not translated: " + args[0]);
         }
 
