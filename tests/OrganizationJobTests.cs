@@ -85,5 +85,95 @@ namespace ServicePlugIn.Tests
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "1|1|100", "2|1|101", "3|1|101", "1|0|102" }, Rows(result.Show(0)));
         }
+        [Fact]
+        public void BaseDataTypeSaveRenewsTheReferringFormsAndCarriesTheCustomerStrategy()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Org + "BaseDataTypeServiceSavePlugIn",
+                form = "BOS_BaseDataType",
+                operation = "Save",
+                entities = new[] { new { Id = "BD_Customer", StrategyType = "2" } },
+                sql = new[]
+                {
+                    "INSERT INTO T_META_BASEDATATYPE VALUES ('BD_Customer', '1'), ('BD_Customer_All', '1'), ('BD_GroupCustomer', '1'), ('BD_Supplier', '1')",
+                    "INSERT INTO T_META_OBJECTTYPEREF VALUES ('SAL_SaleOrder', 'BD_Customer'), ('PUR_PurchaseOrder', 'BD_Supplier')"
+                },
+                show = new[] { "SELECT FBASEDATATYPEID, FSTRATEGYTYPE FROM T_META_BASEDATATYPE ORDER BY FBASEDATATYPEID" }
+            });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "BD_Customer|2", "BD_Customer_All|2", "BD_GroupCustomer|2", "BD_Supplier|1" }, Rows(result.Show(0)));
+            Assert.Equal("FormDBUtils.UpdateFormTypeVersion formIds=BD_Customer,SAL_SaleOrder", Assert.Single(result.PlatformCalls));
+        }
+
+        private static object Policy(string id, string type, params int[] targetOrgs)
+        {
+            return new
+            {
+                Id = id,
+                BaseDataType_Id = type,
+                BaseDataType = new { Id = type, Name = type + " name" },
+                CreateOrg_Id = 1,
+                CreateOrg = new { Id = 1, Name = "HQ" },
+                TargetOrgEntrys = targetOrgs.Select(o => new { TargetOrg_Id = o }).ToArray()
+            };
+        }
+
+        [Fact]
+        public void ControlPolicySaveRefusesToDropATargetOrgWithDataInSyncAndSavesTheOthers()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Org + "BaseDataControlPolicySaveServicePlugIn",
+                form = "ORG_BDCtrlPolicy",
+                operation = "Save",
+                entities = new[] { Policy("P1", "BD_Material", 100), Policy("P2", "BD_Customer", 100) },
+                sql = new[]
+                {
+                    "INSERT INTO T_ORG_ORGANIZATIONS_L VALUES (101, 2052, 'South'), (102, 2052, 'North')",
+                    "INSERT INTO T_ORG_BDCTRLTORGENTRY (FENTRYID, FPOLICYID, FTARGETORGID) VALUES (1, 'P1', 100), (2, 'P1', 101), (3, 'P1', 102), (4, 'P2', 100), (5, 'P2', 101)",
+                    "INSERT INTO T_ORG_AUTOALLOCLOGINFO VALUES (1, 'BD_Material', 'I'), (2, 'BD_Customer', 'C')",
+                    "INSERT INTO T_ORG_AUTOALLOCLOGDETAIL VALUES (1, 'BD_Material', '5001', 1, 101, 'I'), (1, 'BD_Material', '5002', 1, 102, 'C'), (2, 'BD_Customer', '6001', 1, 101, 'I')"
+                },
+                show = new[] { "SELECT FPOLICYID, FTARGETORGID FROM T_ORG_BDCTRLTORGENTRY ORDER BY FPOLICYID, FTARGETORGID" }
+            });
+
+            Assert.Contains("OnPrepareOperationServiceOption", result.Events);
+            Assert.Contains("BD_Material name 的分配目标组织为 South 的控制策略不能删除", Assert.Single(result.Result.ValidationErrors).Message);
+            Assert.Equal(new[] { "P1|100", "P1|101", "P1|102", "P2|100" }, Rows(result.Show(0)));
+            Assert.Equal(new[] { "OrganizationService.ClearBDControlPolicyCache createOrgId=1 baseDataTypeId=BD_Customer", "OrganizationService.ClearOrgFilterCache" }, result.PlatformCalls);
+        }
+
+        [Fact]
+        public void ControlPolicySortSaveClearsTheCacheOfEachPolicyAndNeedsItsBaseDataType()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Org + "BaseDataControlPolicySaveSortDataServicePlugIn",
+                form = "ORG_BDCtrlPolicy",
+                operation = "Save",
+                entities = new[] { Policy("P1", "BD_Material", 102, 100), Policy("P3", "BD_Supplier", 101) }
+            });
+            var empty = Job.Run(new { plugin = Org + "BaseDataControlPolicySaveSortDataServicePlugIn", form = "ORG_BDCtrlPolicy", operation = "Save", entities = new[] { new { Id = "P4" } } });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "OrganizationService.ClearBDControlPolicyCache createOrgId=1 baseDataTypeId=BD_Material", "OrganizationService.ClearBDControlPolicyCache createOrgId=1 baseDataTypeId=BD_Supplier", "OrganizationService.ClearOrgFilterCache" }, result.PlatformCalls);
+            Assert.Contains(empty.Result.Messages, m => m.StartsWith("NullReferenceException"));
+        }
+        [Fact]
+        public void AListParameterIsReadAsTheRowsOfFnStrSplitAndConvertToVarcharGivesText()
+        {
+            using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=:memory:"))
+            {
+                connection.Open();
+                var ctx = new Kingdee.BOS.Context(connection);
+                var ids = new System.Collections.Generic.List<Kingdee.BOS.SqlParam> { new Kingdee.BOS.SqlParam("@IDS", Kingdee.BOS.KDDbType.Int64Array, new long[] { 3, 5 }) };
+                string sql = "SELECT FID FROM (SELECT 3 FID UNION SELECT 4 UNION SELECT 5) T WHERE EXISTS (" + Kingdee.BOS.Util.StringUtils.GetSqlWithCardinality(2, "@IDS") + " WHERE b.FID = T.FID) ORDER BY FID";
+
+                Assert.Equal(new[] { "3", "5" }, Job.Column(Kingdee.BOS.App.Data.DBUtils.ExecuteDataSet(ctx, sql, ids).Tables[0], "FID"));
+                Assert.Equal("5:7", Kingdee.BOS.App.Data.DBUtils.ExecuteDataSet(ctx, "SELECT Convert(varchar, 5) || ':' || Convert(varchar, 7)").Tables[0].Rows[0][0]);
+            }
+        }
     }
 }

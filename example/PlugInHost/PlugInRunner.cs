@@ -128,6 +128,9 @@ namespace PlugInHost
             plugIn.Option = OperateOption.Create();
             plugIn.OperationResult = result.Result;
 
+            OnPrepareOperationServiceEventArgs serviceOption = new OnPrepareOperationServiceEventArgs();
+            plugIn.OnPrepareOperationServiceOption(serviceOption);
+            result.Events.Add("OnPrepareOperationServiceOption");
             plugIn.OnPreparePropertys(new PreparePropertysEventArgs());
             result.Events.Add("OnPreparePropertys");
             AddValidatorsEventArgs addValidators = new AddValidatorsEventArgs();
@@ -136,6 +139,7 @@ namespace PlugInHost
             foreach (AbstractValidator validator in addValidators.Validators)
             {
                 ValidateContext validateContext = new ValidateContext(info);
+                validator.Context = ctx;
                 validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
                 result.Events.Add(validator.GetType().Name + ".Validate");
                 foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
@@ -161,7 +165,7 @@ namespace PlugInHost
                 result.Result.Messages.Add(operation + " cancelled: " + beforeExecute.CancelMessage);
                 return;
             }
-            ctx.Transaction = ctx.Connection.BeginTransaction();
+            ctx.Transaction = serviceOption.SupportTransaction ? ctx.Connection.BeginTransaction() : null;
             try
             {
                 plugIn.BeginOperationTransaction(new BeginOperationTransactionArgs(dataEntities));
@@ -177,11 +181,11 @@ namespace PlugInHost
                 result.Events.Add(operation);
                 plugIn.EndOperationTransaction(new EndOperationTransactionArgs(dataEntities));
                 result.Events.Add("EndOperationTransaction");
-                ctx.Transaction.Commit();
+                ctx.Transaction?.Commit();
             }
             catch
             {
-                ctx.Transaction.Rollback();
+                ctx.Transaction?.Rollback();
                 throw;
             }
             finally

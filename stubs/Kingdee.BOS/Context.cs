@@ -56,6 +56,10 @@ namespace Kingdee.BOS
             Value = value;
         }
 
+        public SqlParam(string name, KDDbType dbType, object value) : this(name, System.Data.DbType.Object, value)
+        {
+        }
+
         public string Name { get; }
 
         public System.Data.DbType DbType { get; }

@@ -35,7 +35,10 @@ namespace Kingdee.BOS.Core.Validation
     public enum ErrorLevel
     {
         Error,
-        Warning
+        Warning,
+        FatalError,
+        SysFatalError,
+        SimpleWarning
     }
 
     public class ValidationErrorInfo
@@ -80,6 +83,8 @@ namespace Kingdee.BOS.Core.Validation
 
     public abstract class AbstractValidator
     {
+        public Context Context { get; set; }
+
         /// <summary>the entity whose rows are validated: FBillHead for the head</summary>
         public string EntityKey { get; set; }
 

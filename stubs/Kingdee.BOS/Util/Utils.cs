@@ -16,6 +16,12 @@ namespace Kingdee.BOS.Util
             return string.IsNullOrEmpty(value);
         }
 
+        /// <summary>the query of the keys in a list parameter, as the table b with the column FID</summary>
+        public static string GetSqlWithCardinality(int count, string paramName)
+        {
+            return string.Format("SELECT /*+ cardinality(b {0})*/ b.FID FROM TABLE(fn_StrSplit({1},',',1)) b", count, paramName);
+        }
+
         public static bool EqualsIgnoreCase(this string value, string other)
         {
             return string.Equals(value, other, System.StringComparison.OrdinalIgnoreCase);

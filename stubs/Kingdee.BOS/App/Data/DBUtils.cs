@@ -24,7 +24,7 @@ namespace Kingdee.BOS.App.Data
     {
         public static int Execute(Context ctx, string strSQL)
         {
-            return Execute(ctx, strSQL, null);
+            return Execute(ctx, strSQL, (List<SqlParam>)null);
         }
 
         public static int Execute(Context ctx, string strSQL, List<SqlParam> paramList)
@@ -33,6 +33,11 @@ namespace Kingdee.BOS.App.Data
             {
                 return command.ExecuteNonQuery();
             }
+        }
+
+        public static int Execute(Context ctx, string strSQL, SqlParam param)
+        {
+            return Execute(ctx, strSQL, new List<SqlParam> { param });
         }
 
         public static void ExecuteBatch(Context ctx, List<SqlObject> sqlObjects)
@@ -78,12 +83,17 @@ namespace Kingdee.BOS.App.Data
 
         public static IDataReader ExecuteReader(Context ctx, string strSQL)
         {
-            return ExecuteReader(ctx, strSQL, null);
+            return ExecuteReader(ctx, strSQL, (List<SqlParam>)null);
         }
 
         public static IDataReader ExecuteReader(Context ctx, string strSQL, List<SqlParam> paramList)
         {
             return CreateCommand(ctx, strSQL, paramList).ExecuteReader();
+        }
+
+        public static IDataReader ExecuteReader(Context ctx, string strSQL, SqlParam param)
+        {
+            return ExecuteReader(ctx, strSQL, new List<SqlParam> { param });
         }
 
         /// <summary>the rows of each statement, as one table a statement</summary>
@@ -120,8 +130,12 @@ namespace Kingdee.BOS.App.Data
             {
                 foreach (SqlParam param in parameters)
                 {
-                    // SQLite would keep a decimal as text
+                    // SQLite would keep a decimal as text; a list of keys goes as a JSON array, which TABLE(fn_StrSplit(...)) reads
                     object value = param.Value is decimal ? (object)System.Convert.ToDouble(param.Value) : param.Value;
+                    if (value is System.Array && !(value is byte[]))
+                    {
+                        value = System.Text.Json.JsonSerializer.Serialize(value);
+                    }
                     command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);
                 }
             }

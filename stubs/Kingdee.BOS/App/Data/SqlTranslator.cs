@@ -131,7 +131,8 @@ namespace Kingdee.BOS.App.Data
             }
         }
 
-        /// <summary>CONVERT(type, x) becomes the SQLite expression of the same value, one call at a time until none is left</summary>
+        /// <summary>CONVERT(type, x) becomes the SQLite expression of the same value, and TABLE(fn_StrSplit(@ids,',',n)) the
+        /// rows FID of the list parameter (a JSON array), one call at a time until none is left</summary>
         private static string RewriteCalls(string sql)
         {
             while (true)
@@ -142,18 +143,28 @@ namespace Kingdee.BOS.App.Data
                 for (int i = 0; i < tokens.Count && at < 0; i++)
                 {
                     openIndex = NextSignificant(tokens, i);
-                    if (tokens[i].Kind == TokenKind.Word && tokens[i].Is("CONVERT") && openIndex != null && tokens[openIndex.Value].Text == "(") at = i;
+                    if (tokens[i].Kind == TokenKind.Word && (tokens[i].Is("CONVERT") || tokens[i].Is("TABLE")) && openIndex != null && tokens[openIndex.Value].Text == "(") at = i;
                 }
                 if (at < 0) return sql;
                 int closeIndex = MatchingParen(tokens, openIndex.Value);
                 List<string> args = SplitArguments(tokens, openIndex.Value, closeIndex);
-                string replacement = Convert(args);
+                string replacement = tokens[at].Is("TABLE") ? SplitList(args) : Convert(args);
                 StringBuilder builder = new StringBuilder();
                 builder.Append(string.Concat(tokens.Take(at).Select(t => t.Text)));
                 builder.Append(replacement);
                 builder.Append(string.Concat(tokens.Skip(closeIndex + 1).Select(t => t.Text)));
                 sql = builder.ToString();
             }
+        }
+
+        private static string SplitList(List<string> args)
+        {
+            List<Token> call = Tokenize(args[0]).Where(t => t.IsSignificant).ToList();
+            if (args.Count != 1 || call.Count < 3 || !call[0].Is("fn_StrSplit") || call[1].Text != "(")
+            {
+                throw new NotSupportedException("TABLE(...) of this function is not translated: " + args[0]);
+            }
+            return "(SELECT value AS FID FROM json_each(" + call[2].Text + "))";
         }
 
         /// <summary>

@@ -57,6 +57,10 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
 
         public IOperationResult OperationResult { get; set; }
 
+        public virtual void OnPrepareOperationServiceOption(OnPrepareOperationServiceEventArgs e)
+        {
+        }
+
         public virtual void OnPreparePropertys(PreparePropertysEventArgs e)
         {
         }

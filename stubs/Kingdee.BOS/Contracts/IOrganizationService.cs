@@ -1,0 +1,7 @@
+// Stand-in for the Kingdee BOS platform: the organization service's contract.
+namespace Kingdee.BOS.Contracts
+{
+    public interface IOrganizationService
+    {
+    }
+}
