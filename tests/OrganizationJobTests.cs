@@ -175,5 +175,74 @@ namespace ServicePlugIn.Tests
                 Assert.Equal("5:7", Kingdee.BOS.App.Data.DBUtils.ExecuteDataSet(ctx, "SELECT Convert(varchar, 5) || ':' || Convert(varchar, 7)").Tables[0].Rows[0][0]);
             }
         }
+        [Fact]
+        public void AllocateCycleSaveRefusesAMinuteCycleUnderAnHour()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Org + "AllocateCycleSavePlugIn",
+                form = "BAS_AllocateCycle",
+                operation = "Save",
+                entities = new object[]
+                {
+                    new { Id = 1, UNIT = "1", WARNCYCLEDAY = new[] { new { DAY = 60 } } },
+                    new { Id = 2, UNIT = "1", WARNCYCLEDAY = new[] { new { DAY = 59 } } },
+                    new { Id = 3, UNIT = "2", WARNCYCLEDAY = new[] { new { DAY = 1 } } },
+                    new { Id = 4, UNIT = "1", WARNCYCLEDAY = new object[0] }
+                },
+                show = new[] { "SELECT FID FROM T_BAS_ALLOCATECYCLE ORDER BY FID" }
+            });
+
+            Assert.Equal("间隔时间不能少于60分钟！", Assert.Single(result.Result.ValidationErrors).Message);
+            Assert.Equal(new[] { "1", "3", "4" }, Rows(result.Show(0)));
+        }
+
+        [Fact]
+        public void AssetOrgUnAuditRefusesAnAuditedAssetOrgThatHoldsCards()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Org + "AssetOrgServiceUnAuditPlugIn",
+                form = "ORG_Organizations",
+                operation = "UnAudit",
+                entities = new[]
+                {
+                    new { Id = 100, Number = "100", Name = "East", DocumentStatus = "C", ForbidStatus = "A", OrgFunctions = "101,108" },
+                    new { Id = 101, Number = "101", Name = "South", DocumentStatus = "C", ForbidStatus = "A", OrgFunctions = "101,104" },
+                    new { Id = 102, Number = "102", Name = "North", DocumentStatus = "B", ForbidStatus = "A", OrgFunctions = "108" },
+                    new { Id = 103, Number = "103", Name = "West", DocumentStatus = "C", ForbidStatus = "A", OrgFunctions = "108" }
+                },
+                sql = new[] { "INSERT INTO T_FA_CARD VALUES (1, 100), (2, 101), (3, 102)" }
+            });
+            var noStatus = Job.Run(new { plugin = Org + "AssetOrgServiceUnAuditPlugIn", form = "ORG_Organizations", operation = "UnAudit", entities = new[] { new { Id = 100 } } });
+
+            Assert.Equal("East组织下已存在资产卡片，请先变更卡片资产组织！", Assert.Single(result.Result.ValidationErrors).Message);
+            Assert.Contains("UnAudit: 3 of 4 entities done", result.Result.Messages);
+            Assert.Contains(noStatus.Result.Messages, m => m.StartsWith("NullReferenceException"));
+        }
+
+        [Fact]
+        public void StopIntegrateBillRefusesABillInUseWithTheOperationsWord()
+        {
+            PlugInHost.RunResult Run(string operation) => Job.Run(new
+            {
+                plugin = Org + "StopIntegrateBillStartServicePlugin",
+                form = "BAS_StartIntegrateBill",
+                operation,
+                entities = new[]
+                {
+                    new { Id = 1, Bill_Id = "SAL_SaleOrder", Bill = new { Name = "Sale order" } },
+                    new { Id = 2, Bill_Id = "PUR_PurchaseOrder", Bill = new { Name = "Purchase order" } }
+                },
+                sql = new[] { "INSERT INTO T_BAS_INTEGRATEBILLSTART (FID) VALUES (1), (2)", "INSERT INTO T_BAS_BILLMAP VALUES (1, 'SAL_SaleOrder'), (2, 'AR_Receivable')" },
+                show = new[] { "SELECT FID FROM T_BAS_INTEGRATEBILLSTART" }
+            });
+            var deleted = Run("Delete");
+            var stopped = Run("Stop");
+
+            Assert.Equal("Sale order对应的集成单据已经被使用，不能删除！", Assert.Single(deleted.Result.ValidationErrors).Message);
+            Assert.Equal(new[] { "1" }, Rows(deleted.Show(0)));
+            Assert.Equal("Sale order对应的集成单据已经被使用，不能停用！", Assert.Single(stopped.Result.ValidationErrors).Message);
+        }
     }
 }

@@ -138,7 +138,7 @@ namespace PlugInHost
             result.Events.Add("OnAddValidators");
             foreach (AbstractValidator validator in addValidators.Validators)
             {
-                ValidateContext validateContext = new ValidateContext(info);
+                ValidateContext validateContext = new ValidateContext(info) { OperationNumber = operation };
                 validator.Context = ctx;
                 validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
                 result.Events.Add(validator.GetType().Name + ".Validate");

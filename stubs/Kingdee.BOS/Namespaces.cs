@@ -12,3 +12,52 @@ namespace Kingdee.BOS.Core.Enums
     {
     }
 }
+
+namespace Kingdee.BOS.BusinessEntity
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.DataEntity
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.KDThread
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.UI
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.SqlBuilder
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.ServiceFacade.KDService
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

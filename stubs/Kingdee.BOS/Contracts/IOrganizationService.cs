@@ -3,5 +3,6 @@ namespace Kingdee.BOS.Contracts
 {
     public interface IOrganizationService
     {
+        bool IsExistAssets(Context ctx, long orgId);
     }
 }

@@ -73,11 +73,15 @@ namespace Kingdee.BOS.Core.Validation
 
         public BusinessInfo BusinessInfo { get; }
 
+        /// <summary>the key of the running operation (Save, Delete, ...)</summary>
+        public string OperationNumber { get; set; }
+
         public List<KeyValuePair<DynamicObject, ValidationErrorInfo>> Errors { get; }
 
         public void AddError(object dataEntity, ValidationErrorInfo errorInfo)
         {
-            Errors.Add(new KeyValuePair<DynamicObject, ValidationErrorInfo>(dataEntity as DynamicObject, errorInfo));
+            ExtendedDataEntity extended = dataEntity as ExtendedDataEntity;
+            Errors.Add(new KeyValuePair<DynamicObject, ValidationErrorInfo>(extended != null ? extended.DataEntity : dataEntity as DynamicObject, errorInfo));
         }
     }
 

@@ -27,10 +27,4 @@ namespace Kingdee.BOS.Util
             return string.Equals(value, other, System.StringComparison.OrdinalIgnoreCase);
         }
     }
-
-    /// <summary>marks a class that the platform may replace while running: no effect here</summary>
-    [System.AttributeUsage(System.AttributeTargets.Class)]
-    public class HotUpdateAttribute : System.Attribute
-    {
-    }
 }
