@@ -244,5 +244,44 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "1" }, Rows(deleted.Show(0)));
             Assert.Equal("Sale order对应的集成单据已经被使用，不能停用！", Assert.Single(stopped.Result.ValidationErrors).Message);
         }
+        private static PlugInHost.RunResult Allocate(string service, object option = null, object settings = null, string form = "BD_Material")
+        {
+            return Job.Run(new
+            {
+                plugin = Org + service,
+                form,
+                ids = new[] { 5001, 5002, 5004 },
+                option = option ?? new { },
+                service = settings ?? new { },
+                sql = new[] { "INSERT INTO T_BD_MATERIAL (FMATERIALID, FCREATEORGID, FUSEORGID) VALUES (5001, 1, 1), (5002, 1, 1), (5004, 1, 100)" }
+            });
+        }
+
+        [Fact]
+        public void AllocateServiceStartsTheAllocationOfTheSavedBaseData()
+        {
+            Assert.Equal("AllocationTaskService.StartAsyncTaskAllocateOperaction formId=BD_Material ids=5001,5002,5004", Assert.Single(Allocate("BaseDataAllcocteServicePlugIn").PlatformCalls));
+        }
+
+        [Fact]
+        public void AllocateSyncServiceSyncsOnlyTheDataThatItsCreatingOrgUses()
+        {
+            var result = Allocate("BaseDataAllcocteSyncServicePlugIn");
+
+            Assert.Equal(new[] { "DoActionBeforeTransaction", "DoAction", "DoActionBatch", "DoActionAfterTransaction" }, result.Events);
+            Assert.Equal("AllocationTaskService.StartAsyncTaskSyncOperaction formId=BD_Material ids=5001,5002", Assert.Single(result.PlatformCalls));
+        }
+
+        [Fact]
+        public void AllocateServicesStartNothingWhenSkippedDisabledOrNotOnBaseData()
+        {
+            foreach (string service in new[] { "BaseDataAllcocteServicePlugIn", "BaseDataAllcocteSyncServicePlugIn" })
+            {
+                Assert.Empty(Allocate(service, option: new { IsSkipAllocateService = true }).PlatformCalls);
+                Assert.Empty(Allocate(service, settings: new { isEnabled = false }).PlatformCalls);
+                Assert.Empty(Allocate(service, settings: new { isForbidden = true }).PlatformCalls);
+                Assert.Empty(Allocate(service, form: "ORG_Organizations").PlatformCalls);
+            }
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Core.Service;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Contracts.Report;
@@ -84,6 +85,10 @@ namespace PlugInHost
                 {
                     RunSystemParameter(ctx, (AbstractSystemParameterServicePlugIn)plugIn, root, result);
                 }
+                else if (plugIn is AbstractAppBusinessService)
+                {
+                    RunAppBusinessService(ctx, (AbstractAppBusinessService)plugIn, root, result);
+                }
                 else
                 {
                     throw new ArgumentException("the host does not run this kind of plug-in: " + typeName);
@@ -112,7 +117,7 @@ namespace PlugInHost
         }
 
         /// <summary>
-        /// OnPreparePropertys, OnAddValidators, each validator on the entities (an entity with an error is dropped),
+        /// OnPrepareOperationServiceOption (which may turn the transaction off), OnPreparePropertys, OnAddValidators, each validator on the entities (an entity with an error is dropped),
         /// BeforeExecuteOperationTransaction (which may cancel), then in one transaction BeginOperationTransaction, the
         /// operation itself (Save and Delete write the form's tables), EndOperationTransaction; then AfterExecuteOperationTransaction.
         /// </summary>
@@ -279,6 +284,52 @@ namespace PlugInHost
             }
             plugIn.AfterSave(new AfterSaveEventArgs());
             result.Events.Add("AfterSave");
+        }
+
+        /// <summary>DoActionBeforeTransaction, then in one transaction DoAction and DoActionBatch, then DoActionAfterTransaction;
+        /// the input's option values and the service's settings (isEnabled, isForbidden, importDisabled, isConvertForbidden)</summary>
+        private static void RunAppBusinessService(Context ctx, AbstractAppBusinessService service, JsonElement root, RunResult result)
+        {
+            BusinessInfo info = LoadForm(ctx, root);
+            DynamicObject[] entities = LoadEntities(ctx, root, info).ToArray();
+            JsonElement settings = root.TryGetProperty("service", out JsonElement serviceElement) ? serviceElement : JsonDocument.Parse("{}").RootElement;
+            service.Context = ctx;
+            service.BusinessInfo = info;
+            service.Option = OperateOption.Create();
+            foreach (JsonProperty option in root.TryGetProperty("option", out JsonElement options) ? options.EnumerateObject() : Enumerable.Empty<JsonProperty>())
+            {
+                service.Option.SetVariableValue(option.Name, ToValue(option.Value));
+            }
+            service.OperationResult = result.Result;
+            service.FormBusinessService = new FormBusinessService
+            {
+                IsEnabled = !settings.TryGetProperty("isEnabled", out JsonElement isEnabled) || isEnabled.GetBoolean(),
+                IsForbidden = settings.TryGetProperty("isForbidden", out JsonElement isForbidden) && isForbidden.GetBoolean(),
+                ImportDisabled = settings.TryGetProperty("importDisabled", out JsonElement importDisabled) && importDisabled.GetBoolean(),
+                IsConvertForbidden = settings.TryGetProperty("isConvertForbidden", out JsonElement isConvertForbidden) && isConvertForbidden.GetBoolean()
+            };
+            service.DoActionBeforeTransaction(new AppServiceNoTransArgs(entities));
+            result.Events.Add("DoActionBeforeTransaction");
+            ctx.Transaction = ctx.Connection.BeginTransaction();
+            try
+            {
+                service.DoAction(new AppBusinessServiceArgs());
+                result.Events.Add("DoAction");
+                service.DoActionBatch(new AppBusinessServiceArgs());
+                result.Events.Add("DoActionBatch");
+                ctx.Transaction.Commit();
+            }
+            catch
+            {
+                ctx.Transaction.Rollback();
+                throw;
+            }
+            finally
+            {
+                ctx.Transaction = null;
+            }
+            service.DoActionAfterTransaction(new AppServiceNoTransArgs(entities));
+            result.Events.Add("DoActionAfterTransaction");
         }
 
         private static BusinessInfo LoadForm(Context ctx, JsonElement root)

@@ -61,3 +61,10 @@ namespace Kingdee.BOS.ServiceFacade.KDService
     {
     }
 }
+
+namespace Kingdee.BOS.ServiceFacade.KDServiceFx
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

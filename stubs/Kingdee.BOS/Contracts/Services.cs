@@ -18,7 +18,9 @@ namespace Kingdee.BOS.Contracts
             { typeof(IMetaDataService), new MetaDataService() },
             { typeof(IViewService), new ViewService() },
             { typeof(ISaveService), new SaveService() },
-            { typeof(IDeleteService), new DeleteService() }
+            { typeof(IDeleteService), new DeleteService() },
+            { typeof(IOrganizationService), new OrganizationService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationTaskService), new AllocationTaskService() }
         };
 
         public static T GetService<T>()

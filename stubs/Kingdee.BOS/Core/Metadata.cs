@@ -30,6 +30,14 @@ namespace Kingdee.BOS.Core.Metadata
 
         public string BillNoFieldKey { get; }
 
+        /// <summary>the form element: the form's id, kind and key fields</summary>
+        public Kingdee.BOS.Core.Metadata.FormElement.Form Form { get; set; }
+
+        public Kingdee.BOS.Core.Metadata.FormElement.Form GetForm()
+        {
+            return Form;
+        }
+
         public Field GetField(string key)
         {
             return Entrys.SelectMany(e => e.Fields).FirstOrDefault(f => string.Equals(f.Key, key, System.StringComparison.OrdinalIgnoreCase));
@@ -79,5 +87,10 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
+
+        public string PropertyName
+        {
+            get { return DynamicProperty.Name; }
+        }
     }
 }

@@ -39,7 +39,22 @@ namespace Kingdee.BOS.App.Core
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                return new FormMetadata(new BusinessInfo(entities, billNoKey));
+                BusinessInfo businessInfo = new BusinessInfo(entities, billNoKey);
+                JsonElement formElement;
+                if (form.TryGetProperty("form", out formElement))
+                {
+                    JsonElement elementType;
+                    businessInfo.Form = new Kingdee.BOS.Core.Metadata.FormElement.Form
+                    {
+                        Id = formId,
+                        ElementType = formElement.TryGetProperty("elementType", out elementType) ? elementType.GetInt32() : 0,
+                        CreateOrgFieldKey = Text(formElement, "createOrg"),
+                        UseOrgFieldKey = Text(formElement, "useOrg"),
+                        NumberFieldKey = Text(formElement, "number"),
+                        NameFieldKey = Text(formElement, "name")
+                    };
+                }
+                return new FormMetadata(businessInfo);
             }
         }
 
