@@ -132,7 +132,7 @@ namespace ServicePlugIn.Tests
                 sql = new[]
                 {
                     "INSERT INTO T_ORG_ORGANIZATIONS_L VALUES (101, 2052, 'South'), (102, 2052, 'North')",
-                    "INSERT INTO T_ORG_BDCTRLTORGENTRY (FENTRYID, FPOLICYID, FTARGETORGID) VALUES (1, 'P1', 100), (2, 'P1', 101), (3, 'P1', 102), (4, 'P2', 100), (5, 'P2', 101)",
+                    "INSERT INTO T_ORG_BDCTRLTORGENTRY (FTORGENTRYID, FPOLICYID, FTARGETORGID) VALUES (1, 'P1', 100), (2, 'P1', 101), (3, 'P1', 102), (4, 'P2', 100), (5, 'P2', 101)",
                     "INSERT INTO T_ORG_AUTOALLOCLOGINFO VALUES (1, 'BD_Material', 'I'), (2, 'BD_Customer', 'C')",
                     "INSERT INTO T_ORG_AUTOALLOCLOGDETAIL VALUES (1, 'BD_Material', '5001', 1, 101, 'I'), (1, 'BD_Material', '5002', 1, 102, 'C'), (2, 'BD_Customer', '6001', 1, 101, 'I')"
                 },
@@ -282,6 +282,73 @@ namespace ServicePlugIn.Tests
                 Assert.Empty(Allocate(service, settings: new { isForbidden = true }).PlatformCalls);
                 Assert.Empty(Allocate(service, form: "ORG_Organizations").PlatformCalls);
             }
+        }
+        private static readonly string[] ForbidData =
+        {
+            "INSERT INTO T_ORG_BDCTRLPOLICY VALUES ('P1', 'BD_Material', 1)",
+            "INSERT INTO T_ORG_BDCTRLTORGENTRY VALUES (1, 'P1', 100, '1'), (2, 'P1', 101, '0')",
+            "INSERT INTO T_BD_MATERIAL (FMATERIALID, FCREATEORGID, FUSEORGID, FFORBIDSTATUS) VALUES (5001, 1, 1, 'A'), (5002, 1, 1, 'A'), (5011, 1, 100, 'A'), (5012, 1, 101, 'A'), (5021, 1, 100, 'A')",
+            "INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID) VALUES (1, 'BD_Material', '5001', '5011', 1, 100), (2, 'BD_Material', '5001', '5012', 1, 101), (3, 'BD_Material', '5002', '5021', 1, 100)"
+        };
+
+        private static PlugInHost.RunResult Forbid(int[] ids, object option = null, string status = "B")
+        {
+            return Job.Run(new
+            {
+                plugin = Org + "BaseDataControlForbidenServicePlugIn",
+                form = "BD_Material",
+                operation = "Forbid",
+                statusConvert = status,
+                option = option ?? new { },
+                ids,
+                sql = ForbidData,
+                show = new[] { "SELECT FMATERIALID, FFORBIDSTATUS FROM T_BD_MATERIAL WHERE FUSEORGID <> 1 ORDER BY FMATERIALID" }
+            });
+        }
+
+        [Fact]
+        public void ControlForbidSyncsTheStatusToTheCopiesInOrgsThatSyncForbidding()
+        {
+            var result = Forbid(new[] { 5001 });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "5011|B", "5012|A", "5021|A" }, Rows(result.Show(0)));
+        }
+
+        [Fact]
+        public void ControlForbidLeavesASynchronousRunToTheSchedulerAndLogsAMissingStatus()
+        {
+            var synchronous = Forbid(new[] { 5001, 5002 }, new { Synchronous = true });
+            var noStatus = Forbid(new[] { 5001 }, status: null);
+
+            Assert.StartsWith("SyncAllocateStatus.UpdateAllocateTable formId=BD_Material ids=5001,5002 status=B date=", Assert.Single(synchronous.PlatformCalls));
+            Assert.Equal(new[] { "5011|A", "5012|A", "5021|A" }, Rows(synchronous.Show(0)));
+            Assert.StartsWith("ERROR BAS 同步分配状态", Assert.Single(noStatus.PlatformCalls));
+        }
+
+        [Fact]
+        public void ControlForbidValidatorRefusesACopyThatSyncsForbiddingUnlessItsSourceGoesAlong()
+        {
+            object Unit(long id, string name) => new { Id = id, Name = name };
+            var result = Job.Run(new
+            {
+                plugin = Org + "BaseDataControlForbidenValidator",
+                form = "BD_Material",
+                operation = "Forbid",
+                properties = new { BaseDataTypeId = "BD_Material", CreateOrgFieldKey = "CreateOrgId", UseOrgFieldKey = "UseOrgId" },
+                entities = new[]
+                {
+                    new { Id = 5001, Number = "M01", CreateOrgId = Unit(1, "HQ"), UseOrgId = Unit(1, "HQ") },
+                    new { Id = 5011, Number = "M01", CreateOrgId = Unit(1, "HQ"), UseOrgId = Unit(100, "East") },
+                    new { Id = 5012, Number = "M01", CreateOrgId = Unit(1, "HQ"), UseOrgId = Unit(101, "South") },
+                    new { Id = 5021, Number = "M02", CreateOrgId = Unit(1, "HQ"), UseOrgId = Unit(100, "East") }
+                },
+                sql = ForbidData.Concat(new[] { "INSERT INTO T_META_OBJECTTYPE_L VALUES ('BD_Material', 2052, 'Material')" }).ToArray()
+            });
+
+            var error = Assert.Single(result.Result.ValidationErrors);
+            Assert.Equal("在【Material】的基础资料控制策略中，组织【East】勾选了“同步禁用”，无法进行禁用/反禁用操作!", error.Message);
+            Assert.Equal("M02", error.Title);
         }
     }
 }

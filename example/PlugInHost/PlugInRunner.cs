@@ -14,6 +14,7 @@ using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FormElement;
+using Kingdee.BOS.Core.Metadata.StatusElement;
 using Kingdee.BOS.Core.Report;
 using Kingdee.BOS.Core.SystemParameter.PlugIn;
 using Kingdee.BOS.Core.SystemParameter.PlugIn.Args;
@@ -85,6 +86,10 @@ namespace PlugInHost
                 {
                     RunSystemParameter(ctx, (AbstractSystemParameterServicePlugIn)plugIn, root, result);
                 }
+                else if (plugIn is AbstractValidator)
+                {
+                    RunValidator(ctx, (AbstractValidator)plugIn, root, result);
+                }
                 else if (plugIn is AbstractAppBusinessService)
                 {
                     RunAppBusinessService(ctx, (AbstractAppBusinessService)plugIn, root, result);
@@ -130,7 +135,11 @@ namespace PlugInHost
             plugIn.Context = ctx;
             plugIn.BusinessInfo = info;
             plugIn.FormOperation = new FormOperation { Operation = operation, OperationId = Number(root, "operationId", 0) };
-            plugIn.Option = OperateOption.Create();
+            if (root.TryGetProperty("statusConvert", out JsonElement status) && status.ValueKind == JsonValueKind.String)
+            {
+                plugIn.FormOperation.Parmeter = new StatusConvertItem { ConvertStatusValue = status.GetString() };
+            }
+            plugIn.Option = Options(root);
             plugIn.OperationResult = result.Result;
 
             OnPrepareOperationServiceEventArgs serviceOption = new OnPrepareOperationServiceEventArgs();
@@ -143,15 +152,7 @@ namespace PlugInHost
             result.Events.Add("OnAddValidators");
             foreach (AbstractValidator validator in addValidators.Validators)
             {
-                ValidateContext validateContext = new ValidateContext(info) { OperationNumber = operation };
-                validator.Context = ctx;
-                validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
-                result.Events.Add(validator.GetType().Name + ".Validate");
-                foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
-                {
-                    result.Result.ValidationErrors.Add(error.Value);
-                    entities.RemoveAll(e => e == error.Key || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(error.Key)));
-                }
+                Validate(ctx, info, validator, operation, entities, result);
             }
             if (entities.Count == 0 && total > 0)
             {
@@ -200,6 +201,36 @@ namespace PlugInHost
             plugIn.AfterExecuteOperationTransaction(new AfterExecuteOperationTransaction(dataEntities));
             result.Events.Add("AfterExecuteOperationTransaction");
             result.Result.Messages.Add(string.Format("{0}: {1} of {2} entities done", operation, dataEntities.Length, total));
+        }
+
+        /// <summary>runs a validator on the rows of its entity; an entity with an error is dropped</summary>
+        private static void Validate(Context ctx, BusinessInfo info, AbstractValidator validator, string operation, List<DynamicObject> entities, RunResult result)
+        {
+            ValidateContext validateContext = new ValidateContext(info) { OperationNumber = operation };
+            validator.Context = ctx;
+            validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
+            result.Events.Add(validator.GetType().Name + ".Validate");
+            foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
+            {
+                result.Result.ValidationErrors.Add(error.Value);
+                entities.RemoveAll(e => e == error.Key || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(error.Key)));
+            }
+        }
+
+        /// <summary>a validator that a form's metadata names: the metadata's settings from the input's properties, then the
+        /// validator on the head rows of the entities</summary>
+        private static void RunValidator(Context ctx, AbstractValidator validator, JsonElement root, RunResult result)
+        {
+            BusinessInfo info = LoadForm(ctx, root);
+            List<DynamicObject> entities = LoadEntities(ctx, root, info);
+            foreach (JsonProperty property in root.TryGetProperty("properties", out JsonElement properties) ? properties.EnumerateObject() : Enumerable.Empty<JsonProperty>())
+            {
+                validator.GetType().GetProperty(property.Name).SetValue(validator, ToValue(property.Value));
+            }
+            validator.EntityKey = info.Entrys[0].Key;
+            int total = entities.Count;
+            Validate(ctx, info, validator, root.GetProperty("operation").GetString(), entities, result);
+            result.Result.Messages.Add(string.Format("{0} of {1} entities passed", entities.Count, total));
         }
 
         /// <summary>the rows as a validator of the entity sees them: the heads with their bill numbers, or each head's entry rows</summary>
@@ -295,11 +326,7 @@ namespace PlugInHost
             JsonElement settings = root.TryGetProperty("service", out JsonElement serviceElement) ? serviceElement : JsonDocument.Parse("{}").RootElement;
             service.Context = ctx;
             service.BusinessInfo = info;
-            service.Option = OperateOption.Create();
-            foreach (JsonProperty option in root.TryGetProperty("option", out JsonElement options) ? options.EnumerateObject() : Enumerable.Empty<JsonProperty>())
-            {
-                service.Option.SetVariableValue(option.Name, ToValue(option.Value));
-            }
+            service.Option = Options(root);
             service.OperationResult = result.Result;
             service.FormBusinessService = new FormBusinessService
             {
@@ -330,6 +357,17 @@ namespace PlugInHost
             }
             service.DoActionAfterTransaction(new AppServiceNoTransArgs(entities));
             result.Events.Add("DoActionAfterTransaction");
+        }
+
+        /// <summary>the operation's options: the input's option values</summary>
+        private static OperateOption Options(JsonElement root)
+        {
+            OperateOption options = OperateOption.Create();
+            foreach (JsonProperty option in root.TryGetProperty("option", out JsonElement values) ? values.EnumerateObject() : Enumerable.Empty<JsonProperty>())
+            {
+                options.SetVariableValue(option.Name, ToValue(option.Value));
+            }
+            return options;
         }
 
         private static BusinessInfo LoadForm(Context ctx, JsonElement root)

@@ -68,3 +68,31 @@ namespace Kingdee.BOS.ServiceFacade.KDServiceFx
     {
     }
 }
+
+namespace Kingdee.BOS.Core.Metadata.FormOperation
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.BDFormOperationElement
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.SqlBuilder
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.SqlBuilder.Sqls
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

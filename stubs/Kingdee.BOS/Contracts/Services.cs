@@ -20,6 +20,7 @@ namespace Kingdee.BOS.Contracts
             { typeof(ISaveService), new SaveService() },
             { typeof(IDeleteService), new DeleteService() },
             { typeof(IOrganizationService), new OrganizationService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IBaseDataService), new BaseDataService() },
             { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationTaskService), new AllocationTaskService() }
         };
 

@@ -9,5 +9,10 @@ namespace Kingdee.BOS.Log
         {
             Console.Error.WriteLine("INFO {0} {1}", title, message);
         }
+
+        public static void Error(Context ctx, string subSystem, string message, Exception ex)
+        {
+            Console.Error.WriteLine("ERROR {0} {1} {2}", subSystem, message, ex.Message);
+        }
     }
 }

@@ -169,6 +169,9 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string Operation { get; set; }
 
         public long OperationId { get; set; }
+
+        /// <summary>the operation's parameter, e.g. the status that a status operation sets</summary>
+        public object Parmeter { get; set; }
     }
 }
 
