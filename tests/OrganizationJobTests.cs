@@ -350,5 +350,31 @@ namespace ServicePlugIn.Tests
             Assert.Equal("在【Material】的基础资料控制策略中，组织【East】勾选了“同步禁用”，无法进行禁用/反禁用操作!", error.Message);
             Assert.Equal("M02", error.Title);
         }
+        [Fact]
+        public void StartIntegrateBillCopiesEachBillWithItsFieldsAndSavesTheStartRows()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Org + "StartIntegrateBillStartServicePlugin",
+                form = "BAS_StartIntegrateBill",
+                operation = "Start",
+                entities = new object[]
+                {
+                    new { Id = 1, Bill_Id = "SAL_SaleOrder", NewFormId = "k1", BAS_StartIntegrateFields = new[] { new { FieldKey = "FBillNo" }, new { FieldKey = "FDate" } } },
+                    new { Id = 2, Bill_Id = "PUR_PurchaseOrder", NewFormId = "k2", DefaultPlugin = "Kingdee.K3.Collector, Kingdee.K3" },
+                    new { Id = 3, BAS_StartIntegrateFields = new[] { new { FieldKey = "FBillNo" } } },
+                    new { Id = 4, Bill_Id = "STK_Inventory" }
+                },
+                show = new[] { "SELECT FID, FBILL, FNEWFORMID FROM T_BAS_INTEGRATEBILLSTART ORDER BY FID" }
+            });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[]
+            {
+                "MetaDataService.CopyAndSaveIntegratedBill billId=SAL_SaleOrder newFormId=k1 fieldKeys=FBillNo,FDate",
+                "MetaDataService.CopyAndSaveIntegratedBill billId=PUR_PurchaseOrder newFormId=k2 fieldKeys="
+            }, result.PlatformCalls);
+            Assert.Equal(new[] { "1|SAL_SaleOrder|k1", "2|PUR_PurchaseOrder|k2", "3||", "4|STK_Inventory|" }, Rows(result.Show(0)));
+        }
     }
 }

@@ -42,6 +42,8 @@ namespace Kingdee.BOS.Contracts
     public interface IMetaDataService
     {
         FormMetadata Load(Context ctx, string formId, bool isLoadTemplate = true);
+
+        string CopyAndSaveIntegratedBill(Kingdee.BOS.Core.Objects.CreateIntegratedParam param);
     }
 
     public interface IViewService
@@ -52,6 +54,8 @@ namespace Kingdee.BOS.Contracts
     public interface ISaveService
     {
         IOperationResult Save(Context ctx, BusinessInfo businessInfo, DynamicObject[] dataEntities);
+
+        IOperationResult Save(Context ctx, DynamicObject[] dataEntities);
     }
 
     public interface IDeleteService

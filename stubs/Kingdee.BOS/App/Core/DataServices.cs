@@ -58,6 +58,14 @@ namespace Kingdee.BOS.App.Core
             }
         }
 
+        /// <summary>the copy of a form's metadata as an integrated bill is kept by the metadata store, outside the form
+        /// descriptions here: the stand-in reports the call, and the copy keeps the form id that it was given</summary>
+        public string CopyAndSaveIntegratedBill(Kingdee.BOS.Core.Objects.CreateIntegratedParam param)
+        {
+            Console.Error.WriteLine("MetaDataService.CopyAndSaveIntegratedBill billId={0} newFormId={1} fieldKeys={2}", param.BillId, param.NewFormId, string.Join(",", param.FieldKeys));
+            return param.NewFormId;
+        }
+
         /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head,
         /// whose column is the entry table's column that holds the head's key (fk)</summary>
         private static Entity LoadEntity(JsonElement element, Entity head)
@@ -109,6 +117,16 @@ namespace Kingdee.BOS.App.Core
                 {
                     FormTables.Write(ctx, type, dataEntity, null, null);
                 }
+            }
+            return new OperationResult();
+        }
+
+        /// <summary>writes each entity through its own type's table</summary>
+        public IOperationResult Save(Context ctx, DynamicObject[] dataEntities)
+        {
+            foreach (DynamicObject dataEntity in dataEntities)
+            {
+                FormTables.Write(ctx, dataEntity.DynamicObjectType, dataEntity, null, null);
             }
             return new OperationResult();
         }

@@ -39,7 +39,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             }
             // 找到需要处理的程序集
             Assembly assembly = Assembly.GetCallingAssembly();
-            Uri uri = new Uri(System.IO.Path.GetDirectoryName(assembly.CodeBase));
+            Uri uri = new Uri(System.IO.Path.GetDirectoryName(assembly.Location));
             DirectoryInfo inf = new DirectoryInfo(uri.LocalPath);
             string dirPath = inf.FullName;
             // 处理字段，找到需要处理的类名和，集合
