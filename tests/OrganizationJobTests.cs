@@ -376,5 +376,61 @@ namespace ServicePlugIn.Tests
             }, result.PlatformCalls);
             Assert.Equal(new[] { "1|SAL_SaleOrder|k1", "2|PUR_PurchaseOrder|k2", "3||", "4|STK_Inventory|" }, Rows(result.Show(0)));
         }
+        private static PlugInHost.RunResult ChangeBillOrg(string orgFieldKey)
+        {
+            return Job.Run(new
+            {
+                plugin = Org + "BillOrgChangeServiceSavePlugIn",
+                form = "BOS_BillOrgChange",
+                operation = "Save",
+                entities = new[]
+                {
+                    new
+                    {
+                        Id = 1,
+                        Bill = new { Id = "SAL_SaleOrder" },
+                        OrgFieldKey = orgFieldKey,
+                        BillChangeEntity = new[]
+                        {
+                            new { BillId = "1001", AfterChangeOrgId = new { Id = 100 }, BillChangeSubEntity = new[] { new { BillEntryId = 1001 }, new { BillEntryId = 11 } } },
+                            new { BillId = "1002", AfterChangeOrgId = new { Id = 101 }, BillChangeSubEntity = new[] { new { BillEntryId = 1002 } } }
+                        },
+                        BillCtrlFieldEntity = new object[] { new { FieldKey = "FStockOrgId", ControlTypeId = 2 }, new { FieldKey = "FSettleOrgId", ControlTypeId = 1, DefaultValue = "0" } }
+                    }
+                },
+                sql = new[]
+                {
+                    "INSERT INTO T_SAL_ORDER VALUES (1001, 'SO1', 1, 1), (1002, 'SO2', 1, 1), (1003, 'SO3', 1, 1)",
+                    "INSERT INTO T_SAL_ORDERENTRY VALUES (11, 1001, 1), (12, 1001, 1), (21, 1002, 1)"
+                },
+                show = new[]
+                {
+                    "SELECT FID, FSALEORGID, FSETTLEORGID FROM T_SAL_ORDER ORDER BY FID",
+                    "SELECT FENTRYID, FSTOCKORGID FROM T_SAL_ORDERENTRY ORDER BY FENTRYID",
+                    "SELECT FBILLID, FEXCUTESTATUS FROM T_BAS_BILLORGCHANGEENTRY ORDER BY FENTRYID"
+                }
+            });
+        }
+
+        [Fact]
+        public void BillOrgChangeMovesTheNamedRowsOfEachBillToItsNewOrg()
+        {
+            var result = ChangeBillOrg("FSaleOrgId");
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "1001|100|0", "1002|101|0", "1003|1|1" }, Rows(result.Show(0)));
+            Assert.Equal(new[] { "11|100", "12|1", "21|1" }, Rows(result.Show(1)));
+            Assert.Equal(new[] { "1001|1", "1002|1" }, Rows(result.Show(2)));
+        }
+
+        [Fact]
+        public void BillOrgChangeRefusesAChangeWithoutItsOrgFieldAndKeepsTheBills()
+        {
+            var result = ChangeBillOrg("");
+
+            Assert.Contains(result.Result.Messages, m => m == "KDBusinessException: 请输入组织。");
+            Assert.Equal(new[] { "1001|1|1", "1002|1|1", "1003|1|1" }, Rows(result.Show(0)));
+            Assert.Empty(Rows(result.Show(2)));
+        }
     }
 }

@@ -174,8 +174,13 @@ namespace PlugInHost
             ctx.Transaction = serviceOption.SupportTransaction ? ctx.Connection.BeginTransaction() : null;
             try
             {
-                plugIn.BeginOperationTransaction(new BeginOperationTransactionArgs(dataEntities));
+                BeginOperationTransactionArgs begin = new BeginOperationTransactionArgs(dataEntities);
+                plugIn.BeginOperationTransaction(begin);
                 result.Events.Add("BeginOperationTransaction");
+                if (begin.CancelOperation)
+                {
+                    throw new OperationCanceledException(operation + " cancelled in BeginOperationTransaction");
+                }
                 if (operation == "Save")
                 {
                     ServiceHelper.GetService<ISaveService>().Save(ctx, info, dataEntities);

@@ -17,6 +17,16 @@ namespace Kingdee.BOS.Core.Metadata
         public BusinessInfo BusinessInfo { get; }
     }
 
+    public class EntityTable
+    {
+        public EntityTable(Entity entity)
+        {
+            Entity = entity;
+        }
+
+        public Entity Entity { get; }
+    }
+
     public class BusinessInfo
     {
         public BusinessInfo(List<Entity> entrys, string billNoFieldKey)
@@ -32,6 +42,12 @@ namespace Kingdee.BOS.Core.Metadata
 
         /// <summary>the form element: the form's id, kind and key fields</summary>
         public Kingdee.BOS.Core.Metadata.FormElement.Form Form { get; set; }
+
+        /// <summary>the head's table</summary>
+        public EntityTable RootTable
+        {
+            get { return new EntityTable(Entrys[0]); }
+        }
 
         public Kingdee.BOS.Core.Metadata.FormElement.Form GetForm()
         {
@@ -69,6 +85,11 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public string Key { get; }
 
         public DynamicObjectType DynamicObjectType { get; }
+
+        public string TableName
+        {
+            get { return DynamicObjectType.TableName; }
+        }
 
         public List<Field> Fields { get; }
     }

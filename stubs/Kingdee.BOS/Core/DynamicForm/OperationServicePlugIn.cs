@@ -148,6 +148,9 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         }
 
         public DynamicObject[] DataEntitys { get; }
+
+        /// <summary>a plug-in stops the operation: the transaction is rolled back</summary>
+        public bool CancelOperation { get; set; }
     }
 
     public class EndOperationTransactionArgs
