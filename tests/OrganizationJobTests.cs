@@ -432,5 +432,38 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "1001|1|1", "1002|1|1", "1003|1|1" }, Rows(result.Show(0)));
             Assert.Empty(Rows(result.Show(2)));
         }
+        [Fact]
+        public void BDOrgChangeMovesAllocatedBaseDataToAnOrgWithAnAuditedCopy()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Org + "BDOrgChangeServiceSavePlugIn",
+                form = "BOS_BDOrgChange",
+                operation = "Save",
+                entities = new[]
+                {
+                    new
+                    {
+                        Id = 1, Base = new { Id = "BD_Material" }, BChangeCOrgId = new { Id = 1 },
+                        ChangeBDEntity = new[] { new { Id = 1, BaseId = "5001", AfterChangeOrgId = new { Id = 100 } }, new { Id = 2, BaseId = "5002", AfterChangeOrgId = new { Id = 100 } } }
+                    }
+                },
+                sql = new[]
+                {
+                    "INSERT INTO T_META_BASEDATATYPE VALUES ('BD_Material', '2')",
+                    "INSERT INTO T_ORG_ORGANIZATIONS_L VALUES (100, 2052, 'East')",
+                    "INSERT INTO T_BD_MATERIAL (FMATERIALID, FMASTERID, FNUMBER, FCREATEORGID, FUSEORGID, FDOCUMENTSTATUS) VALUES (5001, 5001, 'M1', 1, 1, 'C'), (5011, 5001, 'M1', 1, 100, 'C'), (5012, 5001, 'M1', 1, 101, 'C'), (5002, 5002, 'M2', 1, 1, 'C'), (5021, 5002, 'M2', 1, 100, 'B')",
+                    "INSERT INTO T_BD_MATERIAL_L VALUES (5001, 2052, 'Bolt'), (5002, 2052, 'Nut')",
+                    "INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID) VALUES (1, 'BD_Material', '5001', '5011', 1, 100), (2, 'BD_Material', '5001', '5012', 1, 101), (3, 'BD_Material', '5002', '5021', 1, 100)"
+                },
+                show = new[] { "SELECT FMATERIALID, FCREATEORGID FROM T_BD_MATERIAL ORDER BY FMATERIALID", "SELECT FSOURCEID, FDESTID, FSOURCEORGID FROM T_ORG_BASEDATAALLOCATEENTRY ORDER BY FENTRYID" }
+            });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "5001|100", "5002|1", "5011|100", "5012|100", "5021|1" }, Rows(result.Show(0)));
+            Assert.Equal(new[] { "5011|5001|100", "5011|5012|100", "5002|5021|1" }, Rows(result.Show(1)));
+            Assert.Equal(new[] { "True [Bolt]已经成功变更到组织[East]下。", "False [Nut]在组织[East]下没有对应的基础资料或对应的基础资料未审核，请处理。" },
+                result.Result.OperateResult.Select(r => r.SuccessStatus + " " + r.Message));
+        }
     }
 }

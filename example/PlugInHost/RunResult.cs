@@ -56,6 +56,7 @@ namespace PlugInHost
                     text.AppendLine(string.Format("error: [{0}] {1} {2} (field {3}, entity {4})", error.Level, error.Title, error.Message, error.DisplayToFieldKey, error.BillPKID));
                 }
                 Result.Messages.ForEach(m => text.AppendLine("message: " + m));
+                Result.OperateResult.ForEach(r => text.AppendLine(string.Format("result: [{0}] {1} {2} {3}", r.MessageType, r.PKValue, r.Name, r.Message)));
                 PlatformCalls.ForEach(c => text.AppendLine("platform: " + c));
                 if (ReportHeader != null)
                 {

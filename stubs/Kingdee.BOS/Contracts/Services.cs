@@ -20,6 +20,10 @@ namespace Kingdee.BOS.Contracts
             { typeof(ISaveService), new SaveService() },
             { typeof(IDeleteService), new DeleteService() },
             { typeof(IOrganizationService), new OrganizationService() },
+            { typeof(IDBService), new DBService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationSettingService), new AllocationSettingService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IAllocatedDataVerService), new AllocationSettingService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationTableService), new AllocationSettingService() },
             { typeof(Kingdee.BOS.Contracts.BaseService.IBaseDataService), new BaseDataService() },
             { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationTaskService), new AllocationTaskService() }
         };

@@ -59,6 +59,11 @@ namespace Kingdee.BOS.Core.Metadata
             return Entrys.SelectMany(e => e.Fields).FirstOrDefault(f => string.Equals(f.Key, key, System.StringComparison.OrdinalIgnoreCase));
         }
 
+        public List<Field> GetFieldList()
+        {
+            return Entrys.SelectMany(e => e.Fields).ToList();
+        }
+
         public Field GetBillNoField()
         {
             return BillNoFieldKey == null ? null : GetField(BillNoFieldKey);
@@ -112,6 +117,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string PropertyName
         {
             get { return DynamicProperty.Name; }
+        }
+
+        /// <summary>the field's column</summary>
+        public string FieldName
+        {
+            get { return DynamicProperty.ColumnName; }
         }
     }
 }

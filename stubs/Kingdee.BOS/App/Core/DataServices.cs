@@ -51,7 +51,10 @@ namespace Kingdee.BOS.App.Core
                         CreateOrgFieldKey = Text(formElement, "createOrg"),
                         UseOrgFieldKey = Text(formElement, "useOrg"),
                         NumberFieldKey = Text(formElement, "number"),
-                        NameFieldKey = Text(formElement, "name")
+                        NameFieldKey = Text(formElement, "name"),
+                        PkFieldName = entities[0].DynamicObjectType.PrimaryKey.ColumnName,
+                        PkFieldType = Kingdee.BOS.Core.Metadata.FormElement.EnumPkFieldType.Long,
+                        MasterPKFieldName = Text(formElement, "masterPk")
                     };
                 }
                 return new FormMetadata(businessInfo);
@@ -73,7 +76,7 @@ namespace Kingdee.BOS.App.Core
             string key = element.GetProperty("key").GetString();
             DynamicObjectType type = new DynamicObjectType(key, Text(element, "table"));
             type.PrimaryKey = type.RegisterProperty("Id", Text(element, "pk"));
-            Entity entity = new Entity(key, type);
+            Entity entity = head == null ? new Entity(key, type) : new EntryEntity(key, type);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
                 DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));

@@ -39,6 +39,30 @@ namespace Kingdee.BOS.App.Core
         /// <summary>the rows to change (head or entry rows, by key), each with its new organization</summary>
         public Dictionary<string, long> EntryIds { get; }
 
+        /// <summary>the table of the base data allocations</summary>
+        public string AllocateTableName { get; set; }
+
+        public Context CTX { get; set; }
+
+        /// <summary>re-points the base data fields of the data to the base data of its new organization; the form
+        /// descriptions here declare no base data field, so a field given here is beyond the stand-in</summary>
+        public void DealILookUpField(List<ILookUpField> lookUpFields, DynamicObject dataEntity, Context ctx, BusinessInfo businessInfo)
+        {
+            if (lookUpFields.Count > 0)
+            {
+                throw new NotSupportedException("base data fields are not described here: " + businessInfo.GetForm().Id);
+            }
+        }
+
+        /// <summary>the same for item class fields</summary>
+        public void DealWithItemClassField(List<ItemClassField> itemClassFields, DynamicObject dataEntity, Context ctx, BusinessInfo businessInfo)
+        {
+            if (itemClassFields.Count > 0)
+            {
+                throw new NotSupportedException("item class fields are not described here: " + businessInfo.GetForm().Id);
+            }
+        }
+
         /// <summary>sets the field on each row of the bill that EntryIds names</summary>
         public void SetValueAccConfig(BillInfo billInfo, OrgRefFieldConfig config)
         {

@@ -81,6 +81,32 @@ namespace Kingdee.BOS.App.Data
             return rows;
         }
 
+        /// <summary>a session table of its own for the caller: a temporary table with the name and a number, which it returns</summary>
+        public static string CreateSessionTemplateTable(Context ctx, string tableName, string structure)
+        {
+            string name = tableName + "_" + System.Threading.Interlocked.Increment(ref _sessionTables);
+            Execute(ctx, "CREATE TEMP TABLE " + name + " " + structure);
+            return name;
+        }
+
+        private static int _sessionTables;
+
+        public static bool IsExistTable(Context ctx, string tableName)
+        {
+            return IsExist(ctx, "table", tableName);
+        }
+
+        public static bool IsExistView(Context ctx, string viewName)
+        {
+            return IsExist(ctx, "view", viewName);
+        }
+
+        private static bool IsExist(Context ctx, string type, string name)
+        {
+            List<SqlParam> parameters = new List<SqlParam> { new SqlParam("@type", DbType.String, type), new SqlParam("@name", DbType.String, name) };
+            return ExecuteDataSet(ctx, "SELECT 1 FROM sqlite_master WHERE type = @type AND name = @name COLLATE NOCASE", parameters).Tables[0].Rows.Count > 0;
+        }
+
         public static IDataReader ExecuteReader(Context ctx, string strSQL)
         {
             return ExecuteReader(ctx, strSQL, (List<SqlParam>)null);

@@ -251,9 +251,49 @@ namespace Kingdee.BOS.App.Data
             return result;
         }
 
+        /// <summary>
+        /// UPDATE t SET (a, b) = (SELECT x, y FROM ... WHERE ...) changes, as KSQL has it, only the rows that the select
+        /// finds: the statement gets WHERE EXISTS (SELECT 1 FROM ... WHERE ...)
+        /// </summary>
+        private static List<Token> RewriteUpdateFromSelect(List<Token> tokens, int first)
+        {
+            int set = tokens.FindIndex(first, t => t.Kind == TokenKind.Word && t.Is("SET"));
+            int? open = set < 0 ? null : NextSignificant(tokens, set);
+            if (open == null || tokens[open.Value].Text != "(") return tokens;
+            int close = MatchingParen(tokens, open.Value);
+            int? equals = NextSignificant(tokens, close);
+            int? selectOpen = equals == null || tokens[equals.Value].Text != "=" ? null : NextSignificant(tokens, equals.Value);
+            if (selectOpen == null || tokens[selectOpen.Value].Text != "(") return tokens;
+            int selectClose = MatchingParen(tokens, selectOpen.Value);
+            int depth = 0;
+            int from = -1;
+            for (int i = selectOpen.Value + 1; i < selectClose && from < 0; i++)
+            {
+                if (tokens[i].Text == "(") depth++;
+                else if (tokens[i].Text == ")") depth--;
+                else if (depth == 0 && tokens[i].Kind == TokenKind.Word && tokens[i].Is("FROM")) from = i;
+            }
+            if (from < 0) return tokens;
+            string exists = "EXISTS (SELECT 1 " + string.Concat(tokens.Skip(from).Take(selectClose - from).Select(t => t.Text)) + ")";
+            bool hasWhere = tokens.Skip(selectClose + 1).Any(t => t.Kind == TokenKind.Word && t.Is("WHERE"));
+            List<Token> rewritten = new List<Token>(tokens);
+            rewritten.Add(new Token(TokenKind.Word, (hasWhere ? " AND " : " WHERE ") + exists));
+            return rewritten;
+        }
+
         private static List<Token> RewriteStatement(List<Token> tokens)
         {
             int first = tokens.FindIndex(t => t.IsSignificant);
+            if (first >= 0 && tokens[first].Is("INSERT") && !tokens[NextSignificant(tokens, first).Value].Is("INTO"))
+            {
+                tokens = new List<Token>(tokens);
+                tokens.Insert(first + 1, new Token(TokenKind.Word, " INTO"));
+                return tokens;
+            }
+            if (first >= 0 && tokens[first].Is("UPDATE"))
+            {
+                return RewriteUpdateFromSelect(tokens, first);
+            }
             if (first < 0 || !(tokens[first].Is("SELECT") || tokens[first].Is("WITH"))) return tokens;
             int depth = 0;
             for (int i = first; i < tokens.Count; i++)

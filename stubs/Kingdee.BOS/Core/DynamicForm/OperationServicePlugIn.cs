@@ -16,6 +16,9 @@ namespace Kingdee.BOS.Core.DynamicForm
         List<string> Messages { get; }
 
         bool IsSuccess { get; set; }
+
+        /// <summary>the result of the operation on each data entity</summary>
+        List<OperateResult> OperateResult { get; }
     }
 
     /// <summary>what an operation gave back: the errors of the refused entities and the messages</summary>
@@ -26,6 +29,7 @@ namespace Kingdee.BOS.Core.DynamicForm
             ValidationErrors = new List<ValidationErrorInfo>();
             Messages = new List<string>();
             IsSuccess = true;
+            OperateResult = new List<OperateResult>();
         }
 
         public List<ValidationErrorInfo> ValidationErrors { get; }
@@ -33,6 +37,8 @@ namespace Kingdee.BOS.Core.DynamicForm
         public List<string> Messages { get; }
 
         public bool IsSuccess { get; set; }
+
+        public List<OperateResult> OperateResult { get; }
     }
 }
 

@@ -15,5 +15,20 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string NumberFieldKey { get; set; }
 
         public string NameFieldKey { get; set; }
+
+        /// <summary>the head table's primary key column</summary>
+        public string PkFieldName { get; set; }
+
+        public EnumPkFieldType PkFieldType { get; set; }
+
+        /// <summary>the column that holds the key shared by the copies of base data (its master id)</summary>
+        public string MasterPKFieldName { get; set; }
+    }
+
+    public enum EnumPkFieldType
+    {
+        String,
+        Int,
+        Long
     }
 }
