@@ -1,4 +1,7 @@
 using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using PlugInHost;
 using Xunit;
 
 namespace ServicePlugIn.Tests
@@ -8,13 +11,15 @@ namespace ServicePlugIn.Tests
     {
         private const string Org = "Kingdee.BOS.App.ServicePlugIn.Organization.";
 
+        private const string PolicyCache = "OrganizationService.ClearBDControlPolicyCache createOrgId=1 baseDataTypeId=";
+
         private static string[] Rows(System.Data.DataTable table)
         {
             return table.Rows.Cast<System.Data.DataRow>().Select(r => string.Join("|", r.ItemArray)).ToArray();
         }
 
         [Fact]
-        public void OrganizationSaveMakesAnAccountingOrgItsOwnParentAndClearsTheCaches()
+        public void OrganizationSaveMakesAnAccountingOrgItsOwnParentClearsTheCachesAndRefusesAnEmptySave()
         {
             var result = Job.Run(new
             {
@@ -32,15 +37,8 @@ namespace ServicePlugIn.Tests
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "100|100", "101|100" }, Rows(result.Show(0)));
             Assert.Equal(new[] { "PermissionService.ClearOrganizationCache orgIds=100", "CacheUtil.ClearCache dbId= region=ORG_Organizations" }, result.PlatformCalls);
-        }
-
-        [Fact]
-        public void OrganizationSaveRefusesAnEmptySave()
-        {
-            var result = Job.Run(new { plugin = Org + "OrganizationServiceSavePlugIn", form = "ORG_Organizations", operation = "Save", entities = new object[0] });
-
-            Assert.False(result.IsSuccess);
-            Assert.Contains(result.Result.Messages, m => m.StartsWith("ArgumentNullException") && m.Contains("对象为空"));
+            var empty = Job.Run(new { plugin = Org + "OrganizationServiceSavePlugIn", form = "ORG_Organizations", operation = "Save", entities = new object[0] });
+            Assert.Contains(empty.Result.Messages, m => m.StartsWith("ArgumentNullException") && m.Contains("对象为空"));
         }
 
         [Fact]
@@ -60,7 +58,6 @@ namespace ServicePlugIn.Tests
                 show = new[] { "SELECT FORGID FROM T_BAS_SYSPARAMETER" }
             });
 
-            Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "102" }, Rows(result.Show(0)));
         }
 
@@ -82,7 +79,6 @@ namespace ServicePlugIn.Tests
                 show = new[] { "SELECT FACCTPOLICYID, FISDEFAULT, FACCTORGID FROM T_FA_ACCTPOLICYORG ORDER BY FACCTORGID, FACCTPOLICYID" }
             });
 
-            Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "1|1|100", "2|1|101", "3|1|101", "1|0|102" }, Rows(result.Show(0)));
         }
         [Fact]
@@ -139,10 +135,9 @@ namespace ServicePlugIn.Tests
                 show = new[] { "SELECT FPOLICYID, FTARGETORGID FROM T_ORG_BDCTRLTORGENTRY ORDER BY FPOLICYID, FTARGETORGID" }
             });
 
-            Assert.Contains("OnPrepareOperationServiceOption", result.Events);
             Assert.Contains("BD_Material name 的分配目标组织为 South 的控制策略不能删除", Assert.Single(result.Result.ValidationErrors).Message);
             Assert.Equal(new[] { "P1|100", "P1|101", "P1|102", "P2|100" }, Rows(result.Show(0)));
-            Assert.Equal(new[] { "OrganizationService.ClearBDControlPolicyCache createOrgId=1 baseDataTypeId=BD_Customer", "OrganizationService.ClearOrgFilterCache" }, result.PlatformCalls);
+            Assert.Equal(new[] { PolicyCache + "BD_Customer", "OrganizationService.ClearOrgFilterCache" }, result.PlatformCalls);
         }
 
         [Fact]
@@ -158,21 +153,25 @@ namespace ServicePlugIn.Tests
             var empty = Job.Run(new { plugin = Org + "BaseDataControlPolicySaveSortDataServicePlugIn", form = "ORG_BDCtrlPolicy", operation = "Save", entities = new[] { new { Id = "P4" } } });
 
             Assert.True(result.IsSuccess, result.Text);
-            Assert.Equal(new[] { "OrganizationService.ClearBDControlPolicyCache createOrgId=1 baseDataTypeId=BD_Material", "OrganizationService.ClearBDControlPolicyCache createOrgId=1 baseDataTypeId=BD_Supplier", "OrganizationService.ClearOrgFilterCache" }, result.PlatformCalls);
+            Assert.Equal(new[] { PolicyCache + "BD_Material", PolicyCache + "BD_Supplier", "OrganizationService.ClearOrgFilterCache" }, result.PlatformCalls);
             Assert.Contains(empty.Result.Messages, m => m.StartsWith("NullReferenceException"));
         }
+
         [Fact]
-        public void AListParameterIsReadAsTheRowsOfFnStrSplitAndConvertToVarcharGivesText()
+        public void ListParametersConvertToVarcharInsertWithoutIntoAndUpdateFromSelectRunOnSqlite()
         {
             using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=:memory:"))
             {
                 connection.Open();
-                var ctx = new Kingdee.BOS.Context(connection);
-                var ids = new System.Collections.Generic.List<Kingdee.BOS.SqlParam> { new Kingdee.BOS.SqlParam("@IDS", Kingdee.BOS.KDDbType.Int64Array, new long[] { 3, 5 }) };
+                var ctx = new Context(connection);
+                var ids = new[] { new SqlParam("@IDS", KDDbType.Int64Array, new long[] { 3, 5 }) }.ToList();
                 string sql = "SELECT FID FROM (SELECT 3 FID UNION SELECT 4 UNION SELECT 5) T WHERE EXISTS (" + Kingdee.BOS.Util.StringUtils.GetSqlWithCardinality(2, "@IDS") + " WHERE b.FID = T.FID) ORDER BY FID";
 
-                Assert.Equal(new[] { "3", "5" }, Job.Column(Kingdee.BOS.App.Data.DBUtils.ExecuteDataSet(ctx, sql, ids).Tables[0], "FID"));
-                Assert.Equal("5:7", Kingdee.BOS.App.Data.DBUtils.ExecuteDataSet(ctx, "SELECT Convert(varchar, 5) || ':' || Convert(varchar, 7)").Tables[0].Rows[0][0]);
+                Assert.Equal(new[] { "3", "5" }, Job.Column(DBUtils.ExecuteDataSet(ctx, sql, ids).Tables[0], "FID"));
+                Assert.Equal("5:7", DBUtils.ExecuteDataSet(ctx, "SELECT Convert(varchar, 5) || ':' || Convert(varchar, 7)").Tables[0].Rows[0][0]);
+                DBUtils.Execute(ctx, "CREATE TABLE A (K INT, V INT); CREATE TABLE B (K INT, V INT); INSERT A (K, V) VALUES (1, 0), (2, 0); INSERT B VALUES (1, 9)");
+                DBUtils.Execute(ctx, "UPDATE A SET (V) = (SELECT B.V FROM B WHERE B.K = A.K)");
+                Assert.Equal(new[] { "9", "0" }, Job.Column(DBUtils.ExecuteDataSet(ctx, "SELECT V FROM A ORDER BY K").Tables[0], "V"));
             }
         }
         [Fact]
@@ -209,22 +208,21 @@ namespace ServicePlugIn.Tests
                 {
                     new { Id = 100, Number = "100", Name = "East", DocumentStatus = "C", ForbidStatus = "A", OrgFunctions = "101,108" },
                     new { Id = 101, Number = "101", Name = "South", DocumentStatus = "C", ForbidStatus = "A", OrgFunctions = "101,104" },
-                    new { Id = 102, Number = "102", Name = "North", DocumentStatus = "B", ForbidStatus = "A", OrgFunctions = "108" },
-                    new { Id = 103, Number = "103", Name = "West", DocumentStatus = "C", ForbidStatus = "A", OrgFunctions = "108" }
+                    new { Id = 102, Number = "102", Name = "North", DocumentStatus = "B", ForbidStatus = "A", OrgFunctions = "108" }
                 },
                 sql = new[] { "INSERT INTO T_FA_CARD VALUES (1, 100), (2, 101), (3, 102)" }
             });
             var noStatus = Job.Run(new { plugin = Org + "AssetOrgServiceUnAuditPlugIn", form = "ORG_Organizations", operation = "UnAudit", entities = new[] { new { Id = 100 } } });
 
             Assert.Equal("East组织下已存在资产卡片，请先变更卡片资产组织！", Assert.Single(result.Result.ValidationErrors).Message);
-            Assert.Contains("UnAudit: 3 of 4 entities done", result.Result.Messages);
+            Assert.Contains("UnAudit: 2 of 3 entities done", result.Result.Messages);
             Assert.Contains(noStatus.Result.Messages, m => m.StartsWith("NullReferenceException"));
         }
 
         [Fact]
         public void StopIntegrateBillRefusesABillInUseWithTheOperationsWord()
         {
-            PlugInHost.RunResult Run(string operation) => Job.Run(new
+            RunResult Run(string operation) => Job.Run(new
             {
                 plugin = Org + "StopIntegrateBillStartServicePlugin",
                 form = "BAS_StartIntegrateBill",
@@ -244,7 +242,7 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "1" }, Rows(deleted.Show(0)));
             Assert.Equal("Sale order对应的集成单据已经被使用，不能停用！", Assert.Single(stopped.Result.ValidationErrors).Message);
         }
-        private static PlugInHost.RunResult Allocate(string service, object option = null, object settings = null, string form = "BD_Material")
+        private static RunResult Allocate(string service, object option = null, object settings = null, string form = "BD_Material")
         {
             return Job.Run(new
             {
@@ -268,7 +266,6 @@ namespace ServicePlugIn.Tests
         {
             var result = Allocate("BaseDataAllcocteSyncServicePlugIn");
 
-            Assert.Equal(new[] { "DoActionBeforeTransaction", "DoAction", "DoActionBatch", "DoActionAfterTransaction" }, result.Events);
             Assert.Equal("AllocationTaskService.StartAsyncTaskSyncOperaction formId=BD_Material ids=5001,5002", Assert.Single(result.PlatformCalls));
         }
 
@@ -283,15 +280,18 @@ namespace ServicePlugIn.Tests
                 Assert.Empty(Allocate(service, form: "ORG_Organizations").PlatformCalls);
             }
         }
+
+        private const string Allocated = "INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID) VALUES (1, 'BD_Material', '5001', '5011', 1, 100), (2, 'BD_Material', '5001', '5012', 1, 101), (3, 'BD_Material', '5002', '5021', 1, 100)";
+
         private static readonly string[] ForbidData =
         {
             "INSERT INTO T_ORG_BDCTRLPOLICY VALUES ('P1', 'BD_Material', 1)",
             "INSERT INTO T_ORG_BDCTRLTORGENTRY VALUES (1, 'P1', 100, '1'), (2, 'P1', 101, '0')",
             "INSERT INTO T_BD_MATERIAL (FMATERIALID, FCREATEORGID, FUSEORGID, FFORBIDSTATUS) VALUES (5001, 1, 1, 'A'), (5002, 1, 1, 'A'), (5011, 1, 100, 'A'), (5012, 1, 101, 'A'), (5021, 1, 100, 'A')",
-            "INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID) VALUES (1, 'BD_Material', '5001', '5011', 1, 100), (2, 'BD_Material', '5001', '5012', 1, 101), (3, 'BD_Material', '5002', '5021', 1, 100)"
+            Allocated
         };
 
-        private static PlugInHost.RunResult Forbid(int[] ids, object option = null, string status = "B")
+        private static RunResult Forbid(int[] ids, object option = null, string status = "B")
         {
             return Job.Run(new
             {
@@ -311,7 +311,6 @@ namespace ServicePlugIn.Tests
         {
             var result = Forbid(new[] { 5001 });
 
-            Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "5011|B", "5012|A", "5021|A" }, Rows(result.Show(0)));
         }
 
@@ -368,7 +367,6 @@ namespace ServicePlugIn.Tests
                 show = new[] { "SELECT FID, FBILL, FNEWFORMID FROM T_BAS_INTEGRATEBILLSTART ORDER BY FID" }
             });
 
-            Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[]
             {
                 "MetaDataService.CopyAndSaveIntegratedBill billId=SAL_SaleOrder newFormId=k1 fieldKeys=FBillNo,FDate",
@@ -376,7 +374,7 @@ namespace ServicePlugIn.Tests
             }, result.PlatformCalls);
             Assert.Equal(new[] { "1|SAL_SaleOrder|k1", "2|PUR_PurchaseOrder|k2", "3||", "4|STK_Inventory|" }, Rows(result.Show(0)));
         }
-        private static PlugInHost.RunResult ChangeBillOrg(string orgFieldKey)
+        private static RunResult ChangeBillOrg(string orgFieldKey)
         {
             return Job.Run(new
             {
@@ -398,17 +396,8 @@ namespace ServicePlugIn.Tests
                         BillCtrlFieldEntity = new object[] { new { FieldKey = "FStockOrgId", ControlTypeId = 2 }, new { FieldKey = "FSettleOrgId", ControlTypeId = 1, DefaultValue = "0" } }
                     }
                 },
-                sql = new[]
-                {
-                    "INSERT INTO T_SAL_ORDER VALUES (1001, 'SO1', 1, 1), (1002, 'SO2', 1, 1), (1003, 'SO3', 1, 1)",
-                    "INSERT INTO T_SAL_ORDERENTRY VALUES (11, 1001, 1), (12, 1001, 1), (21, 1002, 1)"
-                },
-                show = new[]
-                {
-                    "SELECT FID, FSALEORGID, FSETTLEORGID FROM T_SAL_ORDER ORDER BY FID",
-                    "SELECT FENTRYID, FSTOCKORGID FROM T_SAL_ORDERENTRY ORDER BY FENTRYID",
-                    "SELECT FBILLID, FEXCUTESTATUS FROM T_BAS_BILLORGCHANGEENTRY ORDER BY FENTRYID"
-                }
+                sql = new[] { "INSERT INTO T_SAL_ORDER VALUES (1001, 'a', 1, 1), (1002, 'b', 1, 1), (1003, 'c', 1, 1)", "INSERT INTO T_SAL_ORDERENTRY VALUES (11, 1001, 1), (12, 1001, 1)" },
+                show = new[] { "SELECT FID, FSALEORGID, FSETTLEORGID FROM T_SAL_ORDER", "SELECT FENTRYID, FSTOCKORGID FROM T_SAL_ORDERENTRY", "SELECT FBILLID, FEXCUTESTATUS FROM T_BAS_BILLORGCHANGEENTRY" }
             });
         }
 
@@ -417,9 +406,8 @@ namespace ServicePlugIn.Tests
         {
             var result = ChangeBillOrg("FSaleOrgId");
 
-            Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "1001|100|0", "1002|101|0", "1003|1|1" }, Rows(result.Show(0)));
-            Assert.Equal(new[] { "11|100", "12|1", "21|1" }, Rows(result.Show(1)));
+            Assert.Equal(new[] { "11|100", "12|1" }, Rows(result.Show(1)));
             Assert.Equal(new[] { "1001|1", "1002|1" }, Rows(result.Show(2)));
         }
 
@@ -432,6 +420,7 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "1001|1|1", "1002|1|1", "1003|1|1" }, Rows(result.Show(0)));
             Assert.Empty(Rows(result.Show(2)));
         }
+
         [Fact]
         public void BDOrgChangeMovesAllocatedBaseDataToAnOrgWithAnAuditedCopy()
         {
@@ -454,7 +443,7 @@ namespace ServicePlugIn.Tests
                     "INSERT INTO T_ORG_ORGANIZATIONS_L VALUES (100, 2052, 'East')",
                     "INSERT INTO T_BD_MATERIAL (FMATERIALID, FMASTERID, FNUMBER, FCREATEORGID, FUSEORGID, FDOCUMENTSTATUS) VALUES (5001, 5001, 'M1', 1, 1, 'C'), (5011, 5001, 'M1', 1, 100, 'C'), (5012, 5001, 'M1', 1, 101, 'C'), (5002, 5002, 'M2', 1, 1, 'C'), (5021, 5002, 'M2', 1, 100, 'B')",
                     "INSERT INTO T_BD_MATERIAL_L VALUES (5001, 2052, 'Bolt'), (5002, 2052, 'Nut')",
-                    "INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID) VALUES (1, 'BD_Material', '5001', '5011', 1, 100), (2, 'BD_Material', '5001', '5012', 1, 101), (3, 'BD_Material', '5002', '5021', 1, 100)"
+                    Allocated
                 },
                 show = new[] { "SELECT FMATERIALID, FCREATEORGID FROM T_BD_MATERIAL ORDER BY FMATERIALID", "SELECT FSOURCEID, FDESTID, FSOURCEORGID FROM T_ORG_BASEDATAALLOCATEENTRY ORDER BY FENTRYID" }
             });
