@@ -122,9 +122,10 @@ namespace PlugInHost
         }
 
         /// <summary>
-        /// OnPrepareOperationServiceOption (which may turn the transaction off), OnPreparePropertys, OnAddValidators, each validator on the entities (an entity with an error is dropped),
-        /// BeforeExecuteOperationTransaction (which may cancel), then in one transaction BeginOperationTransaction, the
-        /// operation itself (Save and Delete write the form's tables), EndOperationTransaction; then AfterExecuteOperationTransaction.
+        /// OnPrepareOperationServiceOption (which may turn the transaction off), OnPreparePropertys, OnAddValidators, each
+        /// validator on the entities (an entity with an error is dropped), BeforeExecuteOperationTransaction (which may cancel),
+        /// then in one transaction BeginOperationTransaction (which may cancel), the operation itself (Save and Delete write
+        /// the form's tables), EndOperationTransaction; then AfterExecuteOperationTransaction.
         /// </summary>
         private static void RunOperation(Context ctx, AbstractOperationServicePlugIn plugIn, JsonElement root, RunResult result)
         {
