@@ -326,7 +326,6 @@ namespace ServicePlugIn.Tests
                 Assert.Equal(61L, scalar("SELECT DATEDIFF(MINUTE, '2026-01-01 10:59:59', '2026-01-01 12:00:00')"));
                 Assert.Equal("1900-01-01 00:00:00", scalar("SELECT to_date('', 'yyyy-mm-dd hh24:mi:ss')"));
                 Assert.Throws<System.NotSupportedException>(() => scalar("SELECT STUFF('abc', 2, 1, 'x')"));
-                Assert.Throws<System.NotSupportedException>(() => scalar("SELECT FID FROM TABLE(fn_Other('1,2'))"));
                 var byDay = Assert.ThrowsAny<System.Exception>(() => scalar("SELECT DATEDIFF(DAY, GETDATE(), GETDATE())"));
                 Assert.Contains("DATEDIFF by DAY", byDay.Message);
             }

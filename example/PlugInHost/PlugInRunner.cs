@@ -6,6 +6,7 @@ using System.Text.Json;
 using Kingdee.BOS;
 using Kingdee.BOS.App;
 using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Core.Service;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Contracts.Report;
@@ -16,6 +17,7 @@ using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FormElement;
+using Kingdee.BOS.Core.Metadata.StatusElement;
 using Kingdee.BOS.Core.Report;
 using Kingdee.BOS.Core.SystemParameter.PlugIn;
 using Kingdee.BOS.Core.SystemParameter.PlugIn.Args;
@@ -104,6 +106,14 @@ namespace PlugInHost
                 {
                     RunSchedule(ctx, (IScheduleService)plugIn, root, result);
                 }
+                else if (plugIn is AbstractValidator)
+                {
+                    RunValidator(ctx, (AbstractValidator)plugIn, root, result);
+                }
+                else if (plugIn is AbstractAppBusinessService)
+                {
+                    RunAppBusinessService(ctx, (AbstractAppBusinessService)plugIn, root, result);
+                }
                 else
                 {
                     throw new ArgumentException("the host does not run this kind of plug-in: " + typeName);
@@ -146,10 +156,10 @@ namespace PlugInHost
         }
 
         /// <summary>
-        /// OnPreparePropertys, OnAddValidators, each validator on the entities (an entity with an error is dropped),
-        /// BeforeExecuteOperationTransaction (which may cancel), then in one transaction BeginOperationTransaction, the
-        /// operation itself (Save, after BeforeDoSaveExecute, and Delete write the form's tables), EndOperationTransaction;
-        /// then AfterExecuteOperationTransaction.
+        /// OnPrepareOperationServiceOption (which may turn the transaction off), OnPreparePropertys, OnAddValidators, each
+        /// validator on the entities (an entity with an error is dropped), BeforeExecuteOperationTransaction (which may cancel),
+        /// then in one transaction BeginOperationTransaction (which may cancel), the operation itself (Save, after
+        /// BeforeDoSaveExecute, and Delete write the form's tables), EndOperationTransaction; then AfterExecuteOperationTransaction.
         /// </summary>
         private static void RunOperation(Context ctx, AbstractOperationServicePlugIn plugIn, JsonElement root, RunResult result)
         {
@@ -165,11 +175,18 @@ namespace PlugInHost
                 OperationId = Number(root, "operationId", 0),
                 WriteOperateLog = !root.TryGetProperty("writeOperateLog", out JsonElement writeLog) || writeLog.GetBoolean()
             };
-            plugIn.Option = OperateOption.Create();
+            if (root.TryGetProperty("statusConvert", out JsonElement status) && status.ValueKind == JsonValueKind.String)
+            {
+                plugIn.FormOperation.Parmeter = new StatusConvertItem { ConvertStatusValue = status.GetString() };
+            }
+            plugIn.Option = Options(root);
             plugIn.OperationResult = result.Result;
             plugIn.InitializeOperationResult(result.Result);
             result.Events.Add("InitializeOperationResult");
 
+            OnPrepareOperationServiceEventArgs serviceOption = new OnPrepareOperationServiceEventArgs();
+            plugIn.OnPrepareOperationServiceOption(serviceOption);
+            result.Events.Add("OnPrepareOperationServiceOption");
             plugIn.OnPreparePropertys(new PreparePropertysEventArgs());
             result.Events.Add("OnPreparePropertys");
             AddValidatorsEventArgs addValidators = new AddValidatorsEventArgs();
@@ -182,18 +199,7 @@ namespace PlugInHost
             result.Events.Add("OnAddValidators");
             foreach (AbstractValidator validator in addValidators.Validators)
             {
-                ValidateContext validateContext = new ValidateContext(info);
-                DynamicObject[] validated = entities.ToArray();
-                validator.Context = ctx;
-                validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
-                result.Events.Add(validator.GetType().Name + ".Validate");
-                foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
-                {
-                    result.Result.ValidationErrors.Add(error.Value);
-                    // an error given with no single entity refuses the entity at its DataEntityIndex
-                    DynamicObject refused = error.Key ?? validated[error.Value.DataEntityIndex];
-                    entities.RemoveAll(e => e == refused || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(refused)));
-                }
+                Validate(ctx, info, validator, operation, entities, result);
             }
             if (entities.Count == 0 && total > 0)
             {
@@ -212,11 +218,16 @@ namespace PlugInHost
                 result.Result.Messages.Add(operation + " cancelled: " + beforeExecute.CancelMessage);
                 return;
             }
-            ctx.Transaction = ctx.Connection.BeginTransaction();
+            ctx.Transaction = serviceOption.SupportTransaction ? ctx.Connection.BeginTransaction() : null;
             try
             {
-                plugIn.BeginOperationTransaction(new BeginOperationTransactionArgs(dataEntities));
+                BeginOperationTransactionArgs begin = new BeginOperationTransactionArgs(dataEntities);
+                plugIn.BeginOperationTransaction(begin);
                 result.Events.Add("BeginOperationTransaction");
+                if (begin.CancelOperation)
+                {
+                    throw new OperationCanceledException(operation + " cancelled in BeginOperationTransaction");
+                }
                 if (operation == "Save")
                 {
                     plugIn.BeforeDoSaveExecute(new BeforeDoSaveExecuteEventArgs(dataEntities));
@@ -231,11 +242,11 @@ namespace PlugInHost
                 result.Result.OperateResult.AddRange(dataEntities.Select(e => new OperateResult { PKValue = e["Id"], SuccessStatus = true }));
                 plugIn.EndOperationTransaction(new EndOperationTransactionArgs(dataEntities));
                 result.Events.Add("EndOperationTransaction");
-                ctx.Transaction.Commit();
+                ctx.Transaction?.Commit();
             }
             catch
             {
-                ctx.Transaction.Rollback();
+                ctx.Transaction?.Rollback();
                 throw;
             }
             finally
@@ -245,6 +256,39 @@ namespace PlugInHost
             plugIn.AfterExecuteOperationTransaction(new AfterExecuteOperationTransaction(dataEntities));
             result.Events.Add("AfterExecuteOperationTransaction");
             result.Result.Messages.Add(string.Format("{0}: {1} of {2} entities done", operation, dataEntities.Length, total));
+        }
+
+        /// <summary>runs a validator on the rows of its entity; an entity with an error is dropped</summary>
+        private static void Validate(Context ctx, BusinessInfo info, AbstractValidator validator, string operation, List<DynamicObject> entities, RunResult result)
+        {
+            ValidateContext validateContext = new ValidateContext(info) { OperationNumber = operation };
+            DynamicObject[] validated = entities.ToArray();
+            validator.Context = ctx;
+            validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
+            result.Events.Add(validator.GetType().Name + ".Validate");
+            foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
+            {
+                result.Result.ValidationErrors.Add(error.Value);
+                // an error given with no single entity refuses the entity at its DataEntityIndex
+                DynamicObject refused = error.Key ?? validated[error.Value.DataEntityIndex];
+                entities.RemoveAll(e => e == refused || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(refused)));
+            }
+        }
+
+        /// <summary>a validator that a form's metadata names: the metadata's settings from the input's properties, then the
+        /// validator on the head rows of the entities</summary>
+        private static void RunValidator(Context ctx, AbstractValidator validator, JsonElement root, RunResult result)
+        {
+            BusinessInfo info = LoadForm(ctx, root);
+            List<DynamicObject> entities = LoadEntities(ctx, root, info);
+            foreach (JsonProperty property in root.TryGetProperty("properties", out JsonElement properties) ? properties.EnumerateObject() : Enumerable.Empty<JsonProperty>())
+            {
+                validator.GetType().GetProperty(property.Name).SetValue(validator, ToValue(property.Value));
+            }
+            validator.EntityKey = info.Entrys[0].Key;
+            int total = entities.Count;
+            Validate(ctx, info, validator, root.GetProperty("operation").GetString(), entities, result);
+            result.Result.Messages.Add(string.Format("{0} of {1} entities passed", entities.Count, total));
         }
 
         /// <summary>the rows as a validator of the entity sees them: the heads with their bill numbers, or each head's entry rows</summary>
@@ -368,6 +412,59 @@ namespace PlugInHost
             DateTime executeTime = computer.ExcuteCycleExecuteTime();
             result.Events.Add("ExcuteCycleExecuteTime");
             result.Result.Messages.Add("next execution: " + executeTime.ToString("yyyy-MM-dd HH:mm:ss"));
+        }
+
+        /// <summary>DoActionBeforeTransaction, then in one transaction DoAction and DoActionBatch, then DoActionAfterTransaction;
+        /// the input's option values and the service's settings (isEnabled, isForbidden, importDisabled, isConvertForbidden)</summary>
+        private static void RunAppBusinessService(Context ctx, AbstractAppBusinessService service, JsonElement root, RunResult result)
+        {
+            BusinessInfo info = LoadForm(ctx, root);
+            DynamicObject[] entities = LoadEntities(ctx, root, info).ToArray();
+            JsonElement settings = root.TryGetProperty("service", out JsonElement serviceElement) ? serviceElement : JsonDocument.Parse("{}").RootElement;
+            service.Context = ctx;
+            service.BusinessInfo = info;
+            service.Option = Options(root);
+            service.OperationResult = result.Result;
+            service.FormBusinessService = new FormBusinessService
+            {
+                IsEnabled = !settings.TryGetProperty("isEnabled", out JsonElement isEnabled) || isEnabled.GetBoolean(),
+                IsForbidden = settings.TryGetProperty("isForbidden", out JsonElement isForbidden) && isForbidden.GetBoolean(),
+                ImportDisabled = settings.TryGetProperty("importDisabled", out JsonElement importDisabled) && importDisabled.GetBoolean(),
+                IsConvertForbidden = settings.TryGetProperty("isConvertForbidden", out JsonElement isConvertForbidden) && isConvertForbidden.GetBoolean()
+            };
+            service.DoActionBeforeTransaction(new AppServiceNoTransArgs(entities));
+            result.Events.Add("DoActionBeforeTransaction");
+            ctx.Transaction = ctx.Connection.BeginTransaction();
+            try
+            {
+                service.DoAction(new AppBusinessServiceArgs());
+                result.Events.Add("DoAction");
+                service.DoActionBatch(new AppBusinessServiceArgs());
+                result.Events.Add("DoActionBatch");
+                ctx.Transaction.Commit();
+            }
+            catch
+            {
+                ctx.Transaction.Rollback();
+                throw;
+            }
+            finally
+            {
+                ctx.Transaction = null;
+            }
+            service.DoActionAfterTransaction(new AppServiceNoTransArgs(entities));
+            result.Events.Add("DoActionAfterTransaction");
+        }
+
+        /// <summary>the operation's options: the input's option values</summary>
+        private static OperateOption Options(JsonElement root)
+        {
+            OperateOption options = OperateOption.Create();
+            foreach (JsonProperty option in root.TryGetProperty("option", out JsonElement values) ? values.EnumerateObject() : Enumerable.Empty<JsonProperty>())
+            {
+                options.SetVariableValue(option.Name, ToValue(option.Value));
+            }
+            return options;
         }
 
         private static BusinessInfo LoadForm(Context ctx, JsonElement root)

@@ -8,6 +8,9 @@ namespace Kingdee.BOS
 
         public bool IsStartWriteDebugLog { get; set; }
 
+        /// <summary>how deep a recursion may go</summary>
+        public int RecursionLevelLimit { get; set; } = 100;
+
         /// <summary>minutes that a network control record must stand before another user may delete it; 0: no wait</summary>
         public int NetCtrlMonitorDeleteMinTime { get; set; }
     }

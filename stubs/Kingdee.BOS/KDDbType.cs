@@ -9,6 +9,7 @@ namespace Kingdee.BOS
         String,
         Int32,
         Int64,
+        Int64Array,
         DateTime,
         StringArray,
         Structured,

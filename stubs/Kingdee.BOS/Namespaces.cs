@@ -167,7 +167,21 @@ namespace Kingdee.BOS.Core.MessageSet
     }
 }
 
+namespace Kingdee.BOS.Core.Metadata.BDFormOperationElement
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.Core.Metadata.ControlElement
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs
 {
     internal static class NamespaceMarker
     {
@@ -189,6 +203,13 @@ namespace Kingdee.BOS.Core.Metadata.DataEntity.Elements
 }
 
 namespace Kingdee.BOS.Core.Metadata.ElementMetadata
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Metadata.FormOperation
 {
     internal static class NamespaceMarker
     {
@@ -328,6 +349,20 @@ namespace Kingdee.BOS.Orm.Utils
     }
 }
 
+namespace Kingdee.BOS.ServiceFacade.KDService
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.ServiceFacade.KDServiceFx
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.ServiceHelper
 {
     internal static class NamespaceMarker
@@ -343,6 +378,13 @@ namespace Kingdee.BOS.ServiceHelper.Metadata
 }
 
 namespace Kingdee.BOS.SqlBuilder
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.SqlBuilder.Sqls
 {
     internal static class NamespaceMarker
     {

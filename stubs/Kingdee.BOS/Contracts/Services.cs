@@ -33,7 +33,14 @@ namespace Kingdee.BOS.App
             { typeof(IUserParameterService), new UserParameterService() },
             { typeof(IStaffPostAboutService), new StaffPostAboutService() },
             { typeof(IBusinessDataService), new BusinessDataService() },
-            { typeof(IAssistantDataService), new AssistantDataService() }
+            { typeof(IAssistantDataService), new AssistantDataService() },
+            { typeof(IOrganizationService), new OrganizationService() },
+            { typeof(IDBService), new DBService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationSettingService), new AllocationSettingService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IAllocatedDataVerService), new AllocationSettingService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationTableService), new AllocationSettingService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IBaseDataService), new BaseDataService() },
+            { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationTaskService), new AllocationTaskService() }
         };
 
         public static T GetService<T>()
@@ -58,6 +65,8 @@ namespace Kingdee.BOS.Contracts
         PermissionAuthResult FuncPermissionAuth(Context ctx, BusinessObject businessObject, string permissionItemId);
 
         void ClearRoleCache(Context ctx, List<string> roleIds);
+
+        void ClearOrganizationCache(Context ctx, List<string> orgIds);
     }
 
     public interface IMetaDataService
@@ -71,7 +80,10 @@ namespace Kingdee.BOS.Contracts
         void Save(Context ctx, FormMetadata metadata);
 
         void DeleteWarnObject(Context ctx, string formId, ISV isv);
+
         object LoadByModelTypeId(Context ctx, string id, int modelTypeId, bool isLoadTemplate = true);
+
+        string CopyAndSaveIntegratedBill(Kingdee.BOS.Core.Objects.CreateIntegratedParam param);
     }
 
     public interface IViewService
@@ -90,6 +102,8 @@ namespace Kingdee.BOS.Contracts
     public interface ISaveService
     {
         IOperationResult Save(Context ctx, BusinessInfo businessInfo, DynamicObject[] dataEntities);
+
+        IOperationResult Save(Context ctx, DynamicObject[] dataEntities);
     }
 
     public interface IDeleteService

@@ -68,7 +68,6 @@ namespace Kingdee.BOS.Core.Metadata
 
         public string BillNoFieldKey { get; }
 
-
         public Field GetField(string key)
         {
             return Entrys.SelectMany(e => e.Fields).FirstOrDefault(f => string.Equals(f.Key, key, System.StringComparison.OrdinalIgnoreCase));

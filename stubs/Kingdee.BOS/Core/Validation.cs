@@ -37,7 +37,8 @@ namespace Kingdee.BOS.Core.Validation
         Error,
         Warning,
         FatalError,
-        SysFatalError
+        SysFatalError,
+        SimpleWarning
     }
 
     public class ValidationErrorInfo
@@ -86,6 +87,9 @@ namespace Kingdee.BOS.Core.Validation
         }
 
         public BusinessInfo BusinessInfo { get; }
+
+        /// <summary>the key of the running operation (Save, Delete, ...)</summary>
+        public string OperationNumber { get; set; }
 
         public List<KeyValuePair<DynamicObject, ValidationErrorInfo>> Errors { get; }
 

@@ -61,7 +61,7 @@ namespace Kingdee.BOS.Util
             return string.IsNullOrEmpty(value);
         }
 
-        public static bool EqualsIgnoreCase(string a, string b)
+        public static bool EqualsIgnoreCase(this string a, string b)
         {
             return string.Equals(a, b, System.StringComparison.OrdinalIgnoreCase);
         }

@@ -2,10 +2,12 @@
 using System.Collections.Generic;
 using System.Data;
 using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Orm.DataEntity;
 
 namespace Kingdee.BOS.App.Core
 {
-    public class DBService
+    public class DBService : IDBService
     {
         public int Execute(Context ctx, string strSQL)
         {
@@ -25,6 +27,16 @@ namespace Kingdee.BOS.App.Core
         public DataSet ExecuteDataSet(Context ctx, string strSQL)
         {
             return DBUtils.ExecuteDataSet(ctx, strSQL);
+        }
+
+        public void ExecuteBatch(Context ctx, List<string> sqlArray)
+        {
+            DBUtils.ExecuteBatch(ctx, sqlArray, sqlArray.Count);
+        }
+
+        public DynamicObjectCollection ExecuteDynamicObject(Context ctx, string sql)
+        {
+            return DBUtils.ExecuteDynamicObject(ctx, sql);
         }
     }
 }

@@ -131,6 +131,14 @@ namespace Kingdee.BOS.App.Core
             return rule == null ? null : new WriteBackRuleMetadata(new WriteBackRuleElement { Formula = Convert.ToString(rule["Formula"]) });
         }
 
+        /// <summary>the copy of a form's metadata as an integrated bill is kept by the metadata store, outside the form
+        /// descriptions here: the stand-in reports the call, and the copy keeps the form id that it was given</summary>
+        public string CopyAndSaveIntegratedBill(Kingdee.BOS.Core.Objects.CreateIntegratedParam param)
+        {
+            Console.Error.WriteLine("MetaDataService.CopyAndSaveIntegratedBill billId={0} newFormId={1} fieldKeys={2}", param.BillId, param.NewFormId, string.Join(",", param.FieldKeys));
+            return param.NewFormId;
+        }
+
         /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head
         /// (or of the entry that its parent names), whose column is the entry table's column that holds the head's key (fk).
         /// A base data field (ref: its form) keeps the key in the property {property}_Id and the loaded object in the property.</summary>
@@ -139,7 +147,7 @@ namespace Kingdee.BOS.App.Core
             string key = element.GetProperty("key").GetString();
             DynamicObjectType type = new DynamicObjectType(key, Text(element, "table"));
             type.PrimaryKey = type.RegisterProperty("Id", Text(element, "pk"));
-            Entity entity = head == null ? new HeadEntity(key, type) : new Entity(key, type);
+            Entity entity = head == null ? new HeadEntity(key, type) : new EntryEntity(key, type);
             entity.Name = new LocaleValue(Text(element, "name") ?? key);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
@@ -233,6 +241,16 @@ namespace Kingdee.BOS.App.Core
                 {
                     FormTables.Write(ctx, type, dataEntity, null, null);
                 }
+            }
+            return new OperationResult();
+        }
+
+        /// <summary>writes each entity through its own type's table</summary>
+        public IOperationResult Save(Context ctx, DynamicObject[] dataEntities)
+        {
+            foreach (DynamicObject dataEntity in dataEntities)
+            {
+                FormTables.Write(ctx, dataEntity.DynamicObjectType, dataEntity, null, null);
             }
             return new OperationResult();
         }

@@ -9,6 +9,11 @@ namespace Kingdee.BOS.App.Core
 {
     public static class FormDBUtils
     {
+        public static void UpdateFormTypeVersion(List<string> formIds, Context ctx)
+        {
+            UpdateFormTypeVersion(formIds.ToArray(), ctx);
+        }
+
         /// <summary>gives the forms (T_META_OBJECTTYPE) a new version, so that their cached metadata is reloaded</summary>
         public static void UpdateFormTypeVersion(string[] formIds, Context ctx)
         {

@@ -1,7 +1,7 @@
 // Stand-in for the Kingdee BOS platform: the parts of a form description (db/forms/<form id>.json) beyond entities and
 // fields: the kind of a field ("type": BillStatus with "statusItems", BillType, MultiLangText; "ref" or "display": base
 // data; "items": a combo of named values), its caption ("name"), the form's
-// key fields ("masterPk", "pkType", "numberField", "nameField", "createOrgField", "useOrgField", "billStatus") and an
+// kind ("elementType": 400 is base data) and key fields ("masterPk", "pkType", "numberField", "nameField", "createOrgField", "useOrgField", "billStatus") and an
 // easy report's setting ("easyReport").
 using System.Linq;
 using System.Text.Json;
@@ -88,6 +88,8 @@ namespace Kingdee.BOS.App.Core
             form.PkFieldName = info.Entrys.Count > 0 ? info.Entrys[0].EntryPkFieldName : null;
             form.PkFieldType = MetaDataService.Text(element, "pkType") == "Uniqueidentifier" ? EnumPkFieldType.Uniqueidentifier : EnumPkFieldType.Int;
             form.MasterPKFieldName = MetaDataService.Text(element, "masterPk");
+            JsonElement elementType;
+            form.ElementType = element.TryGetProperty("elementType", out elementType) ? elementType.GetInt32() : 0;
             form.NumberFieldKey = MetaDataService.Text(element, "numberField");
             form.NameFieldKey = MetaDataService.Text(element, "nameField");
             form.CreateOrgFieldKey = MetaDataService.Text(element, "createOrgField");

@@ -86,6 +86,12 @@ WHERE uo.FUSERID = @userId";
         {
             Console.Error.WriteLine("PermissionService.ClearRoleCache roleIds={0}", string.Join(",", roleIds));
         }
+
+        /// <summary>the organizations' part of the permission cache; the stand-in reports the call</summary>
+        public void ClearOrganizationCache(Context ctx, List<string> orgIds)
+        {
+            Console.Error.WriteLine("PermissionService.ClearOrganizationCache orgIds={0}", string.Join(",", orgIds));
+        }
     }
 
     public class PasswordPolicyService

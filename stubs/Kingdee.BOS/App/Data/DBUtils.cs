@@ -115,19 +115,35 @@ namespace Kingdee.BOS.App.Data
             }
         }
 
+        public static bool IsExistTable(Context ctx, string tableName)
+        {
+            return IsExist(ctx, "table", tableName);
+        }
+
+        public static bool IsExistView(Context ctx, string viewName)
+        {
+            return IsExist(ctx, "view", viewName);
+        }
+
+        private static bool IsExist(Context ctx, string type, string name)
+        {
+            List<SqlParam> parameters = new List<SqlParam> { new SqlParam("@type", DbType.String, type), new SqlParam("@name", DbType.String, name) };
+            return ExecuteDataSet(ctx, "SELECT 1 FROM sqlite_master WHERE type = @type AND name = @name COLLATE NOCASE", parameters).Tables[0].Rows.Count > 0;
+        }
+
         public static IDataReader ExecuteReader(Context ctx, string strSQL)
         {
             return ExecuteReader(ctx, strSQL, (List<SqlParam>)null);
         }
 
-        public static IDataReader ExecuteReader(Context ctx, string strSQL, SqlParam param)
-        {
-            return ExecuteReader(ctx, strSQL, new List<SqlParam> { param });
-        }
-
         public static IDataReader ExecuteReader(Context ctx, string strSQL, List<SqlParam> paramList)
         {
             return CreateCommand(ctx, strSQL, paramList).ExecuteReader();
+        }
+
+        public static IDataReader ExecuteReader(Context ctx, string strSQL, SqlParam param)
+        {
+            return ExecuteReader(ctx, strSQL, new List<SqlParam> { param });
         }
 
         /// <summary>the rows of each statement, as one table a statement</summary>

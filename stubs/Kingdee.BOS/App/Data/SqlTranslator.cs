@@ -163,12 +163,12 @@ namespace Kingdee.BOS.App.Data
                 for (int i = 0; i < tokens.Count && at < 0; i++)
                 {
                     openIndex = NextSignificant(tokens, i);
-                    if (tokens[i].Kind == TokenKind.Word && (tokens[i].Is("CONVERT") || tokens[i].Is("STUFF") || tokens[i].Is("TABLE")) && openIndex != null && tokens[openIndex.Value].Text == "(") at = i;
+                    if (tokens[i].Kind == TokenKind.Word && (tokens[i].Is("CONVERT") || tokens[i].Is("STUFF")) && openIndex != null && tokens[openIndex.Value].Text == "(") at = i;
                 }
                 if (at < 0) return sql;
                 int closeIndex = MatchingParen(tokens, openIndex.Value);
                 List<string> args = SplitArguments(tokens, openIndex.Value, closeIndex);
-                string replacement = tokens[at].Is("STUFF") ? Stuff(args) : tokens[at].Is("TABLE") ? SplitTable(args) : Convert(args);
+                string replacement = tokens[at].Is("STUFF") ? Stuff(args) : Convert(args);
                 StringBuilder builder = new StringBuilder();
                 builder.Append(string.Concat(tokens.Take(at).Select(t => t.Text)));
                 builder.Append(replacement);
@@ -226,20 +226,6 @@ namespace Kingdee.BOS.App.Data
                 return string.Format("CAST(({0}) AS TEXT)", args[1].Trim());
             }
             throw new NotSupportedException("CONVERT to this type is not translated: " + args[0]);
-        }
-
-        /// <summary>
-        /// TABLE(fn_StrSplit(list, sep, type)), the rows FID of a separated list, becomes the rows of a JSON array of the list's texts
-        /// </summary>
-        private static string SplitTable(List<string> args)
-        {
-            List<Token> call = Tokenize(args[0]).Where(t => t.IsSignificant).ToList();
-            if (args.Count != 1 || call.Count < 3 || !call[0].Is("fn_StrSplit") || call[1].Text != "(" || call[call.Count - 1].Text != ")")
-            {
-                throw new NotSupportedException("TABLE is translated only as TABLE(fn_StrSplit(list, sep, type)): " + args[0]);
-            }
-            List<string> split = SplitArguments(call, 1, call.Count - 1);
-            return string.Format("(SELECT value AS FID FROM json_each('[\"' || REPLACE({0}, {1}, '\",\"') || '\"]'))", split[0].Trim(), split[1].Trim());
         }
 
         /// <summary>
@@ -334,9 +320,49 @@ namespace Kingdee.BOS.App.Data
             return rewritten;
         }
 
+        /// <summary>
+        /// UPDATE t SET (a, b) = (SELECT x, y FROM ... WHERE ...) changes, as KSQL has it, only the rows that the select
+        /// finds: the statement gets WHERE EXISTS (SELECT 1 FROM ... WHERE ...)
+        /// </summary>
+        private static List<Token> RewriteUpdateFromSelect(List<Token> tokens, int first)
+        {
+            int set = tokens.FindIndex(first, t => t.Kind == TokenKind.Word && t.Is("SET"));
+            int? open = set < 0 ? null : NextSignificant(tokens, set);
+            if (open == null || tokens[open.Value].Text != "(") return tokens;
+            int close = MatchingParen(tokens, open.Value);
+            int? equals = NextSignificant(tokens, close);
+            int? selectOpen = equals == null || tokens[equals.Value].Text != "=" ? null : NextSignificant(tokens, equals.Value);
+            if (selectOpen == null || tokens[selectOpen.Value].Text != "(") return tokens;
+            int selectClose = MatchingParen(tokens, selectOpen.Value);
+            int depth = 0;
+            int from = -1;
+            for (int i = selectOpen.Value + 1; i < selectClose && from < 0; i++)
+            {
+                if (tokens[i].Text == "(") depth++;
+                else if (tokens[i].Text == ")") depth--;
+                else if (depth == 0 && tokens[i].Kind == TokenKind.Word && tokens[i].Is("FROM")) from = i;
+            }
+            if (from < 0) return tokens;
+            string exists = "EXISTS (SELECT 1 " + string.Concat(tokens.Skip(from).Take(selectClose - from).Select(t => t.Text)) + ")";
+            bool hasWhere = tokens.Skip(selectClose + 1).Any(t => t.Kind == TokenKind.Word && t.Is("WHERE"));
+            List<Token> rewritten = new List<Token>(tokens);
+            rewritten.Add(new Token(TokenKind.Word, (hasWhere ? " AND " : " WHERE ") + exists));
+            return rewritten;
+        }
+
         private static List<Token> RewriteStatement(List<Token> tokens)
         {
             int first = tokens.FindIndex(t => t.IsSignificant);
+            if (first >= 0 && tokens[first].Is("INSERT") && !tokens[NextSignificant(tokens, first).Value].Is("INTO"))
+            {
+                tokens = new List<Token>(tokens);
+                tokens.Insert(first + 1, new Token(TokenKind.Word, " INTO"));
+                return tokens;
+            }
+            if (first >= 0 && tokens[first].Is("UPDATE"))
+            {
+                return RewriteUpdateFromSelect(tokens, first);
+            }
             if (first < 0 || !(tokens[first].Is("SELECT") || tokens[first].Is("WITH"))) return tokens;
             int depth = 0;
             for (int i = first; i < tokens.Count; i++)

@@ -1,8 +1,16 @@
 // Stand-in for the Kingdee BOS platform: the result of one entity of an operation.
 namespace Kingdee.BOS.Core.DynamicForm
 {
+    public enum MessageType
+    {
+        Normal,
+        Warning
+    }
+
     public class OperateResult
     {
+        public MessageType MessageType { get; set; }
+
         public object PKValue { get; set; }
 
         public bool PKValueIsNullOrEmpty

@@ -68,6 +68,10 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
         {
         }
 
+        public virtual void OnPrepareOperationServiceOption(OnPrepareOperationServiceEventArgs e)
+        {
+        }
+
         public virtual void OnPreparePropertys(PreparePropertysEventArgs e)
         {
         }
@@ -161,6 +165,9 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.Args
         }
 
         public DynamicObject[] DataEntitys { get; }
+
+        /// <summary>a plug-in stops the operation: the transaction is rolled back</summary>
+        public bool CancelOperation { get; set; }
     }
 
     public class BeginOperationTransactionArgs : OperationTransactionArgs
@@ -193,6 +200,9 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
 
         /// <summary>whether the operation writes the operation log</summary>
         public bool WriteOperateLog { get; set; }
+
+        /// <summary>the operation's parameter, e.g. the status that a status operation sets</summary>
+        public object Parmeter { get; set; }
     }
 }
 

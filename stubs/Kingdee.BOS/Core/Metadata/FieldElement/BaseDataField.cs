@@ -6,7 +6,7 @@ using Kingdee.BOS.Orm.Metadata.DataEntity;
 namespace Kingdee.BOS.Core.Metadata.FieldElement
 {
     /// <summary>a reference to a record of another form</summary>
-    public class BaseDataField : Field
+    public class BaseDataField : Field, ILookUpField
     {
         public BaseDataField(string key, DynamicProperty dynamicProperty) : base(key, dynamicProperty)
         {
@@ -16,6 +16,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         /// <summary>the referenced form's name field</summary>
         public Field NameProperty { get; set; }
+
+        /// <summary>whether base data of the strategy is kept apart by organization: shared (1) or allocated (2)</summary>
+        public static bool CheckOrgSeprStrategyType(int strategyType)
+        {
+            return strategyType == 1 || strategyType == 2;
+        }
 
         /// <summary>the property of the referenced object that is shown</summary>
         public string SrcDisplayFieldName { get; set; }
@@ -27,6 +33,20 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         {
             return refObject == null ? null : refObject[propertyName];
         }
+    }
+
+    /// <summary>the base data form that a field refers to, and its table</summary>
+    public class LookUpObject
+    {
+        public string FormId { get; set; }
+
+        public string TableName { get; set; }
+
+        public int StrategyType { get; set; }
+
+        public string OrgFieldName { get; set; }
+
+        public string MasterIdFieldName { get; set; }
     }
 
     public class ComboField : Field

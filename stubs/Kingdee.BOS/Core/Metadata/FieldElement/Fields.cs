@@ -33,12 +33,4 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         {
         }
     }
-
-    /// <summary>the form and table that a base data field refers to</summary>
-    public class LookUpObject
-    {
-        public string FormId { get; set; }
-
-        public string TableName { get; set; }
-    }
 }

@@ -6,7 +6,9 @@ namespace Kingdee.BOS.Core.Metadata
     public enum EnumPkFieldType
     {
         Int,
-        Uniqueidentifier
+        Uniqueidentifier,
+        String,
+        Long
     }
 
     /// <summary>a table of a form: the entity stored in it</summary>
