@@ -9,6 +9,7 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Contracts.Report;
 using Kingdee.BOS.Core;
+using Kingdee.BOS.Core.Bill.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
@@ -49,6 +50,10 @@ namespace PlugInHost
                     {
                         DBUtils.Execute(ctx, sql.GetString());
                     }
+                    if (root.TryGetProperty("cloud", out JsonElement cloud))
+                    {
+                        Kingdee.BOS.VerificationHelper.CloudUserStore.Seed(ctx, cloud.GetRawText());
+                    }
                     RunPlugIn(ctx, root, result);
                     foreach (JsonElement sql in Items(root, "show"))
                     {
@@ -84,6 +89,10 @@ namespace PlugInHost
                 {
                     RunSystemParameter(ctx, (AbstractSystemParameterServicePlugIn)plugIn, root, result);
                 }
+                else if (plugIn is AbstractBillServicePlugIn)
+                {
+                    RunBillService(ctx, (AbstractBillServicePlugIn)plugIn, root, result);
+                }
                 else
                 {
                     throw new ArgumentException("the host does not run this kind of plug-in: " + typeName);
@@ -108,6 +117,7 @@ namespace PlugInHost
             ctx.CurrentOrganizationInfo.ID = Number(settings, "orgId", 1);
             ctx.IsMultiOrg = !settings.TryGetProperty("isMultiOrg", out JsonElement multiOrg) || multiOrg.GetBoolean();
             ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
+            ctx.WeiboAuthInfo.Account = settings.TryGetProperty("weiboAccount", out JsonElement weiboAccount) ? weiboAccount.GetString() : null;
             return ctx;
         }
 
@@ -136,12 +146,14 @@ namespace PlugInHost
             foreach (AbstractValidator validator in addValidators.Validators)
             {
                 ValidateContext validateContext = new ValidateContext(info);
+                validator.Context = ctx;
                 validator.Validate(Extend(info, validator.EntityKey, entities), validateContext, ctx);
                 result.Events.Add(validator.GetType().Name + ".Validate");
                 foreach (KeyValuePair<DynamicObject, ValidationErrorInfo> error in validateContext.Errors)
                 {
                     result.Result.ValidationErrors.Add(error.Value);
-                    entities.RemoveAll(e => e == error.Key || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(error.Key)));
+                    entities.RemoveAll(e => e == error.Key || info.Entrys.Skip(1).Any(entry => Rows(e, entry).Contains(error.Key))
+                        || (error.Key == null && Convert.ToString(e["Id"]) == error.Value.BillPKID));
                 }
             }
             if (entities.Count == 0 && total > 0)
@@ -277,6 +289,33 @@ namespace PlugInHost
             result.Events.Add("AfterSave");
         }
 
+        /// <summary>the bill's data, BeforeSave, then the save of the bill through the form description</summary>
+        private static void RunBillService(Context ctx, AbstractBillServicePlugIn plugIn, JsonElement root, RunResult result)
+        {
+            BusinessInfo info = LoadForm(ctx, root);
+            plugIn.Context = ctx;
+            plugIn.BusinessInfo = info;
+            plugIn.DynamicObjects = LoadEntities(ctx, root, info).ToArray();
+            ctx.Transaction = ctx.Connection.BeginTransaction();
+            try
+            {
+                plugIn.BeforeSave(new Kingdee.BOS.Core.Bill.PlugIn.Args.BeforeSaveEventArgs());
+                result.Events.Add("BeforeSave");
+                ServiceHelper.GetService<ISaveService>().Save(ctx, info, plugIn.DynamicObjects);
+                result.Events.Add("Save");
+                ctx.Transaction.Commit();
+            }
+            catch
+            {
+                ctx.Transaction.Rollback();
+                throw;
+            }
+            finally
+            {
+                ctx.Transaction = null;
+            }
+        }
+
         private static BusinessInfo LoadForm(Context ctx, JsonElement root)
         {
             return ServiceHelper.GetService<IMetaDataService>().Load(ctx, root.GetProperty("form").GetString()).BusinessInfo;
@@ -291,7 +330,14 @@ namespace PlugInHost
                 object[] pkArray = ids.EnumerateArray().Select(ToValue).ToArray();
                 return ServiceHelper.GetService<IViewService>().Load(ctx, pkArray, type).ToList();
             }
-            return Items(root, "entities").Select(e => ToDynamicObject(e, type)).ToList();
+            List<DynamicObject> entities = Items(root, "entities").Select(e => ToDynamicObject(e, type)).ToList();
+            foreach (DynamicObject entity in entities.Where(e => type.TableName != null && e["Id"] != null))
+            {
+                // the client edited a row that stands in the table
+                entity.DataEntityState.FromDatabase = DBUtils.ExecuteDataSet(ctx, string.Format("SELECT 1 FROM {0} WHERE {1} = @pk", type.TableName, type.PrimaryKey.ColumnName),
+                    new List<SqlParam> { new SqlParam("@pk", System.Data.DbType.Object, entity["Id"]) }).Tables[0].Rows.Count > 0;
+            }
+            return entities;
         }
 
         /// <summary>a JSON object as a data entity: an array is an entry collection, an object a referenced base data object</summary>
@@ -304,7 +350,7 @@ namespace PlugInHost
                 {
                     DynamicProperty declared = type == null ? null : type.Properties.FirstOrDefault(p => string.Equals(p.Name, property.Name, StringComparison.OrdinalIgnoreCase));
                     DynamicObjectType itemType = declared != null && declared.CollectionItemType != null ? declared.CollectionItemType : new DynamicObjectType(property.Name);
-                    DynamicObjectCollection rows = new DynamicObjectCollection();
+                    DynamicObjectCollection rows = new DynamicObjectCollection(itemType, dataEntity);
                     foreach (JsonElement row in property.Value.EnumerateArray())
                     {
                         rows.Add(ToDynamicObject(row, itemType));

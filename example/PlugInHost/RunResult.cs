@@ -56,6 +56,11 @@ namespace PlugInHost
                     text.AppendLine(string.Format("error: [{0}] {1} {2} (field {3}, entity {4})", error.Level, error.Title, error.Message, error.DisplayToFieldKey, error.BillPKID));
                 }
                 Result.Messages.ForEach(m => text.AppendLine("message: " + m));
+                Result.OperateResult.ForEach(r => text.AppendLine(string.Format("result: [{0}] {1} {2} (entity {3})", r.MessageType, r.Name, r.Message, r.PKValue)));
+                if (Result.FuncResult != null)
+                {
+                    text.AppendLine("function result: " + Result.FuncResult);
+                }
                 PlatformCalls.ForEach(c => text.AppendLine("platform: " + c));
                 if (ReportHeader != null)
                 {

@@ -25,6 +25,7 @@ namespace Kingdee.BOS
             DatabaseType = DatabaseType.MS_SQL_Server;
             UserLocale = CultureInfo.GetCultureInfo(2052);
             CurrentOrganizationInfo = new OrganizationInfo();
+            WeiboAuthInfo = new Kingdee.BOS.Core.Weibo.WeiboAuthInfo();
         }
 
         /// <summary>the database that every statement of DBUtils runs on</summary>
@@ -42,6 +43,13 @@ namespace Kingdee.BOS
         public bool IsMultiOrg { get; set; }
 
         public DatabaseType DatabaseType { get; set; }
+
+        public string TenantId { get; set; }
+
+        public string DBId { get; set; }
+
+        /// <summary>the account of the enterprise's Yunzhijia (Weibo) network that the session signs in with</summary>
+        public Kingdee.BOS.Core.Weibo.WeiboAuthInfo WeiboAuthInfo { get; set; }
     }
 
     public class SqlParam
@@ -51,6 +59,11 @@ namespace Kingdee.BOS
             Name = name;
             DbType = dbType;
             Value = value;
+        }
+
+        /// <summary>a table-valued parameter (udt_inttable, udt_nvarchartable) carries an array</summary>
+        public SqlParam(string name, KDDbType dbType, object value) : this(name, System.Data.DbType.Object, value)
+        {
         }
 
         public string Name { get; }

@@ -12,3 +12,24 @@ namespace Kingdee.BOS.Core.Enums
     {
     }
 }
+
+namespace Kingdee.BOS.Core.Objects
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.Core.Objects.Permission
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.EnumConst
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

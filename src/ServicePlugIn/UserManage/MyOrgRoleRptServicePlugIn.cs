@@ -21,7 +21,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
     {
         long _lngUserId;
         List<UserType> _lstUserTypes;
-        List<Organization> _lstOrgs;
+        List<Kingdee.BOS.Core.Permission.Organization> _lstOrgs;
 
         public override void Initialize()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.ComponentModel;
 using System.Text;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
@@ -12,6 +13,7 @@ using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Util;
+using Args = Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 
 namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 {

@@ -30,6 +30,24 @@ namespace Kingdee.BOS.Core.Metadata
 
         public string BillNoFieldKey { get; }
 
+        /// <summary>the id of the form that the description was loaded for</summary>
+        public string FormId { get; set; }
+
+        public Kingdee.BOS.Core.Metadata.FormElement.Form GetForm()
+        {
+            return new Kingdee.BOS.Core.Metadata.FormElement.Form { Id = FormId };
+        }
+
+        public Entity GetEntity(string key)
+        {
+            return Entrys.FirstOrDefault(e => string.Equals(e.Key, key, System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        public Entity GetEntryEntity(string key)
+        {
+            return GetEntity(key);
+        }
+
         public Field GetField(string key)
         {
             return Entrys.SelectMany(e => e.Fields).FirstOrDefault(f => string.Equals(f.Key, key, System.StringComparison.OrdinalIgnoreCase));
@@ -63,6 +81,9 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         public DynamicObjectType DynamicObjectType { get; }
 
         public List<Field> Fields { get; }
+
+        /// <summary>for an entry, its collection property on the entity it belongs to</summary>
+        public DynamicProperty DynamicProperty { get; set; }
     }
 }
 
@@ -79,5 +100,16 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Key { get; }
 
         public DynamicProperty DynamicProperty { get; }
+    }
+
+    /// <summary>a field that references base data: DynamicProperty holds the object, RefIDDynamicProperty its key (the column)</summary>
+    public class BaseDataField : Field
+    {
+        public BaseDataField(string key, DynamicProperty dynamicProperty, DynamicProperty refIDDynamicProperty) : base(key, dynamicProperty)
+        {
+            RefIDDynamicProperty = refIDDynamicProperty;
+        }
+
+        public DynamicProperty RefIDDynamicProperty { get; }
     }
 }

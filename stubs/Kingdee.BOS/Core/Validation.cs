@@ -26,6 +26,7 @@ namespace Kingdee.BOS.Core
         public object this[string propertyName]
         {
             get { return DataEntity[propertyName]; }
+            set { DataEntity[propertyName] = value; }
         }
     }
 }
@@ -35,7 +36,8 @@ namespace Kingdee.BOS.Core.Validation
     public enum ErrorLevel
     {
         Error,
-        Warning
+        Warning,
+        FatalError
     }
 
     public class ValidationErrorInfo
@@ -82,6 +84,9 @@ namespace Kingdee.BOS.Core.Validation
     {
         /// <summary>the entity whose rows are validated: FBillHead for the head</summary>
         public string EntityKey { get; set; }
+
+        /// <summary>set by the platform before Validate</summary>
+        public Context Context { get; set; }
 
         public abstract void Validate(ExtendedDataEntity[] dataEntities, ValidateContext validateContext, Context ctx);
     }

@@ -9,5 +9,10 @@ namespace Kingdee.BOS.Log
         {
             Console.Error.WriteLine("INFO {0} {1}", title, message);
         }
+
+        public static void Error(Context ctx, string title, string message, Exception ex)
+        {
+            Console.Error.WriteLine("ERROR {0} {1}", title, message);
+        }
     }
 }

@@ -16,12 +16,14 @@ namespace Kingdee.BOS.Orm.DataEntity
             {
                 if (property.CollectionItemType != null)
                 {
-                    _values[property.Name] = new DynamicObjectCollection();
+                    _values[property.Name] = new DynamicObjectCollection(property.CollectionItemType, this);
                 }
             }
         }
 
         public DynamicObjectType DynamicObjectType { get; }
+
+        public DataEntityState DataEntityState { get; } = new DataEntityState();
 
         /// <summary>a property that was never set reads as null</summary>
         public object this[string propertyName]
@@ -37,6 +39,23 @@ namespace Kingdee.BOS.Orm.DataEntity
 
     public class DynamicObjectCollection : Collection<DynamicObject>
     {
+        public DynamicObjectCollection()
+        {
+        }
+
+        public DynamicObjectCollection(DynamicObjectType dynamicCollectionItemPropertyType, object parent)
+        {
+            DynamicCollectionItemPropertyType = dynamicCollectionItemPropertyType;
+        }
+
+        /// <summary>the type of the rows; null where the collection came from an input without a form</summary>
+        public DynamicObjectType DynamicCollectionItemPropertyType { get; }
+    }
+
+    /// <summary>FromDatabase: the entity was read from, or stands in, its table</summary>
+    public class DataEntityState
+    {
+        public bool FromDatabase { get; set; }
     }
 }
 
@@ -90,6 +109,18 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         public object GetValue(Kingdee.BOS.Orm.DataEntity.DynamicObject dataEntity)
         {
             return dataEntity[Name];
+        }
+
+        /// <summary>the value converted to T; an unset value is T's default</summary>
+        public T GetValue<T>(Kingdee.BOS.Orm.DataEntity.DynamicObject dataEntity)
+        {
+            object value = dataEntity[Name];
+            return value == null ? default(T) : (T)System.Convert.ChangeType(value, typeof(T));
+        }
+
+        public void SetValue(Kingdee.BOS.Orm.DataEntity.DynamicObject dataEntity, object value)
+        {
+            dataEntity[Name] = value;
         }
     }
 }

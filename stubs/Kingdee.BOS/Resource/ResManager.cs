@@ -4,7 +4,8 @@ namespace Kingdee.BOS.Resource
     public enum SubSystemType
     {
         BOS,
-        KDS
+        KDS,
+        SYS
     }
 
     public static class ResManager

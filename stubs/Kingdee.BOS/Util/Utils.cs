@@ -7,6 +7,18 @@ namespace Kingdee.BOS.Util
         {
             return value == null || value == System.DBNull.Value || string.IsNullOrWhiteSpace(value.ToString());
         }
+
+        /// <summary>null, DBNull, an empty text or an empty collection</summary>
+        public static bool IsNullOrEmpty(object value)
+        {
+            System.Collections.ICollection collection = value as System.Collections.ICollection;
+            return value == null || value == System.DBNull.Value || value.ToString() == "" || (collection != null && collection.Count == 0);
+        }
+
+        public static string GetString(object value)
+        {
+            return value == null || value == System.DBNull.Value ? string.Empty : value.ToString();
+        }
     }
 
     public static class StringUtils
@@ -14,6 +26,12 @@ namespace Kingdee.BOS.Util
         public static bool IsEmpty(string value)
         {
             return string.IsNullOrEmpty(value);
+        }
+
+        /// <summary>the first text that is not empty</summary>
+        public static string GetFirstString(System.Collections.Generic.List<string> values)
+        {
+            return System.Linq.Enumerable.FirstOrDefault(values, v => !string.IsNullOrEmpty(v)) ?? string.Empty;
         }
     }
 

@@ -35,16 +35,18 @@ namespace Kingdee.BOS.App.Core
                 List<Entity> entities = new List<Entity>();
                 foreach (JsonElement entityElement in form.GetProperty("entities").EnumerateArray())
                 {
-                    entities.Add(LoadEntity(entityElement, entities.Count == 0 ? null : entities[0]));
+                    string parent = Text(entityElement, "parent");
+                    entities.Add(LoadEntity(entityElement, entities.Count == 0 ? null : entities.First(e => parent == null ? e == entities[0] : e.Key == parent)));
                 }
                 JsonElement billNo;
                 string billNoKey = form.TryGetProperty("billNo", out billNo) ? billNo.GetString() : null;
-                return new FormMetadata(new BusinessInfo(entities, billNoKey));
+                return new FormMetadata(new BusinessInfo(entities, billNoKey) { FormId = formId });
             }
         }
 
-        /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head,
-        /// whose column is the entry table's column that holds the head's key (fk)</summary>
+        /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head
+        /// (or of the entry that "parent" names), whose column is the entry table's column that holds the head's key (fk).
+        /// A "ref" field holds a base data object; its key, in the column, is the property with "_Id" added.</summary>
         private static Entity LoadEntity(JsonElement element, Entity head)
         {
             string key = element.GetProperty("key").GetString();
@@ -53,12 +55,20 @@ namespace Kingdee.BOS.App.Core
             Entity entity = new Entity(key, type);
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
+                JsonElement isRef;
+                if (fieldElement.TryGetProperty("ref", out isRef) && isRef.GetBoolean())
+                {
+                    DynamicProperty reference = type.RegisterProperty(Text(fieldElement, "property"));
+                    DynamicProperty refId = type.RegisterProperty(Text(fieldElement, "property") + "_Id", Text(fieldElement, "column"));
+                    entity.Fields.Add(new BaseDataField(Text(fieldElement, "key"), reference, refId));
+                    continue;
+                }
                 DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), Text(fieldElement, "column"));
                 entity.Fields.Add(new Field(Text(fieldElement, "key"), property));
             }
             if (head != null)
             {
-                head.DynamicObjectType.RegisterProperty(Text(element, "property"), Text(element, "fk"), type);
+                entity.DynamicProperty = head.DynamicObjectType.RegisterProperty(Text(element, "property"), Text(element, "fk"), type);
             }
             return entity;
         }
@@ -79,6 +89,36 @@ namespace Kingdee.BOS.App.Core
             List<DynamicObject> result = FormTables.Read(ctx, type, type.PrimaryKey.ColumnName + " IN (" + string.Join(",", parameters.Select(p => p.Name)) + ")", parameters);
             return result.OrderBy(o => Array.FindIndex(pkArray, pk => Convert.ToString(pk) == Convert.ToString(o["Id"]))).ToArray();
         }
+
+        public DynamicObject[] Load(Context ctx, DynamicObjectType type, Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter para)
+        {
+            return FormTables.Read(ctx, type, FormTables.KeysWhere(type, para.FilterClauseWihtKey), null).ToArray();
+        }
+
+        /// <summary>the heads that the filter's head entity items select, with all their fields</summary>
+        public DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<Kingdee.BOS.Core.Metadata.SelectorItemInfo> selector, Kingdee.BOS.Core.Metadata.OQLFilter filter)
+        {
+            DynamicObjectType type = businessInfo.GetDynamicObjectType();
+            string where = string.Join(" AND ", filter.Select(item => "(" + item.FilterString + ")"));
+            return FormTables.Read(ctx, type, FormTables.KeysWhere(type, where == "" ? "1=1" : where), null).ToArray();
+        }
+
+        public DynamicObject[] Load(Context ctx, string formId, List<Kingdee.BOS.Core.Metadata.SelectorItemInfo> selector, Kingdee.BOS.Core.Metadata.OQLFilter filter)
+        {
+            return Load(ctx, new MetaDataService().Load(ctx, formId).BusinessInfo, selector, filter);
+        }
+
+        /// <summary>the row with the key, or null where the option says not to throw (ThrowExceptionWhenNotFind)</summary>
+        public DynamicObject LoadSingle(Context ctx, object pk, DynamicObjectType type, Kingdee.BOS.Orm.OperateOption option)
+        {
+            DynamicObject dataEntity = Load(ctx, new[] { pk }, type).FirstOrDefault();
+            bool throwWhenNotFind;
+            if (dataEntity == null && (option == null || !option.TryGetVariableValue("ThrowExceptionWhenNotFind", out throwWhenNotFind) || throwWhenNotFind))
+            {
+                throw new KeyNotFoundException("no row " + pk + " in " + type.TableName);
+            }
+            return dataEntity;
+        }
     }
 
     public class SaveService : ISaveService
@@ -96,6 +136,21 @@ namespace Kingdee.BOS.App.Core
                 }
             }
             return new OperationResult();
+        }
+
+        /// <summary>the entities' own type tells the tables</summary>
+        public IOperationResult Save(Context ctx, DynamicObject[] dataEntities)
+        {
+            foreach (DynamicObject dataEntity in dataEntities.Where(d => d.DynamicObjectType.TableName != null))
+            {
+                FormTables.Write(ctx, dataEntity.DynamicObjectType, dataEntity, null, null);
+            }
+            return new OperationResult();
+        }
+
+        public IOperationResult Save(Context ctx, BusinessInfo businessInfo, DynamicObject[] dataEntities, Kingdee.BOS.Orm.OperateOption option, string operationNumber)
+        {
+            return Save(ctx, businessInfo, dataEntities);
         }
     }
 
@@ -134,6 +189,7 @@ namespace Kingdee.BOS.App.Core
             foreach (DataRow row in DBUtils.ExecuteDataSet(ctx, sql, parameters).Tables[0].Rows)
             {
                 DynamicObject dataEntity = new DynamicObject(type);
+                dataEntity.DataEntityState.FromDatabase = true;
                 for (int i = 0; i < columns.Count; i++)
                 {
                     dataEntity[columns[i].Name] = row[i] == DBNull.Value ? null : row[i];
@@ -161,7 +217,7 @@ namespace Kingdee.BOS.App.Core
                 dataEntity["Id"] = Convert.ToInt64(DBUtils.ExecuteDataSet(ctx, string.Format("SELECT IFNULL(MAX({0}),0)+1 FROM {1}", pkColumn, type.TableName)).Tables[0].Rows[0][0]);
             }
             List<string> names = columns.Select(c => c.ColumnName).ToList();
-            List<SqlParam> parameters = columns.Select((c, i) => new SqlParam("@p" + i, DbType.Object, ColumnValue(dataEntity[c.Name]))).ToList();
+            List<SqlParam> parameters = columns.Select((c, i) => new SqlParam("@p" + i, DbType.Object, ColumnValue(dataEntity, c.Name))).ToList();
             if (headColumn != null)
             {
                 names.Add(headColumn);
@@ -170,15 +226,17 @@ namespace Kingdee.BOS.App.Core
             parameters.Add(new SqlParam("@pk", DbType.Object, dataEntity["Id"]));
             string update = string.Format("UPDATE {0} SET {1} WHERE {2}=@pk", type.TableName,
                 string.Join(",", names.Select((c, i) => c + "=" + parameters[i].Name)), pkColumn);
-            if (names.Count == 0 || DBUtils.Execute(ctx, update, parameters) == 0)
+            bool stands = names.Count == 0
+                ? DBUtils.ExecuteDataSet(ctx, string.Format("SELECT 1 FROM {0} WHERE {1}=@pk", type.TableName, pkColumn), parameters).Tables[0].Rows.Count > 0
+                : DBUtils.Execute(ctx, update, parameters) > 0;
+            if (!stands)
             {
                 DBUtils.Execute(ctx, string.Format("INSERT INTO {0} ({1}) VALUES ({2})", type.TableName,
                     string.Join(",", names.Concat(new[] { pkColumn })), string.Join(",", parameters.Select(p => p.Name))), parameters);
             }
             foreach (DynamicProperty entry in Entries(type))
             {
-                DBUtils.Execute(ctx, "DELETE FROM " + entry.CollectionItemType.TableName + " WHERE " + entry.ColumnName + "=@head",
-                    new List<SqlParam> { new SqlParam("@head", DbType.Object, dataEntity["Id"]) });
+                DeleteRows(ctx, entry, "=@head", new List<SqlParam> { new SqlParam("@head", DbType.Object, dataEntity["Id"]) });
                 foreach (DynamicObject entryRow in (DynamicObjectCollection)dataEntity[entry.Name])
                 {
                     Write(ctx, entry.CollectionItemType, entryRow, entry.ColumnName, dataEntity["Id"]);
@@ -186,14 +244,51 @@ namespace Kingdee.BOS.App.Core
             }
         }
 
+        /// <summary>the entry rows whose head key matches, and the rows of their own entries</summary>
+        private static void DeleteRows(Context ctx, DynamicProperty entry, string headKeys, List<SqlParam> parameters)
+        {
+            DynamicObjectType type = entry.CollectionItemType;
+            foreach (DynamicProperty subEntry in Entries(type))
+            {
+                DeleteRows(ctx, subEntry, string.Format(" IN (SELECT {0} FROM {1} WHERE {2}{3})", type.PrimaryKey.ColumnName, type.TableName, entry.ColumnName, headKeys), parameters);
+            }
+            DBUtils.Execute(ctx, "DELETE FROM " + type.TableName + " WHERE " + entry.ColumnName + headKeys, parameters);
+        }
+
+        /// <summary>
+        /// a WHERE clause that selects a type's heads by a filter on the columns of the head or of one of its entries: the
+        /// first table whose columns hold every column that the filter names
+        /// </summary>
+        internal static string KeysWhere(DynamicObjectType type, string filter)
+        {
+            List<DynamicObjectType> tables = new List<DynamicObjectType> { type };
+            tables.AddRange(Entries(type).Select(e => e.CollectionItemType));
+            Func<DynamicObjectType, HashSet<string>> columnsOf = t => new HashSet<string>(t.Properties.Select(p => p.ColumnName).Where(c => c != null)
+                .Concat(Entries(type).Where(e => e.CollectionItemType == t).Select(e => e.ColumnName)), StringComparer.OrdinalIgnoreCase);
+            HashSet<string> known = new HashSet<string>(tables.SelectMany(columnsOf), StringComparer.OrdinalIgnoreCase);
+            List<string> named = SqlTranslator.Tokenize(filter).Where(t => t.Kind == SqlTranslator.TokenKind.Word && known.Contains(t.Text)).Select(t => t.Text).ToList();
+            DynamicObjectType table = tables.FirstOrDefault(t => named.All(columnsOf(t).Contains));
+            if (table == null)
+            {
+                throw new NotSupportedException("the filter names columns of more than one table of " + type.Name + ": " + filter);
+            }
+            string key = table == type ? type.PrimaryKey.ColumnName : Entries(type).First(e => e.CollectionItemType == table).ColumnName;
+            return string.Format("{0} IN (SELECT {1} FROM {2} WHERE {3})", type.PrimaryKey.ColumnName, key, table.TableName, filter);
+        }
+
         private static bool IsEmptyKey(object pk)
         {
             return pk == null || Convert.ToString(pk) == "0" || Convert.ToString(pk) == "";
         }
 
-        /// <summary>a referenced base data object is stored by its key</summary>
-        private static object ColumnValue(object value)
+        /// <summary>a referenced base data object is stored by its key; an unset key (X_Id) is that of the object X</summary>
+        private static object ColumnValue(DynamicObject dataEntity, string name)
         {
+            object value = dataEntity[name];
+            if (value == null && name.EndsWith("_Id", StringComparison.Ordinal))
+            {
+                value = dataEntity[name.Substring(0, name.Length - 3)];
+            }
             DynamicObject reference = value as DynamicObject;
             return reference != null ? reference["Id"] : value;
         }

@@ -30,10 +30,28 @@ namespace Kingdee.BOS.App.Core
             }
             return orgs;
         }
+
+        /// <summary>the user caches live in the platform's servers: the stand-in reports the call</summary>
+        public void ClearUserCache(Context ctx, IEnumerable<string> userIds)
+        {
+            Console.Error.WriteLine("PermissionService.ClearUserCache userIds={0}", string.Join(",", userIds));
+        }
+
+        public void ClearRoleCache(Context ctx, IEnumerable<string> roleIds)
+        {
+            Console.Error.WriteLine("PermissionService.ClearRoleCache roleIds={0}", string.Join(",", roleIds));
+        }
     }
 
-    public class PasswordPolicyService
+    public class PasswordPolicyService : IPasswordPolicyService
     {
+        /// <summary>the default password of the saved password policy (its DefaultPwd); empty where none is saved</summary>
+        public string GetPolicyDefaultPwd(Context ctx)
+        {
+            Kingdee.BOS.Orm.DataEntity.DynamicObject policy = new SystemParameterService().GetParamter(ctx, 0, 0, "SEC_PasswordPolicy", string.Empty, 0) as Kingdee.BOS.Orm.DataEntity.DynamicObject;
+            return policy == null ? string.Empty : Convert.ToString(policy["DefaultPwd"]);
+        }
+
         /// <summary>the password policy keeps a user's validity date; the stand-in reports the call</summary>
         public void SetUserValidDate(Context ctx, long userId, string password, string validDate, string remark)
         {

@@ -13,6 +13,12 @@ namespace Kingdee.BOS.App.Data
             Param = new List<SqlParam> { param };
         }
 
+        public SqlObject(string sql, List<SqlParam> param)
+        {
+            Sql = sql;
+            Param = param;
+        }
+
         public string Sql { get; }
 
         public List<SqlParam> Param { get; }
@@ -42,6 +48,29 @@ namespace Kingdee.BOS.App.Data
                     command.ExecuteNonQuery();
                 }
             }
+        }
+
+        /// <summary>statements without parameters, run one by one (the batch size only groups them on the server)</summary>
+        public static void ExecuteBatch(Context ctx, List<string> sqlArray, int batchSize)
+        {
+            ExecuteBatch(ctx, sqlArray.ConvertAll(sql => new SqlObject(sql, new List<SqlParam>())));
+        }
+
+        /// <summary>the first column of the first row, or null</summary>
+        public static object ExecuteScalar(Context ctx, string strSQL, List<SqlParam> paramList)
+        {
+            using (SqliteCommand command = CreateCommand(ctx, strSQL, paramList))
+            {
+                object value = command.ExecuteScalar();
+                return value == System.DBNull.Value ? null : value;
+            }
+        }
+
+        /// <summary>the first column of the first row as T, or the default where there is no row or it is null</summary>
+        public static T ExecuteScalar<T>(Context ctx, string strSQL, T defaultValue, params SqlParam[] paramList)
+        {
+            object value = ExecuteScalar(ctx, strSQL, new List<SqlParam>(paramList));
+            return value == null ? defaultValue : (T)System.Convert.ChangeType(value, typeof(T));
         }
 
         public static IDataReader ExecuteReader(Context ctx, string strSQL)
@@ -88,8 +117,12 @@ namespace Kingdee.BOS.App.Data
             {
                 foreach (SqlParam param in parameters)
                 {
-                    // SQLite would keep a decimal as text
+                    // SQLite would keep a decimal as text; a table-valued parameter goes as a JSON array (see fn_StrSplit)
                     object value = param.Value is decimal ? (object)System.Convert.ToDouble(param.Value) : param.Value;
+                    if (value is System.Array && !(value is byte[]))
+                    {
+                        value = System.Text.Json.JsonSerializer.Serialize(value);
+                    }
                     command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);
                 }
             }

@@ -44,7 +44,7 @@ namespace Kingdee.BOS.App.Data
 
         public static string Translate(string sql)
         {
-            string text = RewriteCalls(sql);
+            string text = RewriteIfNotExists(RewriteStrSplit(RewriteCalls(sql)));
             List<Token> tokens = Tokenize(text);
             DropUnicodePrefixes(tokens);
             return string.Concat(RewriteSelectInto(tokens).Select(t => t.Text));
@@ -175,6 +175,44 @@ namespace Kingdee.BOS.App.Data
                 return string.Format(CultureInfo.InvariantCulture, "ROUND(CAST(({0}) AS REAL), {1})", args[1].Trim(), scale);
             }
             throw new NotSupportedException("CONVERT to this type is not translated: " + args[0]);
+        }
+
+        /// <summary>TABLE(fn_StrSplit(@p, ',', n)) is the rows of the array in @p (a JSON array, see DBUtils), in a column FID</summary>
+        private static string RewriteStrSplit(string sql)
+        {
+            List<Token> tokens = Tokenize(sql);
+            for (int i = tokens.Count - 1; i >= 0; i--)
+            {
+                int? open = NextSignificant(tokens, i);
+                int? call = open == null ? null : NextSignificant(tokens, open.Value);
+                if (tokens[i].Is("TABLE") && open != null && tokens[open.Value].Text == "(" && call != null && tokens[call.Value].Is("fn_StrSplit"))
+                {
+                    int close = MatchingParen(tokens, open.Value);
+                    List<string> args = SplitArguments(tokens, NextSignificant(tokens, call.Value).Value, MatchingParen(tokens, NextSignificant(tokens, call.Value).Value));
+                    tokens.RemoveRange(i, close - i + 1);
+                    tokens.Insert(i, new Token(TokenKind.Word, "(SELECT value AS FID FROM json_each(" + args[0].Trim() + "))"));
+                }
+            }
+            return string.Concat(tokens.Select(t => t.Text));
+        }
+
+        /// <summary>IF NOT EXISTS (q) BEGIN INSERT INTO t (c) VALUES (v) END becomes INSERT INTO t (c) SELECT v WHERE NOT EXISTS (q)</summary>
+        private static string RewriteIfNotExists(string sql)
+        {
+            List<Token> tokens = Tokenize(sql).Where(t => t.IsSignificant).ToList();
+            if (tokens.Count < 4 || !tokens[0].Is("IF") || !tokens[1].Is("NOT") || !tokens[2].Is("EXISTS"))
+            {
+                return sql;
+            }
+            int close = MatchingParen(tokens, 3);
+            int values = tokens.FindIndex(close, t => t.Is("VALUES"));
+            if (!tokens[close + 1].Is("BEGIN") || !tokens[close + 2].Is("INSERT") || values < 0 || !tokens[tokens.Count - 1].Is("END"))
+            {
+                throw new NotSupportedException("only IF NOT EXISTS (...) BEGIN INSERT ... VALUES (...) END is translated: " + sql);
+            }
+            Func<int, int, string> text = (from, to) => string.Join(" ", tokens.Skip(from).Take(to - from).Select(t => t.Text));
+            int valuesClose = MatchingParen(tokens, values + 1);
+            return text(close + 2, values) + " SELECT " + text(values + 2, valuesClose) + " WHERE NOT EXISTS " + text(3, close + 1);
         }
 
         private static int? NextSignificant(List<Token> tokens, int index)

@@ -16,6 +16,10 @@ namespace Kingdee.BOS.Core.DynamicForm
         List<string> Messages { get; }
 
         bool IsSuccess { get; set; }
+
+        List<OperateResult> OperateResult { get; }
+
+        object FuncResult { get; set; }
     }
 
     /// <summary>what an operation gave back: the errors of the refused entities and the messages</summary>
@@ -26,7 +30,12 @@ namespace Kingdee.BOS.Core.DynamicForm
             ValidationErrors = new List<ValidationErrorInfo>();
             Messages = new List<string>();
             IsSuccess = true;
+            OperateResult = new List<OperateResult>();
         }
+
+        public List<OperateResult> OperateResult { get; }
+
+        public object FuncResult { get; set; }
 
         public List<ValidationErrorInfo> ValidationErrors { get; }
 
@@ -165,6 +174,11 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string Operation { get; set; }
 
         public long OperationId { get; set; }
+    }
+
+    public class Form
+    {
+        public string Id { get; set; }
     }
 }
 
