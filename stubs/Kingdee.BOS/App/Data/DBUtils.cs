@@ -115,6 +115,12 @@ namespace Kingdee.BOS.App.Data
             command.CommandText = SqlTranslator.Translate(sql);
             if (parameters != null)
             {
+                // SQL Server matches parameter names in any case, SQLite only in the same
+                Dictionary<string, string> names = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
+                foreach (SqlTranslator.Token token in SqlTranslator.Tokenize(command.CommandText))
+                {
+                    if (token.Kind == SqlTranslator.TokenKind.Word && token.Text.StartsWith("@")) names[token.Text] = token.Text;
+                }
                 foreach (SqlParam param in parameters)
                 {
                     // SQLite would keep a decimal as text; a table-valued parameter goes as a JSON array (see fn_StrSplit)
@@ -123,7 +129,8 @@ namespace Kingdee.BOS.App.Data
                     {
                         value = System.Text.Json.JsonSerializer.Serialize(value);
                     }
-                    command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);
+                    string name;
+                    command.Parameters.AddWithValue(names.TryGetValue(param.Name, out name) ? name : param.Name, value ?? System.DBNull.Value);
                 }
             }
             return command;
