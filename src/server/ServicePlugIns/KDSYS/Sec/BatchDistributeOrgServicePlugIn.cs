@@ -53,7 +53,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
             foreach (var role in roleCol)
             {
                 //找到此对象的数据
-                var ds = distributeOrgRole.FirstOrDefault(t => t["FRoleID"] == role["FRoleID"]);
+                var ds = distributeOrgRole.FirstOrDefault(t => Convert.ToInt64(t["FRoleID_Id"]) == Convert.ToInt64(role["FRoleID_Id"]));
 
                 foreach (var org in orgCol)
                 {
@@ -66,7 +66,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
                     }
                     var entity = this.BusinessInfo.GetEntity("FEntityOrg");
                     var Orgs = (DynamicObjectCollection)orgEntity.DynamicProperty.GetValue(ds);
-                    if (Orgs.FirstOrDefault(t => t["FOrgID"] == org["FOrgID"]) == null)//避免重复
+                    if (Orgs.FirstOrDefault(t => Convert.ToInt64(t["FOrgID_Id"]) == Convert.ToInt64(org["FOrgID_Id"])) == null)//避免重复
                     {
                         DynamicObject orgType = new DynamicObject(entity.DynamicObjectType);
                         var FOrgIDProperty = this.BusinessInfo.GetField("FOrgID").DynamicProperty;
