@@ -199,7 +199,9 @@ namespace Kingdee.BOS.App.Data
         /// <summary>IF NOT EXISTS (q) BEGIN INSERT INTO t (c) VALUES (v) END becomes INSERT INTO t (c) SELECT v WHERE NOT EXISTS (q)</summary>
         private static string RewriteIfNotExists(string sql)
         {
-            List<Token> tokens = Tokenize(sql).Where(t => t.IsSignificant).ToList();
+            List<Token> all = Tokenize(sql);
+            List<int> at = Enumerable.Range(0, all.Count).Where(i => all[i].IsSignificant).ToList();
+            List<Token> tokens = at.Select(i => all[i]).ToList();
             if (tokens.Count < 4 || !tokens[0].Is("IF") || !tokens[1].Is("NOT") || !tokens[2].Is("EXISTS"))
             {
                 return sql;
@@ -210,7 +212,8 @@ namespace Kingdee.BOS.App.Data
             {
                 throw new NotSupportedException("only IF NOT EXISTS (...) BEGIN INSERT ... VALUES (...) END is translated: " + sql);
             }
-            Func<int, int, string> text = (from, to) => string.Join(" ", tokens.Skip(from).Take(to - from).Select(t => t.Text));
+            // the text from one significant token up to another, as written
+            Func<int, int, string> text = (from, to) => string.Concat(all.Skip(at[from]).Take(at[to] - at[from]).Select(t => t.Text));
             int valuesClose = MatchingParen(tokens, values + 1);
             return text(close + 2, values) + " SELECT " + text(values + 2, valuesClose) + " WHERE NOT EXISTS " + text(3, close + 1);
         }
