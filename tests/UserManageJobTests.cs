@@ -283,6 +283,8 @@ namespace ServicePlugIn.Tests
         [InlineData("SEC.DynamicPasswordSyncTimeSavePlugIn", "SEC_DynamicPassword")]
         [InlineData("UserManage.ResetPasswordSavePlugIn", "SEC_ResetPassword")]
         [InlineData("RoleManage.BatchDistributeOrgSave", "SEC_DistributeRole")]
+        [InlineData("Organization.OrgUserManageSavePlugIn", "ORG_UserManage")]
+        [InlineData("UserManage.UserManageSavePlugIn", "SEC_User")]
         [InlineData("RoleManage.BatchDistributeOrgServicePlugIn", "SEC_BatchDistributeOrg")]
         public void AnEmptySaveIsRefused(string plugin, string form)
         {

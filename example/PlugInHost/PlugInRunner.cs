@@ -173,8 +173,7 @@ namespace PlugInHost
                 result.Result.Messages.Add(operation + " cancelled: " + beforeExecute.CancelMessage);
                 return;
             }
-            ctx.Transaction = ctx.Connection.BeginTransaction();
-            try
+            InTransaction(ctx, () =>
             {
                 plugIn.BeginOperationTransaction(new BeginOperationTransactionArgs(dataEntities));
                 result.Events.Add("BeginOperationTransaction");
@@ -189,17 +188,7 @@ namespace PlugInHost
                 result.Events.Add(operation);
                 plugIn.EndOperationTransaction(new EndOperationTransactionArgs(dataEntities));
                 result.Events.Add("EndOperationTransaction");
-                ctx.Transaction.Commit();
-            }
-            catch
-            {
-                ctx.Transaction.Rollback();
-                throw;
-            }
-            finally
-            {
-                ctx.Transaction = null;
-            }
+            });
             plugIn.AfterExecuteOperationTransaction(new AfterExecuteOperationTransaction(dataEntities));
             result.Events.Add("AfterExecuteOperationTransaction");
             result.Result.Messages.Add(string.Format("{0}: {1} of {2} entities done", operation, dataEntities.Length, total));
@@ -296,13 +285,22 @@ namespace PlugInHost
             plugIn.Context = ctx;
             plugIn.BusinessInfo = info;
             plugIn.DynamicObjects = LoadEntities(ctx, root, info).ToArray();
-            ctx.Transaction = ctx.Connection.BeginTransaction();
-            try
+            InTransaction(ctx, () =>
             {
                 plugIn.BeforeSave(new Kingdee.BOS.Core.Bill.PlugIn.Args.BeforeSaveEventArgs());
                 result.Events.Add("BeforeSave");
                 ServiceHelper.GetService<ISaveService>().Save(ctx, info, plugIn.DynamicObjects);
                 result.Events.Add("Save");
+            });
+        }
+
+        /// <summary>runs the calls in one transaction: committed where they end, rolled back where one throws</summary>
+        private static void InTransaction(Context ctx, Action calls)
+        {
+            ctx.Transaction = ctx.Connection.BeginTransaction();
+            try
+            {
+                calls();
                 ctx.Transaction.Commit();
             }
             catch
@@ -368,22 +366,7 @@ namespace PlugInHost
         /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries</summary>
         private static object ToValue(JsonElement element)
         {
-            switch (element.ValueKind)
-            {
-                case JsonValueKind.Object:
-                    return element.EnumerateObject().ToDictionary(p => p.Name, p => ToValue(p.Value));
-                case JsonValueKind.Array:
-                    return element.EnumerateArray().Select(ToValue).ToList();
-                case JsonValueKind.Number:
-                    return element.TryGetInt64(out long whole) ? (object)whole : element.GetDecimal();
-                case JsonValueKind.String:
-                    return element.GetString();
-                case JsonValueKind.True:
-                case JsonValueKind.False:
-                    return element.GetBoolean();
-                default:
-                    return null;
-            }
+            return Kingdee.BOS.JSON.KDObjectConverter.ToValue(element);
         }
 
         private static IEnumerable<JsonElement> Items(JsonElement root, string name)

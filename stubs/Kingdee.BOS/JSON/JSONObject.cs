@@ -33,7 +33,8 @@ namespace Kingdee.BOS.JSON
             return JsonSerializer.Deserialize<T>(json);
         }
 
-        private static object ToValue(JsonElement element)
+        /// <summary>a JSON value: whole numbers as long, objects as JSONObject, arrays as lists</summary>
+        internal static object ToValue(JsonElement element)
         {
             switch (element.ValueKind)
             {

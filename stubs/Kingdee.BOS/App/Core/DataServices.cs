@@ -164,7 +164,7 @@ namespace Kingdee.BOS.App.Core
             string keys = " IN (" + string.Join(",", parameters.Select(p => p.Name)) + ")";
             foreach (DynamicProperty entry in FormTables.Entries(type))
             {
-                DBUtils.Execute(ctx, "DELETE FROM " + entry.CollectionItemType.TableName + " WHERE " + entry.ColumnName + keys, parameters);
+                FormTables.DeleteRows(ctx, entry, keys, parameters);
             }
             DBUtils.Execute(ctx, "DELETE FROM " + type.TableName + " WHERE " + type.PrimaryKey.ColumnName + keys, parameters);
             return new OperationResult();
@@ -245,7 +245,7 @@ namespace Kingdee.BOS.App.Core
         }
 
         /// <summary>the entry rows whose head key matches, and the rows of their own entries</summary>
-        private static void DeleteRows(Context ctx, DynamicProperty entry, string headKeys, List<SqlParam> parameters)
+        internal static void DeleteRows(Context ctx, DynamicProperty entry, string headKeys, List<SqlParam> parameters)
         {
             DynamicObjectType type = entry.CollectionItemType;
             foreach (DynamicProperty subEntry in Entries(type))
