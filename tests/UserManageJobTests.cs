@@ -326,6 +326,7 @@ namespace ServicePlugIn.Tests
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "100001,1,10", "100001,1,11", "100002,1,11", "100003,1,10" }, Rows(result, 0));
             Assert.Equal(new[] { "10,100001", "10,100003", "11,100001", "11,100002" }, Rows(result, 1));
+            Assert.Equal(new[] { "PermissionService.ClearRoleCache roleIds=10", "PermissionService.ClearRoleCache roleIds=11" }, result.PlatformCalls.Take(2));
             Assert.Equal("PermissionService.ClearUserCache userIds=100002", result.PlatformCalls.Last());
         }
 

@@ -104,6 +104,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 		/// <param name="e">参数</param>
 		public override void AfterExecuteOperationTransaction(Args.AfterExecuteOperationTransaction e)
 		{
+			ClearRoleCache(e);
 			SaveUserOrgRoleRelation(e.DataEntitys);
 			base.AfterExecuteOperationTransaction(e);
 		}
