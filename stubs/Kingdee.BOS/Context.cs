@@ -32,6 +32,7 @@ namespace Kingdee.BOS
             UserLocale = CultureInfo.GetCultureInfo(2052);
             CurrentOrganizationInfo = new OrganizationInfo();
             DBId = new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
+            WeiboAuthInfo = new Kingdee.BOS.Core.Weibo.WeiboAuthInfo();
         }
 
         /// <summary>the id of the data center: here the SQLite data source</summary>
@@ -55,6 +56,10 @@ namespace Kingdee.BOS
 
         public DatabaseType DatabaseType { get; set; }
 
+        public string TenantId { get; set; }
+
+        /// <summary>the account of the enterprise's Yunzhijia (Weibo) network that the session signs in with</summary>
+        public Kingdee.BOS.Core.Weibo.WeiboAuthInfo WeiboAuthInfo { get; set; }
     }
 
     public class SqlParam
@@ -71,6 +76,7 @@ namespace Kingdee.BOS
             : this(name, System.Enum.TryParse(dbType.ToString(), out System.Data.DbType type) ? type : System.Data.DbType.Object, value is object[] ? string.Join(",", (object[])value) : value)
         {
         }
+
         public string Name { get; }
 
         public System.Data.DbType DbType { get; }

@@ -1,7 +1,7 @@
 // Stand-in for the Kingdee BOS platform: the parameter types of the platform's SQL.
 namespace Kingdee.BOS
 {
-    /// <summary>the type of a SQL parameter, by the names of System.Data.DbType; the table types carry a list of ids</summary>
+    /// <summary>the type of a SQL parameter, by the names of System.Data.DbType; the table types carry a list of ids (an array)</summary>
     public enum KDDbType
     {
         AnsiString,
@@ -11,6 +11,7 @@ namespace Kingdee.BOS
         DateTime,
         Structured,
         udt_inttable,
-        udt_varchartable
+        udt_varchartable,
+        udt_nvarchartable
     }
 }

@@ -69,13 +69,6 @@ namespace Kingdee.BOS.Core.Basic
     }
 }
 
-namespace Kingdee.BOS.Core.Bill
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Kingdee.BOS.Core.BusinessRule
 {
     internal static class NamespaceMarker
@@ -167,6 +160,13 @@ namespace Kingdee.BOS.Core.Metadata.OrgStructrue
     }
 }
 
+namespace Kingdee.BOS.Core.Objects.Permission
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.Core.Objects.Permission.Parameter
 {
     internal static class NamespaceMarker
@@ -217,6 +217,13 @@ namespace Kingdee.BOS.Core.Warn.PlugIn.Option
 }
 
 namespace Kingdee.BOS.DataEntity
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.EnumConst
 {
     internal static class NamespaceMarker
     {
@@ -301,13 +308,6 @@ namespace Kingdee.BOS.SqlBuilder
 }
 
 namespace Kingdee.BOS.SqlExpress
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.VerificationHelper
 {
     internal static class NamespaceMarker
     {

@@ -6,5 +6,7 @@ namespace Kingdee.BOS.Contracts
     public interface ISystemParameterService
     {
         DynamicObject[] LoadBillGlobalParameterWithCache(Context ctx, string[] formIds);
+
+        Kingdee.BOS.BusinessEntity.UserManager.EnterpriseMB GetEnterpriseMBPara(Context ctx);
     }
 }

@@ -5,5 +5,7 @@ namespace Kingdee.BOS.Contracts
     {
         /// <summary>the filter scheme that the user chose to open the form with next time</summary>
         string GetNextEntrySchemeId(Context ctx, string formId);
+
+        void Save(Context ctx, string key, long userId, string value, string description, bool isGlobal);
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Kingdee BOS platform: the service contracts and the registry that serves them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
@@ -34,9 +35,20 @@ namespace Kingdee.BOS.App
             { typeof(IStaffPostAboutService), new StaffPostAboutService() }
         };
 
+        /// <summary>the registered service, else the stand-in's one class that implements the contract</summary>
         public static T GetService<T>()
         {
-            return (T)Services[typeof(T)];
+            lock (Services)
+            {
+                object service;
+                if (!Services.TryGetValue(typeof(T), out service))
+                {
+                    Type implementation = typeof(ServiceHelper).Assembly.GetTypes().Single(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface);
+                    service = Activator.CreateInstance(implementation);
+                    Services[typeof(T)] = service;
+                }
+                return (T)service;
+            }
         }
     }
 }
@@ -56,6 +68,8 @@ namespace Kingdee.BOS.Contracts
         PermissionAuthResult FuncPermissionAuth(Context ctx, BusinessObject businessObject, string permissionItemId);
 
         void ClearRoleCache(Context ctx, List<string> roleIds);
+
+        void ClearUserCache(Context ctx, IEnumerable<string> userIds);
     }
 
     public interface IMetaDataService
@@ -83,11 +97,17 @@ namespace Kingdee.BOS.Contracts
         DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo businessInfo, OQLFilter filter);
 
         DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<SelectorItemInfo> selectors, OQLFilter filter);
+
+        DynamicObject[] Load(Context ctx, DynamicObjectType type, Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter para);
     }
 
     public interface ISaveService
     {
         IOperationResult Save(Context ctx, BusinessInfo businessInfo, DynamicObject[] dataEntities);
+
+        IOperationResult Save(Context ctx, DynamicObject[] dataEntities);
+
+        IOperationResult Save(Context ctx, BusinessInfo businessInfo, DynamicObject[] dataEntities, Kingdee.BOS.Orm.OperateOption option, string operationNumber);
     }
 
     public interface IDeleteService

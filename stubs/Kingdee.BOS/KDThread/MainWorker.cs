@@ -15,5 +15,15 @@ namespace Kingdee.BOS.KDThread
             task();
             callback(new AsynResult());
         }
+
+        /// <summary>runs the task, then its callback where one is given</summary>
+        public static void QuequeTask(Context ctx, Action task, Action<AsynResult> callback)
+        {
+            task();
+            if (callback != null)
+            {
+                callback(new AsynResult());
+            }
+        }
     }
 }

@@ -39,6 +39,8 @@ namespace Kingdee.BOS.Orm.DataEntity
             return DynamicObjectType.Properties.ContainsKey(propertyName);
         }
 
+        public DataEntityState DataEntityState { get; } = new DataEntityState();
+
         /// <summary>a property that was never set reads as null</summary>
         public object this[string propertyName]
         {
@@ -70,8 +72,19 @@ namespace Kingdee.BOS.Orm.DataEntity
             DynamicCollectionItemPropertyType = itemType;
         }
 
-        /// <summary>the type of the rows</summary>
+        /// <summary>the rows of an entity's entry (the parent is not kept)</summary>
+        public DynamicObjectCollection(DynamicObjectType itemType, object parent) : this(itemType)
+        {
+        }
+
+        /// <summary>the type of the rows; null where the collection came from an input without a form</summary>
         public DynamicObjectType DynamicCollectionItemPropertyType { get; }
+    }
+
+    /// <summary>FromDatabase: the entity was read from, or stands in, its table</summary>
+    public class DataEntityState
+    {
+        public bool FromDatabase { get; set; }
     }
 }
 
@@ -141,6 +154,18 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         public object GetValue(Kingdee.BOS.Orm.DataEntity.DynamicObject dataEntity)
         {
             return dataEntity[Name];
+        }
+
+        /// <summary>the value converted to T; an unset value is T's default</summary>
+        public T GetValue<T>(Kingdee.BOS.Orm.DataEntity.DynamicObject dataEntity)
+        {
+            object value = dataEntity[Name];
+            return value == null ? default(T) : (T)System.Convert.ChangeType(value, typeof(T));
+        }
+
+        public void SetValue(Kingdee.BOS.Orm.DataEntity.DynamicObject dataEntity, object value)
+        {
+            dataEntity[Name] = value;
         }
     }
 }

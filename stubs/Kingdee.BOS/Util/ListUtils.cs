@@ -19,10 +19,11 @@ namespace Kingdee.BOS.Util
             }
         }
 
-        /// <summary>the items joined by the separator, empty items left out</summary>
-        public static string JoinEx<T>(IEnumerable<T> items, string separator)
+        /// <summary>the items joined by the separator, empty items left out unless told to keep them</summary>
+        public static string JoinEx<T>(this IEnumerable<T> items, string separator, bool skipEmpty = true)
         {
-            return string.Join(separator, items.Select(i => System.Convert.ToString(i)).Where(s => !string.IsNullOrEmpty(s)));
+            IEnumerable<string> texts = items.Select(i => System.Convert.ToString(i));
+            return string.Join(separator, skipEmpty ? texts.Where(s => !string.IsNullOrEmpty(s)) : texts);
         }
     }
 }

@@ -23,11 +23,15 @@ namespace Kingdee.BOS.App.Core
             return MetaDataService.Text(field, "type") == "MultiLangText";
         }
 
-        internal static Field CreateField(JsonElement element, string key, DynamicProperty property, string column, Entity entity)
+        /// <summary>a base data field (refId: its key's property), else the field of the description's type</summary>
+        internal static Field CreateField(JsonElement element, string key, DynamicProperty property, string column, Entity entity, DynamicProperty refId)
         {
             Field field;
-            switch (MetaDataService.Text(element, "type"))
+            switch (refId != null ? "BaseData" : MetaDataService.Text(element, "type"))
             {
+                case "BaseData":
+                    field = new BaseDataField(key, property) { RefIDDynamicProperty = refId };
+                    break;
                 case "BillStatus":
                     BillStatusField status = new BillStatusField(key, property);
                     JsonElement items;

@@ -101,6 +101,23 @@ namespace Kingdee.BOS.App.Data
             }
         }
 
+        /// <summary>the first column of the first row, or null</summary>
+        public static object ExecuteScalar(Context ctx, string strSQL, List<SqlParam> paramList)
+        {
+            using (SqliteCommand command = CreateCommand(ctx, strSQL, paramList))
+            {
+                object value = command.ExecuteScalar();
+                return value == System.DBNull.Value ? null : value;
+            }
+        }
+
+        /// <summary>the first column of the first row as T, or the default where there is no row or it is null</summary>
+        public static T ExecuteScalar<T>(Context ctx, string strSQL, T defaultValue, params SqlParam[] paramList)
+        {
+            object value = ExecuteScalar(ctx, strSQL, new List<SqlParam>(paramList));
+            return value == null ? defaultValue : (T)System.Convert.ChangeType(value, typeof(T));
+        }
+
         public static IDataReader ExecuteReader(Context ctx, string strSQL)
         {
             return ExecuteReader(ctx, strSQL, (List<SqlParam>)null);
@@ -174,6 +191,12 @@ namespace Kingdee.BOS.App.Data
             command.CommandText = SqlTranslator.Translate(sql);
             if (parameters != null)
             {
+                // SQL Server matches parameter names in any case, SQLite only in the same
+                Dictionary<string, string> names = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
+                foreach (SqlTranslator.Token token in SqlTranslator.Tokenize(command.CommandText))
+                {
+                    if (token.Kind == SqlTranslator.TokenKind.Word && token.Text.StartsWith("@")) names[token.Text] = token.Text;
+                }
                 foreach (SqlParam param in parameters)
                 {
                     if (tables.Contains(param))
@@ -182,7 +205,8 @@ namespace Kingdee.BOS.App.Data
                     }
                     // SQLite would keep a decimal as text
                     object value = param.Value is decimal ? (object)System.Convert.ToDouble(param.Value) : param.Value;
-                    command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);
+                    string name;
+                    command.Parameters.AddWithValue(names.TryGetValue(param.Name, out name) ? name : param.Name, value ?? System.DBNull.Value);
                 }
             }
             return command;

@@ -44,7 +44,7 @@ namespace Kingdee.BOS.App.Data
 
         public static string Translate(string sql)
         {
-            string text = RewriteCalls(sql);
+            string text = RewriteIfNotExists(RewriteCalls(sql));
             List<Token> tokens = Tokenize(text);
             DropUnicodePrefixes(tokens);
             RewriteFunctionNames(tokens);
@@ -203,7 +203,8 @@ namespace Kingdee.BOS.App.Data
         }
 
         /// <summary>
-        /// TABLE(fn_StrSplit(list, sep, type)), the rows FID of a separated list, becomes the rows of a JSON array of the list's texts
+        /// TABLE(fn_StrSplit(list, sep, type)), the rows FID of a separated list, becomes the rows of a JSON array of the list's texts;
+        /// a list parameter (an array, which DBUtils has made the rows FID already) stays those rows
         /// </summary>
         private static string SplitTable(List<string> args)
         {
@@ -211,6 +212,13 @@ namespace Kingdee.BOS.App.Data
             if (args.Count != 1 || call.Count < 3 || !call[0].Is("fn_StrSplit") || call[1].Text != "(" || call[call.Count - 1].Text != ")")
             {
                 throw new NotSupportedException("TABLE is translated only as TABLE(fn_StrSplit(list, sep, type)): " + args[0]);
+            }
+            List<Token> all = Tokenize(args[0]);
+            int open = all.FindIndex(t => t.Text == "(");
+            string list = SplitArguments(all, open, MatchingParen(all, open))[0].Trim();
+            if (list.StartsWith("(SELECT value AS FID FROM json_each(", StringComparison.Ordinal))
+            {
+                return list;
             }
             List<string> split = SplitArguments(call, 1, call.Count - 1);
             return string.Format("(SELECT value AS FID FROM json_each('[\"' || REPLACE({0}, {1}, '\",\"') || '\"]'))", split[0].Trim(), split[1].Trim());
@@ -232,6 +240,28 @@ namespace Kingdee.BOS.App.Data
             }
             return string.Format("SUBSTR((SELECT group_concat({0} || ({1}), '') {2}), 1 + {3})", select[2].Text,
                 string.Join(" ", select.Skip(4).Take(from - 4).Select(t => t.Text)), string.Join(" ", select.Skip(from).Take(forXml - from).Select(t => t.Text)), args[2].Trim());
+        }
+
+        /// <summary>IF NOT EXISTS (q) BEGIN INSERT INTO t (c) VALUES (v) END becomes INSERT INTO t (c) SELECT v WHERE NOT EXISTS (q)</summary>
+        private static string RewriteIfNotExists(string sql)
+        {
+            List<Token> all = Tokenize(sql);
+            List<int> at = Enumerable.Range(0, all.Count).Where(i => all[i].IsSignificant).ToList();
+            List<Token> tokens = at.Select(i => all[i]).ToList();
+            if (tokens.Count < 4 || !tokens[0].Is("IF") || !tokens[1].Is("NOT") || !tokens[2].Is("EXISTS"))
+            {
+                return sql;
+            }
+            int close = MatchingParen(tokens, 3);
+            int values = tokens.FindIndex(close, t => t.Is("VALUES"));
+            if (!tokens[close + 1].Is("BEGIN") || !tokens[close + 2].Is("INSERT") || values < 0 || !tokens[tokens.Count - 1].Is("END"))
+            {
+                throw new NotSupportedException("only IF NOT EXISTS (...) BEGIN INSERT ... VALUES (...) END is translated: " + sql);
+            }
+            // the text from one significant token up to another, as written
+            Func<int, int, string> text = (from, to) => string.Concat(all.Skip(at[from]).Take(at[to] - at[from]).Select(t => t.Text));
+            int valuesClose = MatchingParen(tokens, values + 1);
+            return text(close + 2, values) + " SELECT " + text(values + 2, valuesClose) + " WHERE NOT EXISTS " + text(3, close + 1);
         }
 
         private static int? NextSignificant(List<Token> tokens, int index)

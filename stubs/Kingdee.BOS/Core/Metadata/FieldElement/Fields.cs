@@ -43,6 +43,9 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         public LookUpObject LookUpObject { get; set; }
 
+        /// <summary>the property that holds the referenced object's key (the column); the field's own property holds the object</summary>
+        public DynamicProperty RefIDDynamicProperty { get; set; }
+
         /// <summary>the referenced form's name field</summary>
         public Field NameProperty { get; set; }
     }

@@ -45,7 +45,7 @@ namespace Kingdee.BOS.Core.Objects.Post
     }
 
     /// <summary>the application groups that a role grants</summary>
-    public class RoleAppGroup
+    public class RoleAppGroupLink
     {
         public List<string> AppGroups { get; set; }
     }
