@@ -13,6 +13,7 @@ using Kingdee.BOS.Contracts.Report;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.App.Core.ScheduleService;
 using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.Bill.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
@@ -57,6 +58,10 @@ namespace PlugInHost
                         DBUtils.Execute(ctx, sql.GetString());
                     }
                     SetTimeZones(ctx, root);
+                    if (root.TryGetProperty("cloud", out JsonElement cloud))
+                    {
+                        Kingdee.BOS.VerificationHelper.CloudUserStore.Seed(ctx, cloud.GetRawText());
+                    }
                     RunPlugIn(ctx, root, result);
                     foreach (JsonElement sql in Items(root, "show"))
                     {
@@ -114,6 +119,10 @@ namespace PlugInHost
                 {
                     RunAppBusinessService(ctx, (AbstractAppBusinessService)plugIn, root, result);
                 }
+                else if (plugIn is AbstractBillServicePlugIn)
+                {
+                    RunBillService(ctx, (AbstractBillServicePlugIn)plugIn, root, result);
+                }
                 else
                 {
                     throw new ArgumentException("the host does not run this kind of plug-in: " + typeName);
@@ -140,6 +149,7 @@ namespace PlugInHost
             ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
             DCNewService.CurrentIsvName = settings.TryGetProperty("isv", out JsonElement isv) ? isv.GetString() : "";
             ctx.DBId = settings.TryGetProperty("dbId", out JsonElement dbId) ? dbId.GetString() : new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
+            ctx.WeiboAuthInfo.Account = settings.TryGetProperty("weiboAccount", out JsonElement weiboAccount) ? weiboAccount.GetString() : null;
             return ctx;
         }
 
@@ -467,6 +477,42 @@ namespace PlugInHost
             return options;
         }
 
+        /// <summary>the bill's data, BeforeSave, then the save of the bill through the form description</summary>
+        private static void RunBillService(Context ctx, AbstractBillServicePlugIn plugIn, JsonElement root, RunResult result)
+        {
+            BusinessInfo info = LoadForm(ctx, root);
+            plugIn.Context = ctx;
+            plugIn.BusinessInfo = info;
+            plugIn.DynamicObjects = LoadEntities(ctx, root, info).ToArray();
+            InTransaction(ctx, () =>
+            {
+                plugIn.BeforeSave(new Kingdee.BOS.Core.Bill.PlugIn.Args.BeforeSaveEventArgs());
+                result.Events.Add("BeforeSave");
+                ServiceHelper.GetService<ISaveService>().Save(ctx, info, plugIn.DynamicObjects);
+                result.Events.Add("Save");
+            });
+        }
+
+        /// <summary>runs the calls in one transaction: committed where they end, rolled back where one throws</summary>
+        private static void InTransaction(Context ctx, Action calls)
+        {
+            ctx.Transaction = ctx.Connection.BeginTransaction();
+            try
+            {
+                calls();
+                ctx.Transaction.Commit();
+            }
+            catch
+            {
+                ctx.Transaction.Rollback();
+                throw;
+            }
+            finally
+            {
+                ctx.Transaction = null;
+            }
+        }
+
         private static BusinessInfo LoadForm(Context ctx, JsonElement root)
         {
             return ServiceHelper.GetService<IMetaDataService>().Load(ctx, root.GetProperty("form").GetString()).BusinessInfo;
@@ -481,7 +527,14 @@ namespace PlugInHost
                 object[] pkArray = ids.EnumerateArray().Select(ToValue).ToArray();
                 return ServiceHelper.GetService<IViewService>().Load(ctx, pkArray, type).ToList();
             }
-            return Items(root, "entities").Select(e => ToDynamicObject(e, type)).ToList();
+            List<DynamicObject> entities = Items(root, "entities").Select(e => ToDynamicObject(e, type)).ToList();
+            foreach (DynamicObject entity in entities.Where(e => type.TableName != null && e["Id"] != null))
+            {
+                // the client edited a row that stands in the table
+                entity.DataEntityState.FromDatabase = DBUtils.ExecuteDataSet(ctx, string.Format("SELECT 1 FROM {0} WHERE {1} = @pk", type.TableName, type.PrimaryKey.ColumnName),
+                    new List<SqlParam> { new SqlParam("@pk", System.Data.DbType.Object, entity["Id"]) }).Tables[0].Rows.Count > 0;
+            }
+            return entities;
         }
 
         /// <summary>a JSON object as a data entity: an array is an entry collection, an object a referenced base data object
@@ -499,7 +552,7 @@ namespace PlugInHost
                 {
                     DynamicProperty declared = type == null ? null : type.Properties.FirstOrDefault(p => string.Equals(p.Name, property.Name, StringComparison.OrdinalIgnoreCase));
                     DynamicObjectType itemType = declared != null && declared.CollectionItemType != null ? declared.CollectionItemType : null;
-                    DynamicObjectCollection rows = new DynamicObjectCollection();
+                    DynamicObjectCollection rows = new DynamicObjectCollection(itemType, dataEntity);
                     foreach (JsonElement row in property.Value.EnumerateArray())
                     {
                         rows.Add(ToDynamicObject(row, itemType));
@@ -553,25 +606,10 @@ namespace PlugInHost
             return type;
         }
 
-        /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries, arrays as object[]</summary>
+        /// <summary>a JSON value as the platform passes parameters: whole numbers as long, objects as dictionaries (JSONObject), arrays as object[]</summary>
         private static object ToValue(JsonElement element)
         {
-            switch (element.ValueKind)
-            {
-                case JsonValueKind.Object:
-                    return element.EnumerateObject().ToDictionary(p => p.Name, p => ToValue(p.Value));
-                case JsonValueKind.Array:
-                    return element.EnumerateArray().Select(ToValue).ToArray();
-                case JsonValueKind.Number:
-                    return element.TryGetInt64(out long whole) ? (object)whole : element.GetDecimal();
-                case JsonValueKind.String:
-                    return element.GetString();
-                case JsonValueKind.True:
-                case JsonValueKind.False:
-                    return element.GetBoolean();
-                default:
-                    return null;
-            }
+            return Kingdee.BOS.JSON.KDObjectConverter.ToValue(element);
         }
 
         private static IEnumerable<JsonElement> Items(JsonElement root, string name)

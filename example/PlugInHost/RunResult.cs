@@ -58,6 +58,10 @@ namespace PlugInHost
                 Result.Messages.ForEach(m => text.AppendLine("message: " + m));
                 Result.OperateResult.ForEach(r => text.AppendLine(string.Format("result: [{0}] {1} success={2} name={3} message={4} extra={5}",
                     r.MessageType, r.PKValue, r.SuccessStatus, r.Name, r.Message, r.ExtraMessage == null ? null : r.ExtraMessage.Replace(System.Environment.NewLine, " / "))));
+                if (Result.FuncResult != null)
+                {
+                    text.AppendLine("function result: " + Result.FuncResult);
+                }
                 PlatformCalls.ForEach(c => text.AppendLine("platform: " + c));
                 if (ReportHeader != null)
                 {

@@ -34,6 +34,7 @@ namespace Kingdee.BOS
             DBId = new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
             SystemTimeZone = new KDTimeZone();
             CurrentUserTimeZone = new KDTimeZone();
+            WeiboAuthInfo = new Kingdee.BOS.Core.Weibo.WeiboAuthInfo();
         }
 
         /// <summary>the id of the data center: here the SQLite data source</summary>
@@ -60,6 +61,10 @@ namespace Kingdee.BOS
         public KDTimeZone SystemTimeZone { get; set; }
 
         public KDTimeZone CurrentUserTimeZone { get; set; }
+        public string TenantId { get; set; }
+
+        /// <summary>the account of the enterprise's Yunzhijia (Weibo) network that the session signs in with</summary>
+        public Kingdee.BOS.Core.Weibo.WeiboAuthInfo WeiboAuthInfo { get; set; }
     }
 
     public class SqlParam
@@ -75,6 +80,7 @@ namespace Kingdee.BOS
             : this(name, System.Enum.TryParse(dbType.ToString(), out System.Data.DbType type) ? type : System.Data.DbType.Object, value)
         {
         }
+
         public string Name { get; }
 
         public System.Data.DbType DbType { get; }

@@ -13,5 +13,10 @@ namespace Kingdee.BOS
 
         /// <summary>minutes that a network control record must stand before another user may delete it; 0: no wait</summary>
         public int NetCtrlMonitorDeleteMinTime { get; set; }
+
+        /// <summary>the address of the management site; none here</summary>
+        public string ManagementSiteUrl { get; set; }
+
+        public bool IsUpdateYZJInfo { get; set; }
     }
 }

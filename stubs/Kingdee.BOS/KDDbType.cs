@@ -15,6 +15,7 @@ namespace Kingdee.BOS
         Structured,
         Udt,
         udt_inttable,
-        udt_varchartable
+        udt_varchartable,
+        udt_nvarchartable
     }
 }

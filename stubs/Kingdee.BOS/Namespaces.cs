@@ -76,13 +76,6 @@ namespace Kingdee.BOS.Core.Basic
     }
 }
 
-namespace Kingdee.BOS.Core.Bill
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Kingdee.BOS.Core.BusinessFlow.FieldEntity
 {
     internal static class NamespaceMarker
@@ -223,6 +216,13 @@ namespace Kingdee.BOS.Core.Metadata.OrgStructrue
     }
 }
 
+namespace Kingdee.BOS.Core.Objects.Permission
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Kingdee.BOS.Core.Objects.Permission.Parameter
 {
     internal static class NamespaceMarker
@@ -287,6 +287,13 @@ namespace Kingdee.BOS.Core.Warn.PlugIn.Option
 }
 
 namespace Kingdee.BOS.DataEntity
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Kingdee.BOS.EnumConst
 {
     internal static class NamespaceMarker
     {
@@ -392,13 +399,6 @@ namespace Kingdee.BOS.SqlBuilder.Sqls
 }
 
 namespace Kingdee.BOS.SqlExpress
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Kingdee.BOS.VerificationHelper
 {
     internal static class NamespaceMarker
     {

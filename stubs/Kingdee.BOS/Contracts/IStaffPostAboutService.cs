@@ -21,7 +21,9 @@ namespace Kingdee.BOS.Contracts
 
         ResultInfo<List<UserRoleLink>> GetUserInfobyUserid(Context ctx, long userId);
 
-        ResultInfo<List<RoleAppGroup>> GetGroupAppByRoleId(Context ctx, List<long> roleIds);
+        ResultInfo<List<RoleAppGroupLink>> GetGroupAppByRoleId(Context ctx, List<long> roleIds);
+
+        List<long> GetExtUesrId(Context ctx);
 
         void SaveUpdateLog(Context ctx, string operateName, string regUserName, string operateResult, string description);
     }

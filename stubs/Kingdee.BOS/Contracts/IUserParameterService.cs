@@ -8,5 +8,7 @@ namespace Kingdee.BOS.Contracts
 
         /// <summary>the value of one parameter of a user's parameter form, null where it is not set</summary>
         object GetParamter(Context ctx, long userId, string formId, string key);
+
+        void Save(Context ctx, string key, long userId, string value, string description, bool isGlobal);
     }
 }

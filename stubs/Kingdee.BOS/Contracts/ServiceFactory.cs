@@ -45,6 +45,31 @@ namespace Kingdee.BOS.Contracts
             return Kingdee.BOS.App.ServiceHelper.GetService<ITimeService>();
         }
 
+        public static IUserService GetUserService(Context ctx)
+        {
+            return Kingdee.BOS.App.ServiceHelper.GetService<IUserService>();
+        }
+
+        public static IDataCenterService GetDataCenterService(Context ctx)
+        {
+            return Kingdee.BOS.App.ServiceHelper.GetService<IDataCenterService>();
+        }
+
+        public static IUserXunTongService GetUserXunTongService(Context ctx)
+        {
+            return Kingdee.BOS.App.ServiceHelper.GetService<IUserXunTongService>();
+        }
+
+        public static ILogService GetLogService(Context ctx)
+        {
+            return Kingdee.BOS.App.ServiceHelper.GetService<ILogService>();
+        }
+
+        public static IUserParameterService GetUserParameterService(Context ctx)
+        {
+            return Kingdee.BOS.App.ServiceHelper.GetService<IUserParameterService>();
+        }
+
         public static IDCNewService GetDCNewService(string dbId)
         {
             return new DCNewService();

@@ -1,6 +1,7 @@
 // Stand-in for the Kingdee BOS platform: the service contracts and the registry that serves them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
@@ -43,9 +44,20 @@ namespace Kingdee.BOS.App
             { typeof(Kingdee.BOS.Contracts.BaseService.IAllocationTaskService), new AllocationTaskService() }
         };
 
+        /// <summary>the registered service, else the stand-in's one class that implements the contract</summary>
         public static T GetService<T>()
         {
-            return (T)Services[typeof(T)];
+            lock (Services)
+            {
+                object service;
+                if (!Services.TryGetValue(typeof(T), out service))
+                {
+                    Type implementation = typeof(ServiceHelper).Assembly.GetTypes().Single(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface);
+                    service = Activator.CreateInstance(implementation);
+                    Services[typeof(T)] = service;
+                }
+                return (T)service;
+            }
         }
     }
 }
@@ -67,6 +79,8 @@ namespace Kingdee.BOS.Contracts
         void ClearRoleCache(Context ctx, List<string> roleIds);
 
         void ClearOrganizationCache(Context ctx, List<string> orgIds);
+
+        void ClearUserCache(Context ctx, IEnumerable<string> userIds);
     }
 
     public interface IMetaDataService
@@ -97,6 +111,8 @@ namespace Kingdee.BOS.Contracts
         DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo businessInfo, OQLFilter filter);
 
         DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<SelectorItemInfo> selectors, OQLFilter filter);
+
+        DynamicObject[] Load(Context ctx, DynamicObjectType type, Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter para);
     }
 
     public interface ISaveService
@@ -104,6 +120,8 @@ namespace Kingdee.BOS.Contracts
         IOperationResult Save(Context ctx, BusinessInfo businessInfo, DynamicObject[] dataEntities);
 
         IOperationResult Save(Context ctx, DynamicObject[] dataEntities);
+
+        IOperationResult Save(Context ctx, BusinessInfo businessInfo, DynamicObject[] dataEntities, Kingdee.BOS.Orm.OperateOption option, string operationNumber);
     }
 
     public interface IDeleteService

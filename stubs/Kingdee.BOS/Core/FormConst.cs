@@ -3,7 +3,8 @@ namespace Kingdee.BOS.Core
 {
     public static class FormConst
     {
-        /// <summary>the administrator's user id</summary>
         public const long AdministratorID = Kingdee.BOS.App.Core.PermissionService.AdministratorId;
+
+        public const string SubSystem_SysSetting = "SysSetting";
     }
 }

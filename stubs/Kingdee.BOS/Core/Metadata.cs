@@ -68,6 +68,16 @@ namespace Kingdee.BOS.Core.Metadata
 
         public string BillNoFieldKey { get; }
 
+        public Entity GetEntity(string key)
+        {
+            return Entrys.FirstOrDefault(e => string.Equals(e.Key, key, System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        public Entity GetEntryEntity(string key)
+        {
+            return GetEntity(key);
+        }
+
         public Field GetField(string key)
         {
             return Entrys.SelectMany(e => e.Fields).FirstOrDefault(f => string.Equals(f.Key, key, System.StringComparison.OrdinalIgnoreCase));
@@ -150,6 +160,9 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         {
             get { return DynamicObjectType.PrimaryKey.ColumnName; }
         }
+
+        /// <summary>for an entry, its collection property on the entity it belongs to</summary>
+        public DynamicProperty DynamicProperty { get; set; }
     }
 }
 

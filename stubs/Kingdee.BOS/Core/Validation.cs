@@ -26,6 +26,7 @@ namespace Kingdee.BOS.Core
         public object this[string propertyName]
         {
             get { return DataEntity[propertyName]; }
+            set { DataEntity[propertyName] = value; }
         }
     }
 }

@@ -86,6 +86,12 @@ namespace Kingdee.BOS.Util
             int number;
             return int.TryParse(value, out number);
         }
+
+        /// <summary>the first text that is not empty</summary>
+        public static string GetFirstString(System.Collections.Generic.List<string> values)
+        {
+            return System.Linq.Enumerable.FirstOrDefault(values, v => !string.IsNullOrEmpty(v)) ?? string.Empty;
+        }
     }
 
 

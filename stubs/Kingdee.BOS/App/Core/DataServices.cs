@@ -141,7 +141,8 @@ namespace Kingdee.BOS.App.Core
 
         /// <summary>an entity with its table and primary key (property Id); an entry is a collection property of the head
         /// (or of the entry that its parent names), whose column is the entry table's column that holds the head's key (fk).
-        /// A base data field (ref: its form) keeps the key in the property {property}_Id and the loaded object in the property.</summary>
+        /// A base data field (ref) keeps the key in the property {property}_Id; where ref names a form, the object loaded
+        /// through that form is in the property (ref true: a base data object that no form here describes, given or not at all).</summary>
         private static Entity LoadEntity(JsonElement element, Entity head)
         {
             string key = element.GetProperty("key").GetString();
@@ -152,21 +153,20 @@ namespace Kingdee.BOS.App.Core
             foreach (JsonElement fieldElement in element.GetProperty("fields").EnumerateArray())
             {
                 string column = Text(fieldElement, "column");
-                string referenceFormId = Text(fieldElement, "ref");
-                if (referenceFormId != null)
-                {
-                    type.RegisterProperty(Text(fieldElement, "property") + "_Id", column);
-                }
-                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), FormDescription.IsMultiLang(fieldElement) || referenceFormId != null ? null : column);
+                JsonElement reference;
+                bool isReference = fieldElement.TryGetProperty("ref", out reference) && reference.ValueKind != JsonValueKind.False;
+                string referenceFormId = isReference && reference.ValueKind == JsonValueKind.String ? reference.GetString() : null;
+                DynamicProperty refId = isReference ? type.RegisterProperty(Text(fieldElement, "property") + "_Id", column) : null;
+                DynamicProperty property = type.RegisterProperty(Text(fieldElement, "property"), FormDescription.IsMultiLang(fieldElement) || isReference ? null : column);
                 property.ReferenceFormId = referenceFormId;
-                Field field = FormDescription.CreateField(fieldElement, Text(fieldElement, "key"), property, column, entity);
+                Field field = FormDescription.CreateField(fieldElement, Text(fieldElement, "key"), property, column, entity, refId);
                 field.ListTabIndex = entity.Fields.Count;
                 entity.Fields.Add(field);
             }
             if (head != null)
             {
                 entity.EntryName = Text(element, "property");
-                head.DynamicObjectType.RegisterProperty(entity.EntryName, Text(element, "fk"), type);
+                entity.DynamicProperty = head.DynamicObjectType.RegisterProperty(entity.EntryName, Text(element, "fk"), type);
             }
             return entity;
         }
@@ -193,6 +193,12 @@ namespace Kingdee.BOS.App.Core
         {
             BusinessInfo info = ServiceHelper.GetService<IMetaDataService>().Load(ctx, formId).BusinessInfo;
             return FormTables.Read(ctx, info.GetDynamicObjectType(), Where(filter), new List<SqlParam>()).ToArray();
+        }
+
+        /// <summary>the heads that the query's filter selects by the columns of the head or of one of its entries</summary>
+        public DynamicObject[] Load(Context ctx, DynamicObjectType type, Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter para)
+        {
+            return FormTables.Read(ctx, type, FormTables.KeysWhere(type, para.FilterClauseWihtKey), null).ToArray();
         }
 
         /// <summary>the row with the key, or null where the option says not to throw</summary>
@@ -245,14 +251,19 @@ namespace Kingdee.BOS.App.Core
             return new OperationResult();
         }
 
-        /// <summary>writes each entity through its own type's table</summary>
+        /// <summary>the entities' own type tells the tables</summary>
         public IOperationResult Save(Context ctx, DynamicObject[] dataEntities)
         {
-            foreach (DynamicObject dataEntity in dataEntities)
+            foreach (DynamicObject dataEntity in dataEntities.Where(d => d.DynamicObjectType.TableName != null))
             {
                 FormTables.Write(ctx, dataEntity.DynamicObjectType, dataEntity, null, null);
             }
             return new OperationResult();
+        }
+
+        public IOperationResult Save(Context ctx, BusinessInfo businessInfo, DynamicObject[] dataEntities, Kingdee.BOS.Orm.OperateOption option, string operationNumber)
+        {
+            return Save(ctx, businessInfo, dataEntities);
         }
     }
 
@@ -291,6 +302,7 @@ namespace Kingdee.BOS.App.Core
             foreach (DataRow row in DBUtils.ExecuteDataSet(ctx, sql, parameters).Tables[0].Rows)
             {
                 DynamicObject dataEntity = new DynamicObject(type);
+                dataEntity.DataEntityState.FromDatabase = true;
                 for (int i = 0; i < columns.Count; i++)
                 {
                     dataEntity[columns[i].Name] = row[i] == DBNull.Value ? null : row[i];
@@ -329,7 +341,7 @@ namespace Kingdee.BOS.App.Core
                 dataEntity["Id"] = Convert.ToInt64(DBUtils.ExecuteDataSet(ctx, string.Format("SELECT IFNULL(MAX({0}),0)+1 FROM {1}", pkColumn, type.TableName)).Tables[0].Rows[0][0]);
             }
             List<string> names = columns.Select(c => c.ColumnName).ToList();
-            List<SqlParam> parameters = columns.Select((c, i) => new SqlParam("@p" + i, DbType.Object, ColumnValue(dataEntity[c.Name]))).ToList();
+            List<SqlParam> parameters = columns.Select((c, i) => new SqlParam("@p" + i, DbType.Object, ColumnValue(dataEntity, c.Name))).ToList();
             if (headColumn != null)
             {
                 names.Add(headColumn);
@@ -338,7 +350,10 @@ namespace Kingdee.BOS.App.Core
             parameters.Add(new SqlParam("@pk", DbType.Object, dataEntity["Id"]));
             string update = string.Format("UPDATE {0} SET {1} WHERE {2}=@pk", type.TableName,
                 string.Join(",", names.Select((c, i) => c + "=" + parameters[i].Name)), pkColumn);
-            if (names.Count == 0 || DBUtils.Execute(ctx, update, parameters) == 0)
+            bool stands = names.Count == 0
+                ? DBUtils.ExecuteDataSet(ctx, string.Format("SELECT 1 FROM {0} WHERE {1}=@pk", type.TableName, pkColumn), parameters).Tables[0].Rows.Count > 0
+                : DBUtils.Execute(ctx, update, parameters) > 0;
+            if (!stands)
             {
                 DBUtils.Execute(ctx, string.Format("INSERT INTO {0} ({1}) VALUES ({2})", type.TableName,
                     string.Join(",", names.Concat(new[] { pkColumn })), string.Join(",", parameters.Select(p => p.Name))), parameters);
@@ -366,14 +381,40 @@ namespace Kingdee.BOS.App.Core
             DBUtils.Execute(ctx, "DELETE FROM " + type.TableName + " WHERE " + where, parameters);
         }
 
+        /// <summary>
+        /// a WHERE clause that selects a type's heads by a filter on the columns of the head or of one of its entries: the
+        /// first table whose columns hold every column that the filter names
+        /// </summary>
+        internal static string KeysWhere(DynamicObjectType type, string filter)
+        {
+            List<DynamicObjectType> tables = new List<DynamicObjectType> { type };
+            tables.AddRange(Entries(type).Select(e => e.CollectionItemType));
+            Func<DynamicObjectType, HashSet<string>> columnsOf = t => new HashSet<string>(t.Properties.Select(p => p.ColumnName).Where(c => c != null)
+                .Concat(Entries(type).Where(e => e.CollectionItemType == t).Select(e => e.ColumnName)), StringComparer.OrdinalIgnoreCase);
+            HashSet<string> known = new HashSet<string>(tables.SelectMany(columnsOf), StringComparer.OrdinalIgnoreCase);
+            List<string> named = SqlTranslator.Tokenize(filter).Where(t => t.Kind == SqlTranslator.TokenKind.Word && known.Contains(t.Text)).Select(t => t.Text).ToList();
+            DynamicObjectType table = tables.FirstOrDefault(t => named.All(columnsOf(t).Contains));
+            if (table == null)
+            {
+                throw new NotSupportedException("the filter names columns of more than one table of " + type.Name + ": " + filter);
+            }
+            string key = table == type ? type.PrimaryKey.ColumnName : Entries(type).First(e => e.CollectionItemType == table).ColumnName;
+            return string.Format("{0} IN (SELECT {1} FROM {2} WHERE {3})", type.PrimaryKey.ColumnName, key, table.TableName, filter);
+        }
+
         private static bool IsEmptyKey(object pk)
         {
             return pk == null || Convert.ToString(pk) == "0" || Convert.ToString(pk) == "";
         }
 
-        /// <summary>a referenced base data object is stored by its key</summary>
-        private static object ColumnValue(object value)
+        /// <summary>a referenced base data object is stored by its key; an unset key (X_Id) is that of the object X</summary>
+        private static object ColumnValue(DynamicObject dataEntity, string name)
         {
+            object value = dataEntity[name];
+            if (value == null && name.EndsWith("_Id", StringComparison.Ordinal))
+            {
+                value = dataEntity[name.Substring(0, name.Length - 3)];
+            }
             DynamicObject reference = value as DynamicObject;
             return reference != null ? reference["Id"] : value;
         }

@@ -24,11 +24,21 @@ namespace Kingdee.BOS.App.Core
             return MetaDataService.Text(field, "type") == "MultiLangText";
         }
 
-        internal static Field CreateField(JsonElement element, string key, DynamicProperty property, string column, Entity entity)
+        /// <summary>a base data field (refId: its key's property), else the field of the description's type</summary>
+        internal static Field CreateField(JsonElement element, string key, DynamicProperty property, string column, Entity entity, DynamicProperty refId)
         {
             Field field;
-            switch (MetaDataService.Text(element, "type"))
+            switch (refId != null ? "BaseData" : MetaDataService.Text(element, "type"))
             {
+                case "BaseData":
+                    JsonElement reference;
+                    field = new BaseDataField(key, property)
+                    {
+                        RefIDDynamicProperty = refId,
+                        RefFormId = element.TryGetProperty("ref", out reference) && reference.ValueKind == JsonValueKind.String ? reference.GetString() : null,
+                        SrcDisplayFieldName = MetaDataService.Text(element, "display")
+                    };
+                    break;
                 case "BillStatus":
                     BillStatusField status = new BillStatusField(key, property);
                     JsonElement items;
@@ -46,9 +56,9 @@ namespace Kingdee.BOS.App.Core
                     break;
                 default:
                     JsonElement values;
-                    if (MetaDataService.Text(element, "display") != null || MetaDataService.Text(element, "ref") != null)
+                    if (MetaDataService.Text(element, "display") != null)
                     {
-                        field = new BaseDataField(key, property) { SrcDisplayFieldName = MetaDataService.Text(element, "display"), RefFormId = MetaDataService.Text(element, "ref") };
+                        field = new BaseDataField(key, property) { SrcDisplayFieldName = MetaDataService.Text(element, "display") };
                     }
                     else if (element.TryGetProperty("items", out values))
                     {

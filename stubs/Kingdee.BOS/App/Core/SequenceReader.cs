@@ -1,8 +1,10 @@
 // Stand-in for the Kingdee BOS platform: the reader of new keys, from a sequence table Z_<table> as the platform keeps them.
 using System;
 using System.Collections.Generic;
-using System.Data;
+using System.Linq;
 using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.App.Core
 {
@@ -15,18 +17,30 @@ namespace Kingdee.BOS.App.Core
             _ctx = ctx;
         }
 
-        /// <summary>count new keys of the sequence of a table: the identities of as many new rows of its table Z_&lt;table&gt;</summary>
+        /// <summary>count new keys of the sequence of a table: past the keys that its table Z_&lt;table&gt; handed out,
+        /// and past the table's own largest key where the table stands</summary>
         public List<T> GetSequence<T>(string tableName, int count)
         {
             string sequenceTable = "Z_" + tableName;
-            DBUtils.Execute(_ctx, "CREATE TABLE IF NOT EXISTS " + sequenceTable + " (FID INTEGER PRIMARY KEY AUTOINCREMENT, FCOLUMN INTEGER)");
-            List<T> keys = new List<T>();
-            for (int i = 0; i < count; i++)
+            DBUtils.Execute(_ctx, "CREATE TABLE IF NOT EXISTS " + sequenceTable + " (FID INTEGER PRIMARY KEY)");
+            long last = DBUtils.ExecuteScalar<long>(_ctx, "SELECT IFNULL(MAX(FID), 0) FROM " + sequenceTable, 0);
+            if (DBUtils.IsExistTable(_ctx, tableName))
             {
-                DataTable table = DBUtils.ExecuteDataSet(_ctx, "INSERT INTO " + sequenceTable + " (FCOLUMN) VALUES (0); SELECT last_insert_rowid()").Tables[0];
-                keys.Add((T)Convert.ChangeType(table.Rows[0][0], typeof(T)));
+                last = Math.Max(last, DBUtils.ExecuteScalar<long>(_ctx, "SELECT IFNULL(MAX(rowid), 0) FROM " + tableName, 0));
             }
-            return keys;
+            DBUtils.Execute(_ctx, "INSERT INTO " + sequenceTable + " (FID) VALUES (" + (last + count) + ")");
+            return Enumerable.Range(1, count).Select(i => (T)Convert.ChangeType(last + i, typeof(T))).ToList();
+        }
+
+        /// <summary>gives each entity a new key of its type's table</summary>
+        public void AutoSetPrimaryKey(IEnumerable<DynamicObject> dataEntities, DynamicObjectType type)
+        {
+            List<DynamicObject> entities = dataEntities.ToList();
+            List<long> keys = GetSequence<long>(type.TableName, entities.Count);
+            for (int i = 0; i < entities.Count; i++)
+            {
+                entities[i]["Id"] = keys[i];
+            }
         }
     }
 }

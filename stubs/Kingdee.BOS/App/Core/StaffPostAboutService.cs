@@ -90,12 +90,18 @@ namespace Kingdee.BOS.App.Core
         }
 
         /// <summary>the application groups of each role's role-permission map (T_BOS_ROLEPERMISSIONINTEGRATION)</summary>
-        public ResultInfo<List<RoleAppGroup>> GetGroupAppByRoleId(Context ctx, List<long> roleIds)
+        public ResultInfo<List<RoleAppGroupLink>> GetGroupAppByRoleId(Context ctx, List<long> roleIds)
         {
             List<SqlParam> parameters = new List<SqlParam>();
-            List<RoleAppGroup> groups = Rows(ctx, "SELECT FAPPGROUP FROM T_BOS_ROLEPERMISSIONINTEGRATION WHERE FROLEID IN (" + InList(roleIds.Cast<object>(), parameters) + ") ORDER BY FID", parameters)
-                .Select(r => new RoleAppGroup { AppGroups = Convert.ToString(r[0]).Split(',', StringSplitOptions.RemoveEmptyEntries).ToList() }).ToList();
-            return new ResultInfo<List<RoleAppGroup>>(string.Empty, groups, true);
+            List<RoleAppGroupLink> groups = Rows(ctx, "SELECT FAPPGROUP FROM T_BOS_ROLEPERMISSIONINTEGRATION WHERE FROLEID IN (" + InList(roleIds.Cast<object>(), parameters) + ") ORDER BY FID", parameters)
+                .Select(r => new RoleAppGroupLink { AppGroups = Convert.ToString(r[0]).Split(',', StringSplitOptions.RemoveEmptyEntries).ToList() }).ToList();
+            return new ResultInfo<List<RoleAppGroupLink>>(string.Empty, groups, true);
+        }
+
+        /// <summary>the users whose application groups were set by hand, which the integration leaves alone: the stand-in keeps none</summary>
+        public List<long> GetExtUesrId(Context ctx)
+        {
+            return new List<long>();
         }
 
         /// <summary>the platform's update log of the integration; the stand-in reports the entry</summary>

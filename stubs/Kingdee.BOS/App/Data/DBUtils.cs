@@ -131,6 +131,15 @@ namespace Kingdee.BOS.App.Data
             return ExecuteDataSet(ctx, "SELECT 1 FROM sqlite_master WHERE type = @type AND name = @name COLLATE NOCASE", parameters).Tables[0].Rows.Count > 0;
         }
 
+        /// <summary>the first column of the first row, or null</summary>
+        public static object ExecuteScalar(Context ctx, string strSQL, List<SqlParam> paramList)
+        {
+            using (SqliteCommand command = CreateCommand(ctx, strSQL, paramList))
+            {
+                object value = command.ExecuteScalar();
+                return value == System.DBNull.Value ? null : value;
+            }
+        }
         public static IDataReader ExecuteReader(Context ctx, string strSQL)
         {
             return ExecuteReader(ctx, strSQL, (List<SqlParam>)null);
@@ -216,6 +225,12 @@ namespace Kingdee.BOS.App.Data
             command.CommandText = SqlTranslator.Translate(sql);
             if (parameters != null)
             {
+                // SQL Server matches parameter names in any case, SQLite only in the same
+                Dictionary<string, string> names = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
+                foreach (SqlTranslator.Token token in SqlTranslator.Tokenize(command.CommandText))
+                {
+                    if (token.Kind == SqlTranslator.TokenKind.Word && token.Text.StartsWith("@")) names[token.Text] = token.Text;
+                }
                 foreach (SqlParam param in parameters)
                 {
                     if (tables.Contains(param))
@@ -228,7 +243,8 @@ namespace Kingdee.BOS.App.Data
                     {
                         value = System.Text.Json.JsonSerializer.Serialize(value);
                     }
-                    command.Parameters.AddWithValue(param.Name, value ?? System.DBNull.Value);
+                    string name;
+                    command.Parameters.AddWithValue(names.TryGetValue(param.Name, out name) ? name : param.Name, value ?? System.DBNull.Value);
                 }
             }
             return command;

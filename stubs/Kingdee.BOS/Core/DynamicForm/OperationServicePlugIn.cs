@@ -19,6 +19,8 @@ namespace Kingdee.BOS.Core.DynamicForm
 
         /// <summary>the result of each entity of the operation</summary>
         List<OperateResult> OperateResult { get; }
+
+        object FuncResult { get; set; }
     }
 
     /// <summary>what an operation gave back: the errors of the refused entities and the messages</summary>
@@ -32,13 +34,15 @@ namespace Kingdee.BOS.Core.DynamicForm
             OperateResult = new List<OperateResult>();
         }
 
+        public List<OperateResult> OperateResult { get; }
+
+        public object FuncResult { get; set; }
+
         public List<ValidationErrorInfo> ValidationErrors { get; }
 
         public List<string> Messages { get; }
 
         public bool IsSuccess { get; set; }
-
-        public List<OperateResult> OperateResult { get; }
     }
 }
 
