@@ -444,24 +444,13 @@ namespace PlugInHost
             };
             service.DoActionBeforeTransaction(new AppServiceNoTransArgs(entities));
             result.Events.Add("DoActionBeforeTransaction");
-            ctx.Transaction = ctx.Connection.BeginTransaction();
-            try
+            InTransaction(ctx, () =>
             {
                 service.DoAction(new AppBusinessServiceArgs());
                 result.Events.Add("DoAction");
                 service.DoActionBatch(new AppBusinessServiceArgs());
                 result.Events.Add("DoActionBatch");
-                ctx.Transaction.Commit();
-            }
-            catch
-            {
-                ctx.Transaction.Rollback();
-                throw;
-            }
-            finally
-            {
-                ctx.Transaction = null;
-            }
+            });
             service.DoActionAfterTransaction(new AppServiceNoTransArgs(entities));
             result.Events.Add("DoActionAfterTransaction");
         }
