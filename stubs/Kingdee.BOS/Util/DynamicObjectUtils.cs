@@ -1,6 +1,4 @@
 // Stand-in for the Kingdee BOS platform: helpers on data entities.
-using System;
-using System.Linq;
 using Kingdee.BOS.Orm.DataEntity;
 
 namespace Kingdee.BOS.Util
@@ -10,7 +8,7 @@ namespace Kingdee.BOS.Util
         /// <summary>whether the entity's type has a property of this name</summary>
         public static bool Contains(DynamicObject dataObject, string propertyName)
         {
-            return dataObject.DynamicObjectType.Properties.Any(p => string.Equals(p.Name, propertyName, StringComparison.OrdinalIgnoreCase));
+            return dataObject.Contains(propertyName);
         }
     }
 }

@@ -191,8 +191,7 @@ namespace Kingdee.BOS.App.Core
         /// <summary>the rows of the form's head that its filter keeps (the selector does not narrow what is loaded here)</summary>
         public DynamicObject[] Load(Context ctx, string formId, List<SelectorItemInfo> selector, OQLFilter filter)
         {
-            BusinessInfo info = ServiceHelper.GetService<IMetaDataService>().Load(ctx, formId).BusinessInfo;
-            return FormTables.Read(ctx, info.GetDynamicObjectType(), Where(filter), new List<SqlParam>()).ToArray();
+            return Load(ctx, ServiceHelper.GetService<IMetaDataService>().Load(ctx, formId).BusinessInfo, selector, filter);
         }
 
         /// <summary>the heads that the query's filter selects by the columns of the head or of one of its entries</summary>

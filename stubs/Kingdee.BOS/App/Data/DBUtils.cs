@@ -54,11 +54,8 @@ namespace Kingdee.BOS.App.Data
         /// <summary>the first value of the first row, or the default where there is none</summary>
         public static T ExecuteScalar<T>(Context ctx, string strSQL, T defaultValue, params SqlParam[] paramList)
         {
-            using (SqliteCommand command = CreateCommand(ctx, strSQL, paramList))
-            {
-                object value = command.ExecuteScalar();
-                return value == null || value == System.DBNull.Value ? defaultValue : (T)System.Convert.ChangeType(value, typeof(T));
-            }
+            object value = ExecuteScalar(ctx, strSQL, new List<SqlParam>(paramList ?? new SqlParam[0]));
+            return value == null ? defaultValue : (T)System.Convert.ChangeType(value, typeof(T));
         }
 
         /// <summary>runs the statements one by one (the batch size only splits the work on the real platform)</summary>
