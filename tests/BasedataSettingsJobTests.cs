@@ -409,7 +409,8 @@ namespace ServicePlugIn.Tests
 
             Assert.Equal("200", Job.Column(result.Show(0), "FMODELTYPEID")[0]);
             Assert.StartsWith("<FormMetadata DomainModel=\"1400\" Id=\"BD_MaterialGroup\" Name=\"BD_MaterialGroup\"><Entity Key=\"FBillHead\" Table=\"T_BD_MATERIALGROUP\"><Field Key=\"FNumber\"", Job.Column(result.Show(0), "FOBJECTXML")[0]);
-            Assert.Contains(EditTemplate("NO_SUCH_FORM").Result.Messages, m => m.StartsWith("KeyNotFoundException: no form description for NO_SUCH_FORM"));
+            // the platform answers null for a form that nothing describes, which the plug-in does not check
+            Assert.Contains(EditTemplate("NO_SUCH_FORM").Result.Messages, m => m.StartsWith("NullReferenceException"));
         }
 
         private static PlugInHost.RunResult SaveAccount(object isDefault)

@@ -216,7 +216,8 @@ namespace ServicePlugIn.Tests
                 "BD_Customer [Customer].创建组织(FCreateOrgId) 0", "BD_Customer [Customer].使用组织(FUseOrgId) 0", "BD_Customer [Customer].Status(FDocumentStatus) 0",
                 "BD_Customer [Customer].Forbidden(FForbidStatus) 0", "SEC_User [FBillHead].FName(FName) 0", "SEC_User [FBillHead].FForbidStatus(FForbidStatus) 1",
                 "SEC_User [FBillHead].FAppGroup(FAppGroup) 0", "SEC_User [FBillHead].FUserAccount(FUserAccount) 0", "SEC_User [FBillHead].FPhone(FPhone) 0", "SEC_User [FBillHead].FEmail(FEmail) 0",
-                "SEC_User [FBillHead].FMBAccont(FMBAccont) 0", "SEC_User [FBillHead].FRegState(FRegState) 0", "SEC_User [FBillHead].FDynamicPassword(FDynamicPassword) 0", "SEC_User [FBillHead].FPassword(FPassword) 0",
+                "SEC_User [FBillHead].FMBAccont(FMBAccont) 0", "SEC_User [FBillHead].FRegState(FRegState) 0", "SEC_User [FBillHead].FDynamicPassword(FDynamicPassword) 0", "SEC_User [FBillHead].FOrgId(FOrgId) 0",
+                "SEC_User [FBillHead].FPassword(FPassword) 0",
                 "SEC_User [FOrgEntity].FOrgID(FOrgID) 0", "SEC_User [FRoleEntity].FRoleId(FRoleId) 0" },
                 Rows(result, "FOBJECTID", "FFIELDNAME", "FVIEWPERMISSIONSTATUSNAME"));
 
@@ -231,7 +232,7 @@ namespace ServicePlugIn.Tests
             var result = Report("Rpt.UserObjectFieldRptServicePlugIn", new { FUSER_Id = 100001, FOBJECTTYPE_Id = "SEC_User", FORG_Id = "x,1" }, filterString: "FORGID = 1");
 
             Assert.Equal(new[] { "Head FName 0 1", "Head FForbidStatus 1 1", "Head FAppGroup 0 0", "Head FUserAccount 0 0", "Head FPhone 0 0", "Head FEmail 0 0", "Head FMBAccont 0 0",
-                "Head FRegState 0 0", "Head FDynamicPassword 0 0", "Head FPassword 0 0", "Head FOrgID 0 0", "Head FRoleId 0 0" },
+                "Head FRegState 0 0", "Head FDynamicPassword 0 0", "Head FOrgId 0 0", "Head FPassword 0 0", "Head FOrgID 0 0", "Head FRoleId 0 0" },
                 Rows(result, "FORGNAME", "FFIELDKEY", "FVIEWPERMISSIONSTATUSNAME", "FEIDTPERMISSIONSTATUSNAME"));
             Assert.False(Report("Rpt.UserObjectFieldRptServicePlugIn", new { FOBJECTTYPE_Id = "SEC_User" }).IsSuccess);
         }

@@ -106,6 +106,20 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
+        public void TheSaveOfAUserGivesANewRoleRowAKeyThatNoRowAboutToBeRewrittenHolds()
+        {
+            // 100002's organization 100 comes before organization 1, whose role row holds the largest key
+            var result = Run("PostRulePermiss.UnForbiddenPostRoleMapPlugIn", "BOS_POSTROLEMAP", "Enable", null, new[] { 2 }, Data(1, 1,
+                "INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (1, 100002, 100), (2, 100002, 1)",
+                "INSERT INTO T_SEC_USERROLEMAP (FROLEMAPID, FENTITYID, FROLEID) VALUES (1, 1, 10), (2, 2, 11)",
+                "INSERT INTO T_BOS_POSTROLEMAP (FID, FPOSTID) VALUES (2, 6)",
+                "INSERT INTO T_BOS_POSTROLEMAPENTITY (FENTRYID, FID, FROLEID) VALUES (1, 2, 12)"), UserRoles);
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "100002:1:11", "100002:100:10", "100002:100:12" }, Job.Column(result.Show(0), "R"));
+        }
+
+        [Fact]
         public void SaveRolePermissionGivesTheNewGroupsAndTakesAwayOnlyThoseThatNoOtherRoleGrants()
         {
             var result = Run("PostRule.SaveRolePermissionPlugIn", "BOS_ROLEPERMISSIONINTEGRATION", "Save", new object[]

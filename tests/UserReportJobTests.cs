@@ -220,7 +220,7 @@ namespace ServicePlugIn.Tests
 
             var noForm = Allocation("QueryAllocatedBDRptServicePlugin", "formId", "BD_NoSuchForm", " & ");
             Assert.False(noForm.IsSuccess);
-            Assert.Contains("no form description for BD_NoSuchForm", noForm.Text);
+            Assert.Contains("NullReferenceException", noForm.Text);
         }
 
         [Fact]

@@ -46,7 +46,8 @@ namespace Kingdee.BOS.App.Core
             }
             if (!File.Exists(file))
             {
-                throw new KeyNotFoundException("no form description for " + formId + " in " + FormsFolder);
+                // a form that no file describes: the platform answers null
+                return null;
             }
             using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
             {
@@ -329,16 +330,17 @@ namespace Kingdee.BOS.App.Core
         /// <summary>an update where the row's key stands, else an insert with a new key; a head's entry rows are replaced</summary>
         internal static void Write(Context ctx, DynamicObjectType type, DynamicObject dataEntity, string headColumn, object headKey)
         {
+            if (headColumn == null)
+            {
+                // before any entry row is deleted, so that no new row gets the key of a row about to be rewritten
+                SetNewKeys(ctx, type, new List<DynamicObject> { dataEntity });
+            }
             string pkColumn = type.PrimaryKey.ColumnName;
             foreach (DynamicProperty reference in type.Properties.Where(p => p.ReferenceFormId != null && dataEntity[p.Name] is DynamicObject))
             {
                 dataEntity[reference.Name + "_Id"] = ((DynamicObject)dataEntity[reference.Name])["Id"];
             }
             List<DynamicProperty> columns = type.Properties.Where(p => p.ColumnName != null && p.CollectionItemType == null && p != type.PrimaryKey).ToList();
-            if (IsEmptyKey(dataEntity["Id"]))
-            {
-                dataEntity["Id"] = Convert.ToInt64(DBUtils.ExecuteDataSet(ctx, string.Format("SELECT IFNULL(MAX({0}),0)+1 FROM {1}", pkColumn, type.TableName)).Tables[0].Rows[0][0]);
-            }
             List<string> names = columns.Select(c => c.ColumnName).ToList();
             List<SqlParam> parameters = columns.Select((c, i) => new SqlParam("@p" + i, DbType.Object, ColumnValue(dataEntity, c.Name))).ToList();
             if (headColumn != null)
@@ -364,6 +366,26 @@ namespace Kingdee.BOS.App.Core
                 {
                     Write(ctx, entry.CollectionItemType, entryRow, entry.ColumnName, dataEntity["Id"]);
                 }
+            }
+        }
+
+        /// <summary>gives the rows without a key, and those of their entries, new keys from the sequence of their table: past
+        /// every key that a row of the table holds, stored or about to be rewritten</summary>
+        private static void SetNewKeys(Context ctx, DynamicObjectType type, List<DynamicObject> rows)
+        {
+            List<DynamicObject> newRows = rows.Where(r => IsEmptyKey(r["Id"])).ToList();
+            if (newRows.Count > 0)
+            {
+                long past = rows.Select(r => long.TryParse(Convert.ToString(r["Id"]), out long key) ? key : 0).Max();
+                List<long> keys = new SequenceReader(ctx).GetSequence<long>(type.TableName, newRows.Count, type.PrimaryKey.ColumnName, past);
+                for (int i = 0; i < newRows.Count; i++)
+                {
+                    newRows[i]["Id"] = keys[i];
+                }
+            }
+            foreach (DynamicProperty entry in Entries(type))
+            {
+                SetNewKeys(ctx, entry.CollectionItemType, rows.SelectMany(r => (DynamicObjectCollection)r[entry.Name]).ToList());
             }
         }
 

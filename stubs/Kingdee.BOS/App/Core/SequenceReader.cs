@@ -21,12 +21,19 @@ namespace Kingdee.BOS.App.Core
         /// and past the table's own largest key where the table stands</summary>
         public List<T> GetSequence<T>(string tableName, int count)
         {
+            return GetSequence<T>(tableName, count, "rowid", 0);
+        }
+
+        /// <summary>new keys past those that the sequence handed out, past the table's largest key in its key column, and past
+        /// the given key (that of a row about to be written)</summary>
+        internal List<T> GetSequence<T>(string tableName, int count, string keyColumn, long past)
+        {
             string sequenceTable = "Z_" + tableName;
             DBUtils.Execute(_ctx, "CREATE TABLE IF NOT EXISTS " + sequenceTable + " (FID INTEGER PRIMARY KEY)");
-            long last = DBUtils.ExecuteScalar<long>(_ctx, "SELECT IFNULL(MAX(FID), 0) FROM " + sequenceTable, 0);
+            long last = Math.Max(past, DBUtils.ExecuteScalar<long>(_ctx, "SELECT IFNULL(MAX(FID), 0) FROM " + sequenceTable, 0));
             if (DBUtils.IsExistTable(_ctx, tableName))
             {
-                last = Math.Max(last, DBUtils.ExecuteScalar<long>(_ctx, "SELECT IFNULL(MAX(rowid), 0) FROM " + tableName, 0));
+                last = Math.Max(last, DBUtils.ExecuteScalar<long>(_ctx, "SELECT IFNULL(MAX(CAST(" + keyColumn + " AS INTEGER)), 0) FROM " + tableName, 0));
             }
             DBUtils.Execute(_ctx, "INSERT INTO " + sequenceTable + " (FID) VALUES (" + (last + count) + ")");
             return Enumerable.Range(1, count).Select(i => (T)Convert.ChangeType(last + i, typeof(T))).ToList();
