@@ -66,13 +66,16 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
-        public void StatusConvertRefusesTheEntitiesWithoutOrganizations()
+        public void StatusConvertRefusesTheEntitiesWithoutOrganizationsAndEnablesTheOthers()
         {
             var result = Job.Run(new
             {
                 plugin = "Kingdee.BOS.App.ServicePlugIn.TaxAdministration.StatusConvert",
                 form = "BOS_TaxAdministration",
                 operation = "Enable",
+                statusConvert = "A",
+                sql = new[] { "INSERT INTO T_BAS_TAXADMINISTRATION (FID, FNUMBER, FFORBIDSTATUS) VALUES (1, 'TAX001', 'B'), (2, 'TAX002', 'B'), (3, 'TAX003', 'B')" },
+                show = new[] { "SELECT FID || FFORBIDSTATUS S FROM T_BAS_TAXADMINISTRATION ORDER BY FID" },
                 entities = new object[]
                 {
                     new { Id = 1, Number = "TAX001", TaxOrgEntry = new[] { new { Id = 11, OrgId = 1 }, new { Id = 12, OrgId = 2 } } },
@@ -87,6 +90,8 @@ namespace ServicePlugIn.Tests
             Assert.Equal("数据范围/组织范围为空，不能启用。", error.Message);
             Assert.Equal("FNumber", error.DisplayToFieldKey);
             Assert.Contains("Enable: 1 of 2 entities done", result.Result.Messages);
+            // the status operation writes its value to the entities that passed validation, and to no other row
+            Assert.Equal(new[] { "1A", "2B", "3B" }, Job.Column(result.Show(0), "S"));
         }
     }
 }

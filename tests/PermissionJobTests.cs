@@ -196,6 +196,8 @@ namespace ServicePlugIn.Tests
             Assert.False(result.IsSuccess);
             Assert.Equal("KDException: 名称为“出纳”的角色不存在或者被删除。", Assert.Single(result.Result.Messages));
             Assert.Empty(Saved(result));
+            // rolled back: no entity is reported done
+            Assert.Empty(result.Result.OperateResult);
         }
 
         [Fact]

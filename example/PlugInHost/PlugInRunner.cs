@@ -248,11 +248,15 @@ namespace PlugInHost
                 {
                     ServiceHelper.GetService<IDeleteService>().Delete(ctx, info, dataEntities.Select(e => e["Id"]).ToArray());
                 }
+                else if (plugIn.FormOperation.Parmeter is StatusConvertItem statusConvert)
+                {
+                    WriteStatus(ctx, info, operation, statusConvert.ConvertStatusValue, dataEntities);
+                }
                 result.Events.Add(operation);
-                result.Result.OperateResult.AddRange(dataEntities.Select(e => new OperateResult { PKValue = e["Id"], SuccessStatus = true }));
                 plugIn.EndOperationTransaction(new EndOperationTransactionArgs(dataEntities));
                 result.Events.Add("EndOperationTransaction");
                 ctx.Transaction?.Commit();
+                result.Result.OperateResult.AddRange(dataEntities.Select(e => new OperateResult { PKValue = e["Id"], SuccessStatus = true }));
             }
             catch
             {
@@ -266,6 +270,25 @@ namespace PlugInHost
             plugIn.AfterExecuteOperationTransaction(new AfterExecuteOperationTransaction(dataEntities));
             result.Events.Add("AfterExecuteOperationTransaction");
             result.Result.Messages.Add(string.Format("{0}: {1} of {2} entities done", operation, dataEntities.Length, total));
+        }
+
+        /// <summary>a status operation writes its value into the form's status field of each entity, where the head has that
+        /// field: FForbidStatus for Forbid, UnForbid, Enable and Disable, else (Submit, Audit, UnAudit, ...) FDocumentStatus</summary>
+        private static void WriteStatus(Context ctx, BusinessInfo info, string operation, string status, DynamicObject[] dataEntities)
+        {
+            string fieldKey = new[] { "Forbid", "UnForbid", "Enable", "Disable" }.Contains(operation) ? "FForbidStatus" : "FDocumentStatus";
+            Kingdee.BOS.Core.Metadata.FieldElement.Field field = info.Entrys[0].Fields.FirstOrDefault(f => string.Equals(f.Key, fieldKey, StringComparison.OrdinalIgnoreCase));
+            DynamicObjectType type = info.GetDynamicObjectType();
+            if (field == null || type.TableName == null)
+            {
+                return;
+            }
+            foreach (DynamicObject dataEntity in dataEntities)
+            {
+                field.DynamicProperty.SetValue(dataEntity, status);
+                DBUtils.Execute(ctx, string.Format("UPDATE {0} SET {1} = @status WHERE {2} = @pk", type.TableName, field.DynamicProperty.ColumnName, type.PrimaryKey.ColumnName),
+                    new List<SqlParam> { new SqlParam("@status", System.Data.DbType.String, status), new SqlParam("@pk", System.Data.DbType.Object, dataEntity["Id"]) });
+            }
         }
 
         /// <summary>runs a validator on the rows of its entity; an entity with an error is dropped</summary>
@@ -455,13 +478,15 @@ namespace PlugInHost
             result.Events.Add("DoActionAfterTransaction");
         }
 
-        /// <summary>the operation's options: the input's option values</summary>
+        /// <summary>the operation's options: the input's option values; an object of booleans (e.g. FirstSaveFlag) as a
+        /// Dictionary&lt;string, bool&gt;</summary>
         private static OperateOption Options(JsonElement root)
         {
             OperateOption options = OperateOption.Create();
             foreach (JsonProperty option in root.TryGetProperty("option", out JsonElement values) ? values.EnumerateObject() : Enumerable.Empty<JsonProperty>())
             {
-                options.SetVariableValue(option.Name, ToValue(option.Value));
+                bool flags = option.Value.ValueKind == JsonValueKind.Object && option.Value.EnumerateObject().All(p => p.Value.ValueKind == JsonValueKind.True || p.Value.ValueKind == JsonValueKind.False);
+                options.SetVariableValue(option.Name, flags ? option.Value.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetBoolean()) : ToValue(option.Value));
             }
             return options;
         }
@@ -504,7 +529,9 @@ namespace PlugInHost
 
         private static BusinessInfo LoadForm(Context ctx, JsonElement root)
         {
-            return ServiceHelper.GetService<IMetaDataService>().Load(ctx, root.GetProperty("form").GetString()).BusinessInfo;
+            string formId = root.GetProperty("form").GetString();
+            FormMetadata metadata = ServiceHelper.GetService<IMetaDataService>().Load(ctx, formId);
+            return (metadata ?? throw new KeyNotFoundException("no form description for " + formId)).BusinessInfo;
         }
 
         /// <summary>the input's entities, or the rows that its ids name in the form's tables</summary>
