@@ -199,12 +199,15 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
-        public void UserOrgFieldPermissionMakesNoTable()
+        public void UserOrgFieldPermissionMergesTheFieldPermissionsOfAUsersRolesInAnOrganization()
         {
-            var result = Report("UserOrgFieldPermissionRptServicePlugin", new { FOrgRange = "1" });
+            // R02 also sets User's FName: Ann's R01 forbids editing it, Bob has R02 alone
+            var result = Report("UserOrgFieldPermissionRptServicePlugin", new { FOrgRange = "x,1" }, moreData: new[]
+                { "INSERT INTO T_SEC_FIELDPERMISSION VALUES (3, 11, 'SEC_User')", "INSERT INTO T_SEC_FIELDPERMISSIONENTRY VALUES (4, 3, 'FBillHead', 'FName', '1', '0')" });
 
-            Assert.False(result.IsSuccess);
-            Assert.Contains(result.Result.Messages, m => m.Contains("no such table"));
+            Assert.Equal(new[] { "Ann Head BD_Customer FNumber Allowed Allowed", "Ann Head SEC_User FForbidStatus Forbidden Forbidden", "Ann Head SEC_User FName Allowed Forbidden",
+                "Bob Head BD_Customer FNumber Allowed Allowed", "Bob Head SEC_User FName Not allowed Allowed" },
+                Rows(result, "FUserName", "FOrgName", "FObjectTypeID", "FFieldKey", "FViewPermissionStatusName", "FEidtPermissionStatusName"));
         }
 
         [Fact]
@@ -228,12 +231,18 @@ namespace ServicePlugIn.Tests
         [Fact]
         public void UserObjectFieldMergesTheFieldPermissionsOfAUsersRoles()
         {
-            var result = Report("Rpt.UserObjectFieldRptServicePlugIn", new { FUSER_Id = 100001, FOBJECTTYPE_Id = "SEC_User", FORG_Id = "x,1" }, filterString: "FORGID = 1");
+            var result = Report("Rpt.UserObjectFieldRptServicePlugIn", new { FUSER_Id = 100001, FOBJECTTYPE_Id = "SEC_User", FORG_Id = "x,1" });
 
             Assert.Equal(new[] { "Head FName 0 1", "Head FForbidStatus 1 1", "Head FAppGroup 0 0", "Head FUserAccount 0 0", "Head FPhone 0 0", "Head FEmail 0 0", "Head FMBAccont 0 0",
                 "Head FRegState 0 0", "Head FDynamicPassword 0 0", "Head FPassword 0 0", "Head FOrgID 0 0", "Head FRoleId 0 0" },
                 Rows(result, "FORGNAME", "FFIELDKEY", "FVIEWPERMISSIONSTATUSNAME", "FEIDTPERMISSIONSTATUSNAME"));
             Assert.False(Report("Rpt.UserObjectFieldRptServicePlugIn", new { FOBJECTTYPE_Id = "SEC_User" }).IsSuccess);
+
+            // R02 forbids viewing the customer's FName; R01's FName and FForbidStatus of User stay out of the customer's rows
+            var customer = Report("Rpt.UserObjectFieldRptServicePlugIn", new { FUSER_Id = 100001, FOBJECTTYPE_Id = "BD_Customer", FORG_Id = "1" },
+                moreData: "INSERT INTO T_SEC_FIELDPERMISSIONENTRY VALUES (4, 2, 'FBillHead', 'FName', '2', '0')");
+            Assert.Equal(new[] { "Head FNumber 0 0", "Head FName 1 0", "Head FMasterId 0 0", "Head FCreateOrgId 0 0", "Head FUseOrgId 0 0", "Head FDocumentStatus 0 0", "Head FForbidStatus 0 0" },
+                Rows(customer, "FORGNAME", "FFIELDKEY", "FVIEWPERMISSIONSTATUSNAME", "FEIDTPERMISSIONSTATUSNAME"));
         }
 
         [Fact]
