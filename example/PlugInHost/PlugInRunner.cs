@@ -277,9 +277,9 @@ namespace PlugInHost
         private static void WriteStatus(Context ctx, BusinessInfo info, string operation, string status, DynamicObject[] dataEntities)
         {
             string fieldKey = new[] { "Forbid", "UnForbid", "Enable", "Disable" }.Contains(operation) ? "FForbidStatus" : "FDocumentStatus";
-            Kingdee.BOS.Core.Metadata.FieldElement.Field field = info.Entrys[0].Fields.FirstOrDefault(f => string.Equals(f.Key, fieldKey, StringComparison.OrdinalIgnoreCase));
+            Kingdee.BOS.Core.Metadata.FieldElement.Field field = info.GetField(fieldKey);
             DynamicObjectType type = info.GetDynamicObjectType();
-            if (field == null || type.TableName == null)
+            if (field == null || field.Entity != info.Entrys[0] || type.TableName == null)
             {
                 return;
             }

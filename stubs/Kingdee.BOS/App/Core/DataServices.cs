@@ -377,11 +377,7 @@ namespace Kingdee.BOS.App.Core
             if (newRows.Count > 0)
             {
                 long past = rows.Select(r => long.TryParse(Convert.ToString(r["Id"]), out long key) ? key : 0).Max();
-                List<long> keys = new SequenceReader(ctx).GetSequence<long>(type.TableName, newRows.Count, type.PrimaryKey.ColumnName, past);
-                for (int i = 0; i < newRows.Count; i++)
-                {
-                    newRows[i]["Id"] = keys[i];
-                }
+                new SequenceReader(ctx).AutoSetPrimaryKey(newRows, type, type.PrimaryKey.ColumnName, past);
             }
             foreach (DynamicProperty entry in Entries(type))
             {

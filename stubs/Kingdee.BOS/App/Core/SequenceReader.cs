@@ -42,8 +42,14 @@ namespace Kingdee.BOS.App.Core
         /// <summary>gives each entity a new key of its type's table</summary>
         public void AutoSetPrimaryKey(IEnumerable<DynamicObject> dataEntities, DynamicObjectType type)
         {
+            AutoSetPrimaryKey(dataEntities, type, "rowid", 0);
+        }
+
+        /// <summary>gives each entity a new key of its type's table, past the table's largest key in the key column and past the given key</summary>
+        internal void AutoSetPrimaryKey(IEnumerable<DynamicObject> dataEntities, DynamicObjectType type, string keyColumn, long past)
+        {
             List<DynamicObject> entities = dataEntities.ToList();
-            List<long> keys = GetSequence<long>(type.TableName, entities.Count);
+            List<long> keys = GetSequence<long>(type.TableName, entities.Count, keyColumn, past);
             for (int i = 0; i < entities.Count; i++)
             {
                 entities[i]["Id"] = keys[i];
