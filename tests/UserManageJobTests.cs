@@ -331,6 +331,27 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
+        public void RoleSaveTakesFromEachRoleOnlyTheUsersRemovedFromIt()
+        {
+            var result = Run("RoleManage.Save", "SEC_KDRoles", "Save",
+                entities: new[]
+                {
+                    new { Id = 10, Number = "R10", BelongOrg_Id = 1, Attribute = 1, RoleUser = new object[] { new { UserId_Id = 100001 } } },
+                    new { Id = 11, Number = "R11", BelongOrg_Id = 1, Attribute = 1, RoleUser = new object[] { new { Id = 2, UserId_Id = 100002 } } }
+                },
+                sql: new[]
+                {
+                    Users, Roles, "INSERT INTO T_SEC_ROLEUSER (FENTITYID, FROLEID, FUSERID) VALUES (1, 10, 100002), (2, 11, 100002), (3, 11, 100003)",
+                    "INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (1, 100002, 1), (2, 100002, 2), (3, 100003, 1)",
+                    "INSERT INTO T_SEC_USERROLEMAP (FROLEMAPID, FENTITYID, FROLEID) VALUES (1, 1, 10), (2, 2, 11), (3, 3, 11)"
+                },
+                show: UserRoles);
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "100001,1,10", "100002,1,", "100002,2,11", "100003,1," }, Rows(result, 0));
+        }
+
+        [Fact]
         public void BatchDistributeOrgSaveKeepsTheRoleUsersInStep()
         {
             var result = Run("RoleManage.BatchDistributeOrgSave", "SEC_DistributeRole", "Save",

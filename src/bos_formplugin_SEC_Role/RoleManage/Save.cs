@@ -81,7 +81,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 							{
 								for (int i = entityRoles.Count - 1; i >= 0; i--)
 								{
-									if (Convert.ToInt64(entityRoles[i]["FRoleID_Id"]) == Convert.ToInt64(dataEntityObject["Id"]) && deletedUsers.Contains(long.Parse((ObjectUtils.GetString(userorgRole["Id"])))))
+									if (Convert.ToInt64(entityRoles[i]["FRoleID_Id"]) == Convert.ToInt64(dataEntityObject["Id"]) && deleteUserRole.Exists(p => Convert.ToInt64(p["UserId_Id"]) == long.Parse((ObjectUtils.GetString(userorgRole["Id"])))))
 									{
 										entityRoles.RemoveAt(i);
 									}
