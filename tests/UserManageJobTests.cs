@@ -377,13 +377,13 @@ namespace ServicePlugIn.Tests
                     RoleEntity = new[] { 10, 11 }.Select(r => new { FRoleID_Id = r, FRoleID = new { Id = r } }).ToArray(),
                     OrgEntity = new[] { 1, 2 }.Select(o => new { FOrgID_Id = o, FOrgID = new { Id = o } }).ToArray()
                 } },
-                sql = new[] { Roles, "INSERT INTO T_SEC_ROLEDISTORG (FID, FROLEID) VALUES (1, 10)", "INSERT INTO T_SEC_ROLEDISTORGENTRY (FENTRYID, FID, FORGID) VALUES (1, 1, 1)" },
+                sql = new[] { Roles, "INSERT INTO T_SEC_ROLEDISTORG (FID, FROLEID) VALUES (1, 10)", "INSERT INTO T_SEC_ROLEDISTORGENTRY (FENTRYID, FID, FORGID) VALUES (1, 1, 1), (2, 1, 3)" },
                 show = new[] { "SELECT D.FID, D.FROLEID, E.FORGID FROM T_SEC_ROLEDISTORG D JOIN T_SEC_ROLEDISTORGENTRY E ON E.FID = D.FID ORDER BY D.FID, E.FORGID" }
             });
 
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "BeforeSave", "Save" }, result.Events);
-            Assert.Equal(new[] { "1,10,1", "1,10,2", "2,11,1", "2,11,2" }, Rows(result, 0));
+            Assert.Equal(new[] { "1,10,1", "1,10,2", "1,10,3", "2,11,1", "2,11,2" }, Rows(result, 0));
         }
 
         [Fact]

@@ -189,7 +189,7 @@ namespace Kingdee.BOS.App.Core
             return result.OrderBy(o => Array.FindIndex(pkArray, pk => Convert.ToString(pk) == Convert.ToString(o["Id"]))).ToArray();
         }
 
-        /// <summary>the rows of the form's head that its filter keeps (the selector does not narrow what is loaded here)</summary>
+        /// <summary>the rows of the form's head that its filter keeps, with the fields that the selector names</summary>
         public DynamicObject[] Load(Context ctx, string formId, List<SelectorItemInfo> selector, OQLFilter filter)
         {
             return Load(ctx, ServiceHelper.GetService<IMetaDataService>().Load(ctx, formId).BusinessInfo, selector, filter);
@@ -227,10 +227,38 @@ namespace Kingdee.BOS.App.Core
             return items.Count == 0 ? "1=1" : string.Join(" AND ", items);
         }
 
-        /// <summary>the head rows that pass every filter text, with their entries</summary>
+        /// <summary>the head rows that pass every filter text, with their entries; where selectors are given, as the platform
+        /// loads only the key and the fields that they name: another field stays empty, and so does an entry of the head
+        /// none of whose fields is named</summary>
         public DynamicObject[] Load(Context ctx, BusinessInfo businessInfo, List<SelectorItemInfo> selectors, OQLFilter filter)
         {
-            return FormTables.Read(ctx, businessInfo.GetDynamicObjectType(), Where(filter), new List<SqlParam>()).ToArray();
+            DynamicObjectType type = businessInfo.GetDynamicObjectType();
+            DynamicObject[] heads = FormTables.Read(ctx, type, Where(filter), new List<SqlParam>()).ToArray();
+            foreach (Entity entity in businessInfo.Entrys.Where(e => selectors != null && (e.Seq == 0 || type.Properties.Contains(e.DynamicProperty))))
+            {
+                bool anySelected = false;
+                foreach (Field field in entity.Fields)
+                {
+                    if (selectors.Any(s => string.Equals(s.Key, field.Key, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        anySelected = true;
+                        continue;
+                    }
+                    foreach (DynamicObject row in heads.SelectMany(h => entity.Seq == 0 ? new[] { h } : (IEnumerable<DynamicObject>)h[entity.EntryName]))
+                    {
+                        row[field.PropertyName] = null;
+                        if (field is BaseDataField && ((BaseDataField)field).RefIDDynamicProperty != null)
+                        {
+                            row[((BaseDataField)field).RefIDDynamicProperty.Name] = null;
+                        }
+                    }
+                }
+                foreach (DynamicObject head in entity.Seq > 0 && !anySelected ? heads : new DynamicObject[0])
+                {
+                    ((DynamicObjectCollection)head[entity.EntryName]).Clear();
+                }
+            }
+            return heads;
         }
     }
 

@@ -41,6 +41,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
             var orgProps = new List<SelectorItemInfo>();
             orgProps.Add(new SelectorItemInfo("FId"));
             orgProps.Add(new SelectorItemInfo("FName"));
+            orgProps.Add(new SelectorItemInfo("FRoleID"));
+            orgProps.Add(new SelectorItemInfo("FOrgID"));
             OQLFilter filter = new OQLFilter();
             OQLFilterHeadEntityItem filterRoleId = new OQLFilterHeadEntityItem();
             filterRoleId.FilterString = string.Format(" FROLEID IN ({0})", string.Join(",", roleIds));
