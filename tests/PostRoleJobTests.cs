@@ -80,7 +80,7 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "100002:1:10", "100002:100:10" }, Job.Column(result.Show(0), "R"));
             Assert.Equal(new[] { "2" }, Job.Column(result.Show(1), "N"));
             Assert.Contains(result.PlatformCalls, c => c.EndsWith("删除岗位【仓库岗】的岗位角色映射关系:"));
-            Assert.Contains("StaffPostAboutService.SaveUpdateLog operateName=添加岗位角色映射 target=岗位ID:7 result=失败 description=未找到需要修改的员工信息", result.PlatformCalls);
+            Assert.Contains("StaffPostAboutService.SaveUpdateLog operateName=删除岗位角色映射 target=岗位ID:7 result=失败 description=未找到需要修改的员工信息", result.PlatformCalls);
         }
 
         [Fact]

@@ -60,7 +60,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
         /// <summary>
         /// BOS配置的参数
         /// </summary>
-        private static PostRoleConfig _Isconfig = null;
+        [ThreadStatic]
+        private static PostRoleConfig _Isconfig;
 
 
         public static void Initconfig(Context ctx)
@@ -218,7 +219,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                 {
                     result.Successful = true;
                     result.Message = ResManager.LoadKDString("未找到需要修改的员工信息", "00215142030035856", SubSystemType.BOS);
-                    SaveUpdateLog(ctx, _AddpostRolemap, string.Format(_postId, postId), _errorMsg, result.Message);
+                    SaveUpdateLog(ctx, _delPostRoleMap, string.Format(_postId, postId), _errorMsg, result.Message);
                     return result;
                 }
                 string personIdStr = string.Empty;
@@ -239,7 +240,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                 {
                     result.Successful = true;
                     result.Message = ResManager.LoadKDString("未找到需要修改的员工信息", "00215142030035856", SubSystemType.BOS);
-                    SaveUpdateLog(ctx, _AddpostRolemap, string.Format(_postId, postId), _errorMsg, result.Message);
+                    SaveUpdateLog(ctx, _delPostRoleMap, string.Format(_postId, postId), _errorMsg, result.Message);
                     return result;
                 }
                 //获取员工剩下的所有岗位对应的角色信息，修改，因为岗位角色映射是多人员
@@ -253,7 +254,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                 {
                     result.Successful = true;
                     result.Message = ResManager.LoadKDString("未找到员工对应的岗位角色映射", "00215142000015680", SubSystemType.BOS);
-                    SaveUpdateLog(ctx, _AddpostRolemap, string.Format(_postId, postId), _errorMsg, result.Message);
+                    SaveUpdateLog(ctx, _delPostRoleMap, string.Format(_postId, postId), _errorMsg, result.Message);
                 }
                 List<DynamicObject> dyList = new List<DynamicObject>();
                 foreach (UserRoleLink link in useridFromEmployee.Result)
@@ -464,7 +465,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                             List<DynamicObject> toRemoveEntity = new List<DynamicObject>();
                             foreach (DynamicObject role in entityRole)
                             {
-                                long roleId = int.Parse(role["FRoleId_Id"].GetString());
+                                long roleId = long.Parse(role["FRoleId_Id"].GetString());
                                 if (deleteRoleList.Contains(roleId))
                                 {
                                     toRemoveEntity.Add(role);
