@@ -17,12 +17,12 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
     public class DeletePostRoleMapPlugIn : AbstractOperationServicePlugIn
     {
 
-        private static PostRoleConfig _Isconfig;
+        private PostRoleConfig _Isconfig;
         Dictionary<string, DynamicObject> _RolePermissList;
 
         public override void BeforeExecuteOperationTransaction(BeforeExecuteOperationTransaction e)
         {
-            DeletePostRoleMapPlugIn.Initconfig(this.Context);
+            this.Initconfig(this.Context);
 
             List<string> IdList = new List<string>();
             foreach (ExtendedDataEntity selectedRow in e.SelectedRows)
@@ -100,7 +100,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
         #endregion
 
         #region 初始化配置信息
-        public static void Initconfig(Context ctx)
+        public void Initconfig(Context ctx)
         {
             //读取岗位角色映射服务 
             _Isconfig = Kingdee.BOS.Contracts.ServiceFactory.GetService<IStaffPostAboutService>(ctx).GetPostRoleIntegrationConfig(ctx);
