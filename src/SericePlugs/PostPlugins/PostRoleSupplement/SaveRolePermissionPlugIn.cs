@@ -50,9 +50,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
       DynamicObject roleInfo = curRolePermiss["FRoleId"] as DynamicObject;
       if (roleInfo == null)
         return;
-      long roleId = int.Parse(ObjectUtils.GetString(roleInfo["Id"]));
+      long roleId = long.Parse(ObjectUtils.GetString(roleInfo["Id"]));
       string roleName = ObjectUtils.GetString(roleInfo["FName"]);
-      List<string> groupApp = ObjectUtils.GetString(curRolePermiss["FAppGroup"]).Split(',').ToList();
+      List<string> groupApp = ObjectUtils.GetString(curRolePermiss["FAppGroup"]).Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
       if (groupApp.Count == 0)
         return;
 
@@ -68,7 +68,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
       {
         long roleId = long.Parse(ObjectUtils.GetString(roleInfo["Id"]));
         string roleName = ObjectUtils.GetString(roleInfo["FName"]);
-        List<string> curGroupApp = ObjectUtils.GetString(curRolePermiss["FAppGroup"]).Split(',').ToList();
+        List<string> curGroupApp = ObjectUtils.GetString(curRolePermiss["FAppGroup"]).Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
         var newGroupApp = curGroupApp.Where(a => !oldGroupApp.Any(b => b == a)).ToList();
         var delGroupApp = oldGroupApp.Where(a => !curGroupApp.Any(b => b == a)).ToList();
         RolePermissionHelper.UpdateRolePermissionMap(this.Context, roleId, delGroupApp, newGroupApp);
