@@ -77,7 +77,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
             List<string> DelUserNoList = new List<string>();
             DelUserNoList = ObjectUtils.GetString(curRolePermission["FAppGroup"]).Split(',').ToList();
 
-            long roleId = int.Parse(ObjectUtils.GetString(curRolePermission["FRoleId_Id"]));
+            long roleId = long.Parse(ObjectUtils.GetString(curRolePermission["FRoleId_Id"]));
             RolePermissionHelper.DelRolePermissionMap(Context, roleId, DelUserNoList);
 
             object rolePermission = curRolePermission["FRoleId"];
