@@ -49,9 +49,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRulePermiss
       if (load != null && load.Count() > 0)
       {
         DynamicObject item = load[0];
-        long roleId = int.Parse(ObjectUtils.GetString(item["FRoleId_Id"]));
+        long roleId = long.Parse(ObjectUtils.GetString(item["FRoleId_Id"]));
         string roleName = ObjectUtils.GetString(roleId);
-        List<string> groupApp = ObjectUtils.GetString(item["FAppGroup"]).Split(',').ToList();
+        List<string> groupApp = ObjectUtils.GetString(item["FAppGroup"]).Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
         object role = item["FRoleId"];
         if (role != null)
           roleName = ObjectUtils.GetString(((DynamicObject)role)["FName"]);
