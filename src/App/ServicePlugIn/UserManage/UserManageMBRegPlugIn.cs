@@ -50,7 +50,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
                                 Message = failMessage + string.Format(ResManager.LoadKDString("您绑定的云之家帐号[{0}]不是管理员", "002006030022851", SubSystemType.BOS, new object[0]), base.Context.WeiboAuthInfo.Account)
                             });
                             dataEntity["MBAccont"] = "";
-                            return;
+                            continue;
                         }
                     }
                     if (!regState)
