@@ -103,7 +103,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             {
                 var parser = new Kingdee.BOS.SQL.Parser.SqlExprParser(filter.FilterParameter.FilterString);
                 var filtr = parser.expr();
-                strSql += " AND " + filtr.toString();
+                strSql += " AND " + filtr.toString().Replace("{", "{{").Replace("}", "}}");
             }
 
             //组织
@@ -142,7 +142,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
                 }
             }
             //完整查询
-            strSql += whereStr + orderStr;
+            strSql += whereStr.Replace("{", "{{").Replace("}", "}}") + orderStr;
             //加序号
             KSQL_SEQ = string.Format("ROW_NUMBER() OVER({0}) FIDENTITYID", orderStr);
 
