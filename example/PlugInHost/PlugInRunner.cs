@@ -560,10 +560,6 @@ namespace PlugInHost
             DynamicObject dataEntity = new DynamicObject(type ?? JsonType(element));
             foreach (JsonProperty property in element.EnumerateObject())
             {
-                if (type == null)
-                {
-                    dataEntity.DynamicObjectType.RegisterProperty(property.Name);
-                }
                 if (property.Value.ValueKind == JsonValueKind.Array)
                 {
                     DynamicProperty declared = type == null ? null : type.Properties.FirstOrDefault(p => string.Equals(p.Name, property.Name, StringComparison.OrdinalIgnoreCase));
