@@ -331,6 +331,27 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
+        public void RoleSaveTakesFromEachRoleOnlyTheUsersRemovedFromIt()
+        {
+            var result = Run("RoleManage.Save", "SEC_KDRoles", "Save",
+                entities: new[]
+                {
+                    new { Id = 10, Number = "R10", BelongOrg_Id = 1, Attribute = 1, RoleUser = new object[] { new { UserId_Id = 100001 } } },
+                    new { Id = 11, Number = "R11", BelongOrg_Id = 1, Attribute = 1, RoleUser = new object[] { new { Id = 2, UserId_Id = 100002 } } }
+                },
+                sql: new[]
+                {
+                    Users, Roles, "INSERT INTO T_SEC_ROLEUSER (FENTITYID, FROLEID, FUSERID) VALUES (1, 10, 100002), (2, 11, 100002), (3, 11, 100003)",
+                    "INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (1, 100002, 1), (2, 100002, 2), (3, 100003, 1)",
+                    "INSERT INTO T_SEC_USERROLEMAP (FROLEMAPID, FENTITYID, FROLEID) VALUES (1, 1, 10), (2, 2, 11), (3, 3, 11)"
+                },
+                show: UserRoles);
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "100001,1,10", "100002,1,", "100002,2,11", "100003,1," }, Rows(result, 0));
+        }
+
+        [Fact]
         public void BatchDistributeOrgSaveKeepsTheRoleUsersInStep()
         {
             var result = Run("RoleManage.BatchDistributeOrgSave", "SEC_DistributeRole", "Save",
@@ -356,13 +377,13 @@ namespace ServicePlugIn.Tests
                     RoleEntity = new[] { 10, 11 }.Select(r => new { FRoleID_Id = r, FRoleID = new { Id = r } }).ToArray(),
                     OrgEntity = new[] { 1, 2 }.Select(o => new { FOrgID_Id = o, FOrgID = new { Id = o } }).ToArray()
                 } },
-                sql = new[] { Roles, "INSERT INTO T_SEC_ROLEDISTORG (FID, FROLEID) VALUES (1, 10)", "INSERT INTO T_SEC_ROLEDISTORGENTRY (FENTRYID, FID, FORGID) VALUES (1, 1, 1)" },
+                sql = new[] { Roles, "INSERT INTO T_SEC_ROLEDISTORG (FID, FROLEID) VALUES (1, 10)", "INSERT INTO T_SEC_ROLEDISTORGENTRY (FENTRYID, FID, FORGID) VALUES (1, 1, 1), (2, 1, 3)" },
                 show = new[] { "SELECT D.FID, D.FROLEID, E.FORGID FROM T_SEC_ROLEDISTORG D JOIN T_SEC_ROLEDISTORGENTRY E ON E.FID = D.FID ORDER BY D.FID, E.FORGID" }
             });
 
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "BeforeSave", "Save" }, result.Events);
-            Assert.Equal(new[] { "1,10,1", "1,10,2", "2,11,1", "2,11,2" }, Rows(result, 0));
+            Assert.Equal(new[] { "1,10,1", "1,10,2", "1,10,3", "2,11,1", "2,11,2" }, Rows(result, 0));
         }
 
         [Fact]
