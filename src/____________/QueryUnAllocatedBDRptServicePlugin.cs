@@ -179,8 +179,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             {
                 filterSql = filter.CustomParams["reFilter"].ToString();
             }
-            string sql = this.GetSql(businessInfo, @from, tableName, filter.FilterParameter.FilterString, filterSql == null ? businessInfo.RootTable.Entity.TableName : string.Format("({0})", filterSql), lstSelectColumns);
-            DBUtils.Execute(base.Context, sql);
+            string sql = this.GetSql(businessInfo, @from, tableName, OrgIdsParamName, filterSql == null ? businessInfo.RootTable.Entity.TableName : string.Format("({0})", filterSql), lstSelectColumns);
+            DBUtils.Execute(base.Context, sql, this.GetOrgIdsParam(filter));
         }
 
         // lstSelectColumns与businessInfo结合，构造filterSql的SQL语句
@@ -305,7 +305,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                                                                     T0.{2} as FBillUserOrgId
                                                                     {14} 
                                                             FROM {13} T0 left join {0}_L T0_L on T0.{3} = T0_L.{3} and T0_L.FLOCALEID = {11}
-                                                                , (select FORGID from T_ORG_ORGANIZATIONS where FORGID in({9})) T1
+                                                                , (select FORGID from T_ORG_ORGANIZATIONS where FORGID in(SELECT FID FROM TABLE(fn_StrSplit({9},',',1)))) T1
                                                             WHERE T0.{6} = {10} 
                                                                     AND T0.{2} = T0.{6} 
                                                                     {12}
@@ -414,14 +414,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
         //第三次进来：给临时表填充基础资料数据
         private void FillTmpTables(BusinessInfo businessInfo, Form from, IRptParams filter, string tableName, object[] parentIds)
         {
-            SqlParam[] paramValues = this.GetParams(from, parentIds);
+            SqlParam[] paramValues = this.GetParams(from, filter, parentIds);
             string sql = this.GetSql(businessInfo, from, filter, tableName);
             DBUtils.Execute(base.Context, sql, paramValues);
         }
         //第三次进来：给临时表填充基础资料数据--组织参数
-        private SqlParam[] GetParams(Form from, object[] parentIds)
+        private SqlParam[] GetParams(Form from, IRptParams filter, object[] parentIds)
         {
-            SqlParam[] paramValues = new SqlParam[3];
+            SqlParam[] paramValues = new SqlParam[4];
             if (from.PkFieldType == EnumPkFieldType.Uniqueidentifier)
             {
                 paramValues[0] = new SqlParam("@IDS", KDDbType.udt_varchartable, parentIds);
@@ -432,7 +432,16 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             }
             paramValues[1] = new SqlParam("@FLOCALEID", KDDbType.Int32, base.Context.UserLocale.LCID);
             paramValues[2] = new SqlParam("@FBASEDATATYPEID", KDDbType.String, from.Id);
+            paramValues[3] = this.GetOrgIdsParam(filter);
             return paramValues;
+        }
+
+        //所选组织：过滤串中逗号分隔的组织内码，作为参数
+        private const string OrgIdsParamName = "@FORGIDS";
+
+        private SqlParam GetOrgIdsParam(IRptParams filter)
+        {
+            return new SqlParam(OrgIdsParamName, KDDbType.udt_inttable, filter.FilterParameter.FilterString.Split(',').Select(orgId => (object)long.Parse(orgId)).ToArray());
         }
         //第三次进来：给临时表填充基础资料数据--SQL
         private string GetSql(Kingdee.BOS.Core.Metadata.BusinessInfo businessInfo, Form form, IRptParams filter, string tableName)
@@ -470,7 +479,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                         ) T0,
                         {7} T1,
                         {8} T2
-                        where T1.FBASEDATATYPEID = @FBASEDATATYPEID and T2.FTARGETORGID in({14}) and T1.FCREATEORGID = T0.{6} and T1.FPOLICYID = T2.FPOLICYID
+                        where T1.FBASEDATATYPEID = @FBASEDATATYPEID and T2.FTARGETORGID in(SELECT FID FROM TABLE(fn_StrSplit({14},',',1))) and T1.FCREATEORGID = T0.{6} and T1.FPOLICYID = T2.FPOLICYID
                     ) T0 left join
                     {0} T1 on T0.{1} = T1.{1} and T0.ORGID = T1.{2}
                     left join {12} T2 on T0.{6} = T2.ForgId
@@ -485,7 +494,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                 @"T_ORG_BDCtrlPolicy", "T_ORG_BDCtrlTOrgEntry",
                 checkAllExist, tableName,
                 string.Format(KSQL_SEQ, " T3.FName, T0." + numberField.FieldName + " "),
-                "T_ORG_ORGANIZATIONS_L", filterStatus, filter.FilterParameter.FilterString);
+                "T_ORG_ORGANIZATIONS_L", filterStatus, OrgIdsParamName);
             return sql;
         }
 
@@ -498,8 +507,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             {
                 filterSql = filter.CustomParams["reFilter"].ToString();
             }
-            string sql = this.GetSql(businessInfo, from, tableName, filter.FilterParameter.FilterString, filterSql == null ? businessInfo.RootTable.Entity.TableName : string.Format("({0})", filterSql));
-            DBUtils.Execute(base.Context, sql);
+            string sql = this.GetSql(businessInfo, from, tableName, OrgIdsParamName, filterSql == null ? businessInfo.RootTable.Entity.TableName : string.Format("({0})", filterSql));
+            DBUtils.Execute(base.Context, sql, this.GetOrgIdsParam(filter));
         }
 
         //保留处理方式
@@ -528,7 +537,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                         select T0.{1} as FMasterId, T0.{2} as FBillUserOrgId, T0.{3} as FPkId, T0.{4} as FNumber, T0_L.{5} as FName, T0.{6} as FCreateOrgId, T1.FORGID from 
                         {13} T0 left join 
                         {0}_L T0_L on T0.{3} = T0_L.{3} and T0_L.FLOCALEID = {11}
-                        , (select FORGID from T_ORG_ORGANIZATIONS where FORGID in({9})) T1
+                        , (select FORGID from T_ORG_ORGANIZATIONS where FORGID in(SELECT FID FROM TABLE(fn_StrSplit({9},',',1)))) T1
                         where T0.{6} = {10} and T0.{2} = T0.{6} {12}
                     ) T0 left join
                     {0} T1 on T0.FMasterId = T1.{1} and T0.FORGID = T1.{2} 
