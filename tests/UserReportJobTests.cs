@@ -296,6 +296,12 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "2", "22.5" }, Job.Column(result.ReportRows, "FQty"));
             Assert.Equal(new[] { "5.1", "59.5" }, Job.Column(result.ReportRows, "FAmount"));
             Assert.Equal(new[] { "1", "3" }, Job.Column(result.ReportRows, "FBillNo"));
+
+            // summed fields alone and no sort fields: one row of totals
+            var totals = EasyReport("ER_SaleOrderTotals", "FDate >= '2026-11-01'");
+            Assert.True(totals.IsSuccess, totals.Text);
+            Assert.Equal(new[] { "24.5" }, Job.Column(totals.ReportRows, "FQty"));
+            Assert.Equal(new[] { "64.6" }, Job.Column(totals.ReportRows, "FAmount"));
         }
 
         [Fact]
@@ -307,6 +313,13 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "FID", "FBillNo", "FCustomer", "FMaterial", "FQty", "FIDENTITYID" }, result.ReportRows.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new[] { "SO001", "SO001", "SO002", "SO003", "SO005" }, Job.Column(result.ReportRows, "FBillNo"));
             Assert.Equal(new[] { "Bolt", "Nut", "Bolt", "Screw", "Nut" }, Job.Column(result.ReportRows, "FMaterial"));
+
+            // no sort fields: every entry still, numbered once each
+            var unsorted = EasyReport("ER_SaleOrderList", "FQty < 50");
+            Assert.True(unsorted.IsSuccess, unsorted.Text);
+            Assert.Equal(new[] { "SO001 Bolt", "SO001 Nut", "SO002 Bolt", "SO003 Screw", "SO005 Nut" },
+                unsorted.ReportRows.Rows.Cast<System.Data.DataRow>().Select(r => r["FBillNo"] + " " + r["FMaterial"]).OrderBy(r => r));
+            Assert.Equal(new[] { "1", "2", "3", "4", "5" }, Job.Column(unsorted.ReportRows, "FIDENTITYID").OrderBy(i => i));
 
             var unknownField = EasyReport("ER_SaleOrderDetail", "FNoSuchField = 1");
             Assert.False(unknownField.IsSuccess);

@@ -64,7 +64,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.EasyReport
 
 			//动态生成RID的排序规则
 			string prefix = "";
-			string orderBy = " ORDER BY " + sortList;
+			string orderBy = " ORDER BY " + (string.IsNullOrEmpty(sortList) ? "(SELECT 0)" : sortList);
 			KSQL_SEQ =string.Format("ROW_NUMBER() OVER({0}) FIDENTITYID", orderBy);
 			sqlBuilder.Append(prefix).Append(" SELECT ").Append(" S.*,{0} ").Append("\n")
                       .Append("\t into {1}").Append("\n")
@@ -103,7 +103,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.EasyReport
 			{
 				sortBuilder.Append(",").Append(sortField.BindingFieldName);
 			}
-			sortBuilder.Remove(0, 1);
+			if (sortBuilder.Length > 0)
+			{
+				sortBuilder.Remove(0, 1);
+			}
 			sortList = sortBuilder.ToString();
 			QueryBuilderParemeter queryParam = new QueryBuilderParemeter
 			{
@@ -269,7 +272,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.EasyReport
 			{
 				sortBuilder.Append(",").Append(sortField.BindingFieldName);
 			}
-			sortBuilder.Remove(0, 1);
+			if (sortBuilder.Length > 0)
+			{
+				sortBuilder.Remove(0, 1);
+			}
 			sortList = sortBuilder.ToString();
 			QueryBuilderParemeter queryParam = new QueryBuilderParemeter
 			{
@@ -285,7 +291,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.EasyReport
 				.Append("\t\t").Append(" FROM ").Append(" (").Append("\n")
 				.Append("\t\t").Append("{1}").Append("\n")
 				.Append("\t\t").Append(") Ori ").Append("\n")
-				.Append("\t\t").Append(" GROUP BY ").Append("{2}").Append("\n");
+				.Append("\t\t").Append(groupFieldSet.Count > 0 ? " GROUP BY " : "").Append("{2}").Append("\n");
 			return string.Format(sqlBuilder.ToString(), aggregateFields.ToString(), QueryUtilExtend.ToSqlQueryString(queryObject), groupByFields.ToString());
 		}
 
