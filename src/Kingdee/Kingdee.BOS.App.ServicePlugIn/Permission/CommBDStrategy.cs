@@ -84,7 +84,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
                 }
                 else
                 {
-                    String tempSQLName = string.Format("@{2}.{0}_{1}", pkValue, StringUtils.GetRandomString(), objName);
+                    String tempSQLName = string.Format("@{2}_{0}_{1}", pkValue, StringUtils.GetRandomString(), objName);
                     String userIds = StringUtils.GetSqlWithCardinality(directAuthParm.Count, tempSQLName, 1, false);
                     string where = string.Format(" EXISTS (" + userIds + " WHERE B.FID={1}.{0}) ", pkValue, objName);
 

@@ -208,17 +208,12 @@ namespace Kingdee.BOS.App.Data
         }
 
         /// <summary>a list of values (a table-valued parameter, KDDbType.Structured, Udt...) is bound as a JSON array, which
-        /// TABLE(fn_StrSplit(@p, ...)) reads; one whose name SQLite can't bind (it has a '.') is written into the SQL as a JSON text</summary>
+        /// TABLE(fn_StrSplit(@p, ...)) reads</summary>
         private static SqliteCommand CreateCommand(Context ctx, string sql, IEnumerable<SqlParam> parameters)
         {
             SqlFunctions.Register(ctx.Connection);
             SqliteCommand command = ctx.Connection.CreateCommand();
             command.Transaction = ctx.Transaction;
-            List<SqlParam> tables = parameters == null ? new List<SqlParam>() : new List<SqlParam>(parameters).FindAll(p => IsList(p.Value) && p.Name.Contains("."));
-            foreach (SqlParam table in tables)
-            {
-                sql = sql.Replace(table.Name, "'" + System.Text.Json.JsonSerializer.Serialize(table.Value).Replace("'", "''") + "'");
-            }
             command.CommandText = SqlTranslator.Translate(sql);
             if (parameters != null)
             {
@@ -230,10 +225,6 @@ namespace Kingdee.BOS.App.Data
                 }
                 foreach (SqlParam param in parameters)
                 {
-                    if (tables.Contains(param))
-                    {
-                        continue;
-                    }
                     // SQLite would keep a decimal as text; a list of values (fn_StrSplit) goes as a JSON array
                     object value = param.Value is decimal ? (object)System.Convert.ToDouble(param.Value) : param.Value;
                     if (IsList(value))

@@ -84,6 +84,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
             catch (Exception ex)
             {
                 LoggerWithContext.Error(Context, "BOS UserDatabasePermissionRptServicePlugIn", ex.Message, ex);
+                throw;
             }
         }
 
@@ -122,7 +123,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
             strFilter = !StringUtils.IsEmpty(strFilter) ? " AND " + strFilter : string.Empty;
             KSQL_SEQ = string.Format("ROW_NUMBER() OVER(ORDER BY {0}) FIDENTITYID", sortString);
             string innerSql = builder.ToString();
-            string sql = string.Format("CREATE VIEW  {0} AS SELECT T.*,{1} FROM \r\n                                            (\r\n                                            {2}\r\n                                            ) T WHERE 1=1 {3} ", tableName, KSQL_SEQ, innerSql, strFilter);
+            string sql = "SELECT T.*,{1} INTO {0} FROM \r\n                                            (\r\n                                            {2}\r\n                                            ) T WHERE 1=1 {3} ";
             sql = string.Format(sql, tableName, KSQL_SEQ, innerSql, strFilter);
             return new SqlObject(sql, param);
         }
