@@ -55,12 +55,12 @@ namespace ServicePlugIn.Tests
         private static readonly object FromUserMenu = new { OpenParameter = new { Parent = "User" } };
 
         private static RunResult Report(string plugin, object customFilter, object customParams = null, bool isRefresh = false,
-            string filterString = "", string sortString = "", long userId = 16394, params string[] moreData)
+            string filterString = "", string sortString = "", long userId = 16394, int lcid = 2052, params string[] moreData)
         {
             return Job.Run(new
             {
                 plugin = Ns + plugin,
-                context = new { userId },
+                context = new { userId, lcid },
                 sql = Data.Concat(moreData),
                 filter = new { customFilter, customParams = customParams ?? new { }, isRefresh, filterString, sortString }
             });
@@ -227,6 +227,14 @@ namespace ServicePlugIn.Tests
             // a role with no permission on the object has no rows; without roles the report makes no table
             Assert.Empty(Rows(Report("Rpt.RoleObjectFieldRptServicePlugIn", new { FOBJECTTYPE_Id = "SEC_User", FROLE = new[] { new { FROLE_Id = 11 } } }), "FROLEID"));
             Assert.False(Report("Rpt.RoleObjectFieldRptServicePlugIn", new { FOBJECTTYPE_Id = "SEC_User" }).IsSuccess);
+
+            // a user working in English sees the English names
+            var english = Report("Rpt.RoleObjectFieldRptServicePlugIn", new { FOBJECTTYPE_Id = "BD_Customer", FROLE = new[] { new { FROLE_Id = 10 } } }, lcid: 1033, moreData: new[]
+            {
+                "INSERT INTO T_SEC_ROLE_L VALUES (10, 1033, 'Bookkeeper')", "INSERT INTO V_META_OBJECTTYPE_L VALUES ('BD_Customer', 1033, 'Client')",
+                "INSERT INTO T_META_SUBSYSTEM_L VALUES ('SS2', 1033, 'Master data')", "INSERT INTO T_META_TOPCLASS_L VALUES ('TC1', 1033, 'Basic')"
+            });
+            Assert.Equal(new[] { "Bookkeeper Client Master data Basic" }, Rows(english, "FROLENAME", "FOBJECTNAME", "FSUBSYSNAME", "FTOPCLASSNAME").Distinct());
         }
 
         [Fact]

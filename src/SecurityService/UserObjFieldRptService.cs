@@ -49,10 +49,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission.Rpt
             {
                 var arr = customFilterParameterValue3.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                 var lst = new List<long>();
-                int num;
+                long num;
                 foreach(var item in arr)
                 {
-                    if(int.TryParse(item,out num) && num > 0)
+                    if(long.TryParse(item,out num) && num > 0)
                     {
                         lst.Add(num);
                     }
@@ -90,7 +90,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission.Rpt
         protected override SqlObject CreateTemplateTableSql(IRptParams filter, string tableName, RptBuildSqlParameterCollection rptBuildParameters)
         {
 
-            int localeId = 2052;
+            int localeId = Context.UserLocale.LCID;
 
             string[] objectIds = rptBuildParameters.GetValue<string[]>(FOBJECTTYPE);
             long userId = rptBuildParameters.GetValue<long>(FUSER);
@@ -219,7 +219,7 @@ LEFT JOIN T_META_TOPCLASS_L TC ON TC.FTOPCLASSID = SUB.FTOPCLASSID AND TC.FLOCAL
                     dataRow["FUSERID"] = userId;
                     dataRow["FOBJECTTYPEID"] = formId;
                     dataRow["FFIELDKEY"] = field.Key;
-                    dataRow["FFIELDNAME"] = string.Format("[{0}].{1}({2})", ((object)field.Entity.Name).ToString(), ((object)field.Name).ToString(), field.Key);
+                    dataRow["FFIELDNAME"] = string.Format("[{0}].{1}({2})", field.Entity == null ? string.Empty : ((object)field.Entity.Name).ToString(), ((object)field.Name).ToString(), field.Key);
                     tableResult.Rows.Add(dataRow);
                 }
             }

@@ -103,7 +103,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission.Rpt
 
         protected override SqlObject CreateTemplateTableSql(IRptParams filter, string tableName, RptBuildSqlParameterCollection rptBuildParameters)
         {
-            int LCID = 2052;
+            int LCID = base.Context.UserLocale.LCID;
 
             var objIds = rptBuildParameters.GetValue<string[]>(FOBJECTTYPE);
             var roleIds = rptBuildParameters.GetValue<long[]>(FROLE);
@@ -204,7 +204,7 @@ WHERE 1=1 AND (FCP.FITEMID IS NOT NULL OR FP.FITEMID IS NOT NULL)  AND {1} ";
                         dRow["FROLEID"] = roleId;
                         dRow["FOBJECTTYPEID"] = objId;
                         dRow["FFIELDKEY"] = field.Key;
-                        dRow["FFIELDNAME"] = string.Format("[{0}].{1}({2})", field.Entity.Name.ToString(),field.Name.ToString(), field.Key);
+                        dRow["FFIELDNAME"] = string.Format("[{0}].{1}({2})", (field.Entity != null) ? field.Entity.Name.ToString() : string.Empty, field.Name.ToString(), field.Key);
                         dt.Rows.Add(dRow);
                     }
                 }
