@@ -138,7 +138,7 @@ namespace Kingdee.BOS.App.ServicePlugIn
 				decimal number;
 				if (item == null)
 				{
-					strings.Add(null);
+					strings.Add("NULL");
 				}
 				else if (decimal.TryParse(item, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
 				{

@@ -13,7 +13,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
 	{
 		private static ComFactory instance = new ComFactory();
 
-		private Hashtable hashtable = new Hashtable();
+		private Hashtable hashtable = Hashtable.Synchronized(new Hashtable());
 
 		private ComFactory()
 		{
@@ -34,11 +34,11 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
 			if (key.Equals("BD_Customer") || key.Equals("BD_Supplier") || key.Equals("BD_MATERIAL") || key.Equals("BD_STOCK"))
 			{
 				baseDataStrategy = new CommBDStrategy();
-				this.hashtable.Add(key, baseDataStrategy);
+				this.hashtable[key] = baseDataStrategy;
 				return baseDataStrategy;
 			}
 			baseDataStrategy = new CommBDStrategy();
-			this.hashtable.Add(key, baseDataStrategy);
+			this.hashtable[key] = baseDataStrategy;
 			return baseDataStrategy;
 		}
 	}

@@ -128,8 +128,7 @@ WHERE 1=1 ", localeId, pageId);
             this.KSQL_SEQ = $"ROW_NUMBER() OVER(ORDER BY {orderBy}) FIDENTITYID";
 
             var sql = queryBuilder.ToString();
-            var newSql = string.Format("CREATE VIEW  {0} AS SELECT T.*,{1} FROM \r\n(\r\n{2}\r\n) T WHERE 1=1 {3} ",
-                tableName, this.KSQL_SEQ, sql, newFilter);
+            var newSql = "CREATE VIEW  {0} AS SELECT T.*,{1} FROM \r\n(\r\n{2}\r\n) T WHERE 1=1 {3} ";
             newSql = string.Format(newSql,
                 tableName, this.KSQL_SEQ, sql, newFilter);
             return new SqlObject(newSql, new List<SqlParam> { });
