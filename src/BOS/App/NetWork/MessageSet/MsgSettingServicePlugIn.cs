@@ -68,7 +68,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.MessageSet
                 if (dy != null && StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(dy["FMsgType"]), "3") && ObjectUtils.IsNullOrEmptyOrWhiteSpace(ObjectUtils.GetString(dy["FObjectId"])))
                 {
                     MessageSetModel model = msservice.GetMsgSetModel(this.Context, fId);
-                    this.RecordMsgSetExecuteRst(msservice, model);
+                    this.RecordMsgSetExecuteRst(ServiceFactory.GetService<IMessageSetService>(Context), model);
                 }
 
                 //广告推送
@@ -76,7 +76,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.MessageSet
                 {
                     MessageSetModel model = msservice.GetMsgSetModel(this.Context, fId);
                     msservice.SendAdMessage(this.Context, model);
-                    this.RecordMsgSetExecuteRst(msservice, model);
+                    this.RecordMsgSetExecuteRst(ServiceFactory.GetService<IMessageSetService>(Context), model);
                 }
             }
             msservice.SetMsgCenterScheduleStatus(this.Context, "0");
@@ -151,6 +151,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.MessageSet
             //执行结束所回调方法,ar是回调参数  
             new Action<AsynResult>((ar) =>
             {
+                ServiceFactory.CloseService(msgSetService);
             })
             );
         }
