@@ -122,15 +122,16 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
-        public void AttachmentDeleteAsksTheDefaultFileServerToDeleteTheFirstFile()
+        public void AttachmentDeleteAsksTheDefaultFileServerToDeleteEachFile()
         {
             var result = DeleteAttachments(2, 4);
 
             Assert.Equal(new[] { "1", "3" }, Job.Column(result.Show(0), "FID"));
-            string call = Assert.Single(result.PlatformCalls);
-            Assert.StartsWith("HttpUtil.PostAsync url=http://a/FileServiceHandler.ashx?method=Delete&tk=", call);
-            Assert.EndsWith(".eyJmaWxlSWQiOiJmMiIsImRiSWQiOiJLMyJ9.", call.Split(' ')[1]); // {"fileId":"f2","dbId":"K3"}
-            Assert.Empty(DeleteAttachments(3, 1).PlatformCalls);
+            Assert.Equal(2, result.PlatformCalls.Count);
+            Assert.All(result.PlatformCalls, call => Assert.StartsWith("HttpUtil.PostAsync url=http://a/FileServiceHandler.ashx?method=Delete&tk=", call));
+            Assert.EndsWith(".eyJmaWxlSWQiOiJmMiIsImRiSWQiOiJLMyJ9.", result.PlatformCalls[0].Split(' ')[1]); // {"fileId":"f2","dbId":"K3"}
+            Assert.EndsWith(".eyJmaWxlSWQiOiJmNCIsImRiSWQiOiJLMyJ9.", result.PlatformCalls[1].Split(' ')[1]); // {"fileId":"f4","dbId":"K3"}
+            Assert.Single(DeleteAttachments(3, 1).PlatformCalls);
         }
 
         [Fact]
@@ -248,11 +249,12 @@ namespace ServicePlugIn.Tests
         [Fact]
         public void EnterpriseNewsSaveAcceptsARealPngAndRefusesBrokenBytes()
         {
-            Assert.Empty(SaveNews(1, 2).Result.ValidationErrors);
-            Assert.Empty(SaveNews(3, 2).Result.ValidationErrors);
+            Assert.Empty(SaveNews(1, 3).Result.ValidationErrors);
             var broken = SaveNews(2, 1);
             Assert.Equal("保存不成功。原因：上传的标题图片已损坏。请重新上传图片。", Assert.Single(broken.Result.ValidationErrors).Message);
             Assert.Contains("Save: 1 of 2 entities done", broken.Result.Messages);
+            Assert.Equal("2", Assert.Single(SaveNews(1, 2).Result.ValidationErrors).BillPKID);
+            Assert.Equal("2", Assert.Single(SaveNews(3, 2).Result.ValidationErrors).BillPKID);
         }
 
         [Fact]
@@ -295,7 +297,7 @@ namespace ServicePlugIn.Tests
                     "INSERT INTO T_BAS_FORMGROUPLEVEL (FGROUPTABLE, FGROUPID, FPARENTID, FLEVEL) VALUES ('T_BD_MATERIALGROUP', 3, 3, 0), ('T_BD_MATERIALGROUP', 5, 5, 0)",
                     "INSERT INTO T_BAS_GroupLevUpdateJob (FID, FGROUPTABLE, FGROUPID, FTYPE, FSTATUS, FDATE) VALUES " + jobs
                 },
-                show = new[] { "SELECT FGROUPID || ':' || FPARENTID || ':' || FLEVEL AS L FROM T_BAS_FORMGROUPLEVEL ORDER BY 1", "SELECT FID FROM T_BAS_GroupLevUpdateJob", "SELECT FSTATUS, FNOTES FROM T_BAS_SCHEDULEINFO" }
+                show = new[] { "SELECT FGROUPID || ':' || FPARENTID || ':' || FLEVEL AS L FROM T_BAS_FORMGROUPLEVEL ORDER BY 1", "SELECT FID FROM T_BAS_GroupLevUpdateJob", "SELECT FSTATUS, FNOTES FROM T_BAS_SCHEDULEINFO", "SELECT FID FROM T_BAS_GroupLevUpdateJob WHERE FSTATUS = '1' ORDER BY FID" }
             });
         }
 
@@ -307,6 +309,15 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "3:1:2", "3:2:1", "3:3:0" }, Job.Column(result.Show(0), "L"));
             Assert.Equal(new[] { "1", "2" }, Job.Column(result.Show(1), "FID"));
             Assert.Equal("0", Job.Column(result.Show(2), "FSTATUS")[0]);
+        }
+
+        [Fact]
+        public void FormGroupUpdateDeletesTheLevelsOfEachJobsOwnTable()
+        {
+            var result = UpdateGroups("(1, 'T_BD_MATERIALGROUP', 5, 2, '0', datetime('now')), (2, 'T_BD_CUSTOMERGROUP', 3, 2, '0', datetime('now'))");
+
+            Assert.Equal(new[] { "3:3:0" }, Job.Column(result.Show(0), "L"));
+            Assert.Equal(new[] { "1", "2" }, Job.Column(result.Show(3), "FID"));
         }
 
         [Fact]

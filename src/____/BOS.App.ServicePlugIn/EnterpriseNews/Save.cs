@@ -23,33 +23,37 @@ namespace Kingdee.BOS.App.ServicePlugIn.EnterpriseNews
             {
                 return;
             }
-            ExtendedDataEntity data = dataEntities[0];
-            if (data["FIMAGE"] == null)
+            foreach (ExtendedDataEntity data in dataEntities)
             {
-                return;
-            }
-            byte[] val = (byte[])data["FIMAGE"];
-            //判断是否正确, 图片读不成功，则格式不正确
-            Image checkimage = null;
-            try
-            {
-                using (MemoryStream stream = new MemoryStream(val, 0, val.Length))
+                if (data["FIMAGE"] == null)
                 {
-                    //将二进制数据写入Buffer
-                    stream.Write(val, 0, val.Length);
-                    //用Buffer构造Image类实例
-                    checkimage = Image.FromStream(stream, true);
+                    continue;
                 }
-            }
-            catch (System.Exception error)
-            {
-                LoggerWithContext.Error(ctx, "HeadImageValidator-Validate", error.Message, error);
-                if (checkimage == null)
+                byte[] val = (byte[])data["FIMAGE"];
+                //判断是否正确, 图片读不成功，则格式不正确
+                Image checkimage = null;
+                try
                 {
-                    //保存不成功。原因：上传的标题图片已损坏。请重新上传图片。
-                    string msg = ResManager.LoadKDString("保存不成功。原因：上传的标题图片已损坏。请重新上传图片。", "002006000003941", SubSystemType.BOS);
-                    string title = ResManager.LoadKDString("上传标题图片", "002006000003940", SubSystemType.BOS) + data.BillNo;
-                    AddMsg(validateContext, data, title, msg, "", ErrorLevel.Error);
+                    using (MemoryStream stream = new MemoryStream(val, 0, val.Length))
+                    {
+                        //将二进制数据写入Buffer
+                        stream.Write(val, 0, val.Length);
+                        stream.Position = 0;
+                        //用Buffer构造Image类实例
+                        checkimage = Image.FromStream(stream, true);
+                        checkimage.Dispose();
+                    }
+                }
+                catch (System.Exception error)
+                {
+                    LoggerWithContext.Error(ctx, "HeadImageValidator-Validate", error.Message, error);
+                    if (checkimage == null)
+                    {
+                        //保存不成功。原因：上传的标题图片已损坏。请重新上传图片。
+                        string msg = ResManager.LoadKDString("保存不成功。原因：上传的标题图片已损坏。请重新上传图片。", "002006000003941", SubSystemType.BOS);
+                        string title = ResManager.LoadKDString("上传标题图片", "002006000003940", SubSystemType.BOS) + data.BillNo;
+                        AddMsg(validateContext, data, title, msg, "", ErrorLevel.Error);
+                    }
                 }
             }
         }

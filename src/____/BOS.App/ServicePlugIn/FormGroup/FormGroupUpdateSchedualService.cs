@@ -77,12 +77,11 @@ namespace Kingdee.BOS.App.ServicePlugIn.FormGroup
             }
 
             //3.执行删除分组级次表
-            if (deletes.Count > 0)
+            foreach (IGrouping<string, FormGroupUpdateModel> tableDeletes in deletes.GroupBy(f => f.GroupTable))
             {
-                FormGroupUpdateModel model = deletes[0];
-                long[]groupids = deletes.Select(s => s.GroupId).ToArray();
-                bll.DeleteFormGroupLevelByGroupId(ctx, model.GroupTable, new Object[] {groupids });
-                this.UpdateStatusWithGroupIdList(ctx, model.GroupTable, groupids);
+                long[]groupids = tableDeletes.Select(s => s.GroupId).ToArray();
+                bll.DeleteFormGroupLevelByGroupId(ctx, tableDeletes.Key, new Object[] {groupids });
+                this.UpdateStatusWithGroupIdList(ctx, tableDeletes.Key, groupids);
                               
             }
         }

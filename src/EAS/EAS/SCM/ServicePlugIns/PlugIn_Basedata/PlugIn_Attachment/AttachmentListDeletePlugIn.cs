@@ -35,19 +35,22 @@ namespace Kingdee.BOS.App.ServicePlugIn.Attachment
         /// <param name="e">取操作结果数据包以及原始数据数据包</param>
         public override void EndOperationTransaction(EndOperationTransactionArgs e)
         {
-            _fileid = Convert.ToString(e.DataEntitys[0]["FileId"]);
-            if (!string.IsNullOrWhiteSpace(_fileid))
+            foreach (var dataEntity in e.DataEntitys)
             {
-                var _bds = new BusinessDataService();
-                var fileServerUrl = _bds.GetFileServerUrl(this.Context);
-                var p = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-                p["fileId"] = _fileid;
-                p["dbId"] = Context.DBId;
-                var tk = PathUtils.EncodeJsonWebToken(p);
-                var url = string.Format("{0}FileServiceHandler.ashx?method=Delete&tk={1}", fileServerUrl, tk);
-                var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                headers["Accept-Encoding"] = "gzip";
-                HttpUtil.PostAsync(url, headers, "");
+                _fileid = Convert.ToString(dataEntity["FileId"]);
+                if (!string.IsNullOrWhiteSpace(_fileid))
+                {
+                    var _bds = new BusinessDataService();
+                    var fileServerUrl = _bds.GetFileServerUrl(this.Context);
+                    var p = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                    p["fileId"] = _fileid;
+                    p["dbId"] = Context.DBId;
+                    var tk = PathUtils.EncodeJsonWebToken(p);
+                    var url = string.Format("{0}FileServiceHandler.ashx?method=Delete&tk={1}", fileServerUrl, tk);
+                    var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    headers["Accept-Encoding"] = "gzip";
+                    HttpUtil.PostAsync(url, headers, "");
+                }
             }
             base.EndOperationTransaction(e);
         }
