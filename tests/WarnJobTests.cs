@@ -125,6 +125,18 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
+        public void WarnCycleByDayWaitsForAFutureBeginDay()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Warn + "WarnComputer",
+                cycle = new { UNIT = 2, EXECUTETIME = "2026-01-01 08:30:00", BEGINTIME = "2099-01-09", WARNCYCLEDAY = new[] { new { DAY = 3 } } }
+            });
+
+            Assert.Equal("next execution: 2099-01-09 08:30:00", Assert.Single(result.Result.Messages));
+        }
+
+        [Fact]
         public void EnablingMessageSettingsRecordsTheReceiversAndRefusesMissingOrForbiddenTemplates()
         {
             var result = Job.Run(new

@@ -48,7 +48,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Warn
                     executeTime = EnableWarnCycleSetMonth(currentdatetime, BeginTime, SystemDateTime);
                     break;
                 default:
-                    executeTime = DateTime.Now;
+                    executeTime = SystemDateTime;
                     break;
             }
             return executeTime;
@@ -59,13 +59,18 @@ namespace Kingdee.BOS.App.ServicePlugIn.Warn
         {
             DateTime secheduleTime;
             int day = Convert.ToInt32(((DynamicObjectCollection)CycleObj["WARNCYCLEDAY"])[0]["DAY"].ToString());
-            var nownow = DateTime.Now;
+            var nownow = SystemDateTime;
             string currenday = nownow.ToString("yyyy/MM/dd");
             string systemday = SystemDateTime.ToString("yyyy/MM/dd");
 
             DateTime currenTime = Convert.ToDateTime(currenday + " " + ExecuteTime);
+            DateTime BeginTime_day = Convert.ToDateTime(BeginTime.ToString("yyyy/MM/dd") + " " + ExecuteTime);
 
-            if (DateTime.Compare(currenTime, SystemDateTime) > 0)
+            if (DateTime.Compare(BeginTime_day, SystemDateTime) > 0)
+            {
+                secheduleTime = BeginTime_day;
+            }
+            else if (DateTime.Compare(currenTime, SystemDateTime) > 0)
             {
                 secheduleTime = currenTime;
             }
