@@ -78,7 +78,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Warn
             {
                 var formMetaData = _metadataService.Load(this.Context, warnObject, true);
                 ConvertService _covertservice = new ConvertService();
-                bool isSameIsv = _covertservice.IsSameIsv(Context, isv, formMetaData.PackageId);
+                bool isSameIsv = formMetaData != null && _covertservice.IsSameIsv(Context, isv, formMetaData.PackageId);
                 //保存检查监控对象是否被'他人'删除
                 if (formMetaData != null)
                 {

@@ -54,7 +54,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Warn
                 {
                     var formMetaData = _meataservice.Load(this.Context, metaObjecttemplate, true);
                     ConvertService _covertservice = new ConvertService();
-                    bool isSameIsv = _covertservice.IsSameIsv(Context, isv, formMetaData.PackageId);
+                    bool isSameIsv = formMetaData != null && _covertservice.IsSameIsv(Context, isv, formMetaData.PackageId);
                     if (formMetaData != null)
                     {
                         if (StringUtils.EqualsIgnoreCase(formMetaData.ISV.Name, isv.Name) || isSameIsv)

@@ -57,7 +57,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Globalization
                     if(kDTimeZone != null)
                     {
                         e = new ValidationErrorInfo(
-                                 entity.DataEntity["Number"].ToString(),                                             // 字段标识
+                                 "FNumber",                                                                         // 字段标识
                                  entity.DataEntity["Id"].ToString(),								                      // 数据id
                                  entity.DataEntityIndex,
                                  entity.RowIndex,

@@ -34,18 +34,20 @@ namespace Kingdee.BOS.App.ServicePlugIn.Mobile
                 ConstructorInfo constructor = pluginHandler.GetConstructor(new Type[] { typeof(Context), typeof(DomainModel) });
                 _plugIn = (AbstractMetadtaServicePlugIn)constructor.Invoke(new object[] { base.Context, domainModel });
             }
-            DynamicObject dataEntity = e.DataEntitys[0];
-            DynamicObject model = (DynamicObject)dataEntity["FObjectTypeId"];
-            dataEntity["FModelTypeId"] = model["ModelTypeId"];
-            string mId = (string)model["Id"];
-            if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(mId))
+            foreach (DynamicObject dataEntity in e.DataEntitys)
             {
-                AbstractBusinessMetadata metadata = ServiceHelper.GetService<IMetaDataService>().Load(this.Context, mId, true);
-                DcxmlBinder binder = CreateDcxmlBinder(domainModel);
-                DcxmlSerializer serializer = new DcxmlSerializer(binder);
+                DynamicObject model = (DynamicObject)dataEntity["FObjectTypeId"];
+                dataEntity["FModelTypeId"] = model["ModelTypeId"];
+                string mId = (string)model["Id"];
+                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(mId))
+                {
+                    AbstractBusinessMetadata metadata = ServiceHelper.GetService<IMetaDataService>().Load(this.Context, mId, true);
+                    DcxmlBinder binder = CreateDcxmlBinder(domainModel);
+                    DcxmlSerializer serializer = new DcxmlSerializer(binder);
 
-                objXml = serializer.SerializeToString(metadata, null);
-                dataEntity["FObjectXml"] = objXml;
+                    objXml = serializer.SerializeToString(metadata, null);
+                    dataEntity["FObjectXml"] = objXml;
+                }
             }
             base.BeginOperationTransaction(e);
         }

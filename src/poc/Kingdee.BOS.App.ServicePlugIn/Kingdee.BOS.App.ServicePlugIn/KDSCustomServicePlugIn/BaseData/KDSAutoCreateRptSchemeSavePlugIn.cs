@@ -81,6 +81,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.KDS
                 {
                     msg = Kingdee.BOS.Resource.ResManager.LoadKDString("[生成报表范围]未录入任何数据!", "002006030021223", Kingdee.BOS.Resource.SubSystemType.KDS);
                     AddMsg(validateContext, dataEntity, title, msg, "", ErrorLevel.Error);
+                    if (dataEntry == null)
+                    {
+                        return;
+                    }
                 }
                 List<Kingdee.BOS.Orm.DataEntity.DynamicObject> lstHaveChecked = new List<Kingdee.BOS.Orm.DataEntity.DynamicObject>();
                 List<List<Int32>> seqIntGpList = new List<List<Int32>>();
