@@ -53,7 +53,7 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
-        public void CodeRuleDeleteRefreshesTheFirstFormAndClearsTheRepairCacheOfEach()
+        public void CodeRuleDeleteRefreshesAndClearsTheRepairCacheOfEachForm()
         {
             var result = Job.Run(new
             {
@@ -71,7 +71,7 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "R4" }, Job.Column(result.Show(0), "FRULEID"));
             Assert.Equal(new[] { "R4" }, Job.Column(result.Show(1), "FRULEID"));
             // the rule without a form is passed over
-            Assert.Equal(new[] { "STK_TransferIn" }, Job.Column(result.Show(2), "FID"));
+            Assert.Equal(new[] { "SAL_SaleOrder", "STK_TransferIn" }, Job.Column(result.Show(2), "FID"));
             Assert.Equal(new[]
             {
                 "BillNoRepairService.RemoveFormIsAutoRepairCache formId=STK_TransferIn",

@@ -23,6 +23,7 @@ namespace Kingdee.BOS.App.ServicePlugIn
         {
             // 1、自动修复Cache 标记刷新
             string billFormID = "";
+            List<string> billFormIDs = new List<string>();
             if (e.DataEntitys == null)
             {
                 return;
@@ -31,7 +32,7 @@ namespace Kingdee.BOS.App.ServicePlugIn
             {
                 if (dynamicObject["BillFormID"] == null)
                 {
-                    break;
+                    continue;
                 }
                 // 兼容服务中心，服务端反序列化后FormID已经从DynamicObject变为String
                 if (dynamicObject["BillFormID"] is DynamicObject)
@@ -50,12 +51,12 @@ namespace Kingdee.BOS.App.ServicePlugIn
 
                 if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(billFormID))
                 {
-                    break;
+                    billFormIDs.Add(billFormID);
                 }
             }
-            if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(billFormID))
+            if (billFormIDs.Count > 0)
             {
-                FormDBUtils.UpdateFormTypeVersion(new string[1] { billFormID }, Context);
+                FormDBUtils.UpdateFormTypeVersion(billFormIDs.ToArray(), Context);
             }
             base.BeginOperationTransaction(e);
         }
