@@ -62,7 +62,7 @@ namespace ServicePlugIn.Tests
         }
 
         [Fact]
-        public void OrganizationAuditMakesTheChosenPolicyTheDefaultOrAddsIt()
+        public void OrganizationAuditMakesTheChosenPolicyTheOnlyDefaultOrAddsIt()
         {
             var result = Job.Run(new
             {
@@ -75,11 +75,11 @@ namespace ServicePlugIn.Tests
                     new { Id = 101, AcctpolicyID = new { Id = 2 } },
                     new { Id = 102 }
                 },
-                sql = new[] { "INSERT INTO T_FA_ACCTPOLICYORG VALUES (1001, 1, '0', 100, '1'), (1002, 3, '1', 101, '1'), (1003, 1, '1', 102, '1')" },
+                sql = new[] { "INSERT INTO T_FA_ACCTPOLICYORG VALUES (1001, 1, '0', 100, '1'), (1002, 3, '1', 101, '1'), (1003, 1, '1', 102, '1'), (1004, 4, '1', 100, '1')" },
                 show = new[] { "SELECT FACCTPOLICYID, FISDEFAULT, FACCTORGID FROM T_FA_ACCTPOLICYORG ORDER BY FACCTORGID, FACCTPOLICYID" }
             });
 
-            Assert.Equal(new[] { "1|1|100", "2|1|101", "3|1|101", "1|0|102" }, Rows(result.Show(0)));
+            Assert.Equal(new[] { "1|1|100", "4|0|100", "2|1|101", "3|0|101", "1|0|102" }, Rows(result.Show(0)));
         }
         [Fact]
         public void BaseDataTypeSaveRenewsTheReferringFormsAndCarriesTheCustomerStrategy()
@@ -454,6 +454,31 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "5011|5001|100", "5011|5012|100", "5002|5021|1" }, Rows(result.Show(1)));
             Assert.Equal(new[] { "True [Bolt]已经成功变更到组织[East]下。", "False [Nut]在组织[East]下没有对应的基础资料或对应的基础资料未审核，请处理。" },
                 result.Result.OperateResult.Select(r => r.SuccessStatus + " " + r.Message));
+        }
+
+        [Fact]
+        public void BDOrgChangeMovesAllocatedBaseDataWhoseFormHasNoStatus()
+        {
+            var result = Job.Run(new
+            {
+                plugin = Org + "BDOrgChangeServiceSavePlugIn",
+                form = "BOS_BDOrgChange",
+                operation = "Save",
+                entities = new[] { new { Id = 1, Base = new { Id = "BD_Brand" }, BChangeCOrgId = new { Id = 1 }, ChangeBDEntity = new[] { new { Id = 1, BaseId = "7001", AfterChangeOrgId = new { Id = 100 } } } } },
+                sql = new[]
+                {
+                    "INSERT INTO T_META_BASEDATATYPE VALUES ('BD_Brand', '2')",
+                    "INSERT INTO T_ORG_ORGANIZATIONS_L VALUES (100, 2052, 'East')",
+                    "INSERT INTO T_BD_BRAND VALUES (7001, 7001, 'B1', 1, 1), (7011, 7001, 'B1', 1, 100)",
+                    "INSERT INTO T_BD_BRAND_L VALUES (7001, 2052, 'Kd')",
+                    "INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID) VALUES (1, 'BD_Brand', '7001', '7011', 1, 100)"
+                },
+                show = new[] { "SELECT FBRANDID, FCREATEORGID FROM T_BD_BRAND ORDER BY FBRANDID" }
+            });
+
+            Assert.True(result.IsSuccess, result.Text);
+            Assert.Equal(new[] { "7001|100", "7011|100" }, Rows(result.Show(0)));
+            Assert.Equal("True [Kd]已经成功变更到组织[East]下。", Assert.Single(result.Result.OperateResult.Select(r => r.SuccessStatus + " " + r.Message)));
         }
     }
 }

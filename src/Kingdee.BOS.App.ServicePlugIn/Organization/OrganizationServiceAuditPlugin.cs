@@ -56,13 +56,13 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             {
                 if (dobj["AcctpolicyID"] != null)
                 {
-                    orgAccIds.Add(string.Format("{0}:{1}", ((object)((DynamicObject)dobj["AcctpolicyID"])["Id"]).ToString(), (dobj["Id"]).ToString()));
+                    orgAccIds.Add((dobj["Id"]).ToString());
                 }
                
             }
            
             string accQry = string.Format(" select FACCTPOLICYID, FISDEFAULT, FACCTORGID from( select Convert(varchar, FACCTPOLICYID) || ':' ||" +
-       " Convert(varchar, FACCTORGID) as OrgAcc, FACCTPOLICYID, FISDEFAULT, FACCTORGID from {0} ) t0 where OrgAcc in ('{1}')", "T_FA_ACCTPOLICYORG", string.Join("','", orgAccIds));
+       " Convert(varchar, FACCTORGID) as OrgAcc, FACCTPOLICYID, FISDEFAULT, FACCTORGID from {0} ) t0 where FACCTORGID in ('{1}')", "T_FA_ACCTPOLICYORG", string.Join("','", orgAccIds));
 
 
             DynamicObjectCollection dyobjCollection = Kingdee.BOS.App.Data.DBUtils.ExecuteDynamicObject(this.Context, accQry);

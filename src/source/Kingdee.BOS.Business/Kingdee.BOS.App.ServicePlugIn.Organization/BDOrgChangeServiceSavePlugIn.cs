@@ -220,7 +220,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             string numFieldName = businessInfo.GetForm().NumberFieldKey;
             string nameFieldName = businessInfo.GetForm().NameFieldKey;
 
-            string documentStatusFilter = string.Empty;
+            string documentStatusFilter = " 1 = 1 ";
             Field field1 = businessInfo.GetField("FDocumentStatus");
             if (field1 != null)
             {
