@@ -36,7 +36,7 @@ namespace ServicePlugIn.Tests
 
             Assert.True(result.IsSuccess, result.Text);
             Assert.Equal(new[] { "100|100", "101|100" }, Rows(result.Show(0)));
-            Assert.Equal(new[] { "PermissionService.ClearOrganizationCache orgIds=100", "CacheUtil.ClearCache dbId=:memory: region=ORG_Organizations" }, result.PlatformCalls);
+            Assert.Equal(new[] { "PermissionService.ClearOrganizationCache orgIds=100,101", "CacheUtil.ClearCache dbId=:memory: region=ORG_Organizations" }, result.PlatformCalls);
             var empty = Job.Run(new { plugin = Org + "OrganizationServiceSavePlugIn", form = "ORG_Organizations", operation = "Save", entities = new object[0] });
             Assert.Contains(empty.Result.Messages, m => m.StartsWith("ArgumentNullException") && m.Contains("对象为空"));
         }

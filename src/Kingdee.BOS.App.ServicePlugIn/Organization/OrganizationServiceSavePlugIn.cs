@@ -3,6 +3,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Linq;
     using Kingdee.BOS.App.Core;
     using Kingdee.BOS.Contracts;
     using Kingdee.BOS.Core.DynamicForm.PlugIn;
@@ -75,7 +76,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
         private void ClearOrganizationCache(EndOperationTransactionArgs e)
         {
             IPermissionService permissionService = ServiceHelper.GetService<IPermissionService>();
-            permissionService.ClearOrganizationCache(this.Context, new List<string> { e.DataEntitys[0]["Id"].ToString() });
+            permissionService.ClearOrganizationCache(this.Context, e.DataEntitys.Select(p => p["Id"].ToString()).ToList());
         }
     }
 }

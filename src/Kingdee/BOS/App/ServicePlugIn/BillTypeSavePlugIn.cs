@@ -30,6 +30,7 @@ namespace Kingdee.BOS.App.ServicePlugIn
                 }
                 string formId = "";   // 单据形态
                 string billTypeId = "";
+                Dictionary<string, string> defBillTypeIds = new Dictionary<string, string>();
                 foreach (var item in e.DataEntitys)          // 获取出需要更新的业务对象
                 {
                     var isDefault = Convert.ToBoolean(item["IsDefault"]);
@@ -38,6 +39,7 @@ namespace Kingdee.BOS.App.ServicePlugIn
                         formId = item["BillFormID_Id"].ToString();
                         // 这个是单子的 ID
                         billTypeId = item["Id"].ToString();
+                        defBillTypeIds[formId] = billTypeId;
                     }
                 }
 
@@ -46,14 +48,17 @@ namespace Kingdee.BOS.App.ServicePlugIn
                     this.UpdateBillCache(e.DataEntitys);
                     return;
                 }
-                // 维护缓存
-                this.ClearDefBillTypeCache(e.DataEntitys, formId);
-                var sql = "UPDATE T_BAS_BILLTYPE SET FISDEFAULT = 0 WHERE FBILLFORMID=@BillFormID AND FBILLTYPEID <> @DefBillTypeID";
-                var objs = new List<SqlParam>();
-                objs.Add(new SqlParam("@BillFormID", System.Data.DbType.String, formId));
-                objs.Add(new SqlParam("@DefBillTypeID", System.Data.DbType.String, billTypeId));
-                DBService dbService = new DBService();
-                dbService.Execute(this.Context, sql, objs);
+                foreach (var defBillType in defBillTypeIds)
+                {
+                    // 维护缓存
+                    this.ClearDefBillTypeCache(e.DataEntitys, defBillType.Key);
+                    var sql = "UPDATE T_BAS_BILLTYPE SET FISDEFAULT = 0 WHERE FBILLFORMID=@BillFormID AND FBILLTYPEID <> @DefBillTypeID";
+                    var objs = new List<SqlParam>();
+                    objs.Add(new SqlParam("@BillFormID", System.Data.DbType.String, defBillType.Key));
+                    objs.Add(new SqlParam("@DefBillTypeID", System.Data.DbType.String, defBillType.Value));
+                    DBService dbService = new DBService();
+                    dbService.Execute(this.Context, sql, objs);
+                }
                 this.UpdateBillCache(e.DataEntitys);
             }
         }

@@ -24,28 +24,31 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
 		{
 			if (e.DataEntitys != null && e.DataEntitys.Count() > 0)
 			{
-                //表单使用此基础资料类型的表单类型也需要更新版本，解决因添加表单基础资料类型导致基础资料类型的表单类型不更新的问题。
-                string id = e.DataEntitys[0]["Id"].ToString();
-                List<string> formIdList = new List<string>();
-                formIdList.Add(id);
-                string sql = "SELECT FOBJECTTYPEID FROM T_META_OBJECTTYPEREF WHERE FREFOBJECTTYPEID=@FREFOBJECTTYPEID ";
-                using (IDataReader reader = DBUtils.ExecuteReader(base.Context, sql, new SqlParam("@FREFOBJECTTYPEID", System.Data.DbType.String,id)))
+                foreach (var dataEntity in e.DataEntitys)
                 {
-                    while (reader.Read())
+                    //表单使用此基础资料类型的表单类型也需要更新版本，解决因添加表单基础资料类型导致基础资料类型的表单类型不更新的问题。
+                    string id = dataEntity["Id"].ToString();
+                    List<string> formIdList = new List<string>();
+                    formIdList.Add(id);
+                    string sql = "SELECT FOBJECTTYPEID FROM T_META_OBJECTTYPEREF WHERE FREFOBJECTTYPEID=@FREFOBJECTTYPEID ";
+                    using (IDataReader reader = DBUtils.ExecuteReader(base.Context, sql, new SqlParam("@FREFOBJECTTYPEID", System.Data.DbType.String,id)))
                     {
-                        formIdList.Add(reader.GetString(0));
+                        while (reader.Read())
+                        {
+                            formIdList.Add(reader.GetString(0));
+                        }
                     }
-                }
 
-                FormDBUtils.UpdateFormTypeVersion(formIdList, this.Context);
+                    FormDBUtils.UpdateFormTypeVersion(formIdList, this.Context);
 
-                if (id.EqualsIgnoreCase("BD_Customer"))
-                {
-                    var strategyType = e.DataEntitys[0]["StrategyType"].ToString();
-                    sql = "UPDATE T_META_BASEDATATYPE SET FSTRATEGYTYPE = @strategyType WHERE FBASEDATATYPEID in ( 'BD_Customer_All','BD_GroupCustomer')";
+                    if (id.EqualsIgnoreCase("BD_Customer"))
+                    {
+                        var strategyType = dataEntity["StrategyType"].ToString();
+                        sql = "UPDATE T_META_BASEDATATYPE SET FSTRATEGYTYPE = @strategyType WHERE FBASEDATATYPEID in ( 'BD_Customer_All','BD_GroupCustomer')";
 
-                    SqlParam param = new SqlParam("@strategyType", KDDbType.String, strategyType);
-                    DBUtils.Execute(Context, sql, param);
+                        SqlParam param = new SqlParam("@strategyType", KDDbType.String, strategyType);
+                        DBUtils.Execute(Context, sql, param);
+                    }
                 }
             }
 

@@ -121,6 +121,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             IAllocationTaskService service = ServiceFactory.GetService<IAllocationTaskService>(this.Context);
             //需要异步分配的任务
             service.StartAsyncTaskSyncOperaction(this.Context, this.BusinessInfo, syncAllocateDynObjs);
+            ServiceFactory.CloseService(service);
         }
 
         public override void DoAction(AppBusinessServiceArgs e)

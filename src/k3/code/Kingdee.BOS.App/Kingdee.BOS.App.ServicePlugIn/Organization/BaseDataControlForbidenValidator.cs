@@ -65,6 +65,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                 {
                     IBaseDataService baseService = ServiceFactory.GetService<IBaseDataService>(ctx);
                     string baseDataTypeName = baseService.GetBaseDataTypeName(this.Context, BaseDataTypeId);
+                    ServiceFactory.CloseService(baseService);
                     var useOrg = (dataObj[UseOrgFieldKey] as DynamicObject)["Name"];
                     string error = string.Format(ResManager.LoadKDString("在【{0}】的基础资料控制策略中，组织【{1}】勾选了“同步禁用”，无法进行禁用/反禁用操作!", "002006000001818", SubSystemType.BOS), baseDataTypeName, useOrg);
                     validateContext.AddError(extEntity, new ValidationErrorInfo(extEntity["Number"].ToString(), extEntity["Id"].ToString(), extEntity.DataEntityIndex, extEntity.RowIndex,

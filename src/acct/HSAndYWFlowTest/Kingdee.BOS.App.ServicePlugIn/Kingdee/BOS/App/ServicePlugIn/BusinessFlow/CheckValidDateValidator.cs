@@ -32,7 +32,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.BusinessFlow
                 {
                     continue;
                 }
-                ValidationErrorInfo validationErrorInfo = new ValidationErrorInfo(dynamicObjectExtend.DataEntity["EntryFormId"].ToString(), dynamicObjectExtend.DataEntity["Id"].ToString(), dynamicObjectExtend.DataEntityIndex, dynamicObjectExtend.RowIndex, dynamicObjectExtend.DataEntity["Id"].ToString(), msg, dynamicObjectExtend["Number"].ToString(), ErrorLevel.Error);
+                ValidationErrorInfo validationErrorInfo = new ValidationErrorInfo("FEntryFormId", dynamicObjectExtend.DataEntity["Id"].ToString(), dynamicObjectExtend.DataEntityIndex, dynamicObjectExtend.RowIndex, dynamicObjectExtend.DataEntity["Id"].ToString(), msg, dynamicObjectExtend["Number"].ToString(), ErrorLevel.Error);
                 validateContext.AddError(dynamicObjectExtend.DataEntity, validationErrorInfo);
             }
         }
@@ -59,7 +59,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.BusinessFlow
                     var obj = g.First();
                     //所有单据类型、业务版本+生效时间 都配置在一个流程设计上则可以按照日期区分
                     var errorInfo = GetValidateMessage(obj, ResManager.LoadKDString("单据类型={0}，业务流程={1}，版本={2}重复配置。", "002006030025349", SubSystemType.BOS));
-                    return errorInfo;
+                    errors.Add(errorInfo);
+                    return string.Join(";", errors);
                 }
             }
             //判断生成规则是否单据类型 和业务版本相同

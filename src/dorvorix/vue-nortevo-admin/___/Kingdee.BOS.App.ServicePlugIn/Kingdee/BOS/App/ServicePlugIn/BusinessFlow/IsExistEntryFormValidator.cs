@@ -44,7 +44,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.BusinessFlow
                 bool isExistEntityForm = IsExistEntryForm(dynamicObjectExtend);
                 if (isExistEntityForm)
                 {
-                    ValidationErrorInfo errorMessage = new ValidationErrorInfo(dynamicObjectExtend.DataEntity["EntryFormId"].ToString(),
+                    ValidationErrorInfo errorMessage = new ValidationErrorInfo("FEntryFormId",
                       dynamicObjectExtend.DataEntity["Id"].ToString(), dynamicObjectExtend.DataEntityIndex,
                       dynamicObjectExtend.RowIndex, dynamicObjectExtend.DataEntity["Id"].ToString(),
                       string.Format(ResManager.LoadKDString("入口单据“{0}”已经在别处做配置，相同的入口单据不能重复配置。", "002006030013552", SubSystemType.BOS),
