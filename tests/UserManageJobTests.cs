@@ -328,6 +328,12 @@ namespace ServicePlugIn.Tests
             Assert.Equal(new[] { "10,100001", "10,100003", "11,100001", "11,100002" }, Rows(result, 1));
             Assert.Equal(new[] { "PermissionService.ClearRoleCache roleIds=10", "PermissionService.ClearRoleCache roleIds=11" }, result.PlatformCalls.Take(2));
             Assert.Equal("PermissionService.ClearUserCache userIds=100002", result.PlatformCalls.Last());
+
+            var newRole = Run("RoleManage.Save", "SEC_KDRoles", "Save",
+                entities: new[] { new { Id = 0, Number = "R20", BelongOrg_Id = 1, Attribute = 1, RoleUser = new object[] { new { UserId_Id = 100003 } } } },
+                sql: new[] { Users, Roles }, show: UserRoles);
+            Assert.True(newRole.IsSuccess, newRole.Text);
+            Assert.Equal(new[] { "100003,1,13" }, Rows(newRole, 0));
         }
 
         [Fact]

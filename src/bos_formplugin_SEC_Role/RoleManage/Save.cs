@@ -46,7 +46,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 			base.BeginOperationTransaction(e);
 			foreach (DynamicObject dataEntityObject in e.DataEntitys)
 			{
-                dctNewRole[dataEntityObject["Id"]] = !dataEntityObject.DataEntityState.FromDatabase;
+                dctNewRole[dataEntityObject] = !dataEntityObject.DataEntityState.FromDatabase;
 				var viewService = ServiceHelper.GetService<IViewService>();
 				var option = OperateOption.Create();
 				OperateOptionUtils.SetThrowExceptionWhenNotFind(option, false);
@@ -118,7 +118,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
             var service = ServiceHelper.GetService<IPermissionService>();
             foreach (var dataEntityObject in e.DataEntitys)
             {
-                if (!dctNewRole[dataEntityObject["Id"]])
+                if (!dctNewRole[dataEntityObject])
                 {
                     service.ClearRoleCache(Context, new List<string>() { ((object)dataEntityObject["Id"]).ToString() });
                 }
