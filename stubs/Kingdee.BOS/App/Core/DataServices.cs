@@ -236,15 +236,19 @@ namespace Kingdee.BOS.App.Core
             DynamicObject[] heads = FormTables.Read(ctx, type, Where(filter), new List<SqlParam>()).ToArray();
             foreach (Entity entity in businessInfo.Entrys.Where(e => selectors != null && (e.Seq == 0 || type.Properties.Contains(e.DynamicProperty))))
             {
-                bool anySelected = false;
-                foreach (Field field in entity.Fields)
+                List<Field> unnamed = entity.Fields.Where(f => !selectors.Any(s => string.Equals(s.Key, f.Key, StringComparison.OrdinalIgnoreCase))).ToList();
+                if (entity.Seq > 0 && unnamed.Count == entity.Fields.Count)
                 {
-                    if (selectors.Any(s => string.Equals(s.Key, field.Key, StringComparison.OrdinalIgnoreCase)))
+                    foreach (DynamicObject head in heads)
                     {
-                        anySelected = true;
-                        continue;
+                        ((DynamicObjectCollection)head[entity.EntryName]).Clear();
                     }
-                    foreach (DynamicObject row in heads.SelectMany(h => entity.Seq == 0 ? new[] { h } : (IEnumerable<DynamicObject>)h[entity.EntryName]))
+                    continue;
+                }
+                DynamicObject[] rows = heads.SelectMany(h => entity.Seq == 0 ? new[] { h } : (IEnumerable<DynamicObject>)h[entity.EntryName]).ToArray();
+                foreach (Field field in unnamed)
+                {
+                    foreach (DynamicObject row in rows)
                     {
                         row[field.PropertyName] = null;
                         if (field is BaseDataField && ((BaseDataField)field).RefIDDynamicProperty != null)
@@ -252,10 +256,6 @@ namespace Kingdee.BOS.App.Core
                             row[((BaseDataField)field).RefIDDynamicProperty.Name] = null;
                         }
                     }
-                }
-                foreach (DynamicObject head in entity.Seq > 0 && !anySelected ? heads : new DynamicObject[0])
-                {
-                    ((DynamicObjectCollection)head[entity.EntryName]).Clear();
                 }
             }
             return heads;
