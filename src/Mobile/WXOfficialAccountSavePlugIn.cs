@@ -39,28 +39,28 @@ namespace Kingdee.BOS.App.ServicePlugIn.Mobile
             {
                 return;
             }
-            string sqxl = string.Empty;
+            string sql = string.Empty;
             foreach (var item in e.DataEntitys)
             {
-                DynamicObjectCollection collectionss = item[fieldIsDefault.Entity.EntryName] as DynamicObjectCollection;
-                if (!ListUtils.IsEmpty(collectionss))
+                DynamicObjectCollection entryRows = item[fieldIsDefault.Entity.EntryName] as DynamicObjectCollection;
+                if (!ListUtils.IsEmpty(entryRows))
                 {
-                    foreach (var item1 in collectionss)
+                    foreach (var entryRow in entryRows)
                     {
-                        if (item1[fieldIsDefault.PropertyName] != null && bool.TryParse(item1[fieldIsDefault.PropertyName].ToString(), out bool nn))
+                        if (entryRow[fieldIsDefault.PropertyName] != null && bool.TryParse(entryRow[fieldIsDefault.PropertyName].ToString(), out bool isDefault))
                         {
-                            if (nn)
+                            if (isDefault)
                             {
-                                sqxl = $"update {fieldIsDefault.Entity.TableName} set {fieldIsDefault.FieldName}='0' where {fieldIsDefault.FieldName}='1' and {fieldIsDefault.Entity.EntryPkFieldName}!={item1["Id"]}";
+                                sql = $"update {fieldIsDefault.Entity.TableName} set {fieldIsDefault.FieldName}='0' where {fieldIsDefault.FieldName}='1' and {fieldIsDefault.Entity.EntryPkFieldName}!={entryRow["Id"]}";
                                 break;
                             }
                         }
                     }
                 }
             }
-            if (!StringUtils.IsEmpty(sqxl))
+            if (!StringUtils.IsEmpty(sql))
             {
-                DBUtils.Execute(this.Context, sqxl);
+                DBUtils.Execute(this.Context, sql);
             }
         }
     }
