@@ -96,36 +96,36 @@ namespace Kingdee.BOS.App.ServicePlugIn.ScheduleService
                     continue;
                 }
 
-                Schedule schedule1 = _lstModifySchedule.FirstOrDefault(x => x.ScheduleTypeId == (oper.PKValue).ToString());
-                if (schedule1 == null)
+                Schedule oldSchedule = _lstModifySchedule.FirstOrDefault(x => x.ScheduleTypeId == (oper.PKValue).ToString());
+                if (oldSchedule == null)
                 {
                     continue;
                 }
 
                 string scheduleTypeId = oper.PKValue.ToString();
-                Schedule schedule2 = reader.GetScheduleByTypeId(this.Context, scheduleTypeId);
+                Schedule newSchedule = reader.GetScheduleByTypeId(this.Context, scheduleTypeId);
 
                 StringBuilder sbExtraMessage = new StringBuilder();
 
-                string strName1 = ObjectUtils.Object2String(schedule2.Name);
-                string strName2 = ObjectUtils.Object2String(schedule1.Name);
+                string newName = ObjectUtils.Object2String(newSchedule.Name);
+                string oldName = ObjectUtils.Object2String(oldSchedule.Name);
 
-                if (strName1 != strName2 && strName1 != "")
+                if (newName != oldName && newName != "")
                 {
                     string changeName = string.Format(
                                     ResManager.LoadKDString("名称已修改：修改前【{0}】，修改后【{1}】", "00215142000003935", SubSystemType.BOS),
-                                    strName2, strName1);
+                                    oldName, newName);
                     sbExtraMessage.AppendLine(changeName);
                 }
 
-                if (schedule2.ExecuteIntervalUnit != schedule1.ExecuteIntervalUnit)
+                if (newSchedule.ExecuteIntervalUnit != oldSchedule.ExecuteIntervalUnit)
                 {
-                    string oldValue = schedule1.ExecuteIntervalUnit.ToString();
-                    string newValue = schedule2.ExecuteIntervalUnit.ToString();
+                    string oldValue = oldSchedule.ExecuteIntervalUnit.ToString();
+                    string newValue = newSchedule.ExecuteIntervalUnit.ToString();
                     if (ufExecuteIntervalUnit != null)
                     {
-                        oldValue = ufExecuteIntervalUnit.GetEnumItemName((int)schedule1.ExecuteIntervalUnit);
-                        newValue = ufExecuteIntervalUnit.GetEnumItemName((int)schedule2.ExecuteIntervalUnit);
+                        oldValue = ufExecuteIntervalUnit.GetEnumItemName((int)oldSchedule.ExecuteIntervalUnit);
+                        newValue = ufExecuteIntervalUnit.GetEnumItemName((int)newSchedule.ExecuteIntervalUnit);
                     }
                     string msghis = string.Format(
                                     ResManager.LoadKDString("间隔单位已修改：修改前【{0}】，修改后【{1}】", "00215142000003936", SubSystemType.BOS),
@@ -133,27 +133,27 @@ namespace Kingdee.BOS.App.ServicePlugIn.ScheduleService
                     sbExtraMessage.AppendLine(msghis);
                 }
 
-                if (schedule2.ExecuteInterval != schedule1.ExecuteInterval)
+                if (newSchedule.ExecuteInterval != oldSchedule.ExecuteInterval)
                 {
                     string msghis = string.Format(
                                     ResManager.LoadKDString("间隔时间已修改：修改前【{0}】，修改后【{1}】", "00215142000003937", SubSystemType.BOS),
-                                    schedule1.ExecuteInterval.ToString(), schedule2.ExecuteInterval.ToString());
+                                    oldSchedule.ExecuteInterval.ToString(), newSchedule.ExecuteInterval.ToString());
                     sbExtraMessage.AppendLine(msghis);
                 }
 
-                if (schedule2.ExecuteTime != schedule1.ExecuteTime)
+                if (newSchedule.ExecuteTime != oldSchedule.ExecuteTime)
                 {
                     string msghis = string.Format(
                                     ResManager.LoadKDString("执行时间已修改：修改前【{0}】，修改后【{1}】", "00215142000003938", SubSystemType.BOS),
-                                    schedule1.ExecuteTime.ToString(), schedule2.ExecuteTime.ToString());
+                                    oldSchedule.ExecuteTime.ToString(), newSchedule.ExecuteTime.ToString());
                     sbExtraMessage.AppendLine(msghis);
                 }
 
-                if (schedule2.Cron != schedule1.Cron)
+                if (newSchedule.Cron != oldSchedule.Cron)
                 {
                     string msghis = string.Format(
                                     ResManager.LoadKDString("Cron表达式已修改：修改前【{0}】，修改后【{1}】", "00215142000004045", SubSystemType.BOS),
-                                    schedule1.Cron, schedule2.Cron);
+                                    oldSchedule.Cron, newSchedule.Cron);
                     sbExtraMessage.AppendLine(msghis);
                 }
                 oper.ExtraMessage = sbExtraMessage.ToString();
