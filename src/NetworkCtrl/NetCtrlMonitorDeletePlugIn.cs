@@ -76,9 +76,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.NetworkCtrl
 
             // 修改操作执行结果
             DynamicObject nowDataEntity = null;
-            var fld = BusinessInfo.GetField("FNetCtrlID") as BaseDataField;
-            var fld1 = BusinessInfo.GetField("FNetCtrlType") as BaseDataField;
-            var fld2 = BusinessInfo.GetField("FUserId") as BaseDataField;
+            var netCtrlField = BusinessInfo.GetField("FNetCtrlID") as BaseDataField;
+            var netCtrlTypeField = BusinessInfo.GetField("FNetCtrlType") as BaseDataField;
+            var userField = BusinessInfo.GetField("FUserId") as BaseDataField;
             foreach (OperateResult item in OperationResult.OperateResult.ToArray())
             {
                 if (item == null)
@@ -88,14 +88,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.NetworkCtrl
 
                 if (dicData.TryGetValue(ObjectUtils.Object2String(item.PKValue), out nowDataEntity))
                 {
-                    string tempState = System.Convert.ToString(nowDataEntity["OperationDesc"]);
-                    item.Name = tempState;
+                    string operationDesc = System.Convert.ToString(nowDataEntity["OperationDesc"]);
+                    item.Name = operationDesc;
                     // 成功删除的提示信息拼接
-                    if (!item.PKValueIsNullOrEmpty && item.SuccessStatus && fld != null && fld1 != null && fld2 != null)
+                    if (!item.PKValueIsNullOrEmpty && item.SuccessStatus && netCtrlField != null && netCtrlTypeField != null && userField != null)
                     {
-                        item.Message = string.Format(ResManager.LoadKDString("删除“{0}的{1}”的冲突操作记录成功。该网控名称为“{2}”，网控类型为“{3}”，启动时间为“{4}”。", "00215181000005721", SubSystemType.BOS), fld2.GetRefPropertyValue(nowDataEntity[fld2.PropertyName] as
- DynamicObject, fld2.SrcDisplayFieldName), tempState,
-  fld.GetRefPropertyValue(nowDataEntity[fld.PropertyName] as DynamicObject, fld.SrcDisplayFieldName), fld1.GetRefPropertyValue(nowDataEntity[fld1.PropertyName] as DynamicObject, fld1.SrcDisplayFieldName),
+                        item.Message = string.Format(ResManager.LoadKDString("删除“{0}的{1}”的冲突操作记录成功。该网控名称为“{2}”，网控类型为“{3}”，启动时间为“{4}”。", "00215181000005721", SubSystemType.BOS), userField.GetRefPropertyValue(nowDataEntity[userField.PropertyName] as
+ DynamicObject, userField.SrcDisplayFieldName), operationDesc,
+  netCtrlField.GetRefPropertyValue(nowDataEntity[netCtrlField.PropertyName] as DynamicObject, netCtrlField.SrcDisplayFieldName), netCtrlTypeField.GetRefPropertyValue(nowDataEntity[netCtrlTypeField.PropertyName] as DynamicObject, netCtrlTypeField.SrcDisplayFieldName),
   (nowDataEntity["Time"]).ToString());
 
                     }
