@@ -22,14 +22,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.KDS
             if (allItems.Count == 0)
                 return;
             
-            ForbidRptItemDatas(allItems);            
+            UnforbidRptItemDatas(allItems);            
         }
 
         /// <summary>
         /// 更新项目业务数据的禁用状态
         /// </summary>
         /// <param name="rptIds"></param>
-        private void ForbidRptItemDatas(List<string> rptIds)
+        private void UnforbidRptItemDatas(List<string> rptIds)
         {
             var safeIds = rptIds.Select(id => (id ?? string.Empty).Replace("'", "''"));
             var sql = string.Format("update t_Kds_RptItemData set FForbidStatus='A' Where FShared = '0' And FRPTID in ('{0}')", string.Join("','", safeIds));
