@@ -18,7 +18,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.KDS
     {       
         public override void EndOperationTransaction(EndOperationTransactionArgs e)
         {
-            var allItems = (e as OperationTransactionArgs).DataEntitys.Select(p => { return Convert.ToString(p["Id"]); }).ToList();
+            var allItems = e.DataEntitys.Select(p => { return Convert.ToString(p["Id"]); }).ToList();
             if (allItems.Count == 0)
                 return;
             

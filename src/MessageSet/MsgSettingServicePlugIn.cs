@@ -213,7 +213,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.MessageSet
                             if (!DynamicObjectUtils.Contains(dy, "FMsgModelId_Id"))
                             {
                                 string msg = ResManager.LoadKDString("启用失败，消息模板已删除！", "00215142000018580", SubSystemType.BOS);
-                                ValidationErrorInfo info = new ValidationErrorInfo(((object)dataEntity["FName"]).ToString(), fId, dataEntity.DataEntityIndex, dataEntity.RowIndex, fId, msg, msg, ErrorLevel.FatalError);
+                                ValidationErrorInfo info = new ValidationErrorInfo(dataEntity["FName"].ToString(), fId, dataEntity.DataEntityIndex, dataEntity.RowIndex, fId, msg, msg, ErrorLevel.FatalError);
                                 validateContext.AddError(dataEntity.DataEntity, info);
                             }
                             else
@@ -232,14 +232,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.MessageSet
                                     if (StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(tempmodelobj["ForbidStatus"]), "B"))
                                     {
                                         string msg = ResManager.LoadKDString("启用失败，消息模板已禁用！", "00215142030038758", SubSystemType.BOS);
-                                        ValidationErrorInfo info = new ValidationErrorInfo(((object)dataEntity["FName"]).ToString(), fId, dataEntity.DataEntityIndex, dataEntity.RowIndex, fId, msg, msg, ErrorLevel.FatalError);
+                                        ValidationErrorInfo info = new ValidationErrorInfo(dataEntity["FName"].ToString(), fId, dataEntity.DataEntityIndex, dataEntity.RowIndex, fId, msg, msg, ErrorLevel.FatalError);
                                         validateContext.AddError(dataEntity.DataEntity, info);
                                     }
                                 }
                                 else
                                 {
                                     string msg = ResManager.LoadKDString("启用失败，消息模板已删除！", "00215142000018580", SubSystemType.BOS);
-                                    ValidationErrorInfo info = new ValidationErrorInfo(((object)dataEntity["FName"]).ToString(), fId, dataEntity.DataEntityIndex, dataEntity.RowIndex, fId, msg, msg, ErrorLevel.FatalError);
+                                    ValidationErrorInfo info = new ValidationErrorInfo(dataEntity["FName"].ToString(), fId, dataEntity.DataEntityIndex, dataEntity.RowIndex, fId, msg, msg, ErrorLevel.FatalError);
                                     validateContext.AddError(dataEntity.DataEntity, info);
                                 }
                             }
