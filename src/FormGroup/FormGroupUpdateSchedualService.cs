@@ -36,9 +36,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.FormGroup
         private void UpdateGroupLevel(Kingdee.BOS.Context ctx,Schedule schedule)
         {
             //检查是否存在分组级次计划表中，如果不存在则禁用计划任务
-            bool isexistData = this.GetDataCount(ctx) == 0;
+            bool hasNoData = this.GetDataCount(ctx) == 0;
 
-            if (isexistData)
+            if (hasNoData)
             {
                 schedule.Status = ScheduleStatus.Stop;
                 schedule.Notes = string.Format("分组级次计划表中没有需要更新的数据，自动停止执行计划，时间：{0}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff"));
