@@ -45,8 +45,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.KDS
                     var fieldName = "Id";
                     long fieldValue = Convert.ToInt64(obj[fieldName]);
 
-                    var rptAmountUnitObj = GetRptAmountUnit(ctx, fieldValue);
-                    var rptAmountUnit = rptAmountUnitObj as DynamicObjectCollection;
+                    var rptAmountUnit = GetRptAmountUnit(ctx, fieldValue);
                     if (rptAmountUnit != null
                         && rptAmountUnit.Count() > 0)
                     {
@@ -85,9 +84,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.KDS
                 sb.AppendFormat(" Inner Join t_bd_Amountunit tba On tkr.FCurrUnitID = tba.FID ");
                 sb.AppendFormat(" Where tkr.FCurrUnitID > 0 And tkr.FCurrUnitID = {0}",unitId);
 
-                var rptAmountUnit= DBUtils.ExecuteDynamicObject(ctx, sb.ToString(),null, null, CommandType.Text);
-
-                return rptAmountUnit;
+                return DBUtils.ExecuteDynamicObject(ctx, sb.ToString(),null, null, CommandType.Text);
             }
         }
     }

@@ -59,8 +59,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Warn
         {
             DateTime secheduleTime;
             int day = Convert.ToInt32(((DynamicObjectCollection)CycleObj["WARNCYCLEDAY"])[0]["DAY"].ToString());
-            var nownow = SystemDateTime;
-            string currenday = nownow.ToString("yyyy/MM/dd");
+            string currenday = SystemDateTime.ToString("yyyy/MM/dd");
             string systemday = SystemDateTime.ToString("yyyy/MM/dd");
 
             DateTime currenTime = Convert.ToDateTime(currenday + " " + ExecuteTime);
