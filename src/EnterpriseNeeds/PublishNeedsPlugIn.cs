@@ -22,21 +22,21 @@ namespace Kingdee.BOS.App.ServicePlugIn.EnterpriseNeeds
 			if (e.DataEntitys.Length == 0)
 				return;
 
-			List<string> DataEntitys = new List<string>();
-			foreach(var dd in e.DataEntitys)
+			List<string> ids = new List<string>();
+			foreach(var dataEntity in e.DataEntitys)
 			{
-				DataEntitys.Add(dd["Number_Id"] as string);
+				ids.Add(dataEntity["Number_Id"] as string);
 			}
 
-			if(DataEntitys.Count > 0)
+			if(ids.Count > 0)
 			{
 				List<SqlParam> paramList = new List<SqlParam>();
 				List<string> paramNames = new List<string>();
-				for (int i = 0; i < DataEntitys.Count; i++)
+				for (int i = 0; i < ids.Count; i++)
 				{
 					string paramName = "@FID" + i;
 					paramNames.Add(paramName);
-					paramList.Add(new SqlParam(paramName, KDDbType.String, DataEntitys[i] ?? string.Empty));
+					paramList.Add(new SqlParam(paramName, KDDbType.String, ids[i] ?? string.Empty));
 				}
 				//更新状态
 				System.Text.StringBuilder strSql = new System.Text.StringBuilder();
