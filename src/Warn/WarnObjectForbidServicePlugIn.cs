@@ -47,19 +47,19 @@ namespace Kingdee.BOS.App.ServicePlugIn.Warn
             {
                 var metaObjecttemplate = ObjectUtils.GetString(model["FNumber"]);//监控对象编码
                 long metaObjecttemplateId = Convert.ToInt64(model["Id"]);
-                IMetaDataService _meataservice = ServiceFactory.GetMetaDataService(this.Context);
+                IMetaDataService _metadataService = ServiceFactory.GetMetaDataService(this.Context);
                 IDCNewService _dcservice = ServiceFactory.GetDCNewService("");
                 ISV isv = _dcservice.GetCurrentISV();
-                if (_meataservice.IsExistMetaObjectType(this.Context, metaObjecttemplate, 1300))
+                if (_metadataService.IsExistMetaObjectType(this.Context, metaObjecttemplate, 1300))
                 {
-                    var formMetaData = _meataservice.Load(this.Context, metaObjecttemplate, true);
+                    var formMetaData = _metadataService.Load(this.Context, metaObjecttemplate, true);
                     ConvertService _covertservice = new ConvertService();
                     bool isSameIsv = formMetaData != null && _covertservice.IsSameIsv(Context, isv, formMetaData.PackageId);
                     if (formMetaData != null)
                     {
                         if (StringUtils.EqualsIgnoreCase(formMetaData.ISV.Name, isv.Name) || isSameIsv)
                         {
-                            _meataservice.DeleteWarnObject(this.Context, metaObjecttemplate, isv);
+                            _metadataService.DeleteWarnObject(this.Context, metaObjecttemplate, isv);
                         }
                     }
                 }
