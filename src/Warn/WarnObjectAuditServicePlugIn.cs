@@ -155,18 +155,18 @@ namespace Kingdee.BOS.App.ServicePlugIn.Warn
             {
                 foreach (var obj in regCollection)
                 {
-                    WarnObjRegPluginModel groupProfile = new WarnObjRegPluginModel();
+                    WarnObjRegPluginModel regPlugin = new WarnObjRegPluginModel();
                     int pkId = 0, orderId = 0;
                     int.TryParse(ObjectUtils.GetString(obj["Id"]), out pkId);
                     int.TryParse(ObjectUtils.GetString(obj["FSeq"]), out orderId);
-                    groupProfile.Id = pkId;
-                    groupProfile.Seq = orderId;
-                    groupProfile.PluginName = ObjectUtils.GetString(obj["FPluginName"]);
-                    groupProfile.IsEnable = StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(obj["FIsEnable"]), "true") ? "1" : "0";
-                    groupProfile.Type = ObjectUtils.GetString(obj["FType"]);
-                    groupProfile.WarnObject = ObjectUtils.GetString(obj["FWarnObject"]);
-                    groupProfile.Description = ObjectUtils.GetString(obj["FDescription"]);
-                    regPlugins.Add(groupProfile);
+                    regPlugin.Id = pkId;
+                    regPlugin.Seq = orderId;
+                    regPlugin.PluginName = ObjectUtils.GetString(obj["FPluginName"]);
+                    regPlugin.IsEnable = StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(obj["FIsEnable"]), "true") ? "1" : "0";
+                    regPlugin.Type = ObjectUtils.GetString(obj["FType"]);
+                    regPlugin.WarnObject = ObjectUtils.GetString(obj["FWarnObject"]);
+                    regPlugin.Description = ObjectUtils.GetString(obj["FDescription"]);
+                    regPlugins.Add(regPlugin);
                 }
             }
             return regPlugins;
