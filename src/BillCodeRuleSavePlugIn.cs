@@ -139,10 +139,10 @@ namespace Kingdee.BOS.App.ServicePlugIn
             foreach (var item in formIdSet)
             {
                 var isCtrlOrg = false;
-                var item2 = systemParameterService.LoadBillGlobalParameterWithCache(this.Context, new string[1] { item }).FirstOrDefault();
-                if (item2 != null)
+                var parameterObject = systemParameterService.LoadBillGlobalParameterWithCache(this.Context, new string[1] { item }).FirstOrDefault();
+                if (parameterObject != null)
                 {
-                    var billParameter = new BillGlobalParameter(item2);
+                    var billParameter = new BillGlobalParameter(parameterObject);
                     isCtrlOrg = billParameter.IsOrgCtrlBillCode;
                 }
                 // 刷新组织隔离设置元数据
