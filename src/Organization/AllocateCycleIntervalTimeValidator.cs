@@ -42,7 +42,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                 return;
             }
             var error = ResManager.LoadKDString("间隔时间不能少于60分钟！", "002006000006224", SubSystemType.BOS);
-            var notice = new ValidationErrorInfo(((object)data["Id"]).ToString(), ((object)data["Id"]).ToString(), data.DataEntityIndex, data.RowIndex, "E1", error, error, ErrorLevel.SysFatalError);
+            var notice = new ValidationErrorInfo(data["Id"].ToString(), data["Id"].ToString(), data.DataEntityIndex, data.RowIndex, "E1", error, error, ErrorLevel.SysFatalError);
 
             validateContext.AddError(data, notice);
         }

@@ -48,8 +48,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                 {
                     if (dataObj["OrgFunctions"].ToString().Contains("108") && orgService.IsExistAssets(this.Context,Convert.ToInt64(dataObj["Id"])))
                     {
-                        validateContext.AddError(dataObj.DataEntity, new ValidationErrorInfo(((object)dataObj.DataEntity["Id"]).ToString(), ((object)dataObj.DataEntity["Id"]).ToString(), dataObj.DataEntityIndex, dataObj.RowIndex,
-                            ((object)dataObj.DataEntity["Id"]).ToString(), string.Format(ResManager.LoadKDString("{0}组织下已存在资产卡片，请先变更卡片资产组织！", "002006030013624", SubSystemType.BOS), dataObj["Name"]), ((object)dataObj.DataEntity["NUMBER"]).ToString(), ErrorLevel.SysFatalError));
+                        validateContext.AddError(dataObj.DataEntity, new ValidationErrorInfo(dataObj.DataEntity["Id"].ToString(), dataObj.DataEntity["Id"].ToString(), dataObj.DataEntityIndex, dataObj.RowIndex,
+                            dataObj.DataEntity["Id"].ToString(), string.Format(ResManager.LoadKDString("{0}组织下已存在资产卡片，请先变更卡片资产组织！", "002006030013624", SubSystemType.BOS), dataObj["Name"]), dataObj.DataEntity["NUMBER"].ToString(), ErrorLevel.SysFatalError));
                     }
                 }
             }

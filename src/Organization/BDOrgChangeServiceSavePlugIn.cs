@@ -402,7 +402,7 @@ SET (FDESTID,FUSEORGID) =
 
         private string GetShowInfo(DynamicObject changeInfo)
         {
-            return changeInfo["FISDEL"].ToString() == "0" ? string.Format(ResManager.LoadKDString("[{0}]已经成功变更到组织[{1}]下。", "002006030023015", SubSystemType.BASE), (object)(changeInfo["FNAME"] == null ? "" : changeInfo["FNAME"].ToString()), (object)changeInfo["FORGNAME"].ToString()) : string.Format(ResManager.LoadKDString("[{0}]在组织[{1}]下没有对应的基础资料或对应的基础资料未审核，请处理。", "002006030023014", SubSystemType.BASE), (object)(changeInfo["FNAME"] == null ? "" : changeInfo["FNAME"].ToString()), (object)changeInfo["FORGNAME"].ToString());
+            return changeInfo["FISDEL"].ToString() == "0" ? string.Format(ResManager.LoadKDString("[{0}]已经成功变更到组织[{1}]下。", "002006030023015", SubSystemType.BASE), changeInfo["FNAME"] == null ? "" : changeInfo["FNAME"].ToString(), changeInfo["FORGNAME"].ToString()) : string.Format(ResManager.LoadKDString("[{0}]在组织[{1}]下没有对应的基础资料或对应的基础资料未审核，请处理。", "002006030023014", SubSystemType.BASE), changeInfo["FNAME"] == null ? "" : changeInfo["FNAME"].ToString(), changeInfo["FORGNAME"].ToString());
         }
 
         public override void AfterExecuteOperationTransaction(AfterExecuteOperationTransaction e)

@@ -89,7 +89,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                         if (entryId != null)
                         {
                             string key = entryId.ToString();
-                            accEngine.EntryIds[key] = (long)System.Convert.ToInt32(((object)((DynamicObject)billEntity["AfterChangeOrgId"])["Id"]));
+                            accEngine.EntryIds[key] = System.Convert.ToInt32(((DynamicObject)billEntity["AfterChangeOrgId"])["Id"]);
                         }
                     }
 

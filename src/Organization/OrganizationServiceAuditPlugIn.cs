@@ -69,24 +69,24 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             foreach (var item in dyobjCollection)
             {
                 
-                if (!isDefaultOrgIds.Contains(Convert.ToInt64(((object)item["FACCTORGID"]).ToString())) && ((object)item["FISDEFAULT"]).ToString().EqualsIgnoreCase("1"))
+                if (!isDefaultOrgIds.Contains(Convert.ToInt64(item["FACCTORGID"].ToString())) && item["FISDEFAULT"].ToString().EqualsIgnoreCase("1"))
                 {
-                    isDefaultOrgIds.Add(Convert.ToInt64(((object)item["FACCTORGID"]).ToString()));
+                    isDefaultOrgIds.Add(Convert.ToInt64(item["FACCTORGID"].ToString()));
                 }
             }
             foreach (var item in e.DataEntitys)
             {
                 if (item["AcctpolicyID"] == null)
                 {
-                    isDefaultOrgIds.Add(Convert.ToInt64(((object)item["Id"]).ToString()));
+                    isDefaultOrgIds.Add(Convert.ToInt64(item["Id"].ToString()));
                 }
                 else
                 {
                     bool matched = false;
                     foreach (var itemAcc in dyobjCollection)
                     {
-                        if (Convert.ToInt64(((DynamicObject)item["AcctpolicyID"])["Id"]) == Convert.ToInt64(((object)itemAcc["FACCTPOLICYID"]).ToString())
-                            && Convert.ToInt64(((object)item["Id"]).ToString()) == Convert.ToInt64(((object)itemAcc["FACCTORGID"]).ToString()))
+                        if (Convert.ToInt64(((DynamicObject)item["AcctpolicyID"])["Id"]) == Convert.ToInt64(itemAcc["FACCTPOLICYID"].ToString())
+                            && Convert.ToInt64(item["Id"].ToString()) == Convert.ToInt64(itemAcc["FACCTORGID"].ToString()))
                         {
                             hasOrgsAccYes.Add(item);
                             matched = true;
@@ -131,8 +131,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
 
                         "T_FA_ACCTPOLICYORG",
                         key,
-                        ((object)((DynamicObject)item["AcctpolicyID"])["Id"]).ToString(),
-                        ((object)item["Id"]).ToString()
+                        ((DynamicObject)item["AcctpolicyID"])["Id"].ToString(),
+                        item["Id"].ToString()
 
                         ));
                 }
