@@ -118,8 +118,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                     {
                         ILookUpField iLookUpField = (ILookUpField)field;
 
-                        if (((ILookUpField)field).LookUpObject != null
-                            && BaseDataField.CheckOrgSeprStrategyType(((ILookUpField)field).LookUpObject.StrategyType)
+                        if (iLookUpField.LookUpObject != null
+                            && BaseDataField.CheckOrgSeprStrategyType(iLookUpField.LookUpObject.StrategyType)
                             && !string.IsNullOrWhiteSpace(iLookUpField.LookUpObject.OrgFieldName)
                             && !string.IsNullOrWhiteSpace(iLookUpField.LookUpObject.MasterIdFieldName))
                         {

@@ -40,7 +40,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             {
                 DynamicObject cfgObj = item["Bill"] as DynamicObject;
                 FormMetadata formMetadata = formMetaService.Load(this.Context, cfgObj["Id"] as string) as FormMetadata;
-                BusinessInfo formBillInfo = formMetadata.BusinessInfo as BusinessInfo;
+                BusinessInfo formBillInfo = formMetadata.BusinessInfo;
                 accEngine.EntryIds.Clear();
                 //初始化组织变更通知插件
                 this.proxy.InitProxy(formBillInfo, this.BusinessInfo, this.Context, this.OperationResult);
