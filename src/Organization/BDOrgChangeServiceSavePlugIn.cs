@@ -221,10 +221,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             string nameFieldName = businessInfo.GetForm().NameFieldKey;
 
             string documentStatusFilter = " 1 = 1 ";
-            Field field1 = businessInfo.GetField("FDocumentStatus");
-            if (field1 != null)
+            Field documentStatusField = businessInfo.GetField("FDocumentStatus");
+            if (documentStatusField != null)
             {
-                documentStatusFilter = string.Format(" {0} = 'C' ", field1.FieldName);
+                documentStatusFilter = string.Format(" {0} = 'C' ", documentStatusField.FieldName);
             }
 
             string tm_BAS_BISChange = string.Empty;
@@ -247,7 +247,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
 
 
             List<string> sqls = new List<string>();
-            IDBService service1 = ServiceHelper.GetService<IDBService>();
+            IDBService dbService = ServiceHelper.GetService<IDBService>();
             int fBChangeCOrgId = Convert.ToInt32(((DynamicObject)curBDOrgObj["BChangeCOrgId"])["Id"]);
             foreach (DynamicObject item in (DynamicObjectCollection)curBDOrgObj["ChangeBDEntity"])
             {
@@ -295,13 +295,13 @@ UPDATE {MAIN_TABLE}
     INNER JOIN {BD_TABLE} T ON T.{FMASTERID} = CG.FMID AND T.{FUSEORGID} = CG.FORG
     WHERE {MAIN_TABLE}.FSOURCEID = CG.FOID
  )";
-                string sql2 = sql;
+                string mainTableSql = sql;
                 foreach (KeyValuePair<string, string> keyValuePair in symbolMap)
                 {
-                    sql2 = sql2.Replace(keyValuePair.Key, keyValuePair.Value);
+                    mainTableSql = mainTableSql.Replace(keyValuePair.Key, keyValuePair.Value);
                 }
 
-                sqls.Add(sql2);
+                sqls.Add(mainTableSql);
                 sql = @" 
 UPDATE {ENTRY_TABLE}
 SET (FDESTID,FUSEORGID) = 
@@ -312,12 +312,12 @@ SET (FDESTID,FUSEORGID) =
     INNER JOIN {BD_TABLE} T ON T.{FMASTERID} = CG.FMID AND T.{FUSEORGID} = CG.FORG
     WHERE {ENTRY_TABLE}.FDESTID = T.{FID}
 )";
-                string sql3 = sql;
+                string entryTableSql = sql;
                 foreach (KeyValuePair<string, string> keyValuePair in symbolMap)
                 {
-                    sql3 = sql3.Replace(keyValuePair.Key, keyValuePair.Value);
+                    entryTableSql = entryTableSql.Replace(keyValuePair.Key, keyValuePair.Value);
                 }
-                sqls.Add(sql3);
+                sqls.Add(entryTableSql);
             }
             string fIdDesitinationSqlFilter = string.Format(" {1} in (SELECT FOID FROM {0} WHERE FISDEL = '0')", tm_BAS_BISChange, pKFieldName);
             foreach (Entity entity in businessInfo.Entrys)
@@ -328,9 +328,9 @@ SET (FDESTID,FUSEORGID) =
                 }
             }
 
-            service1.ExecuteBatch(this.Context, sqls);
-            DynamicObjectCollection dynObjs1 = service1.ExecuteDynamicObject(this.Context, string.Format("select FEntryId,FOID,FNUMBER, FNAME, FORGNAME, FISDEL from {0}", tm_BAS_BISChange));
-            foreach (DynamicObject item in dynObjs1)
+            dbService.ExecuteBatch(this.Context, sqls);
+            DynamicObjectCollection dynObjs = dbService.ExecuteDynamicObject(this.Context, string.Format("select FEntryId,FOID,FNUMBER, FNAME, FORGNAME, FISDEL from {0}", tm_BAS_BISChange));
+            foreach (DynamicObject item in dynObjs)
             {
                 changeInfoList.Add(item);
             }
@@ -378,10 +378,10 @@ SET (FDESTID,FUSEORGID) =
             {
                 fieldType = " int DEFAULT(0) NOT NULL ";
             }
-            string sql1 = $@"
+            string sql = $@"
                 IF NOT EXISTS (SELECT 1 FROM KSQL_USERCOLUMNS WHERE KSQL_COL_TABNAME = '{entity.TableName}' AND KSQL_COL_NAME = '{masterFieldName}') 
                         ALTER TABLE {entity.TableName} ADD ({masterFieldName} {fieldType});";
-            DBUtils.Execute(this.Context, sql1);
+            DBUtils.Execute(this.Context, sql);
         }
 
 
@@ -389,12 +389,12 @@ SET (FDESTID,FUSEORGID) =
         {
             foreach (DynamicObject item in changeInfoList)
             {
-                DynamicObject item2;
-                if (changeInfoDic.TryGetValue(item["FEntryId"].ToString(), out item2))
+                DynamicObject changeEntry;
+                if (changeInfoDic.TryGetValue(item["FEntryId"].ToString(), out changeEntry))
                 {
-                    item2["ExcuteStaus"] = item["FISDEL"].ToString() == "0" ? "1" : "0";
+                    changeEntry["ExcuteStaus"] = item["FISDEL"].ToString() == "0" ? "1" : "0";
                     string info = GetShowInfo(item);
-                    item2["ExcuteInfo"] = info.Length > 255 ? info.Substring(0, 255) : info;
+                    changeEntry["ExcuteInfo"] = info.Length > 255 ? info.Substring(0, 255) : info;
                 }
 
             }
