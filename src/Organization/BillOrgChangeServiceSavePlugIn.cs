@@ -45,10 +45,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                 //初始化组织变更通知插件
                 this.proxy.InitProxy(formBillInfo, this.BusinessInfo, this.Context, this.OperationResult);
                 //触发组织变更前事件
-                BeforeServiceOrgChangedArgs richViewArgs = new BeforeServiceOrgChangedArgs(item, formBillInfo);
-                this.proxy.FireBeforeServiceOrgChanged(richViewArgs);
-                e.CancelOperation = richViewArgs.Cancel;
-                if (richViewArgs.Cancel)
+                BeforeServiceOrgChangedArgs beforeChangedArgs = new BeforeServiceOrgChangedArgs(item, formBillInfo);
+                this.proxy.FireBeforeServiceOrgChanged(beforeChangedArgs);
+                e.CancelOperation = beforeChangedArgs.Cancel;
+                if (beforeChangedArgs.Cancel)
                 {
                     return;
                 }
@@ -105,9 +105,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                 foreach (DynamicObject curBill in billDatas)
                 {
                     //触发单据组织变更前事件
-                    BeforeSingleOrgChangedArgs richBill = new BeforeSingleOrgChangedArgs(curBill, formBillInfo);
-                    this.proxy.FireBeforeSingleOrgChanged(richBill);
-                    if (richBill.Cancel)
+                    BeforeSingleOrgChangedArgs beforeBillChangedArgs = new BeforeSingleOrgChangedArgs(curBill, formBillInfo);
+                    this.proxy.FireBeforeSingleOrgChanged(beforeBillChangedArgs);
+                    if (beforeBillChangedArgs.Cancel)
                     {
                         continue;
                     }
@@ -127,14 +127,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                     }
 
                     //触发单据组织变更后事件
-                    AfterSingleOrgChangedArgs richBillAfter = new AfterSingleOrgChangedArgs(curBill, formBillInfo);
-                    this.proxy.FireAfterSingleOrgChanged(richBillAfter);
+                    AfterSingleOrgChangedArgs afterBillChangedArgs = new AfterSingleOrgChangedArgs(curBill, formBillInfo);
+                    this.proxy.FireAfterSingleOrgChanged(afterBillChangedArgs);
                 }
                 //触发组织变更后事件
-                AfterServiceOrgChangedArgs richViewAfter = new AfterServiceOrgChangedArgs(item, formBillInfo);
-                this.proxy.FireAfterServiceOrgChanged(richViewAfter);
-                e.CancelOperation = richViewAfter.Cancel;
-                if (richViewAfter.Cancel)
+                AfterServiceOrgChangedArgs afterChangedArgs = new AfterServiceOrgChangedArgs(item, formBillInfo);
+                this.proxy.FireAfterServiceOrgChanged(afterChangedArgs);
+                e.CancelOperation = afterChangedArgs.Cancel;
+                if (afterChangedArgs.Cancel)
                 {
                     return;
                 }
