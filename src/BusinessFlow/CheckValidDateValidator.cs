@@ -82,7 +82,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.BusinessFlow
         /// <summary>
         /// 格式化 行
         /// </summary>
-        private static string GetValidateMessage(DynamicObject row, string formatMessage, string versionNo2 = "")
+        private static string GetValidateMessage(DynamicObject row, string formatMessage, string earlierVersionNo = "")
         {
             string billTypeName = ResManager.LoadKDString("无", "002006030013558", SubSystemType.BOS);
             string designName = ResManager.LoadKDString("无", "002006030013558", SubSystemType.BOS);
@@ -95,9 +95,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.BusinessFlow
             {
                 designName = Convert.ToString(((DynamicObject)row["BFVersionId"])["Name"]);
                 versionNo = Convert.ToString(((DynamicObject)row["BFVersionId"])["NVersion"]);
-                if (!string.IsNullOrWhiteSpace(versionNo2))
+                if (!string.IsNullOrWhiteSpace(earlierVersionNo))
                 {
-                    versionNo = versionNo2 + "," + versionNo;
+                    versionNo = earlierVersionNo + "," + versionNo;
                 }
             }
             return string.Format(formatMessage, billTypeName, designName, versionNo);

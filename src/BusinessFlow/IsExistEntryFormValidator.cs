@@ -74,8 +74,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.BusinessFlow
                     FilterString = string.Format("FEntryFormId='{0}'", formId.Replace("'", "''"))
                 },
             };
-            var s = ServiceFactory.GetViewService(this.Context);
-            var objs = s.Load(this.Context, _businessInfo, selectors, fis);
+            var viewService = ServiceFactory.GetViewService(this.Context);
+            var objs = viewService.Load(this.Context, _businessInfo, selectors, fis);
             if (objs.Length > 0 && objs.Any(t => Convert.ToInt64(t["Id"]) != currentPID))
             {
                 return true;

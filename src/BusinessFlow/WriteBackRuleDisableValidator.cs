@@ -58,11 +58,11 @@ WHERE A.FKEY = @KEY AND A.FVALUE = '1'";
                 new SqlParam("@KEY", KDDbType.String, ruleId),
                 new SqlParam("@FLOCALEID", KDDbType.Int32, ctx.UserLocale.LCID),
             };
-            using (IDataReader row = DBUtils.ExecuteReader(ctx, sql, pars))
+            using (IDataReader reader = DBUtils.ExecuteReader(ctx, sql, pars))
             {
-                if (row.Read())
+                if (reader.Read())
                 {
-                    var message = ObjectUtils.GetString(row["FMESSAGE"]);
+                    var message = ObjectUtils.GetString(reader["FMESSAGE"]);
                     if (string.IsNullOrWhiteSpace(message))
                     {
                         msg = ResManager.LoadKDString("该反写规则禁止禁用", "00215142000009724", SubSystemType.BOS);
