@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ServicePlugIn.Tests
 {
-    /// <summary>organizations, base data control and allocation: the jobs of issue 10 through the host</summary>
+    /// <summary>organizations, base data control and allocation: their jobs through the host</summary>
     public class OrganizationJobTests
     {
         private const string Org = "Kingdee.BOS.App.ServicePlugIn.Organization.";
