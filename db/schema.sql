@@ -1,4 +1,4 @@
--- The tables and columns that the plug-ins' SQL and the form descriptions (forms.json) name, on SQLite.
+-- The tables and columns that the plug-ins' SQL and the form descriptions (db/forms/) name, on SQLite.
 
 -- users, organizations, roles
 CREATE TABLE T_SEC_USER (FUSERID INTEGER PRIMARY KEY, FNAME TEXT, FFORBIDSTATUS TEXT NOT NULL DEFAULT 'A');
