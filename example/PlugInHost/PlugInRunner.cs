@@ -146,7 +146,7 @@ namespace PlugInHost
             ctx.UserId = Number(settings, "userId", PermissionService.AdministratorId);
             ctx.CurrentOrganizationInfo.ID = Number(settings, "orgId", 1);
             ctx.IsMultiOrg = !settings.TryGetProperty("isMultiOrg", out JsonElement multiOrg) || multiOrg.GetBoolean();
-            ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", 2052));
+            ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo((int)Number(settings, "lcid", LocaleValue.DefaultLCID));
             DCNewService.CurrentIsvName = settings.TryGetProperty("isv", out JsonElement isv) ? isv.GetString() : "";
             ctx.DBId = settings.TryGetProperty("dbId", out JsonElement dbId) ? dbId.GetString() : new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
             ctx.WeiboAuthInfo.Account = settings.TryGetProperty("weiboAccount", out JsonElement weiboAccount) ? weiboAccount.GetString() : null;

@@ -29,7 +29,7 @@ namespace Kingdee.BOS
         {
             Connection = connection;
             DatabaseType = DatabaseType.MS_SQL_Server;
-            UserLocale = CultureInfo.GetCultureInfo(2052);
+            UserLocale = CultureInfo.GetCultureInfo(LocaleValue.DefaultLCID);
             CurrentOrganizationInfo = new OrganizationInfo();
             DBId = new SqliteConnectionStringBuilder(connection.ConnectionString).DataSource;
             SystemTimeZone = new KDTimeZone();
