@@ -40,7 +40,7 @@ namespace Kingdee.BOS.App.Core.ScheduleService
         {
             DBUtils.Execute(ctx, "UPDATE T_BAS_SCHEDULEINFO SET FEXECUTETIME = @time, FSTATUS = @status, FNOTES = @notes WHERE FID = @id", new List<SqlParam>
             {
-                new SqlParam("@time", DbType.String, schedule.ExecuteTime.ToString("yyyy-MM-dd HH:mm:ss")),
+                new SqlParam("@time", DbType.String, schedule.ExecuteTime.ToString(SqlFunctions.DateFormat)),
                 new SqlParam("@status", DbType.Int32, (int)schedule.Status),
                 new SqlParam("@notes", DbType.String, schedule.Notes),
                 new SqlParam("@id", DbType.String, schedule.ScheduleTypeId)
