@@ -61,12 +61,12 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
         /// BOS配置的参数
         /// </summary>
         [ThreadStatic]
-        private static PostRoleConfig _Isconfig;
+        private static PostRoleConfig _config;
 
 
         public static void Initconfig(Context ctx)
         {
-            _Isconfig = ServiceFactory.GetService<IStaffPostAboutService>(ctx).GetPostRoleIntegrationConfig(ctx);
+            _config = ServiceFactory.GetService<IStaffPostAboutService>(ctx).GetPostRoleIntegrationConfig(ctx);
         }
         /// <summary>
         /// 添加/修改 岗位角色映射 对应 修改用户角色信息
@@ -82,7 +82,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
             try
             {
                 //检查是否开启自动分配，如果否 则不处理
-                if (!_Isconfig.IsAutoSetRole)
+                if (!_config.IsAutoSetRole)
                 {
                     result.Message = _undoMsg;
                     result.Successful = true;
@@ -199,7 +199,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                     return result;
                 }
                 //检查是否开启自动分配，如果否 则不处理
-                if (!_Isconfig.IsAutoSetRole)
+                if (!_config.IsAutoSetRole)
                 {
                     result.Message = _undoMsg;
                     result.Successful = true;
@@ -262,7 +262,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                     List<RoleInfo> allroleInfo = link.RoleList;
                     long userId = link.Userid;
                     long personId = link.PersonId;
-                    List<long> isDeleteRoleList = new List<long>();
+                    List<long> deleteRoleList = new List<long>();
                     //保存已经申明的角色
                     List<long> nowRoleList = new List<long>();
                     if (postRoleMap.Successful && postRoleMap.Result != null)
@@ -284,10 +284,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                         if (!nowRoleList.Contains(item))
                         {
                             //仅添加 员工不在其他岗位角色里申明的角色
-                            isDeleteRoleList.Add(item);
+                            deleteRoleList.Add(item);
                         }
                     }
-                    var userRoleInfo = DeleteUserRoleInfo(ctx, allroleInfo, userId, userOrgId, isDeleteRoleList);
+                    var userRoleInfo = DeleteUserRoleInfo(ctx, allroleInfo, userId, userOrgId, deleteRoleList);
                     if (userRoleInfo.Successful && userRoleInfo.Result != null)
                     {
                         dyList.Add(userRoleInfo.Result);
@@ -366,25 +366,25 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
 
                     DynamicObjectCollection userOrg = (DynamicObjectCollection)user["Userorg"];
                     //取得用户岗位对应组织，如果此岗位对应组织当前未有赋值，则创建新组织，赋值
-                    DynamicObject sameOrgId = userOrg.FirstOrDefault(a => Convert.ToInt32(a["FOrgID_Id"]) == userOrgId) as DynamicObject;
-                    if (sameOrgId == null)
+                    DynamicObject sameOrg = userOrg.FirstOrDefault(a => Convert.ToInt32(a["FOrgID_Id"]) == userOrgId) as DynamicObject;
+                    if (sameOrg == null)
                     {
-                        sameOrgId = new DynamicObject(userOrg.DynamicCollectionItemPropertyType);
-                        sameOrgId["FOrgID_Id"] = userOrgId;
+                        sameOrg = new DynamicObject(userOrg.DynamicCollectionItemPropertyType);
+                        sameOrg["FOrgID_Id"] = userOrgId;
                         // 以获角色
-                        DynamicObjectCollection entityRole = (DynamicObjectCollection)sameOrgId["EntityRole"];
+                        DynamicObjectCollection entityRole = (DynamicObjectCollection)sameOrg["EntityRole"];
                         foreach (long roleid in notInThisOrgRole)
                         {
                             DynamicObject oneRole = new DynamicObject(entityRole.DynamicCollectionItemPropertyType);
                             oneRole["FRoleId_Id"] = roleid;
                             entityRole.Add(oneRole);
                         }
-                        userOrg.Add(sameOrgId);
+                        userOrg.Add(sameOrg);
                     }
                     else
                     {
                         //已获得角色
-                        DynamicObjectCollection entityRole = (DynamicObjectCollection)sameOrgId["EntityRole"];
+                        DynamicObjectCollection entityRole = (DynamicObjectCollection)sameOrg["EntityRole"];
                         List<DynamicObject> addEntityRoleList = new List<DynamicObject>();
                         foreach (var roleid in notInThisOrgRole)
                         {
