@@ -38,9 +38,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
 
                 List<DynamicObject> ourUsers = new List<DynamicObject>();
 
-                foreach (var item in userInfoLinkResult.Result)
+                foreach (var userid in userInfoLinkResult.Result)
                 {
-                    var userid = item;
                     var userInfos = ServiceFactory.GetViewService(ctx).Load(ctx, "SEC_User", null, OQLFilter.CreateHeadEntityFilter(string.Format("FUSERID='{0}'  ", userid)));
                     if (userInfos == null || userInfos.Count() == 0)
                     {
@@ -128,9 +127,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                 }
 
                 List<DynamicObject> ourUsers = new List<DynamicObject>();
-                foreach (var item in userInfoLinkResult.Result)
+                foreach (var userid in userInfoLinkResult.Result)
                 {
-                    var userid = item;
                     var userInfos = ServiceFactory.GetService<IStaffPostAboutService>(ctx).GetUserInfobyUserid(ctx, userid);
                     if (!userInfos.Successful)
                     {
@@ -139,7 +137,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                         PostRoleMapHelper.SaveUpdateLog(ctx, _delRolePermission, string.Format(_RoleId, ObjectUtils.GetString(userid)), _errMsg, string.Format(ResManager.LoadKDString("通过用户Id获取对应用户失败:{0}", "00215142000015537", SubSystemType.BOS, new object[0]), userInfos.Message));
                     }
                     else {
-                        //找他其他角色have_a
+                        //找他其他角色otherRoleAppGroups
                         List<long> otherRoleID = new List<long>();
                         foreach (var role in userInfos.Result)
                         {
@@ -159,19 +157,19 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                         }
                         else
                         {
-                            List<string> have_a = new List<string>();
+                            List<string> otherRoleAppGroups = new List<string>();
                             foreach (var roleGroup in appGroupResult.Result)
                             {
 
-                                have_a.AddRange(roleGroup.AppGroups);
+                                otherRoleAppGroups.AddRange(roleGroup.AppGroups);
                             }
-                            have_a = have_a.Distinct().ToList();
+                            otherRoleAppGroups = otherRoleAppGroups.Distinct().ToList();
 
                             List<string> delList = new List<string>();
 
                             foreach (var checkGruop in groupApps)
                             {
-                                if (!have_a.Contains(checkGruop))
+                                if (!otherRoleAppGroups.Contains(checkGruop))
                                 {
                                     delList.Add(checkGruop);
                                 }
@@ -261,9 +259,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                 }
 
                 List<DynamicObject> ourUsers = new List<DynamicObject>();
-                foreach (var item in userInfoLinkResult.Result)
+                foreach (var userid in userInfoLinkResult.Result)
                 {
-                    var userid = item;
                     var userInfos = ServiceFactory.GetService<IStaffPostAboutService>(ctx).GetUserInfobyUserid(ctx, userid);
                     if (!userInfos.Successful)
                     {
@@ -273,7 +270,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                     }
                     else
                     {
-                        //找他其他角色have_a
+                        //找他其他角色otherRoleAppGroups
                         List<long> otherRoleID = new List<long>();
                         foreach (var role in userInfos.Result)
                         {
@@ -293,19 +290,19 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                         }
                         else
                         {
-                            List<string> have_a = new List<string>();
+                            List<string> otherRoleAppGroups = new List<string>();
                             foreach (var roleGroup in appGroupResult.Result)
                             {
 
-                                have_a.AddRange(roleGroup.AppGroups);
+                                otherRoleAppGroups.AddRange(roleGroup.AppGroups);
                             }
-                            have_a = have_a.Distinct().ToList();
+                            otherRoleAppGroups = otherRoleAppGroups.Distinct().ToList();
 
                             List<string> delList = new List<string>();
 
                             foreach (var checkGruop in delGroupApps)
                             {
-                                if (!have_a.Contains(checkGruop))
+                                if (!otherRoleAppGroups.Contains(checkGruop))
                                 {
                                     delList.Add(checkGruop);
                                 }
