@@ -17,7 +17,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
     public class DeletePostRoleMapPlugIn : AbstractOperationServicePlugIn
     {
 
-        private PostRoleConfig _Isconfig;
+        private PostRoleConfig _config;
         Dictionary<string, DynamicObject> _RolePermissList;
 
         public override void BeforeExecuteOperationTransaction(BeforeExecuteOperationTransaction e)
@@ -43,7 +43,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
         {
             base.AfterExecuteOperationTransaction(e);
 
-            if (_Isconfig.IsAutoSetRole)
+            if (_config.IsAutoSetRole)
             {
                 foreach (var kvp in this._RolePermissList)
                 {
@@ -85,9 +85,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
         private Dictionary<string, DynamicObject> GetPostList(List<string> IdList)
         {
             var list = new Dictionary<string, DynamicObject>();
-            foreach (var AddId in IdList)
+            foreach (var currentId in IdList)
             {
-                var currentId = AddId;
                 var RolePermitData = Kingdee.BOS.Contracts.ServiceFactory.GetViewService(Context).Load(Context, "BOS_POSTROLEMAP", null, OQLFilter.CreateHeadEntityFilter(string.Format("FID='{0}'  ", currentId.Replace("'", "''")))) as DynamicObject[];
                 if (RolePermitData != null && RolePermitData.Count() > 0 && !list.ContainsKey(currentId))
                 {
@@ -103,7 +102,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
         public void Initconfig(Context ctx)
         {
             //读取岗位角色映射服务 
-            _Isconfig = Kingdee.BOS.Contracts.ServiceFactory.GetService<IStaffPostAboutService>(ctx).GetPostRoleIntegrationConfig(ctx);
+            _config = Kingdee.BOS.Contracts.ServiceFactory.GetService<IStaffPostAboutService>(ctx).GetPostRoleIntegrationConfig(ctx);
         }
 
         #endregion

@@ -42,8 +42,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
                 DynamicObject dataEntity = selectedRow.DataEntity;
                 if (dataEntity != null && dataEntity.Contains("id"))
                 {
-                    string userId = ObjectUtils.GetString(dataEntity["id"]);
-                    RoleInfolist.Add(userId);
+                    string id = ObjectUtils.GetString(dataEntity["id"]);
+                    RoleInfolist.Add(id);
                 }
             }
 
@@ -74,16 +74,16 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
         private void DelRolePremiss(DynamicObject curRolePermission)
         {
 
-            List<string> DelUserNoList = new List<string>();
-            DelUserNoList = ObjectUtils.GetString(curRolePermission["FAppGroup"]).Split(',').ToList();
+            List<string> delGroupApps = new List<string>();
+            delGroupApps = ObjectUtils.GetString(curRolePermission["FAppGroup"]).Split(',').ToList();
 
             long roleId = long.Parse(ObjectUtils.GetString(curRolePermission["FRoleId_Id"]));
-            RolePermissionHelper.DelRolePermissionMap(Context, roleId, DelUserNoList);
+            RolePermissionHelper.DelRolePermissionMap(Context, roleId, delGroupApps);
 
-            object rolePermission = curRolePermission["FRoleId"];
-            if (rolePermission != null)
+            object role = curRolePermission["FRoleId"];
+            if (role != null)
             {
-                string roleName = ObjectUtils.GetString(((DynamicObject)rolePermission)["FNAME"]);
+                string roleName = ObjectUtils.GetString(((DynamicObject)role)["FNAME"]);
                 PostRoleMapHelper.SaveUpdateLog(Context, ResManager.LoadKDString("删除角色许可映射关系", "00215142030035715", SubSystemType.BOS), String.Format(ResManager.LoadKDString("角色ID:{0}", "00215142030035695", SubSystemType.BOS), roleId), ResManager.LoadKDString("成功", "00215142030035700", SubSystemType.BOS), String.Format(ResManager.LoadKDString("删除角色【{0}】的角色许可映射关系成功", "00215142030035812", SubSystemType.BOS), roleName));
             }
         }
@@ -100,9 +100,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
         private Dictionary<string, DynamicObject> GetGroupAppList(List<string> RoleInfolist)
         {
             var list = new Dictionary<string, DynamicObject>();
-            foreach (var AddRoleInfo in RoleInfolist)
+            foreach (var currentRoleInfo in RoleInfolist)
             {
-                var currentRoleInfo = AddRoleInfo;
                 var RolePermitData = Kingdee.BOS.Contracts.ServiceFactory.GetViewService(Context).Load(Context, "BOS_ROLEPERMISSIONINTEGRATION", null, OQLFilter.CreateHeadEntityFilter(string.Format("FID='{0}'  ", currentRoleInfo.Replace("'", "''")))) as DynamicObject[];
                 if (RolePermitData != null && RolePermitData.Count() > 0 && !list.ContainsKey(currentRoleInfo))
                 {

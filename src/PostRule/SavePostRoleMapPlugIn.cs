@@ -65,8 +65,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
           long orgId = long.Parse(ObjectUtils.GetString(curPost["UseOrgId_Id"]));
           List<long> pRoleIdList = new List<long>();
           DynamicObjectCollection pRoleEntity = curPostRole["Entity"] as DynamicObjectCollection;
-          foreach (DynamicObject item2 in pRoleEntity)
-            pRoleIdList.Add(long.Parse(ObjectUtils.GetString(item2["FRoleId_ID"])));
+          foreach (DynamicObject roleItem in pRoleEntity)
+            pRoleIdList.Add(long.Parse(ObjectUtils.GetString(roleItem["FRoleId_ID"])));
           if (pRoleIdList.Count == 0)
             return;
           PostRoleMapHelper.AddPostRoleMap(this.Context, curPostId, orgId, pRoleIdList);
@@ -83,16 +83,16 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRule
     {
       if (curPostRole != null)
       {
-        DynamicObject oldPost = curPostRole["FPostId"] as DynamicObject;
+        DynamicObject curPost = curPostRole["FPostId"] as DynamicObject;
 
-        string curPostId = ObjectUtils.GetString(oldPost["Id"]);
-        long orgId = long.Parse(ObjectUtils.GetString(oldPost["UseOrgId_Id"]));
-        List<long> curPostList = new List<long>();
+        string curPostId = ObjectUtils.GetString(curPost["Id"]);
+        long orgId = long.Parse(ObjectUtils.GetString(curPost["UseOrgId_Id"]));
+        List<long> curRoleList = new List<long>();
         DynamicObjectCollection curPostRolEntity = curPostRole["Entity"] as DynamicObjectCollection;
         foreach (DynamicObject item in curPostRolEntity)
-          curPostList.Add(long.Parse(ObjectUtils.GetString(item["FRoleId_ID"])));
-        var newRoleList = curPostList.Where(a => !oldRoleList.Contains(a)).ToList();
-        var delRollList = oldRoleList.Where(a => !curPostList.Contains(a)).ToList();
+          curRoleList.Add(long.Parse(ObjectUtils.GetString(item["FRoleId_ID"])));
+        var newRoleList = curRoleList.Where(a => !oldRoleList.Contains(a)).ToList();
+        var delRollList = oldRoleList.Where(a => !curRoleList.Contains(a)).ToList();
         if (delRollList.Count > 0)
         {
           //删除映射关系

@@ -69,8 +69,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRulePermiss
           }
           List<long> pRoleIdList = new List<long>();
           DynamicObjectCollection pRoleEntity = item["Entity"] as DynamicObjectCollection;
-          foreach (DynamicObject item2 in pRoleEntity)
-            pRoleIdList.Add(long.Parse(ObjectUtils.GetString(item2["FRoleId_ID"])));
+          foreach (DynamicObject roleItem in pRoleEntity)
+            pRoleIdList.Add(long.Parse(ObjectUtils.GetString(roleItem["FRoleId_ID"])));
           if (pRoleIdList.Count == 0)
             return;
           PostRoleMapHelper.AddPostRoleMap(this.Context, postId, orgId, pRoleIdList);

@@ -75,14 +75,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.PostRulePermiss
       Dictionary<string, List<string>> keyValue = new Dictionary<string, List<string>>();
       foreach (var item in RoleInfolist)
       {
-        string postId = ObjectUtils.GetString(item["ID"]);
-        DynamicObject[] load = ServiceFactory.GetViewService(this.Context).Load(this.Context, "BOS_ROLEPERMISSIONINTEGRATION", null, OQLFilter.CreateHeadEntityFilter($"FID='{postId?.Replace("'", "''")}'  "));
+        string id = ObjectUtils.GetString(item["ID"]);
+        DynamicObject[] load = ServiceFactory.GetViewService(this.Context).Load(this.Context, "BOS_ROLEPERMISSIONINTEGRATION", null, OQLFilter.CreateHeadEntityFilter($"FID='{id?.Replace("'", "''")}'  "));
         if (load != null && load.Count() > 0)
         {
           var groupApp = ObjectUtils.GetString(load[0]["FAppGroup"]).Split(',').ToList();
-          if (!keyValue.ContainsKey(postId))
+          if (!keyValue.ContainsKey(id))
           {
-            keyValue.Add(postId, groupApp);
+            keyValue.Add(id, groupApp);
           }
         }
 
