@@ -123,13 +123,13 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 
             List<SqlObject> sqlList;
             sqlList = new List<SqlObject>();
-            var buTinfo = GetRoleBusinessInfo();
-            var l = new List<long>();
+            var roleBusinessInfo = GetRoleBusinessInfo();
+            var userIds = new List<long>();
             foreach (var dy in e.DataEntitys)
             {
                 var userID = Convert.ToInt64(dy["Id"]); //用户ID
-                l.Add(userID);
-                SynchRoleData(dy, buTinfo, sqlList);
+                userIds.Add(userID);
+                SynchRoleData(dy, roleBusinessInfo, sqlList);
             }
 
             if (sqlList.Count > 0)
@@ -146,9 +146,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
                     return;
                 }
                 var userList = ServiceFactory.GetService<IStaffPostAboutService>(this.Context).GetExtUesrId(this.Context);
-                l = l.Where(a => !userList.Contains(a)).ToList();
-                if (l.Count() == 0) return;
-                var selectUser = ServiceFactory.GetViewService(this.Context).Load(this.Context, "SEC_User", null, OQLFilter.CreateHeadEntityFilter(string.Format("FUSERID in ({0})  ", string.Join<long>(",", l))));
+                userIds = userIds.Where(a => !userList.Contains(a)).ToList();
+                if (userIds.Count() == 0) return;
+                var selectUser = ServiceFactory.GetViewService(this.Context).Load(this.Context, "SEC_User", null, OQLFilter.CreateHeadEntityFilter(string.Format("FUSERID in ({0})  ", string.Join<long>(",", userIds))));
                 var frm = ServiceFactory.GetMetaDataService(this.Context).Load(this.Context, "SEC_User", true) as FormMetadata;
                 ServiceFactory.GetSaveService(this.Context).Save(this.Context, frm.BusinessInfo, selectUser, null, "");
             }
@@ -168,7 +168,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
         {
             var userId = Convert.ToInt64(data["Id"]);
             var dyOrgPro = (DynamicObjectCollection)data["Userorg"];
-            var dyOrgId = dyOrgPro.SelectMany(p => (DynamicObjectCollection)p["EntityRole"], (p, p1) => Convert.ToInt64(p1["FRoleID_Id"])).ToList();
+            var roleIds = dyOrgPro.SelectMany(p => (DynamicObjectCollection)p["EntityRole"], (p, p1) => Convert.ToInt64(p1["FRoleID_Id"])).ToList();
 
             //删除角色以前的用户组织关系
             IViewService viewService = ServiceHelper.GetService<IViewService>();
@@ -179,7 +179,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
             });
             foreach (var role in userRole)
             {
-                if (dyOrgId.Contains(Convert.ToInt64(role["Id"]))) continue;
+                if (roleIds.Contains(Convert.ToInt64(role["Id"]))) continue;
                 var roleUser = (DynamicObjectCollection)role["RoleUser"];
                 for (int i = roleUser.Count - 1; i >= 0; i--)
                 {
@@ -191,12 +191,12 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
                     new SqlParam("@FEntityID", DbType.Int64, roleUser[i]["Id"])));
                 }
             }
-            if (ListUtils.IsEmpty(dyOrgId)) return;
+            if (ListUtils.IsEmpty(roleIds)) return;
             //保存数据部分
-            object[] keys = new object[dyOrgId.Count];
-            for (int i = 0; i < dyOrgId.Count; i++)
+            object[] keys = new object[roleIds.Count];
+            for (int i = 0; i < roleIds.Count; i++)
             {
-                keys[i] = dyOrgId[i];
+                keys[i] = roleIds[i];
             }
             Dictionary<DynamicObject, object> orgrole = new Dictionary<DynamicObject, object>();
             //重新添加
@@ -229,10 +229,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 
         private BusinessInfo GetRoleBusinessInfo()
         {
-            BusinessInfo info = null;
             var meta = new MetaDataService();
-            info = (meta.Load(this.Context, "SEC_KDRoles", true) as FormMetadata).BusinessInfo;
-            return info;
+            return (meta.Load(this.Context, "SEC_KDRoles", true) as FormMetadata).BusinessInfo;
         }
         #endregion
     }

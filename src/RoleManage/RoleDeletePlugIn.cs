@@ -104,7 +104,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
         {
             try
             {
-                string formId = dynamicObject["Id"].ToString();
+                string roleId = dynamicObject["Id"].ToString();
                 string roleName = ObjectUtils.GetString(dynamicObject["FName"]);
 
                 // 检查岗位角色集成参数是否自动设置许可分组
@@ -116,7 +116,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
                     // 加载该角色的角色许可映射关系
                     DynamicObject[] relationobjlist = ServiceFactory.GetViewService(this.Context)
                         .Load(base.Context, "BOS_ROLEPERMISSIONINTEGRATION", null,
-                              OQLFilter.CreateHeadEntityFilter($"FROLEID='{formId.Replace("'", "''")}'  "));
+                              OQLFilter.CreateHeadEntityFilter($"FROLEID='{roleId.Replace("'", "''")}'  "));
                     List<object> pkIds = new List<object>();
                     if (relationobjlist != null && relationobjlist.Count() > 0)
                     {
@@ -136,7 +136,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 
                     PostRoleMapHelper.SaveUpdateLog(Context,
                         ResManager.LoadKDString("删除角色许可映射关系", "00215142030035715", SubSystemType.BOS),
-                        string.Format(ResManager.LoadKDString("角色ID:{0}", "00215142030035695", SubSystemType.BOS), formId),
+                        string.Format(ResManager.LoadKDString("角色ID:{0}", "00215142030035695", SubSystemType.BOS), roleId),
                         ResManager.LoadKDString("成功", "00215142030035700", SubSystemType.BOS),
                         string.Format(ResManager.LoadKDString("删除角色【{0}】的角色许可映射关系成功", "00215142030035812", SubSystemType.BOS), roleName));
                 }

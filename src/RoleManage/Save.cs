@@ -120,7 +120,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
             {
                 if (!dctNewRole[dataEntityObject])
                 {
-                    service.ClearRoleCache(Context, new List<string>() { ((object)dataEntityObject["Id"]).ToString() });
+                    service.ClearRoleCache(Context, new List<string>() { dataEntityObject["Id"].ToString() });
                 }
             }
         }
@@ -154,9 +154,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 				}
 				foreach (DynamicObject dataEntityObject in userCollections)
 				{
-					DynamicObject dynamicObject;
+					DynamicObject userObject;
 					//如果在数据库中不存在则需要创建
-					if (!dctUser.TryGetValue(Convert.ToInt64(dataEntityObject["UserId_Id"]), out dynamicObject))
+					if (!dctUser.TryGetValue(Convert.ToInt64(dataEntityObject["UserId_Id"]), out userObject))
 					{
 						DynamicObject newUserObject = new DynamicObject(this.GetDistributeRoleBusinessInfo());
 						newUserObject["Id"] = dataEntityObject["UserId_Id"];
@@ -168,7 +168,6 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 					}
 					else
 					{
-						DynamicObject userObject = dynamicObject;
 						DynamicObjectCollection userorgCollection = (DynamicObjectCollection)userObject["Userorg"];
 						var v = userorgCollection.SelectMany(p => (DynamicObjectCollection)p["EntityRole"], (p, p1) => new { p, p1 }).
 							Where(a => this.roleIdDynamicProperty.GetValue<long>(a.p1) == lngRoleId).Select(a => a.p1);
@@ -315,8 +314,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.RoleManage
 		{
 			if (distributeRoleBusinessInfo == null)
 			{
-				var sourceEntity = ServiceHelper.GetService<IMetaDataService>();
-				FormMetadata form = sourceEntity.Load(this.Context, "SEC_DistributeRole", true) as FormMetadata;
+				var metaDataService = ServiceHelper.GetService<IMetaDataService>();
+				FormMetadata form = metaDataService.Load(this.Context, "SEC_DistributeRole", true) as FormMetadata;
 				distributeRoleBusinessInfo = form.BusinessInfo;
 				distributeRoleDynamicObjectType = form.BusinessInfo.GetDynamicObjectType();
 			}
