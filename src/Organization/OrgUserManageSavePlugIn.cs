@@ -158,7 +158,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                     int index = 0;
                     foreach (DynamicObject roleDy in userRoleList)
                     {
-                        var key = userId.ToString() + "_" + ((object)roleDy["RoleId_Id"]).ToString();
+                        var key = userId.ToString() + "_" + roleDy["RoleId_Id"].ToString();
                         if (!roleUserDic.ContainsKey(key))
                         {
                             // 不存在组织的角色里面就添加

@@ -38,8 +38,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             if (userId > 0)
             {
                 //新密码
-                Orm.Metadata.DataEntity.DynamicProperty pro_pk = this.BusinessInfo.GetField("FNewPassword").DynamicProperty;
-                string strPassword = pro_pk.GetValue(e.DataEntitys[0]) as string;
+                Orm.Metadata.DataEntity.DynamicProperty pro_password = this.BusinessInfo.GetField("FNewPassword").DynamicProperty;
+                string strPassword = pro_password.GetValue(e.DataEntitys[0]) as string;
 
                 //备注
                 Orm.Metadata.DataEntity.DynamicProperty pro_memo = this.BusinessInfo.GetField("FMemo").DynamicProperty;

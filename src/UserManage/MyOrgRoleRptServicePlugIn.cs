@@ -74,9 +74,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
         /// <param name="tableName">临时表名</param>
         public override void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
-            string selectDBID = this.Context.DatabaseType == DatabaseType.Oracle ? "/*dialect*/ " : "";
+            string dialectPrefix = this.Context.DatabaseType == DatabaseType.Oracle ? "/*dialect*/ " : "";
 
-            string strSql = selectDBID + @"select a.* ,{0}
+            string strSql = dialectPrefix + @"select a.* ,{0}
                          into {1} from  (select t1.FName FUserName,t1.FUserId,t8.FNumber  FOrgNumber, t6.FName FOrgName,t4.FNumber FRoleNumber,t5.FName FRoleName,(case t1.FForBidStatus  when 'A' then N'" + ResManager.LoadKDString("正常", "002057030010819", SubSystemType.BOS) + @"' else N'" + ResManager.LoadKDString("已禁用", "002057030009202", SubSystemType.BOS) + @"' end) FUserStatus ,t2.FOrgID , t4.FRoleID   from t_sec_user t1
                         left join t_sec_userorg t2 
                         on t1.FUserID = t2.FuserID 

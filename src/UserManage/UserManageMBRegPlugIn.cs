@@ -21,7 +21,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
         public override void EndOperationTransaction(EndOperationTransactionArgs e)
         {
             ISystemParameterService service = ServiceHelper.GetService<ISystemParameterService>();
-            EnterpriseMB balance = service.GetEnterpriseMBPara(base.Context);
+            EnterpriseMB enterpriseMBPara = service.GetEnterpriseMBPara(base.Context);
             foreach (DynamicObject dataEntity in e.DataEntitys)
             {
                 bool regState = (bool)dataEntity["RegState"];
@@ -55,7 +55,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
                     }
                     if (!regState)
                     {
-                        string email = balance.Email;
+                        string email = enterpriseMBPara.Email;
                         string userEmail = mbAccount + "@" + email;
                         mailExists = utils.VerifyMailExists(base.Context.WeiboAuthInfo, userEmail, ref rtnMessage);
                         if (mailExists)

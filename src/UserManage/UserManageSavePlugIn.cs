@@ -125,9 +125,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
                         List<string> newAppGroup = appGroup.Split(',').Distinct().ToList();
                         if (langUserAppGroup.Count() == newAppGroup.Count())
                         {
-                            foreach (var item2 in langUserAppGroup)
+                            foreach (var userAppGroup in langUserAppGroup)
                             {
-                                if (!newAppGroup.Contains(item2))
+                                if (!newAppGroup.Contains(userAppGroup))
                                 {
                                     appGroupChange = true;
                                     break;
@@ -215,11 +215,11 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             {
                 long userId = Convert.ToInt64(item["Id"]);
                 DynamicProperty property = base.BusinessInfo.GetField("FPassword").DynamicProperty;
-                string obj = property.GetValue(item) as string;
-                if (!string.IsNullOrEmpty(obj))
+                string password = property.GetValue(item) as string;
+                if (!string.IsNullOrEmpty(password))
                 {
-                    var pwd = new PasswordPolicyService();
-                    pwd.SetUserValidDate(this.Context, userId, obj, "1", "");
+                    var passwordPolicyService = new PasswordPolicyService();
+                    passwordPolicyService.SetUserValidDate(this.Context, userId, password, "1", "");
                 }
 
                 this.SynchOrgData(item, objList);
@@ -346,9 +346,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             }
             if (!ListUtils.IsEmpty(dctAddItems))
             {
-                var sequenceID = dctAddItems.First().Key.DynamicObjectType;
+                var dyType = dctAddItems.First().Key.DynamicObjectType;
                 var sequenceReader = new SequenceReader(Context);
-                sequenceReader.AutoSetPrimaryKey(dctAddItems.Keys, sequenceID);
+                sequenceReader.AutoSetPrimaryKey(dctAddItems.Keys, dyType);
                 foreach (var item in dctAddItems)
                 {
                     saveObjects.Add(new SqlObject(@"INSERT INTO [T_SEC_ROLEUSER]

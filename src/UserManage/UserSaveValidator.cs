@@ -47,20 +47,20 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
 
             bool isChangedGroup = false;
 
-            foreach (var item2 in dataEntities)
+            foreach (var dataEntity in dataEntities)
             {
-                CheckAccountOrNameError(accountItems, item2, validateContext, "UserAccount",
+                CheckAccountOrNameError(accountItems, dataEntity, validateContext, "UserAccount",
                     ResManager.LoadKDString("检测到系统中，存在与当前用户账号“{0}”相同的用户名称！", "002006030013645", SubSystemType.BOS,
                         new object[0]));
-                CheckAccountOrNameError(userItems, item2, validateContext, "Name", ResManager.LoadKDString("检测到系统中，存在与当前用户名称“{0}”相同的用户账号！", "002006030013648", SubSystemType.BOS,
+                CheckAccountOrNameError(userItems, dataEntity, validateContext, "Name", ResManager.LoadKDString("检测到系统中，存在与当前用户名称“{0}”相同的用户账号！", "002006030013648", SubSystemType.BOS,
                     new object[0]));
-                this.CheckPhoneError(userPhones, item2, validateContext, phoneExistMessage);
-                this.CheckOrgError(item2, validateContext, orgExistMessage);
+                this.CheckPhoneError(userPhones, dataEntity, validateContext, phoneExistMessage);
+                this.CheckOrgError(dataEntity, validateContext, orgExistMessage);
 
                 bool isChangedGroupTemp = false;
-                ChekUserAutoGroup(item2);
+                ChekUserAutoGroup(dataEntity);
 
-                CheckAppGroup(item2, validateContext, ref isChangedGroupTemp);
+                CheckAppGroup(dataEntity, validateContext, ref isChangedGroupTemp);
 
                 isChangedGroup = isChangedGroup ? isChangedGroup : isChangedGroupTemp;
             }
@@ -219,7 +219,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             var appgroup = value["FAppGroup"] == null ? string.Empty : value["FAppGroup"].ToString().Trim();
             var userAccount = value["UserAccount"] == null ? string.Empty : value["UserAccount"].ToString().Trim();
             var phone = value["Phone"] == null ? string.Empty : value["Phone"].ToString().Trim();
-            var birthday = value["FSex"] == null ? string.Empty : value["FSex"].ToString().Trim();
+            var sex = value["FSex"] == null ? string.Empty : value["FSex"].ToString().Trim();
             var email = value["Email"] == null ? string.Empty : value["Email"].ToString().Trim();
             var isForbidden = value["FForbidStatus"] == null ? string.Empty : value["FForbidStatus"].ToString().Trim();
             var cloudAccount = value["FKdPassportId"] == null ? string.Empty : value["FKdPassportId"].ToString().Trim();
@@ -300,7 +300,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             {
                 return UserInfos;
             }
-            List<SqlParam> dictionary = null;
+            List<SqlParam> sqlParams = null;
             var encryFields = new List<EncryptFieldInfo>();
             encryFields.Add(new EncryptFieldInfo("FPHONE"));
             //拼接查询语句
@@ -309,14 +309,14 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             if (userOptionConfig.UserPhoneEncry)
             {
                 sql += $" where EXISTS (SELECT 1 FROM TABLE(fn_StrSplit(@FPHONE_SHA, ',',3)) B WHERE B.FID=U.FPHONE_SHA) ";
-                dictionary = new List<SqlParam> { new SqlParam("@FPHONE_SHA", KDDbType.udt_nvarchartable, phoneShaValues.Distinct().ToArray()) };
+                sqlParams = new List<SqlParam> { new SqlParam("@FPHONE_SHA", KDDbType.udt_nvarchartable, phoneShaValues.Distinct().ToArray()) };
             }
             else
             {
                 sql += $" where EXISTS (SELECT 1 FROM TABLE(fn_StrSplit(@FPHONE, ',',3)) B WHERE B.FID=U.FPHONE) ";
-                dictionary = new List<SqlParam> { new SqlParam("@FPHONE", KDDbType.udt_nvarchartable, Phones.Distinct().ToArray()) };
+                sqlParams = new List<SqlParam> { new SqlParam("@FPHONE", KDDbType.udt_nvarchartable, Phones.Distinct().ToArray()) };
             }
-            using (var reader = DBExtendUtils.ExecuteReader(this.Context, sql, dictionary, encryFields))
+            using (var reader = DBExtendUtils.ExecuteReader(this.Context, sql, sqlParams, encryFields))
             {
                 while (reader.Read())
                 {
@@ -334,12 +334,12 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
         /// <param name="message"></param>
         private void CheckPhoneError(List<UserInfo> userPhones, ExtendedDataEntity value, ValidateContext validateContext, string message)
         {
-            string str = "Phone";
-            if (value[str] == null || userPhones == null || userPhones.Count() == 0)
+            string strPropertyName = "Phone";
+            if (value[strPropertyName] == null || userPhones == null || userPhones.Count() == 0)
             {
                 return;
             }
-            string phone = value[str].ToString();
+            string phone = value[strPropertyName].ToString();
 
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(phone))
             {
@@ -424,8 +424,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
                 List<string> appGroups = new List<string>();
                 foreach (RoleAppGroupLink group in result.Result)
                 {
-                    var ss = group.AppGroups;
-                    appGroups.AddRange(ss);
+                    appGroups.AddRange(group.AppGroups);
                 }
                 value["FAppGroup"] = appGroups.Distinct().JoinEx(",", false);
             }
