@@ -63,8 +63,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
 			}
 			
 			//已分配权限的数据规则
-			List<string> allFormIdQuoted = dicRuleDy.Keys.Select(x => string.Format("'{0}'", x.Replace("'", "''"))).ToList();
-			string ruleIdStr = string.Join(",", allFormIdQuoted);
+			List<string> allRuleIdQuoted = dicRuleDy.Keys.Select(x => string.Format("'{0}'", x.Replace("'", "''"))).ToList();
+			string ruleIdStr = string.Join(",", allRuleIdQuoted);
 			string checkFuncPermissionEntrySql = string.Format(@"
 SELECT T_SEC_FUNCPERMISSIONENTRY.FDATARULE 
 FROM T_SEC_FUNCPERMISSIONENTRY

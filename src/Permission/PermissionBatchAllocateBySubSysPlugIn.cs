@@ -52,8 +52,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
 
 		protected override List<BusinessObject> GetSelectedObjects(DynamicObject obj)
 		{
-			List<BusinessObject> allPermissionControledBizObjects = PermissionInnerService.GetAllPermissionControledBizObjects(base.Context, string.Format(" WHERE FSubsysId in('{0}')", obj["AllSubSystemID"].ToString().Replace("'", "''")));
-			return allPermissionControledBizObjects;
+			return PermissionInnerService.GetAllPermissionControledBizObjects(base.Context, string.Format(" WHERE FSubsysId in('{0}')", obj["AllSubSystemID"].ToString().Replace("'", "''")));
 		}
 	}
 }
