@@ -14,9 +14,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
     {
         public override void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
-            string str = "";
+            string orderBy = "";
             string format = string.Empty;
-            string str3 = string.Empty;
+            string filterSql = string.Empty;
             format = "select *,{0} into {1} from  (SELECT usr.FUSERID, usr.FNAME,usr.FFORBIDSTATUS, por.FPASSPORTID, por.FACTIVATEDATE, CASE  WHEN (por.FACTIVATEDATE IS NULL) THEN '0' ELSE '1' END FISREGISTER FROM t_sec_user usr \r\n                            LEFT OUTER JOIN T_SEC_USERPASSPORTACTIVATE por ON usr.FKDPASSPORTID = por.FPASSPORTID ) usrInfo Where FUSERID>16394 ";
             if (((base.Context.DatabaseType == DatabaseType.Oracle) || (base.Context.DatabaseType == DatabaseType.HIGHTGO)) || (base.Context.DatabaseType == DatabaseType.KINGBASE))
             {
@@ -30,34 +30,34 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
                     IEnumerable<string> strings = from p in source
                         where !p.Contains("FUSERID")
                         select p;
-                    string str4 = string.Join(",", strings);
-                    if (str4.Length > 0)
+                    string sortFields = string.Join(",", strings);
+                    if (sortFields.Length > 0)
                     {
-                        str4 = string.Format("{0},{1}", source.Where<string>(p => p.Contains("FUSERID")).FirstOrDefault<string>(), str4);
+                        sortFields = string.Format("{0},{1}", source.Where<string>(p => p.Contains("FUSERID")).FirstOrDefault<string>(), sortFields);
                     }
                     else
                     {
-                        str4 = source.Where<string>(p => p.Contains("FUSERID")).FirstOrDefault<string>();
+                        sortFields = source.Where<string>(p => p.Contains("FUSERID")).FirstOrDefault<string>();
                     }
-                    str = " order by " + str4;
+                    orderBy = " order by " + sortFields;
                 }
                 else
                 {
-                    str = string.Format(" order by {0}, FUSERID desc", filter.FilterParameter.SortString);
+                    orderBy = string.Format(" order by {0}, FUSERID desc", filter.FilterParameter.SortString);
                 }
             }
             else
             {
-                str = " order by FUserId desc";
+                orderBy = " order by FUserId desc";
             }
             if (!StringUtils.IsEmpty(filter.FilterParameter.FilterString))
             {
                 Kingdee.BOS.SQL.Parser.SqlExprParser parser = new Kingdee.BOS.SQL.Parser.SqlExprParser(filter.FilterParameter.FilterString);
                 Kingdee.BOS.SQL.Dom.Expr.SqlExpr expr = parser.expr();
-                str3 = string.Format(" and {0} ", expr.toString());
+                filterSql = string.Format(" and {0} ", expr.toString());
             }
-            KSQL_SEQ = string.Format("ROW_NUMBER() OVER({0}) FIDENTITYID", str);
-            string cmd = (string.Format(format, KSQL_SEQ, tableName) + str3) + str;
+            KSQL_SEQ = string.Format("ROW_NUMBER() OVER({0}) FIDENTITYID", orderBy);
+            string cmd = (string.Format(format, KSQL_SEQ, tableName) + filterSql) + orderBy;
             DBUtils.Execute(base.Context, cmd);
             base.BuilderReportSqlAndTempTable(filter, tableName);
         }
