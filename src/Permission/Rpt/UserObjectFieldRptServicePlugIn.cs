@@ -41,13 +41,13 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission.Rpt
           
             if (!StringUtils.IsEmpty(customFilterParameterValue))
             {
-                long value2 = long.Parse(customFilterParameterValue);
-                rptBuildSqlParameterCollection.SetParameterValue(FUSER, value2);
+                long userId = long.Parse(customFilterParameterValue);
+                rptBuildSqlParameterCollection.SetParameterValue(FUSER, userId);
             }
-            string customFilterParameterValue3 = RptServiceUtlis.GetCustomFilterParameterValue(filter, FORG);
-            if (!StringUtils.IsEmpty(customFilterParameterValue3))
+            string orgIdsValue = RptServiceUtlis.GetCustomFilterParameterValue(filter, FORG);
+            if (!StringUtils.IsEmpty(orgIdsValue))
             {
-                var arr = customFilterParameterValue3.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                var arr = orgIdsValue.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                 var lst = new List<long>();
                 long num;
                 foreach(var item in arr)
@@ -97,10 +97,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission.Rpt
             var strObjectIds = RptServiceUtlis.BuildInKeyStringFilter(objectIds);
             long[] orgIds = rptBuildParameters.GetValue<long[]>(FORG);
             List<string> filterList = BuildCustomFilterList(filter, userId, objectIds, orgIds);
-            string str2 = RptServiceUtlis.JoinFilterString(filterList);
-            if (!StringUtils.IsEmpty(str2))
+            string customFilter = RptServiceUtlis.JoinFilterString(filterList);
+            if (!StringUtils.IsEmpty(customFilter))
             {
-                str2 = " AND " + str2;
+                customFilter = " AND " + customFilter;
             }
             string strSql = @"
 SELECT 
@@ -150,7 +150,7 @@ LEFT JOIN T_META_SUBSYSTEM SUB ON SUB.FID = MO.FSUBSYSID
 LEFT JOIN T_META_SUBSYSTEM_L SUBL ON SUBL.FID = SUB.FID AND SUBL.FLOCALEID = {0}
 LEFT JOIN T_META_TOPCLASS_L TC ON TC.FTOPCLASSID = SUB.FTOPCLASSID AND TC.FLOCALEID = {0}";
 
-            var sql = string.Format(strSql, localeId, userId, strObjectIds, str2);
+            var sql = string.Format(strSql, localeId, userId, strObjectIds, customFilter);
             string sortString;
 
             if (filter.FilterParameter.SortString.Length > 0)
