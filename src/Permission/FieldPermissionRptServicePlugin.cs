@@ -138,7 +138,7 @@ left join T_META_TOPCLASS_L t2 on t2.FTOPCLASSID= t1.FTOPCLASSID and t2.FLOCALEI
                 roleScopeSql = "1=0";
             }
 
-            strSQL = string.Format(strSQL, KSQL_SEQ, tableName, whereSql.Length > 0 ? " where " + whereSql.ToString() : "", this.Context.UserLocale.LCID, roleScopeSql.Length>0? " where "+roleScopeSql.ToString():"");
+            strSQL = string.Format(strSQL, KSQL_SEQ, tableName, whereSql.Length > 0 ? " where " + whereSql.ToString() : "", this.Context.UserLocale.LCID, roleScopeSql.Length>0? " where "+roleScopeSql:"");
 
             DBUtils.Execute(this.Context, strSQL);
             base.BuilderReportSqlAndTempTable(filter, tableName);

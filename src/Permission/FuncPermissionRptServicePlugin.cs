@@ -137,7 +137,7 @@ p3.FSEQ
             string inWhere2 = " where FDevType<>2 ";
             if (roleScopeSql.Length > 0)
             {
-                inWhere2 = inWhere2 + " and " + roleScopeSql.ToString();
+                inWhere2 = inWhere2 + " and " + roleScopeSql;
             }
             
             strSQL = string.Format(strSQL, KSQL_SEQ, tableName, inWhere, this.Context.UserLocale.LCID, inWhere2);

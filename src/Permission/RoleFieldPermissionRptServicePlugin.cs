@@ -121,7 +121,7 @@ left join T_META_TOPCLASS_L t2 on t2.FTOPCLASSID= t1.FTOPCLASSID and t2.FLOCALEI
             sql = string.Format(sql, this.KSQL_SEQ, tableName
                 , filterSql.Length > 0 ? (" where " + filterStringBuilder.ToString()) : ""
                 , base.Context.UserLocale.LCID
-                , permissionRoleScope.Length > 0 ? (" where " + permissionRoleScope.ToString()) : ""
+                , permissionRoleScope.Length > 0 ? (" where " + permissionRoleScope) : ""
                 );
             Kingdee.BOS.App.Data.DBUtils.Execute(this.Context, sql);
 

@@ -108,7 +108,7 @@ left join T_META_TOPCLASS_L t2 on t2.FTOPCLASSID= t1.FTOPCLASSID and t2.FLOCALEI
                 tableName,
                 filterString.Length > 0 ? " where " + filterString.ToString() : "",
                 Context.UserLocale.LCID,
-                orgScopeSql.Length > 0 ? " where " + orgScopeSql.ToString() : ""
+                orgScopeSql.Length > 0 ? " where " + orgScopeSql : ""
                 );
             Kingdee.BOS.App.Data.DBUtils.ExecuteWithTime(this.Context, sqlTpl, null, 300);
             base.BuilderReportSqlAndTempTable(filter, tableName);

@@ -108,7 +108,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
             sql = string.Format(sql, this.KSQL_SEQ, tableName
                 , filterSql.Length > 0 ? (" where " + filterStringBuilder.ToString()) : ""
                 , base.Context.UserLocale.LCID
-                , permissionRoleScope.Length > 0 ? (" where " + permissionRoleScope.ToString()) : ""
+                , permissionRoleScope.Length > 0 ? (" where " + permissionRoleScope) : ""
                 );
 
 

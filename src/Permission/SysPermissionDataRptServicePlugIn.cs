@@ -95,7 +95,7 @@ left join T_META_FORMENUMITEM_l e4 on e4.fenumid=e3.fenumid and e4.FLOCALEID={3}
                 strRole = "1=0";
             }
 
-            sql = string.Format(sql, KSQL_SEQ, tableName, strWhere.Length > 0 ? (" where " + strWhere.ToString()) : "", this.Context.UserLocale.LCID, strRole.Length > 0 ? (" where " + strRole.ToString()) : "");
+            sql = string.Format(sql, KSQL_SEQ, tableName, strWhere.Length > 0 ? (" where " + strWhere.ToString()) : "", this.Context.UserLocale.LCID, strRole.Length > 0 ? (" where " + strRole) : "");
 
             DBUtils.Execute(Context, sql);
 

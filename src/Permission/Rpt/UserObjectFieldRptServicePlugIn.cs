@@ -219,7 +219,7 @@ LEFT JOIN T_META_TOPCLASS_L TC ON TC.FTOPCLASSID = SUB.FTOPCLASSID AND TC.FLOCAL
                     dataRow["FUSERID"] = userId;
                     dataRow["FOBJECTTYPEID"] = formId;
                     dataRow["FFIELDKEY"] = field.Key;
-                    dataRow["FFIELDNAME"] = string.Format("[{0}].{1}({2})", field.Entity == null ? string.Empty : ((object)field.Entity.Name).ToString(), ((object)field.Name).ToString(), field.Key);
+                    dataRow["FFIELDNAME"] = string.Format("[{0}].{1}({2})", field.Entity == null ? string.Empty : field.Entity.Name.ToString(), field.Name.ToString(), field.Key);
                     tableResult.Rows.Add(dataRow);
                 }
             }
