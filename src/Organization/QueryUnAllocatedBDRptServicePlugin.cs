@@ -114,10 +114,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
         }
 
         //第一次进来：根据条件组织临时数据
-        private void CreateTmpTables(Form from, string tableName)
+        private void CreateTmpTables(Form form, string tableName)
         {
             string tmpSql;
-            if (from.PkFieldType == EnumPkFieldType.Uniqueidentifier)
+            if (form.PkFieldType == EnumPkFieldType.Uniqueidentifier)
             {
                 tmpSql = "Create table {0} (FPkId varchar(36), FNumber varchar(255), FName nvarchar(255), FCreateOrgId nvarchar(255), FUseOrgId nvarchar(255), FCreateOrg int,FUseOrg int, FIDENTITYID int)";
             }
@@ -171,7 +171,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             return displayKey;
         }
         //第二次进来 有条件筛选
-        private void GenUnAllocatedDatas(BusinessInfo businessInfo, Form @from, IRptParams filter, string tableName, Dictionary<string, object> objDic, List<ColumnField> lstSelectColumns)
+        private void GenUnAllocatedDatas(BusinessInfo businessInfo, Form form, IRptParams filter, string tableName, Dictionary<string, object> objDic, List<ColumnField> lstSelectColumns)
         {
             // 常规列表SQL（高级版）功能新增：如果传入原始SQL文，用其代替列表头部分构造的SQL
             string filterSql = null;
@@ -179,7 +179,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             {
                 filterSql = filter.CustomParams["reFilter"].ToString();
             }
-            string sql = this.GetSql(businessInfo, @from, tableName, OrgIdsParamName, filterSql == null ? businessInfo.RootTable.Entity.TableName : string.Format("({0})", filterSql), lstSelectColumns);
+            string sql = this.GetSql(businessInfo, form, tableName, OrgIdsParamName, filterSql == null ? businessInfo.RootTable.Entity.TableName : string.Format("({0})", filterSql), lstSelectColumns);
             DBUtils.Execute(base.Context, sql, this.GetOrgIdsParam(filter));
         }
 
@@ -214,8 +214,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             List<string> lstDefaultColumn = new List<string>() { masterPKFieldName, useOrgFieldName, pkFieldName, numberFieldName, nameFieldName, createOrgFieldName, "FORGID", "FPkId" };
             string strField1 = string.Empty;
             string strField2 = string.Empty;
-            string strLeftJionSql = string.Empty;
-            int leftLionIndex = 0;
+            string strLeftJoinSql = string.Empty;
+            int leftJoinIndex = 0;
 
             foreach (ColumnField column in lstSelectColumns)
             {
@@ -277,9 +277,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                     }
 
                     //左关联
-                    strField2 += string.Format(",ExT{0}.{1} as {2}", leftLionIndex, displayKey, key);
-                    strLeftJionSql += string.Format(" left join ({0}) ExT{1} on T0.{2}=ExT{1}.{3}", lookUpTableSql, leftLionIndex, key, pkKey);
-                    leftLionIndex++;
+                    strField2 += string.Format(",ExT{0}.{1} as {2}", leftJoinIndex, displayKey, key);
+                    strLeftJoinSql += string.Format(" left join ({0}) ExT{1} on T0.{2}=ExT{1}.{3}", lookUpTableSql, leftJoinIndex, key, pkKey);
+                    leftJoinIndex++;
                 }
             }
 
@@ -331,7 +331,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                                               , filterSql
                                               , strField1
                                               , strField2
-                                              , strLeftJionSql
+                                              , strLeftJoinSql
                 );
             #endregion
 
@@ -406,23 +406,23 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
         }
 
         //第三次进来 单据转换来的
-        private void GenUnAllocatedDatas(BusinessInfo businessInfo, Form @from, IRptParams filter, string tableName, object[] parentIds)
+        private void GenUnAllocatedDatas(BusinessInfo businessInfo, Form form, IRptParams filter, string tableName, object[] parentIds)
         {
-            this.CreateTmpTables(@from, tableName); //创建临时表
-            this.FillTmpTables(businessInfo, @from, filter, tableName, parentIds);  //填充临时表
+            this.CreateTmpTables(form, tableName); //创建临时表
+            this.FillTmpTables(businessInfo, form, filter, tableName, parentIds);  //填充临时表
         }
         //第三次进来：给临时表填充基础资料数据
-        private void FillTmpTables(BusinessInfo businessInfo, Form from, IRptParams filter, string tableName, object[] parentIds)
+        private void FillTmpTables(BusinessInfo businessInfo, Form form, IRptParams filter, string tableName, object[] parentIds)
         {
-            SqlParam[] paramValues = this.GetParams(from, filter, parentIds);
-            string sql = this.GetSql(businessInfo, from, filter, tableName);
+            SqlParam[] paramValues = this.GetParams(form, filter, parentIds);
+            string sql = this.GetSql(businessInfo, form, filter, tableName);
             DBUtils.Execute(base.Context, sql, paramValues);
         }
         //第三次进来：给临时表填充基础资料数据--组织参数
-        private SqlParam[] GetParams(Form from, IRptParams filter, object[] parentIds)
+        private SqlParam[] GetParams(Form form, IRptParams filter, object[] parentIds)
         {
             SqlParam[] paramValues = new SqlParam[4];
-            if (from.PkFieldType == EnumPkFieldType.Uniqueidentifier)
+            if (form.PkFieldType == EnumPkFieldType.Uniqueidentifier)
             {
                 paramValues[0] = new SqlParam("@IDS", KDDbType.udt_varchartable, parentIds);
             }
@@ -431,7 +431,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
                 paramValues[0] = new SqlParam("@IDS", KDDbType.udt_inttable, parentIds);
             }
             paramValues[1] = new SqlParam("@FLOCALEID", KDDbType.Int32, base.Context.UserLocale.LCID);
-            paramValues[2] = new SqlParam("@FBASEDATATYPEID", KDDbType.String, from.Id);
+            paramValues[2] = new SqlParam("@FBASEDATATYPEID", KDDbType.String, form.Id);
             paramValues[3] = this.GetOrgIdsParam(filter);
             return paramValues;
         }
@@ -499,7 +499,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
         }
 
         //保留处理方式
-        private void GenUnAllocatedDatas(BusinessInfo businessInfo, Form from, IRptParams filter, string tableName, Dictionary<string, object> objDic)
+        private void GenUnAllocatedDatas(BusinessInfo businessInfo, Form form, IRptParams filter, string tableName, Dictionary<string, object> objDic)
         {
             // 常规列表SQL（高级版）功能新增：如果传入原始SQL文，用其代替列表头部分构造的SQL
             string filterSql = null;
@@ -507,7 +507,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Organization
             {
                 filterSql = filter.CustomParams["reFilter"].ToString();
             }
-            string sql = this.GetSql(businessInfo, from, tableName, OrgIdsParamName, filterSql == null ? businessInfo.RootTable.Entity.TableName : string.Format("({0})", filterSql));
+            string sql = this.GetSql(businessInfo, form, tableName, OrgIdsParamName, filterSql == null ? businessInfo.RootTable.Entity.TableName : string.Format("({0})", filterSql));
             DBUtils.Execute(base.Context, sql, this.GetOrgIdsParam(filter));
         }
 
