@@ -76,8 +76,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
                 }
                 else
                 {
-                    SqlObject Sql = CreateTemplabeTableSql(filter, tableName, strFilters);
-                    DBUtils.Execute(Context, Sql.Sql, Sql.Param);
+                    SqlObject sqlObject = CreateTemplabeTableSql(filter, tableName, strFilters);
+                    DBUtils.Execute(Context, sqlObject.Sql, sqlObject.Param);
                 }
                 base.BuilderReportSqlAndTempTable(filter, tableName);
             }
@@ -98,9 +98,9 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
         {
             List<SqlParam> param = new List<SqlParam>();
             StringBuilder builder = new StringBuilder();
-            SqlObject strSql = GetstrSelect();
-            builder.Append(strSql.Sql);
-            ListUtils.AddSqlParams(param, strSql.Param);
+            SqlObject selectSql = GetSelectSql();
+            builder.Append(selectSql.Sql);
+            ListUtils.AddSqlParams(param, selectSql.Param);
             string filterString = JoinFilterString(strFilters);
             if (!StringUtils.IsEmpty(filterString))
             {
@@ -132,7 +132,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
         /// 构建查询该用户关于的业务对象组合的SQL
         /// </summary>
         /// <returns></returns>
-        private SqlObject GetstrSelect()
+        private SqlObject GetSelectSql()
         {
             ComFactory objectComFactory = ComFactory.GetInstance();
             BaseDataStrategy basedata = objectComFactory.GetComObj(objectId);
