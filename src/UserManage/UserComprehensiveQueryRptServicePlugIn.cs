@@ -67,8 +67,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
 
         public override void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
-            string selectCollum = this.Context.DatabaseType == DatabaseType.Oracle ? "/*dialect*/ " : "";//分析Oracle执行计划
-            string sql = selectCollum + @"select a.* ,{0}
+            string dialectPrefix = this.Context.DatabaseType == DatabaseType.Oracle ? "/*dialect*/ " : "";//分析Oracle执行计划
+            string sql = dialectPrefix + @"select a.* ,{0}
                          into {1} from  (select t1.FName FUserId,t8.FNumber  FOrgNumber, t6.FName FOrgName,t4.FNumber FRoleNumber,t5.FName FRoleName,(case t1.FForBidStatus  when 'A' then N'" + ResManager.LoadKDString("否", "002013030013966", SubSystemType.BOS) + "' else N'" + ResManager.LoadKDString("是", "002013030013963", SubSystemType.BOS) + "' end) FUserStatus ,\r\n                        t2.FOrgID , t4.FRoleID ,t1.FForBidStatus,t1.FUSERTYPE FUserType\r\n                        from t_sec_user t1\r\n                        left join t_sec_userorg t2 \r\n                        on t1.FUserID = t2.FuserID \r\n                        left join t_sec_userrolemap t3 \r\n                        on t2.FENTITYID = t3.FENTITYID\r\n                        left join t_sec_role t4  on t3.FROLEID= t4.FROLEID\r\n                        left join t_sec_role t7 on t4.FRoleID = t7.FRoleID\r\n                        left join t_sec_role_l t5 on  t7.FRoleID = t5.FRoleID AND  t5.FLocaleID = {2}   \r\n                        left join t_org_organizations t8 on t2.FOrgID = t8.FOrgID \r\n                        left join  t_org_organizations_l t6  on t8.FOrgID = t6.FOrgID AND  t6.FLocaleID = {2} \r\n                        {3}\r\n                         )a  Where 1 = 1 AND FUserType<>'2'\r\n                        ";
 
             string strFilter = "";

@@ -28,7 +28,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             string T_HOUR = ResManager.LoadKDString("小时 ", "002006030002671", SubSystemType.BOS, new object[0]);
             string T_MINI = ResManager.LoadKDString("分", "00215142030039599", SubSystemType.BOS, new object[0]);
 
-            String sqlBuilder = string.Format(
+            String sourceSql = string.Format(
             @"   SELECT T.FUSERID,ISNULL(USR.FNAME,USR.FUSERACCOUNT)  AS FUSERNAME, T.FDATETIME AS FDATE,
                                             CONCAT(CONVERT(varchar(10),  DATEDIFF(MINUTE,T.FDATETIME,GETDATE())/(60*24)) ,
                                             CONCAT('{0}',
@@ -62,11 +62,11 @@ namespace Kingdee.BOS.App.ServicePlugIn.UserManage
             this.KSQL_SEQ = string.Format(" ROW_NUMBER() OVER({0}) FIDENTITYID ", sortString);
 
             String final_sql = string.Format(" select FUserId,FUserName, FDate, FUNLOGINTIME,FCLIENTTYPE, FPRIMARYGROUP, FAppGroups, FIsForbidden,  {0} into {1} from ({2}) t_res {3} {4}",
-                this.KSQL_SEQ, tableName, sqlBuilder, filterString, sortString);
+                this.KSQL_SEQ, tableName, sourceSql, filterString, sortString);
 
             if (this.Context.DatabaseType == Kingdee.BOS.DatabaseType.Oracle || this.Context.DatabaseType == Kingdee.BOS.DatabaseType.Oracle9 || this.Context.DatabaseType == Kingdee.BOS.DatabaseType.Oracle10)
             {
-                String temp_final_sql_mssql = string.Format("select FUserId,FUserName, FDate, FUNLOGINTIME,FCLIENTTYPE, FPRIMARYGROUP, FAppGroups, FIsForbidden, {0}  from ({1}) t_res {2} {3}", this.KSQL_SEQ, sqlBuilder, filterString, sortString);
+                String temp_final_sql_mssql = string.Format("select FUserId,FUserName, FDate, FUNLOGINTIME,FCLIENTTYPE, FPRIMARYGROUP, FAppGroups, FIsForbidden, {0}  from ({1}) t_res {2} {3}", this.KSQL_SEQ, sourceSql, filterString, sortString);
                 String trans_sql_mssql = Kingdee.BOS.SQL.TransUtil.Translate(temp_final_sql_mssql, 2);
                 final_sql = string.Format("/*dialect*/ create table {0} NOLOGGING as {1}", tableName, trans_sql_mssql);
             }
