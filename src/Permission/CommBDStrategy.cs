@@ -85,8 +85,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
                 else
                 {
                     String tempSQLName = string.Format("@{2}_{0}_{1}", pkValue, StringUtils.GetRandomString(), objName);
-                    String userIds = StringUtils.GetSqlWithCardinality(directAuthParm.Count, tempSQLName, 1, false);
-                    string where = string.Format(" EXISTS (" + userIds + " WHERE B.FID={1}.{0}) ", pkValue, objName);
+                    String keyIdsSql = StringUtils.GetSqlWithCardinality(directAuthParm.Count, tempSQLName, 1, false);
+                    string where = string.Format(" EXISTS (" + keyIdsSql + " WHERE B.FID={1}.{0}) ", pkValue, objName);
 
                     SqlParam tempParam = new SqlParam(tempSQLName, KDDbType.Structured, directAuthParm);
                     paramList.Add(tempParam);

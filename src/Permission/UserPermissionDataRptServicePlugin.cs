@@ -51,7 +51,7 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
         private SqlObject CreateTemplabeTableSql(IRptParams filter, string tableName)
         {
             int localeId = 2052;
-            string pageId = "查看";
+            string viewCaption = "查看";
 
             StringBuilder queryBuilder = new StringBuilder();
             string sqlFormat = string.Format(@"SELECT 
@@ -96,7 +96,7 @@ INNER JOIN T_SEC_USERROLEMAP ROG ON ROG.FROLEID = R.FROLEID
 INNER JOIN T_SEC_USERORG UOG ON UOG.FENTITYID = ROG.FENTITYID
 INNER JOIN T_SEC_USER U ON U.FUSERID = UOG.FUSERID
 LEFT JOIN T_ORG_ORGANIZATIONS_L OGL ON OGL.FORGID = UOG.FORGID AND OGL.FLOCALEID = {0}
-WHERE 1=1 ", localeId, pageId);
+WHERE 1=1 ", localeId, viewCaption);
 
             List<string> strFilters = this.BuildCustomFilterList(filter);
             string customFilter = this.JoinFilterString(strFilters);

@@ -62,10 +62,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission.Rpt
             if (custFilterDynObj.Contains(FROLE))
             {
                 var roleIds = new List<long>();
-                var collName = custFilterDynObj[FROLE] as DynamicObjectCollection;
-                if(collName!=null)
+                var roleCollection = custFilterDynObj[FROLE] as DynamicObjectCollection;
+                if(roleCollection!=null)
                 {
-                    foreach (var item in collName)
+                    foreach (var item in roleCollection)
                     {
                         if (item.Contains(FROLE_ID))
                         {
