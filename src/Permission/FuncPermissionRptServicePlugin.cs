@@ -155,8 +155,7 @@ p3.FSEQ
         protected override DataTable GetReportData(string tablename, IRptParams filter)
         {
             filter.UseMaxdop = true;
-            var dt = base.GetReportData(tablename, filter);
-            return dt;
+            return base.GetReportData(tablename, filter);
         }
     }
 }

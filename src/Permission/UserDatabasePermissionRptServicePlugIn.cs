@@ -276,9 +276,8 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission
 
             var permissionService = ServiceFactory.GetPermissionService(Context);
             var permissionResult = permissionService.FuncPermissionAuth(Context, main, "6e44119a58cb4a8e86f6c385e14a17ad");
-            bool result = permissionResult.Passed;
 
-            return result;
+            return permissionResult.Passed;
         }
 
         #endregion

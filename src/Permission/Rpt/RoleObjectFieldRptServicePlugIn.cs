@@ -149,8 +149,7 @@ WHERE 1=1 AND (FCP.FITEMID IS NOT NULL OR FP.FITEMID IS NOT NULL)  AND {1} ";
             string sqlSEQ = this.KSQL_SEQ = string.Format("ROW_NUMBER() OVER(ORDER BY {0}) FIDENTITYID", sortString);
             string tempTableSql = RptServiceUtlis.BuildCreateTemplabeTableSql(tableName, finalSql, paraFilter, sqlSEQ);
 
-            var sqlObj = new SqlObject(tempTableSql, new List<SqlParam>());
-            return sqlObj;
+            return new SqlObject(tempTableSql, new List<SqlParam>());
         }
         protected override Dictionary<string, string> CreateSessionTempTable(IRptParams filter, RptBuildSqlParameterCollection rptBuildParameters)
         {
