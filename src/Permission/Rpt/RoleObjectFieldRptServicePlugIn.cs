@@ -62,10 +62,10 @@ namespace Kingdee.BOS.App.ServicePlugIn.Permission.Rpt
             if (custFilterDynObj.Contains(FROLE))
             {
                 var roleIds = new List<long>();
-                var collName = custFilterDynObj[FROLE] as DynamicObjectCollection;
-                if(collName!=null)
+                var roleCollection = custFilterDynObj[FROLE] as DynamicObjectCollection;
+                if(roleCollection!=null)
                 {
-                    foreach (var item in collName)
+                    foreach (var item in roleCollection)
                     {
                         if (item.Contains(FROLE_ID))
                         {
@@ -149,8 +149,7 @@ WHERE 1=1 AND (FCP.FITEMID IS NOT NULL OR FP.FITEMID IS NOT NULL)  AND {1} ";
             string sqlSEQ = this.KSQL_SEQ = string.Format("ROW_NUMBER() OVER(ORDER BY {0}) FIDENTITYID", sortString);
             string tempTableSql = RptServiceUtlis.BuildCreateTemplabeTableSql(tableName, finalSql, paraFilter, sqlSEQ);
 
-            var sqlObj = new SqlObject(tempTableSql, new List<SqlParam>());
-            return sqlObj;
+            return new SqlObject(tempTableSql, new List<SqlParam>());
         }
         protected override Dictionary<string, string> CreateSessionTempTable(IRptParams filter, RptBuildSqlParameterCollection rptBuildParameters)
         {
